@@ -1,0 +1,13 @@
+namespace Assets.NavCitizens.CityManager.Citizen
+{
+    public class CitizenKnightController : CitizenController
+    {
+        /// <summary>
+        /// Uses the same default task as the ice mage.
+        /// </summary>
+        protected override void GetAJob()
+        {
+            CreateJob("mage_ice_walk");
+        }
+    }
+}

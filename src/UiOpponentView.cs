@@ -1,0 +1,20 @@
+using Assets.framework.models.pve_maps.zones;
+using Assets.game;
+using Assets.game.stateManager;
+using Assets.game.views.Shop;
+using UnityEngine;
+
+/// <summary>
+/// Opponent card. Init writes fixed placeholder values.
+/// </summary>
+public class UiOpponentView : MonoBehaviour
+{
+
+    public UILabel level;
+    public UILabel name;
+    public void Init()
+    {
+        level.text = "45";
+        name.text = "Vasya";
+    }
+}

@@ -1,0 +1,14 @@
+using assets.framework.core.repositories;
+
+namespace assets.framework.models.resources.staticResources {
+    /// <summary>
+    /// Holds only the stored amount, read from the init node's "amount" key.
+    /// </summary>
+    public class StaticResourceModel {
+        public StaticResourceModel(RawNode initNode) {
+            Amount = initNode.GetInt("amount");
+        }
+
+        public int Amount { get; set; }
+    }
+}

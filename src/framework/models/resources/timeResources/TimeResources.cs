@@ -1,0 +1,32 @@
+using assets.framework.core.collections;
+using assets.framework.core.events;
+using assets.framework.core.repositories;
+using assets.framework.models.resources.resources;
+using assets.framework.models.users;
+
+namespace Assets.framework.models.resources.timeResources
+{
+    /// <summary>
+    /// Lazily built collection of time resources. Each one is created with the shared
+    /// ResourceEvent.
+    /// </summary>
+    public class TimeResources : LazyModels<TimeResource>
+    {
+        public ResourceEvent ResourceEvent { get; private set; }
+
+        public TimeResources(string key, RawNode descrNode, RawNode initNode, ResourceEvent modelEvent, IUser user)
+            : base(key, descrNode, initNode, modelEvent, user)
+        {
+            ResourceEvent = modelEvent;
+        }
+
+        /// <summary>
+        /// The cast assumes the collection was built with a ResourceEvent, since the constructor
+        /// only accepts that type.
+        /// </summary>
+        public override TimeResource PublicFactory(string key, RawNode descrNode, RawNode initNode, IModelEvent modelEvent, IUser user)
+        {
+            return new TimeResource(key, descrNode, initNode, (ResourceEvent) modelEvent, user);
+        }
+    }
+}

@@ -1,0 +1,20 @@
+using assets.framework.commands;
+using assets.framework.core.events;
+using Assets.framework.models.buildings;
+using System.Collections.Generic;
+
+namespace Assets.game.commands.buildings {
+  public class BuildingInstantUpgradeCommand : ICommand {
+    public BuildingInstantUpgradeCommand(CoreParams cp, IModelParams modelParams) {
+      BuildingTemplate buildingTemplate = cp.stack.Get<BuildingTemplate>();
+      Building building = cp.stack.GetSelf<Building>();
+
+      Value = new Dictionary<string, object> {
+        {"building", buildingTemplate.Id},
+        {"building_id", building.Id}
+      };
+    }
+
+    public Dictionary<string, object> Value { get; private set; }
+  }
+}

@@ -1,0 +1,42 @@
+namespace Assets.game.match3.model.skinnerBox.chains
+{
+    /// <summary>
+    /// CellFrom is link 1; the line runs through link 3 and that cell's link 3.
+    /// </summary>
+    public class UpTwoLeft : AvailableChain
+    {
+        public UpTwoLeft(Match3Map map, Match3Cell match3Cell) : base(map, match3Cell)
+        {
+        }
+
+        protected override void InitCombination()
+        {
+            base.InitCombination();
+            var cellTo = CellTo;
+            Type = AvailableChainType.UpTwoLeft;
+            // A -1 link at either step leaves under three cells, so CheckCombination returns
+            // false.
+            var cellFromLink = cellTo.ElementsLinks[1];
+            var cellLink = cellTo.ElementsLinks[3];
+
+            var cellFrom = cellFromLink == -1 ? null : Map[cellFromLink];
+            if (cellFrom != null)
+            {
+                CellsCombination.Add(cellFrom);
+            }
+            var cell = cellLink == -1 ? null : Map[cellLink];
+            if (cell != null)
+            {
+                CellsCombination.Add(cell);
+                var nextCellLink = cell.ElementsLinks[3];
+                var nextCell = nextCellLink == -1 ? null : Map[nextCellLink];
+                if (nextCell != null)
+                {
+                    CellsCombination.Add(nextCell);
+                }
+            }
+            CellFrom = cellFrom;
+            Direction = "h";
+        }
+    }
+}

@@ -1,0 +1,41 @@
+namespace Assets.game.match3.model.skinnerBox.chains
+{
+    /// <summary>
+    /// CellFrom is link 1; the line runs through link 4 and that cell's link 4.
+    /// </summary>
+    public class UpTwoRight : AvailableChain
+    {
+        public UpTwoRight(Match3Map map, Match3Cell match3Cell) : base(map, match3Cell)
+        {
+        }
+
+        protected override void InitCombination()
+        {
+            base.InitCombination();
+            var cellTo = CellTo;
+            Type = AvailableChainType.UpTwoRight;
+            // A missing neighbour (-1) at either step gives a short list, and the pattern fails.
+            var cellFromLink = cellTo.ElementsLinks[1];
+            var cellLink = cellTo.ElementsLinks[4];
+
+            var cellFrom = cellFromLink == -1 ? null : Map[cellFromLink];
+            if (cellFrom != null)
+            {
+                CellsCombination.Add(cellFrom);
+            }
+            var cell = cellLink == -1 ? null : Map[cellLink];
+            if (cell != null)
+            {
+                CellsCombination.Add(cell);
+                var nextCellLink = cell.ElementsLinks[4];
+                var nextCell = nextCellLink == -1 ? null : Map[nextCellLink];
+                if (nextCell != null)
+                {
+                    CellsCombination.Add(nextCell);
+                }
+            }
+            CellFrom = cellFrom;
+            Direction = "h";
+        }
+    }
+}

@@ -1,0 +1,28 @@
+using assets.framework.core.session;
+using Assets.framework.core.utils;
+using Assets.framework.models.pve_maps.zones.battles;
+using UnityEngine;
+using Assets.game.views.Buttons;
+using Assets.game.stateManager;
+using Assets.game.modelsView.pve_maps.zones.battles;
+using Assets.game.models.social;
+using Assets.game.stateManager.constants.resources;
+namespace Assets.game.views.Windows
+{
+    /// <summary>
+    /// Window holding a grid of resource views; Init leaves all its inputs unused.
+    /// </summary>
+    public class UiTakeView : MonoBehaviour
+    {
+		public UIGrid grid;
+		public GameObject UiLimitedResourceViewPrefab;
+		public GameObject UiStaticResourceViewPrefab;
+		
+		public void Init(StateManager stateManager, PveBattle model, BattleView viewModel, Player enemy)
+		{
+		
+		}
+		
+		
+	}
+}
