@@ -1,6 +1,5 @@
 using System.Collections;
 using System.Collections.Generic;
-using Assets.game.Components.Localization;
 using Assets.game.modelsView.conversations;
 using UnityEngine;
 

@@ -2,18 +2,10 @@ using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
 using Assets.game.stateManager;
-using Assets.game.tools;
 using Assets.framework.models.map;
 using Assets.game.models;
-using Assets.game.models.config;
-using Assets.game.match3.match;
 using Assets.framework.models.cells;
-using Assets.framework.number;
-using Assets.game.modelsView.config;
-using Assets.game.signals.building;
-using Assets.game.views.match;
 using Assets.game.views.Builder;
-using Assets.game.match3.engine;
 using Assets.game.match3.model;
 
 /// <summary>

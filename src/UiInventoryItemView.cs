@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using Assets.framework.framework.common.helpers;
 using Assets.framework.models.buildings;
 using Assets.game;
 using Assets.game.helpers;
@@ -343,7 +342,7 @@ public class UiInventoryItemView : MonoBehaviour
 
         _inventoryView.DropObject.SetActive(false);
 
-        _draggedBuildingView.OnPressItem();
+        _draggedBuildingView.OnPressItem(null, false);
 
         if (_dragScrollView != null) _dragScrollView.enabled = true;
 
@@ -399,7 +398,7 @@ public class UiInventoryItemView : MonoBehaviour
         AssignValidCellId();
         _inventoryView.DropObject.SetActive(false);
 
-        _draggedBuildingView.OnPressItem();
+        _draggedBuildingView.OnPressItem(null, false);
         _draggedBuildingView.CreateConstructionObjectOnMatch3Layer();
 
         // Tapping the last building out destroys this entry right after notifying its owner.

@@ -1,5 +1,4 @@
 using Assets.game.Components.ResourcesLoad;
-using Assets.game.modelsView.entitiesLib.descriptions;
 using Assets.game.stateManager;
 using UnityEngine;
 

@@ -1,7 +1,6 @@
 using Assets.framework.models.pve_maps.zones;
 using Assets.game;
 using Assets.game.stateManager;
-using Assets.game.views.Shop;
 using UnityEngine;
 
 /// <summary>

@@ -1,6 +1,5 @@
 using Assets.game;
 using Assets.game.stateManager;
-using Assets.game.views.Shop;
 using Assets.framework.models.social_connect;
 using UnityEngine;
 

@@ -11,7 +11,6 @@ using Assets.game.modelsView.characters;
 using Assets.game.modelsView.content;
 using Assets.game.views.Field.AnimationViews;
 using Assets.game.stateManager;
-using Assets.game.views.SocialAttachments;
 using Assets.game.Components.SocialAuth;
 
 /// <summary>

@@ -286,7 +286,7 @@ namespace Assets.Jabber
         {
             if (Dialog != null)
             {
-                Dialog.DoDestroy();
+                Dialog.DoDestroy(true);
             }
 
             DestroyClient();

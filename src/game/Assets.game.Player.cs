@@ -323,7 +323,7 @@ namespace Assets.game
             this.AddChild("daily_bonus", () => new Assets.framework.models.actions.Actions("daily_bonus", repositories.Get("daily_bonus"), initNode.GetNode("daily_bonus"), new ActionEvent(), this));
             this.AddChild("achievements", () => new Assets.framework.models.quests.Quests("achievements", repositories.Get("achievements"), initNode.GetNode("achievements"), new Assets.framework.models.quests.QuestEvent(), this));
             // The key is "presents", but the data is read from the "presents_incoming" node.
-            this.AddChild("presents", () => new Assets.framework.models.presents.Presents("presents", repositories.Get("presents"), initNode.GetNode("presents_incoming"), new PresentEvent(), this));
+            this.AddChild("presents", () => new Assets.framework.models.presents.Presents("presents", repositories.Get("presents"), initNode.GetNode("presents_incoming"), Assets.game.Components.PresentsCollectionProcess.PresentEvent, this));
             // Presents energy is built on top of Presents, and the transaction subsets below are
             // built on top of Transactions.
             this.AddChild("presents_energy", () => new Assets.framework.models.friendsEnergy.PresentsEnergy(initNode.GetNode("presents_energy"), this.Presents));

@@ -20,7 +20,7 @@ namespace game
             _layerMask = layerMask;
         }
 
-        public static void Log(object message, int layer)
+        public static void Log(object message, int layer = 0)
         {
             // The layer must be between 0 and 31 for the shift to select a single bit.
             if ((_layerMask & (1 << layer)) == (1 << layer))

@@ -134,7 +134,7 @@ namespace Assets.preloader
 		{
 			GameAnalytics.NewDesignEvent("Load:Started");
 
-			var timerLauncher = Timer.Create(1, delegate
+			var timerLauncher = Timer.Create(1, delegate ()
 			{
 				// Factories must be registered before _config.Init and before any model is parsed
 				// from references or player data, because type names in that data resolve through
@@ -156,7 +156,7 @@ namespace Assets.preloader
 						// Polls every 0.1 units without blocking. If the request finishes with an
 						// error, the condition stays false and the timer keeps running, so
 						// start-up waits indefinitely.
-						_wwwTimer = Timer.Create(0.1F, delegate
+						_wwwTimer = Timer.Create(0.1F, delegate ()
 						{
 							if (_localizationWww.isDone && string.IsNullOrEmpty(_localizationWww.error))
 							{

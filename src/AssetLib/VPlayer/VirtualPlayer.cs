@@ -11,7 +11,6 @@ using Assets.game.Components;
 using Assets.game.logger;
 using Assets.game.match3.model.enums;
 using Assets.game.modelsView.pve_maps.zones.battles;
-using Assets.game.services.generators.match3;
 using Assets.game.stateManager.display;
 using Assets.game.views.Dialogs.uiTavern;
 using UnityEngine;
@@ -21,9 +20,6 @@ using assets.framework.core.repositories;
 using Assets.framework.models.pve_maps.zones.battles;
 using assets.framework.models.randoms;
 using assets.framework.models.time;
-using Match3Action = Assets.game.match3.model.Match3Action;
-using Match3ActionDamage = Assets.game.match3.model.Match3ActionDamage;
-using Match3ActionMove = Assets.game.match3.model.Match3ActionMove;
 using Match3Cell = Assets.game.match3.model.Match3Cell;
 
 namespace Assets.AssetLib.VPlayer

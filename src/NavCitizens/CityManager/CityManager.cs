@@ -5,19 +5,15 @@ using System.Linq;
 using Assets.framework.models.buildings;
 using Assets.framework.models.heroes;
 using Assets.framework.models.map;
-using Assets.framework.models.map_panorama;
 using Assets.framework.models.resources.expiringResources;
 using Assets.game;
-using Assets.game.cocos2d;
 using Assets.game.Components;
-using Assets.game.hints;
 using Assets.game.logger;
 using Assets.game.match3.model;
 using Assets.game.stateManager;
 using Assets.game.views;
 using Assets.game.views.Builder;
 using Assets.game.views.Builder.Buildings;
-using Assets.game.views.Cocos2d;
 using Assets.game.views.Field;
 using Assets.NavCitizens.CityManager.Citizen;
 using Assets.NavCitizens.CityManager.Crab;
@@ -263,9 +259,9 @@ namespace Assets.NavCitizens.CityManager
 
                 // The buy event is handled the same way as an upgrade start, so a newly bought
                 // building also becomes the build target.
-                _builderView.BuilderMap.Buildings.Event.Attach(BuildingTemplateEvent.upgrade_started, OnBuildingUpgradeStarted, "*CityManager -> Init");
-                _builderView.BuilderMap.Buildings.Event.Attach(BuildingTemplateEvent.buy, OnBuildingUpgradeStarted, "*CityManager -> Init");
-                _builderView.BuilderMap.Buildings.Event.Attach(BuildingTemplateEvent.upgrade_completed, OnBuildingUpgradeCompleted, "*CityManager -> Init");
+                _builderView.BuilderMap.Buildings.Event.Attach(_builderView.BuilderMap.Buildings.BuildingTemplateEvent.Building.upgrade_started, OnBuildingUpgradeStarted, "*CityManager -> Init");
+                _builderView.BuilderMap.Buildings.Event.Attach(_builderView.BuilderMap.Buildings.BuildingTemplateEvent.Building.buy, OnBuildingUpgradeStarted, "*CityManager -> Init");
+                _builderView.BuilderMap.Buildings.Event.Attach(_builderView.BuilderMap.Buildings.BuildingTemplateEvent.Building.upgrade_completed, OnBuildingUpgradeCompleted, "*CityManager -> Init");
 
                 CreateChickens(false);
             }
@@ -1811,9 +1807,9 @@ namespace Assets.NavCitizens.CityManager
         {
             if (_builderView != null)
             {
-                _builderView.BuilderMap.Buildings.Event.Detach(BuildingTemplateEvent.upgrade_started, OnBuildingUpgradeStarted);
-                _builderView.BuilderMap.Buildings.Event.Detach(BuildingTemplateEvent.buy, OnBuildingUpgradeStarted);
-                _builderView.BuilderMap.Buildings.Event.Detach(BuildingTemplateEvent.upgrade_completed, OnBuildingUpgradeCompleted);
+                _builderView.BuilderMap.Buildings.Event.Detach(_builderView.BuilderMap.Buildings.BuildingTemplateEvent.Building.upgrade_started, OnBuildingUpgradeStarted);
+                _builderView.BuilderMap.Buildings.Event.Detach(_builderView.BuilderMap.Buildings.BuildingTemplateEvent.Building.buy, OnBuildingUpgradeStarted);
+                _builderView.BuilderMap.Buildings.Event.Detach(_builderView.BuilderMap.Buildings.BuildingTemplateEvent.Building.upgrade_completed, OnBuildingUpgradeCompleted);
             }
 
             OnAirBuilding = null;

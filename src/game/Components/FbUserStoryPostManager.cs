@@ -5,7 +5,6 @@ using Assets.framework.social.requests.responses;
 using Assets.game.Components.SocialAuth;
 using Assets.game.logger;
 using Assets.game.modelsView.social;
-using Assets.game.social.services.facebook;
 using Assets.game.stateManager;
 using Facebook.Unity;
 using FB = Facebook.Unity.FB;

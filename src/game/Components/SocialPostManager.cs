@@ -1,6 +1,5 @@
 using Assets.game.modelsView.content;
 using Assets.game.modelsView.social;
-using Assets.game.unityEx;
 using UnityEngine;
 using socialData = Assets.game.Components.SocialAuth.socialData;
 

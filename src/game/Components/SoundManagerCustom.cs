@@ -63,7 +63,7 @@ namespace Assets.game.Components
             // manager is ever set.
             for (var i = 0; i < ChannelsCount; ++i)
             {
-                var channel = CrossFadeSource.Create(soundPlace.transform);
+                var channel = CrossFadeSource.Create(soundPlace.transform, false);
                 _mainChannels.Add(channel);
             }
             _indexMainChannel = 0;

@@ -5,7 +5,6 @@ using Assets.game.stateManager;
 using Assets.game.stateManager.display.DialogModel;
 using Assets.game.views;
 using Assets.game.views.Buttons;
-using Assets.game.views.ResourceView;
 using Assets.game.views.rewards;
 using assets.framework.core.factories;
 using assets.framework.models.rewards;

@@ -8,9 +8,8 @@ using Assets.game.views.Widgets;
 using assets.framework.core.factories;
 using Assets.framework.models.friendsEnergy;
 using Assets.framework.models.presents;
-using Assets.framework.models.rewards;
+using assets.framework.models.rewards;
 using Assets.framework.models.social_connect;
-using Assets.game.Components.Presents;
 using UnityEngine;
 using Debug = UnityEngine.Debug;
 

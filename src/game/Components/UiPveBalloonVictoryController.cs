@@ -1,28 +1,16 @@
 using UnityEngine;
 using assets.framework.core.events;
 using assets.framework.core.factories;
-using Assets.framework.core.network;
-using Assets.framework.core.network.events;
-using Assets.framework.core.network.request;
-using Assets.framework.core.network.response;
-using Assets.framework.models.fights.results;
-using Assets.framework.models.fortune;
 using Assets.framework.models.friendsEnergy;
-using Assets.framework.models.match3.boards;
 using Assets.framework.models.pve_maps;
 using Assets.framework.models.pve_maps.zones.battles;
 using Assets.framework.models.quests;
 using Assets.framework.models.resources;
 using assets.framework.models.rewards.results;
-using Assets.framework.models.timers;
 using Assets.game.Components.SocialAuth;
-using Assets.game.configs;
-using Assets.game.match3.settings;
-using Assets.game.match3.utils;
 using Assets.game.match3.model;
 using Assets.game.modelsView.content;
 using Assets.game.modelsView.social;
-using Assets.game.services;
 using Assets.game.stateManager;
 using Assets.game.stateManager.display;
 using Assets.game.views;
@@ -31,7 +19,6 @@ using Assets.game.views.Field;
 using Assets.game.views.Field.AnimationViews;
 using Assets.game.views.ResourcesView;
 using Assets.game.views.rewards.results;
-using Assets.game.views.socialAttachments;
 using Assets.game.views.Widgets;
 
 namespace Assets.game.Components

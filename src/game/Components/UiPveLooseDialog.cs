@@ -3,19 +3,14 @@
 using System;
 using System.Collections.Generic;
 using assets.framework.core.factories;
-using assets.framework.core.services.resources;
-using assets.framework.models.pve_maps;
-using assets.framework.models.pve_maps.zones;
-using assets.framework.models.pve_maps.zones.battles;
+using Assets.framework.models.pve_maps;
+using Assets.framework.models.pve_maps.zones;
+using Assets.framework.models.pve_maps.zones.battles;
 using assets.framework.models.prices;
 using assets.framework.models.resources.limitedResources;
-using assets.framework.services.resources;
-using Assets.framework.core.services.social;
-using Assets.framework.services.resources;
 using Assets.game;
 using Assets.game.match3.model;
 using Assets.game.models;
-using Assets.game.models.starter_pack;
 using Assets.game.models.tasks;
 using Assets.game.modelsView.content;
 using Assets.game.modelsView.pve_maps.zones;
@@ -26,7 +21,6 @@ using Assets.game.views;
 using Assets.game.views.Buttons;
 using Assets.game.views.Dialogs;
 using Assets.game.views.Prices;
-using Assets.Scripts.game.models.starter_pack;
 using UnityEngine;
 
 #endregion

@@ -3,7 +3,6 @@ namespace Assets.game.Components
     using System;
     using System.Collections;
     using System.Collections.Generic;
-    using Assets.framework.components.cache;
     using Assets.framework.models.heroes;
     using Assets.framework.models.pve_maps;
     using Assets.framework.models.pve_maps.zones;

@@ -3,7 +3,6 @@ using Assets.game.ga;
 using Assets.game.modelsView.pve_maps.zones.battles;
 using Assets.game.views.Builder.Buildings;
 using UnityEngine;
-using Use = Assets.game.views.Buttons.Use;
 
 namespace Assets.game.Components
 {

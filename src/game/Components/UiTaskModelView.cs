@@ -1,21 +1,14 @@
 using UnityEngine;
 
 using Assets.game.stateManager;
-using Assets.game.logic;
 using Assets.game.models;
 using Assets.game.models.tasks;
 using Assets.game.views.Field;
 using Assets.framework.models;
 
-using Assets.game.barn;
-using Assets.game.models.quest;
-using Assets.framework.models.quest;
-using Assets.game.models.flow;
-using Assets.framework.models.flow;
 
 using Assets.game.views.Field.AnimationViews.EffectsAnimation;
 
-using Assets.game.modelsView.user_building;
 
 using Assets.game.modelsView.match3.elements;
 using Assets.game.views.Builder.Buildings;

@@ -13,7 +13,6 @@ using Assets.game.modelsView.social;
 using Assets.game.views.Buttons;
 using Assets.game.views.Widgets;
 using UnityEngine;
-using Use = Assets.game.views.Buttons.Use;
 using ButtonColor = Assets.game.views.Buttons.ButtonColor;
 
 namespace Assets.game.Components

@@ -24,7 +24,7 @@ namespace Assets.game.bundles
             _useRequestsComression = useRequestsCompression;
         }
 
-        public JsonResource(string baseUrl, bool useRequestsCompression)
+        public JsonResource(string baseUrl, bool useRequestsCompression = false)
             : base(baseUrl, null, null)
         {
             _useRequestsComression = useRequestsCompression;

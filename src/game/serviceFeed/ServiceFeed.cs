@@ -26,7 +26,7 @@ namespace Assets.game.serviceFeed
 			GameLogger.Log("Response: " + response);
 
 			// The reply must be a JSON object; any other top-level value makes this cast throw.
-			Dictionary<String, Object> d = (Dictionary<String, Object>)JSON.Instance.Parse(response);
+			Dictionary<String, object> d = (Dictionary<String, object>)JSON.Instance.Parse(response);
 			String str = d.ContainsKey("response") == false ? String.Empty : (String)d["response"];
 			// The error is serialized back to JSON text so the service receives a string.
 			String e = d.ContainsKey("error") == false ? String.Empty : JSON.Instance.ToJSON(d["error"]);

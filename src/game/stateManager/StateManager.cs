@@ -21,6 +21,7 @@ namespace Assets.game.stateManager
 	/// </summary>
 	public class StateManager : IDisposable
 	{
+		public const float FieldCellSize = 140f;
 
 		public StateManager(Player player, Repositories repositories, AllViews allViews, IService service, AllUsers allUsers, Ratings ratings, IGameConfig config)
 		{
@@ -57,6 +58,7 @@ namespace Assets.game.stateManager
 			GameAnalyticsManager = new GameAnalyticsManager(this);
 
 			SocialServices = new SocialServices();
+			SocialServices.Init(this);
 
 			PaymentsManager = new PaymentsManager();
 			PaymentsManager.Init(this);

@@ -1,10 +1,8 @@
 using System.Collections.Generic;
 using Assets.game.match3.model;
-using Assets.game.Miscs;
 using Assets.game.modelsView.backgrounds;
 using Assets.game.modelsView.pve_maps.zones.battles;
 using Assets.game.stateManager;
-using Assets.game.tutorial;
 using Assets.game.views.Boosters;
 using Assets.game.views.Field;
 using Facebook.Unity;

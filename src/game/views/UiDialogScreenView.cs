@@ -2,7 +2,6 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using Assets.game.stateManager;
-using Assets.game.tutorial;
 using Assets.game.views.Buttons;
 using UnityEngine;
 

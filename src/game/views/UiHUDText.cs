@@ -2,7 +2,6 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using Assets.game.stateManager;
-using DG.Tweening;
 using UnityEngine;
 
 namespace Assets.game.views
@@ -46,7 +45,7 @@ namespace Assets.game.views
             }
         }
 
-        public void ShowHUDText(string text, Color? color, Vector3 pos, string type, float timeWait = 0.0f, int size = 75, FontType fontType = FontType.Totemrush)
+        public void ShowHUDText(string text, Color? color, Vector3 pos, string type = "", float timeWait = 0.0f, int size = 75, FontType fontType = FontType.Totemrush)
         {
             // Only the latest timer is kept, so Destroy disposes only the most recent pending
             // text. Earlier delayed texts still show.

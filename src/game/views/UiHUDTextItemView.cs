@@ -3,7 +3,6 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
 using Assets.game.views.Buttons;
-using Loader;
 using UnityEngine;
 
 namespace Assets.game.views

@@ -1,18 +1,15 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
-using assets.api.sm;
 using assets.framework.core.events;
 using Assets.framework.models;
 using Assets.framework.models.buildings;
-using assets.framework.models.pve_maps.results;
 using Assets.framework.models.pve_maps.zones;
 using Assets.framework.models.pve_maps.zones.battles;
 using Assets.framework.models.transactions;
 using Assets.game;
 using Assets.game.Components;
 using Assets.game.Components.ResourcesLoad;
-using Assets.game.misc;
 using Assets.game.modelsView.buildings;
 using Assets.game.modelsView.content;
 using Assets.game.modelsView.pve_maps.zones;
@@ -26,7 +23,6 @@ using Assets.game.views.Map.BattlePreview;
 using Assets.game.views.Orientation;
 using Assets.game.views.UiScenario;
 using Assets.game.views.Widgets;
-using Assets.utils;
 using UnityEngine;
 
 namespace Assets.game.views

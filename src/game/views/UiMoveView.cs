@@ -3,10 +3,7 @@ using Assets.framework.models.transactions;
 using Assets.game.Components;
 using Assets.game.match3.model;
 using Assets.game.stateManager;
-using Assets.game.views.Shop;
-using Assets.game.net;
 using UnityEngine;
-using Assets.game.Bundles;
 using Assets.game.views.Field;
 using System.Collections;
 

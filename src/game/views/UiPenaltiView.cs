@@ -1,6 +1,5 @@
 using assets.framework.models.prices;
 using Assets.game.stateManager;
-using Assets.utils;
 
 namespace Assets.game.views
 {

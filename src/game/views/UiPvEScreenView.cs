@@ -12,6 +12,7 @@ namespace Assets.game.views
 
     using Assets.game.Components;
     using Assets.game.Components.ResourcesLoad;
+    using Assets.game.match3.model;
     using Assets.game.match3.model.events.modelParams;
     using Assets.game.modelsView.content;
     using Assets.game.modelsView.match3.boosters_match3;
@@ -128,6 +129,55 @@ namespace Assets.game.views
             base.Init();
             CurrentOrientation = GetOrientation<PveOrientationController>();
             InitPveScreen();
+        }
+
+        /// <summary>
+        /// Reads the level from Param ("pveMap" and "zone" are missing for balloon islands), builds
+        /// the map model and the widgets, then starts the battle. Started and Completed are
+        /// detached again in OnDestroyed, and Retry runs this again after it.
+        /// </summary>
+        private void InitPveScreen()
+        {
+            _pveMap = GetParam<PveMap>("pveMap");
+            _zone = GetParam<Zone>("zone");
+            _pveBattle = (PveBattle)Param["battle"];
+            _isTutorial = StateManager.TutorialDirector.IsEnabled || GetParam("tutorial", false);
+
+            // Heroes already open before the battle; the victory dialog names the ones opened by it.
+            _heroesIdList = new List<string>();
+            foreach (var heroPair in StateManager.Player.Heroes)
+            {
+                if (heroPair.Value.Requirement.Check())
+                {
+                    _heroesIdList.Add(heroPair.Value.Id);
+                }
+            }
+
+            _pveBattle.Event.Attach(_pveBattle.BattleEvent.Started, OnStartBattle, "uiPvEScreenView -> Init");
+            _pveBattle.Event.Attach(_pveBattle.BattleEvent.Completed, OnBattleCompleted, "uiPvEScreenView -> Init");
+
+            SetMapModel(new Match3Map(GameTypes.PvEBattle, StateManager, ViewModel, StateManager.Player.Randoms["match3"], UIRoot.list[0], ViewModel.Stars, true, _isTutorial));
+            // A normal start passes 0, which leaves the level's own modifier.
+            MapModel.GlobalDamageModifer *= Mathf.Max(GetParam("damage_modifer", 1), 1);
+
+            InitRatings();
+            // The resources grid stays on the screen across retries, so it is built once.
+            if (_rightSideResourcesGrid == null)
+            {
+                InitResources();
+            }
+            InitButtons();
+            InitBattle(false);
+            InitTasks();
+            InitBoostersView();
+
+            // Without the vignette the intro starts once the loader has gone.
+            if (!IsVignette)
+            {
+                StateManager.Display.BundlesLoader.OnFinishedAnimationOutAction += OnVignetteHidden;
+            }
+
+            _pveBattle.Start();
         }
 
         /// <summary>
@@ -559,6 +609,7 @@ namespace Assets.game.views
 
         private void OnHideVignette(int damageModifer)
         {
+            Param["damage_modifer"] = damageModifer;
             OnDestroyed();
             Init();
             StateManager.Display.Vignette.ShowWithFadeVignette(OnVignetteHidden, 0.5f);

@@ -1,10 +1,8 @@
 using System;
 using UnityEngine;
 using Assets.game.stateManager;
-using Assets.game.models.social;
 using Assets.game.modelsView.content;
 using Assets.game.modelsView.characters;
-using Assets.game.modelsView.pvp_settings;
 using Assets.game.views.Widgets;
 
 using Assets.framework.models.pvp_maps;

@@ -2,23 +2,16 @@ using System;
 using System.Collections.Generic;
 using UnityEngine;
 using assets.framework.core.repositories;
-using assets.framework.core.session;
 using Assets.game.logger;
 using Assets.game.match3.model;
 using Assets.game.models.items;
-using Assets.game.models.social;
 using Assets.game.modelsView.buildings;
-using Assets.game.modelsView.pve_settings;
 using Assets.game.stateManager;
-using Assets.game.view.themes;
-using Assets.framework.models.incoming.pve;
 using Assets.game.views.Windows;
 
 using Assets.framework.models.replay_maps;
 using Assets.game.Components;
 using Assets.game.views.Buttons;
-using Assets.game.modelsView.pve_maps.paths.waypoints.checkpoints.enemies;
-using Assets.framework.models.startup_configs;
 using Assets.framework.models.pve_maps.zones.battles;
 
 using Assets.framework.models.incoming.pvp;
@@ -127,7 +120,7 @@ namespace Assets.game.views
 				mapId = kvp.Key;
 			}
 			RawNode randomRaw = StateManager.Repositories.Get("randoms").GetNode(mapId);
-			assets.framework.models.randoms.Random ranmod = new assets.framework.models.randoms.Random(mapId, randomRaw, map);
+			assets.framework.models.randoms.Random ranmod = new assets.framework.models.randoms.Random(mapId, randomRaw, map, null, null);
 			Match3Map match3Map =
 				new Match3Map(GameTypes.ReplayBattle, StateManager, ViewModel, 
 				              ranmod, UIRoot.list[0],

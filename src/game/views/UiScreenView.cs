@@ -6,10 +6,8 @@ using Assets.game.logger;
 using Assets.game.Components;
 using Assets.game.stateManager;
 using Assets.game.stateManager.display;
-using Assets.game.view.themes;
 using Assets.game.views.Orientation;
 
-using Assets.framework.models.startup_configs;
 
 using Assets.framework.models.quests;
 

@@ -20,7 +20,7 @@ namespace Assets.game.views
 		public void Init(StateManager sm, Match3Map map)
 		{
 			_map = map;
-			_map.Event.Attach(Match3MapEvent.timerTick, OnTick, "*UiTimeView -> Init");
+			_map.Event.Attach(_map.Match3MapEvent.timerTick, OnTick, "*UiTimeView -> Init");
 			_startTime = _map.TimeLimit;
 			TimeLabel.text = GetShieldTime((long) _startTime);
 			MoveViewRoot.SetActive(false);
@@ -65,7 +65,7 @@ namespace Assets.game.views
 		{
 			if(_map == null)
 				return;
-			_map.Event.Detach(Match3MapEvent.timerTick, OnTick);
+			_map.Event.Detach(_map.Match3MapEvent.timerTick, OnTick);
 			_map = null;
 		}
 	}

@@ -1,19 +1,14 @@
 using Assets.game;
-using assets.framework.models.actions;
+using Assets.framework.models.actions;
 using Assets.game.Components;
 using Assets.game.logger;
 using Assets.game.stateManager;
-using Assets.game.stateManager.factories;
 using Assets.game.views;
 using Assets.game.views.Field;
 using assets.framework.models.buildings;
 using assets.framework.core.repositories;
 using fastJSON;
-using Assets.game.views.blueprints;
 using UnityEngine;
-using assets.framework.core.database;
-using assets.framework.models.buildings.builds.jobs;
-using Assets.game.views.windows.window_parts.min_max;
 
 namespace Assets.NavCitizens.CityManager.Citizen
 {

@@ -59,7 +59,7 @@ namespace assets.framework.core.collections
             {
                 // Per-iteration copy so each lambda captures its own node.
                 var val = rawNode;
-                _collection.Add(rawNode.Key, new LazyOption<Object>{ lazy = new Lazy<Object>(() =>
+                _collection.Add(rawNode.Key, new LazyOption<Object>{ lazy = new assets.framework.core.models.Lazy<Object>(() =>
                 {
                     var fact = Factory(val.Key, val.Value);
                     // Fires once, when the element is first built; objects passed to Add never

@@ -107,10 +107,10 @@ namespace assets.framework.core.events
 		/// The pooled payload is cleared and released right after dispatch, so handlers must not
 		/// keep cp past their return.
 		/// </summary>
-		public void Call(EventCategory category, IModel self, IModelParams param, IUser user)
+		public void Call(EventCategory category, IModel self, IModelParams modelParams = null, IUser user = null)
 		{
 			CoreParams cp = _coreParamsPool.Take(() => new CoreParams(_coreParamsPool));
-			cp.Init(category, self, param, user);
+			cp.Init(category, self, modelParams, user);
 			InnerCall(cp);
 			cp.Clear();
 			cp.Release();

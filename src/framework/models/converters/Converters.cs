@@ -5,7 +5,6 @@ using assets.framework.core.models;
 using assets.framework.core.repositories;
 using Assets.framework.models.actions;
 using assets.framework.models.users;
-using Facebook.MiniJSON;
 
 namespace Assets.framework.models.converters
 {

@@ -1,5 +1,4 @@
 using UnityEngine;
-using Facebook.MiniJSON;
 using assets.framework.core.events;
 using assets.framework.core.factories;
 using assets.framework.core.models;

@@ -163,7 +163,7 @@ namespace Assets.framework.models.map
             return _maxBuildingId = _maxBuildingId + 1;
         }
 
-        public List<int> GetBusyCells(Building draggedBuilding)
+        public List<int> GetBusyCells(Building draggedBuilding = null)
         {
             var busyCells = new List<int>();
 

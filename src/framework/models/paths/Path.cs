@@ -52,7 +52,7 @@ namespace assets.framework.models.paths {
 
         public PathResult PathResult { get; private set; }
 
-        public static Path Create(IUser user, RawNode rawNode, Randoms rnds) {
+        public static Path Create(IUser user, RawNode rawNode, Randoms rnds = null) {
             List<string[]> selectors;
             Init(rawNode.GetString("selector"), out selectors);
 

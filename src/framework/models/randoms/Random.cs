@@ -26,9 +26,9 @@ namespace assets.framework.models.randoms
             return Model.GetDouble(incSeed);
         }
 
-        public int GetInt(int max, bool incSeed)
+        public int GetInt(int max, bool recalculate = true)
         {
-            return Model.GetInt(max, incSeed);
+            return Model.GetInt(max, recalculate);
         }
 
         /// <summary>

@@ -5,7 +5,6 @@ using System.Text;
 using assets.framework.commands;
 using assets.framework.core.events;
 using assets.framework.core.repositories;
-using assets.framework.models.pve_maps.categories.categories;
 using assets.framework.service;
 using Assets.game;
 using fastJSON;

@@ -46,7 +46,7 @@ namespace Assets.framework.models.replay_maps
         {
 
         }
-        public override void Complete(int score, UiPvpResourceView.CrushedBuildings crushedBuildings, string replay, bool result)
+        public override void Complete(int score, Assets.game.views.Widgets.UiPvpResourceView.CrushedBuildings crushedBuildings, string replay, bool result)
         {
         }
     }

@@ -17,7 +17,7 @@ namespace Assets.framework.models.social_connect
     {
         readonly IUser _user;
 
-        public SocialConnect(RawNode rawNode, SocialConnectEvent socialConnectEvent, IUser user)
+        public SocialConnect(RawNode rawNode, SocialConnectEvent socialConnectEvent = null, IUser user = null)
         {
             _user = user;
             SocialConnectEvent = socialConnectEvent;

@@ -5,11 +5,9 @@ using Assets.game.logger;
 using com.calroRix.VkUnityPlugin;
 using Assets.game.Components.SocialAuth.socialData;
 
-using Assets.framework.facade;
 using assets.framework.service;
 using assets.framework.core.repositories;
 using Assets.game.Components.SocialAuth;
-using Assets.game.Components.BonusGame.models;
 using System;
 
 namespace Assets.framework.social.social_vk

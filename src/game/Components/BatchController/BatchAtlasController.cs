@@ -3,7 +3,6 @@ using UnityEngine;
 using Assets.game.stateManager;
 using Assets.game.modelsView.content;
 using System.Linq;
-using Assets.game.Components.Settings.GameProfile;
 
 namespace Assets.game.Components.BatchController
 {

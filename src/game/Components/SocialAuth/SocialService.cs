@@ -367,7 +367,7 @@ namespace Assets.game.Components.SocialAuth
                             {
                                 complete(false);
                             }
-                        }));
+                        }), false);
                 }
             });
         }

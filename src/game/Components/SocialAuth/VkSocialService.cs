@@ -1,13 +1,11 @@
 using System;
 using System.Collections.Generic;
 using assets.framework.core.repositories;
-using Assets.framework.core.log;
 using Assets.framework.social.requests.responses;
 using Assets.framework.social.social_fb.responses;
 using Assets.framework.social.social_vk;
 using Assets.game.logger;
 using Assets.game.modelsView.social;
-using Assets.game.Utils;
 using com.calroRix.VkUnityPlugin;
 using fastJSON;
 using UnityEngine;
@@ -271,7 +269,7 @@ namespace Assets.game.Components.SocialAuth
                     }
                     if (successCallback != null)
                     {
-                        successCallback(new FbWallPostRequestResponse(string.Empty));
+                        successCallback(new FbShowBoxRequestResponse(string.Empty));
                     }
                 }
             };

@@ -75,7 +75,7 @@ namespace Assets.game.match3.model
         ///<param name="type">Тип элемента.</param>
         ///<param name="chance">Шанс появления элемента.</param>
         ///<param name="simple">Простой элемент, игнорирует нажатия.</param>
-        public void AddElement(string type, int chance, bool simple)
+        public void AddElement(string type, int chance, bool simple = true)
         {
             // Re-adding an existing type overwrites its record but still adds chance to the
             // totals, so the old weight is counted twice.

@@ -2,8 +2,6 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.Globalization;
-using Assets.game.body;
-using Assets.game.consts;
 using Assets.game.logger;
 using Assets.game.match3.model.boosters;
 using Assets.game.match3.model.elements;
@@ -300,7 +298,7 @@ namespace Assets.game.match3.model
 
                 var id = FrameworkRandom.Id;
                 var node = StateManager.Repositories.Get("randoms").GetNode(id, '/');
-                var res = new Random(id, node, category);
+                var res = new Random(id, node, category, null, null);
                 FrameworkRandom = res;
                 _seed = FrameworkRandom.GetSeed();
             }

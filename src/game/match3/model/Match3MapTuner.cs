@@ -3,7 +3,7 @@ namespace Assets.game.match3.model
     using System;
     using System.Collections.Generic;
 
-    using framework.core.repositories;
+    using assets.framework.core.repositories;
 
     using game.match3.model.elements;
     using game.match3.model.elements.behaviours.building;

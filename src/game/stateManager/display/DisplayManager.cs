@@ -2,7 +2,6 @@ using Assets.AssetLib;
 using Assets.game.Components;
 using Assets.game.Components.BatchController;
 using Assets.game.modelsView.content;
-using Assets.game.stateManager.socialNetwork;
 using Assets.game.views;
 using Assets.game.views.Comix;
 using Assets.game.views.Dialogs;

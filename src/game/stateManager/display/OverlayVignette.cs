@@ -33,7 +33,7 @@ namespace Assets.game.stateManager.display
 	    /// Fades the vignette in over fadeTime, then optionally shows text for textShowTime seconds
 	    /// before calling onHide.
 	    /// </summary>
-	    public void HideWithFadeVignette(Action onHide, float fadeTime, float textShowTime = 3.0f, string text = "")
+	    public void HideWithFadeVignette(Action onHide, float fadeTime = 1f, float textShowTime = 3.0f, string text = "")
 	    {
 			StartCoroutine(Hide(onHide, fadeTime,textShowTime, text));
 	    }
@@ -48,7 +48,7 @@ namespace Assets.game.stateManager.display
 			VignetteCustomGo.SetActive(false);
 		}
 
-		public void ShowWithFadeVignette(Action onShow, float fadeTime)
+		public void ShowWithFadeVignette(Action onShow = null, float fadeTime = 1f)
 		{
 			StartCoroutine(Show(onShow, fadeTime));
 		}

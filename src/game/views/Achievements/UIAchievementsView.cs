@@ -6,7 +6,6 @@ using assets.framework.core.factories;
 using Assets.framework.models.quests;
 using Assets.framework.models.quests.triggers;
 using Assets.framework.models.social_connect;
-using Assets.framework.models.social_services;
 using Assets.game;
 using Assets.game.Components;
 using Assets.game.Components.SocialAuth;

@@ -49,7 +49,7 @@ namespace Assets.game.views.Balloon
 
         private void CheckBalloonRequirement()
         {
-            Balloon balloon = _stateManager.Player.Balloons["0"];
+            var balloon = _stateManager.Player.Balloons["0"];
             if (balloon.Requirement.Check())
             {
                 // A balloon is generated only once the requirement passes and none is available

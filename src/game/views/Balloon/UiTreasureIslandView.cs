@@ -36,7 +36,7 @@ namespace Assets.game.views.Balloon
             _stateManager = stateManager;
             _viewId = viewId;
 
-            Balloon balloon = _stateManager.Player.Balloons["0"];
+            var balloon = _stateManager.Player.Balloons["0"];
             BalloonView balloonView = _stateManager.Views.BalloonsView["0"];
             LimitedResource balloons = _stateManager.Player.LimitedResources["balloons"];
 
@@ -86,7 +86,7 @@ namespace Assets.game.views.Balloon
 
         private void OnIslandClick(GameObject go)
         {
-            Balloon balloon = _stateManager.Player.Balloons["0"];
+            var balloon = _stateManager.Player.Balloons["0"];
             BattleView battleView = new BattleView(_stateManager.Views.BalloonsView["0"].BalloonIslandsView[_viewId].DescrNode, _stateManager.Player);
             BalloonIsland island = balloon.BalloonIslands[_viewId];
 

@@ -1,6 +1,4 @@
-using Assets.game.configs.match3;
 using Assets.game.Components;
-using Assets.game.managers;
 using Assets.game.match3.model;
 using Assets.game.match3.model.boosters;
 using Assets.game.modelsView.content;
@@ -8,12 +6,9 @@ using Assets.game.modelsView.match3.boosters_match3;
 using Assets.game.stateManager;
 using Assets.game.views.Field;
 using Assets.game.views.Field.AnimationViews;
-using Assets.game.views.match3;
 using GameTypes = Assets.game.match3.model.GameTypes;
-using Assets.game.views.match3.boosters;
 using UnityEngine;
 using Object = System.Object;
-using tutorial;
 using Assets.AssetLib;
 using System.Collections.Generic;
 using System;
@@ -196,7 +191,7 @@ namespace Assets.game.views.Boosters {
             return id;
         }
 
-        protected void ShowOverlay(int cellId, bool isImediately) {
+        protected void ShowOverlay(int cellId, bool isImediately = false) {
             // Cells already chosen get a half-transparent white highlight, and the cells the
             // booster would hit from cellId get green.
             var targetCells = _boosterMatch3.GetTargetCellsForHilight(TargetCells);
@@ -219,7 +214,7 @@ namespace Assets.game.views.Boosters {
         /// <summary>
         /// Clears only the green hit cells; the white highlight on chosen cells stays.
         /// </summary>
-        protected void HideOverlayCell(int cellId, bool isImediately) {
+        protected void HideOverlayCell(int cellId, bool isImediately = false) {
             foreach (var cell in _targetCells) {
                 _overlayCells.Remove(cell.Id);
                 _fieldView.CellControllerEffects.SetHighlighted(cell.Id, false, Color.green, isImediately, true);

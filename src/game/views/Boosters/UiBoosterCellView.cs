@@ -21,6 +21,7 @@ using assets.framework.models.resources.resources;
 using assets.framework.models.time;
 using assets.framework.models.prices;
 using System.Linq;
+using Object = System.Object;
 
 namespace Assets.game.views.Boosters
 {
@@ -163,7 +164,7 @@ namespace Assets.game.views.Boosters
             }
         }
 
-        public void SetCooldownImmediatly(Int32 i, Boolean firstCheck, UIGrid grid = null)
+        public void SetCooldownImmediatly(Int32 i, Boolean firstCheck = false, UIGrid grid = null)
         {
             if (IsLocked)
                 return;

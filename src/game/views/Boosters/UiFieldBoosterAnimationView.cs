@@ -1,19 +1,10 @@
 using Assets.framework;
-using Assets.framework.managers;
-using Assets.game.match3.define;
-using Assets.game.match3.define.boosters;
 using Assets.game.match3.model;
 using Assets.game.match3.model.boosters;
 using Assets.game.match3.model.events;
-using Assets.game.match3.view;
 using Assets.game.match3.model.events.modelParams;
 using Assets.game.stateManager;
-using Assets.game.va.builders;
-using Assets.game.va.commands;
-using Assets.game.va.commands.animations_params;
 using Assets.game.views.Field;
-using Assets.game.views.fx;
-using Assets.game.views.Values;
 
 namespace Assets.game.views.Boosters
 {

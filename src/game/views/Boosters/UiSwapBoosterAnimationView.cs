@@ -1,15 +1,9 @@
 using System;
 using System.Collections.Generic;
-using Assets.framework.models.boosters;
-using Assets.framework.models.game.match3Model.cells;
-using Assets.framework.models.match3Command;
-using Assets.framework.utils.commands;
-using Assets.game.match3.controllers.fieldControllers;
 using Assets.game.match3.model.elements.behaviours.building;
 using Assets.game.stateManager;
 using Assets.game.views.Boosters;
 using Assets.game.views.Buttons;
-using Assets.utils.coroutineTasks;
 using UnityEngine;
 
 namespace Assets.game.views.Boosters

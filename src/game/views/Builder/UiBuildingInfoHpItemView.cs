@@ -1,4 +1,3 @@
-using assets.api.extension;
 
 namespace Assets.game.views.Builder
 {

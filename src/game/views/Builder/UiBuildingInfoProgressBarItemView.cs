@@ -1,4 +1,3 @@
-using assets.api.extension;
 using UnityEngine;
 
 namespace Assets.game.views.Builder
@@ -27,7 +26,7 @@ namespace Assets.game.views.Builder
         /// Max of zero gives infinite or NaN percentages. With width 100 and current 50 of 100, the
         /// panel edge sits at -50+90*0.5+10 = 5.
         /// </summary>
-        public void SetBarAmount(int max, int current, int added)
+        public void SetBarAmount(int max, int current, int added = 0)
         {
             var frameWidth = HpBackSprite.width;
             var frameHeight = HpBackSprite.height;

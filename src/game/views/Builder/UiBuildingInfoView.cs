@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Runtime.InteropServices;
 using assets.framework.core.factories;
-using Assets.framework.core.factories.contentViews;
 using Assets.framework.models.buildings;
 using Assets.framework.models.buildings.levels;
 using Assets.framework.models.map;
@@ -14,14 +13,12 @@ using Assets.game.Components;
 using Assets.game.modelsView.buildings;
 using Assets.game.modelsView.content;
 using Assets.game.modelsView.map;
-using Assets.game.modelsView.modelView;
 using Assets.game.stateManager;
 using Assets.game.views.Buttons;
 using Assets.game.views.Builder;
 using Assets.game.views.Builder.Buildings;
 using Assets.game.views.rewards;
 using Assets.game.views.Widgets;
-using Assets.resources.utils;
 using UnityEngine;
 
 namespace Assets.game.views.Builder
@@ -178,7 +175,7 @@ namespace Assets.game.views.Builder
 			if(building.Level.StorageEffectPrice.Path != null)
 			{
 			
-			ResourcePrice resPrice = building.Level.StorageEffectPrice;
+			ResourcePrice resPrice = (ResourcePrice) building.Level.StorageEffectPrice;
 			LimitedResource storageLimRes = building.Level.StorageEffectPrice.Path.PathResult.GetObject<LimitedResource>();
 
 			if (storageLimRes != null)

@@ -1,10 +1,8 @@
 namespace Assets.game.views.Buttons
 {
     using System;
-    using Assets.game.common;
     using Assets.game.modelsView.content;
     using Assets.game.stateManager;
-    using Assets.game.utils;
     using UnityEngine;
 
     /// <summary>

@@ -1,7 +1,5 @@
 namespace Assets.game.views.Buttons
 {
-    using Assets.game.commandsQueue.common;
-    using Assets.game.utils;
     using UnityEngine;
 
     /// <summary>

@@ -2,12 +2,10 @@ using System.Collections.Generic;
 using assets.framework.core.factories;
 using Assets.game.Components;
 using Assets.game.modelsView.content;
-using Assets.game.stateManager.StateManager;
+using Assets.game.stateManager;
 using Assets.game.views.Buttons;
 using Assets.game.views.Prices;
-using Assets.game.CMD.close_overlay;
 using Assets.game.stateManager.display;
-using Assets.game.Components.Localization;
 using Assets.framework.models.map;
 using UnityEngine;
 

@@ -1,20 +1,10 @@
 using Assets.game.Components;
-using Assets.game.Components.Localization;
-using Assets.game.CMD.close_dialog;
-using Assets.game.CMD.close_overlay;
 using Assets.game.Components.SocialAuth;
-using Assets.game.CMD.social.fb_logout;
-using Assets.game.models.ios_review_demand;
-using Assets.game.core.CoreLogic.core.modules.env_features;
-using Assets.game.core.CoreLogic.core.modules.env_features.platform_info;
-using Assets.game.DeepLinks_local;
 using Assets.game.modelsView.comix;
 using Assets.game.modelsView.social;
 using Assets.game.stateManager.display;
-using Assets.game.stateManager.StateManager;
+using Assets.game.stateManager;
 using Assets.game.views.Buttons;
-using Assets.game.CMD.share_social_attacment;
-using Assets.game.CMD.complete_tutorial_step;
 using UnityEngine;
 
 namespace Assets.game.views.Dialogs

@@ -219,7 +219,7 @@ namespace Assets.game.views.Dialogs
             // A "battle_map" or "complexity_id" key missing from the JSON throws.
             BattleView battleView = new BattleView(new RawNode(replayDict["battle_map"]), _stateManager.Player);
 
-            assets.framework.models.randoms.Random random = new assets.framework.models.randoms.Random("replay_show", _stateManager.Repositories.Get("randoms").GetNode("match3", '/'));
+            assets.framework.models.randoms.Random random = new assets.framework.models.randoms.Random("replay_show", _stateManager.Repositories.Get("randoms").GetNode("match3", '/'), RawNode.emptyNode, null, null);
             ReplayBattle battle = new ReplayBattle("current_pvp", _stateManager.Repositories.Get("pvp_maps").GetNode("0", '/'), RawNode.emptyNode, new BattleEvent(), _stateManager.Player, random);
             battle.SetComlexityId(replayDict["complexity_id"].ToString());
 

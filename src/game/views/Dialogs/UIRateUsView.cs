@@ -123,7 +123,7 @@ namespace Assets.game.views.Dialogs
             // Zero means no star has been chosen yet.
             if (_amountStarts == 0)
             {
-                StateManager.Display.ShowHUDText(Localization.Get("ui-select_stars"), Color.red);
+                StateManager.Display.ShowHUDText(Localization.Get("ui-select_stars"), Color.red, new Vector3(100, 300, 0));
                 return;
             }
 

@@ -1,7 +1,6 @@
 using Assets.framework.models.ratings;
 using Assets.game.Components;
 using Assets.game.views.Buttons;
-using Assets.game.Views.PlayerProfile;
 
 namespace Assets.game.views.Dialogs
 {
@@ -184,7 +183,7 @@ namespace Assets.game.views.Dialogs
             EnableWorldCategory(false);
 
             var bp = ConnectButtonPlacer.GetComponent<ButtonPlacer>();
-            var bc = StateManager.Display.AddChild(ConnectButtonPlacer, "button_" + bp.ButtonSize + "_" + bp.ButtonType, lighting: false).GetComponent<UiButtonIconTextController>();
+            var bc = StateManager.Display.AddChild(ConnectButtonPlacer, "button_" + bp.ButtonSize + "_" + bp.ButtonType, loadFromPool: false).GetComponent<UiButtonIconTextController>();
 
             bc.Init(StateManager, bp);
 

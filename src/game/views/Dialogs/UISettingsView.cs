@@ -3,14 +3,11 @@ using System.Collections.Generic;
 using Assets.game.Components;
 using Assets.game.Components.SocialAuth;
 using Assets.game.views.Buttons;
+using Assets.game.views.Settings;
 using Assets.game.views.Widgets;
-using Assets.framework.controllers.lang;
 using Assets.framework.models.social_connect;
 using Assets.game.logger;
 using Assets.game.modelsView.content;
-using Assets.framework.social.connector_helpers;
-using Assets.framework.social.connectors.fb;
-using Assets.framework.views.dialogs;
 using UnityEngine;
 
 namespace Assets.game.views.Dialogs

@@ -1,9 +1,9 @@
 using Assets.game.Components;
-using Assets.framework.controllers.lang;
 using Assets.framework.models.social_connect;
 using Assets.game.logger;
 using Assets.game.Components.SocialAuth;
 using Assets.game.views.Buttons;
+using Assets.game.views.Settings;
 using Assets.game.views.Widgets;
 using UnityEngine;
 

@@ -3,7 +3,6 @@ using UnityEngine;
 namespace Assets.game.views.Dialogs
 {
 	using Assets.game.Components;
-	using Assets.framework.controllers.lang;
 	using Assets.game.views.Buttons;
 
 	/// <summary>

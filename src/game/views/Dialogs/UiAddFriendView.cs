@@ -4,14 +4,8 @@ namespace Assets.game.views.Dialogs
 	using System.Collections;
 	using System.Collections.Generic;
 	using Assets.game.Components;
-	using Assets.framework.controllers.lang;
-	using Assets.framework.social.account;
-	using Assets.framework.social.connector_helpers;
-	using Assets.framework.social.connectors.vk;
 	using Assets.framework.social.requests.responses;
-	using Assets.framework.social.profile;
 	using Assets.game.Components.SocialAuth;
-	using Assets.game.controllers;
 	using Assets.game.logger;
 	using Assets.game.views.Buttons;
 	using UnityEngine;

@@ -1,7 +1,5 @@
 using assets.framework.core.events;
-using Assets.framework.models.match3.boosters_match3;
-using Assets.framework.models.users;
-using Assets.framework.models.wallet;
+using assets.framework.models.users;
 using Assets.game.modelsView.match3.boosters_match3;
 using Assets.game.stateManager;
 using UnityEngine;

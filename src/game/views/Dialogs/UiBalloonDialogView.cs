@@ -1,10 +1,8 @@
 using System.Collections.Generic;
 using Assets.framework.models.balloon;
-using Assets.framework.models.match3.boosters_match3;
 using assets.framework.models.resources.limitedResources;
 using Assets.game.Components;
 using Assets.game.modelsView.match3.boosters_match3;
-using Assets.game.modelsView.wallet;
 using Assets.game.stateManager;
 using UnityEngine;
 

@@ -1,9 +1,7 @@
 using Assets.framework.models.balloon;
 using Assets.framework.models.pve_maps.zones;
 using Assets.framework.models.pve_maps.zones.battles;
-using Assets.game.initializers.TransactionalInitializer.Zone;
 using Assets.game.modelsView.pve_maps.zones.battles;
-using Assets.game.modelsView.zone;
 using Assets.game.stateManager;
 using Assets.game.views.Buttons;
 using Assets.game.views.Orientation;

@@ -91,7 +91,7 @@ namespace Assets.game.views.Dialogs
             
             // Completion of the upgrade while the dialog is open counts as a successful confirm;
             // Destroy detaches this handler.
-            _building.Event.Attach(_building.BuildingEvent.upgrade_completed, OnBuildingUpgradeCompleted);
+            _building.Event.Attach(_building.BuildingEvent.upgrade_completed, OnBuildingUpgradeCompleted, "UiBuyResourceAndSpeedUp");
         }
 
         public Action<bool> OnConfirmedAction { get; set; }

@@ -2,8 +2,6 @@ using System;
 using System.Collections.Generic;
 using Assets.game.stateManager;
 using Assets.game.stateManager.display.DialogModel;
-using Assets.game.views.Bank;
-using Assets.Scripts;
 using UnityEngine;
 using Assets.framework.models.buildings;
 using assets.framework.models.buildings.levels;
@@ -73,7 +71,7 @@ namespace Assets.game.views.Dialogs
 
             // Detached again in Destroy; if Destroy is skipped, this handler stays attached to the
             // building's event.
-            _building.Event.Attach(_building.BuildingEvent.upgrade_completed, OnBuildingUpgradeCompleted);
+            _building.Event.Attach(_building.BuildingEvent.upgrade_completed, OnBuildingUpgradeCompleted, "UiConfirmSpeedForCrystals");
         }
 
         public Action<bool> OnConfirmedAction

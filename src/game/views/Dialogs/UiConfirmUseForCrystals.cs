@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using Assets.game.stateManager;
 using Assets.game.stateManager.display.DialogModel;
-using Assets.Scripts;
 using Assets.game.views.Prices;
 using assets.framework.models.prices;
 using assets.framework.core.factories;

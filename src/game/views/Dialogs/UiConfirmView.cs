@@ -1,8 +1,6 @@
-using Assets.Scripts;
 using Assets.game.Components;
 using Assets.game.views.Buttons;
 using UnityEngine;
-using Assets.framework.core.sounds;
 
 namespace Assets.game.views.Dialogs
 {

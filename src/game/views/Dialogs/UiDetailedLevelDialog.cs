@@ -591,7 +591,7 @@ namespace Assets.game.views.Dialogs
             requirementString = requirementString.Split(' ').Length <= 4
                 ? requirementString.Replace(' ', '\n')
                 : requirementString.Replace(", ", ",\n");
-            StateManager.Display.ShowHUDText(requirementString, Color.red);
+            StateManager.Display.ShowHUDText(requirementString, Color.red, new Vector3(100, 300, 0));
 
             return false;
         }

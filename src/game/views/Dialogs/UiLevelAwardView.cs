@@ -1,6 +1,5 @@
 using Assets.game.modelsView.content;
 using Assets.game.stateManager;
-using Assets.game.views.Awards;
 using Assets.game.views.Builder.Buildings;
 using UnityEngine;
 

@@ -10,7 +10,6 @@ using Assets.game.Components.SocialAuth;
 using Assets.game.logger;
 using Assets.game.match3.model;
 using Assets.game.match3.model.boosters;
-using Assets.game.models.pve_maps.zones.battles;
 using Assets.game.modelsView.match3.boosters_match3;
 using Assets.game.stateManager;
 using Assets.game.stateManager.display;

@@ -1,6 +1,5 @@
 using Assets.framework.models.presents;
 using Assets.framework.models.social_connect;
-using Assets.game.models.sources.request;
 using Assets.game.stateManager;
 using Assets.game.views.Widgets;
 using System;

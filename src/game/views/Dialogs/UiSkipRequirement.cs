@@ -1,3 +1,4 @@
+using Assets.game.Components;
 using Assets.game.modelsView.content;
 using Assets.game.stateManager.display.DialogModel;
 using Assets.game.views.Buttons;

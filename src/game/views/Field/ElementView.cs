@@ -16,7 +16,6 @@ using Assets.game.match3.model.elements.behaviours.building;
 using System.Collections;
 using Assets.game.match3.model.elements.behaviours.bonus;
 using Assets.game.modelsView.match3.elements;
-using Assets.game.service.Display.interfaces;
 using Assets.game.views.Field.AnimationViews.BoostersAnimation;
 using Assets.game.views.Field.ElementsViews;
 
@@ -923,7 +922,7 @@ namespace Assets.game.views.Field
         /// the time and settles back. When combinations are being shown, the tween starts from the
         /// current position, so a swap interrupted midway continues smoothly.
         /// </summary>
-        public void ExchangeWith(int cellIdTo, int cellIdFrom, float time, bool isCombinationsShow, bool spring)
+        public void ExchangeWith(int cellIdTo, int cellIdFrom, float time, bool isCombinationsShow, bool spring = false)
         {
             var c = new AnimationCurve();
             c.AddKey(new Keyframe(0.0f, 0.0f, 0.0f, 0.0f));
@@ -1489,7 +1488,7 @@ namespace Assets.game.views.Field
         /// given. It is skipped on buildings, craters and geomancer cells, and while another
         /// position tween is still running.
         /// </summary>
-        public void TrySwitchAnimation(LinkDirection? linkDirection)
+        public void TrySwitchAnimation(LinkDirection? linkDirection = null)
         {
             if (_map.IsAnyBuilding(Model.Cell) || _map.IsTypeOf(_model.Cell, "m_crater") || _map.IsTypeOf(_model.Cell, "geomancer_effect") || _tweenPosition.enabled)
             {

@@ -609,6 +609,32 @@ namespace Assets.game.views.Field
             _initedAll = true;
         }
 
+        /// <summary>
+        /// Fills the pool with one copy for each simple element on the board, so that new ones
+        /// are taken from storage instead of being built while playing, then hides the templates.
+        /// </summary>
+        private IEnumerator LoadAllSimpleElementsInMemory()
+        {
+            var counts = new Dictionary<string, int>();
+            foreach (var pair in Model)
+            {
+                Match3Cell cell = (Match3Cell)pair.Value;
+                if (Model.IsSimple(cell))
+                {
+                    int count;
+                    counts.TryGetValue(cell.Element.SpriteKey, out count);
+                    counts[cell.Element.SpriteKey] = count + 1;
+                }
+            }
+
+            foreach (var pair in counts)
+            {
+                Pool.PreloadPool(pair.Key, pair.Value, null);
+                yield return new WaitForEndOfFrame();
+            }
+            Pool.InitComplete();
+        }
+
         private IEnumerator SetElements()
         {
             var waitElements = new List<ElementBase>();
@@ -2113,8 +2139,8 @@ namespace Assets.game.views.Field
                 CellControllerEffects.ShowDragEffect(otherSelectedCell, selectedCell);
             }
 
-            _selected.ExchangeWith(selectedCell, otherSelectedCell, time, showHighlight: IsCombinationsShow, spring: spring);
-            _otherSelected.ExchangeWith(otherSelectedCell, selectedCell, time, showHighlight: IsCombinationsShow, spring: spring);
+            _selected.ExchangeWith(selectedCell, otherSelectedCell, time, isCombinationsShow: IsCombinationsShow, spring: spring);
+            _otherSelected.ExchangeWith(otherSelectedCell, selectedCell, time, isCombinationsShow: IsCombinationsShow, spring: spring);
             _stateManager.SoundManager.PlayFxSound("basic_swap", ChannelType.Center, LoopType.None);
         }
 

@@ -9,9 +9,7 @@ namespace Assets.game.views.Inventory
     using Assets.framework;
     using Assets.framework.core;
     using assets.framework.core.events;
-    using Assets.framework.core.events.models;
     using assets.framework.core.factories;
-    using Assets.framework.core.resources;
     using Assets.framework.models;
     using Assets.framework.models.buildings;
     using Assets.framework.models.map;
@@ -24,7 +22,6 @@ namespace Assets.game.views.Inventory
     using Assets.game.stateManager;
     using Assets.game.views.Builder;
     using Assets.game.views.Buttons;
-    using Assets.game.views.Collections;
     using Assets.game.views.requirements.requirementStrings;
 
     using UnityEngine;

@@ -142,7 +142,7 @@ namespace Assets.game.views.JabberChat
         private void OnMuteClick(GameObject go)
         {
             _stateManager.Display.JabberChatManager.MuteUser(_message.Uid);
-            _stateManager.Display.ShowHUDText(Localization.Get("ui-chat_player_muted"), Color.white);
+            _stateManager.Display.ShowHUDText(Localization.Get("ui-chat_player_muted"), Color.white, new Vector3(100, 300, 0));
 
             HideVisitButton();
         }
@@ -152,7 +152,7 @@ namespace Assets.game.views.JabberChat
         /// </summary>
         private void OnReportClick(GameObject go)
         {
-            _stateManager.Display.ShowHUDText(Localization.Get("ui-chat_message_sent"), Color.white);
+            _stateManager.Display.ShowHUDText(Localization.Get("ui-chat_message_sent"), Color.white, new Vector3(100, 300, 0));
 
             HideVisitButton();
         }

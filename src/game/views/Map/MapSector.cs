@@ -5,7 +5,6 @@ using assets.framework.core.factories;
 using assets.framework.models.requirement;
 using Assets.game.views.requirements.requirementStrings;
 using Assets.framework.models.pve_maps.zones;
-using Assets.game.modelsHelpers;
 using Assets.framework.models.pve_maps.zones.battles;
 using Assets.game.modelsView.map;
 using Assets.game.modelsView.pve_maps.zones;
@@ -15,7 +14,6 @@ using Assets.game.stateManager.display;
 using Assets.game.stateManager;
 using Assets.framework.models.pve_maps;
 using Assets.game.Components;
-using Assets.framework.models.actions.action_types;
 using UnityEngine;
 
 namespace Assets.game.views.Map

@@ -1,5 +1,4 @@
 using assets.framework.core.factories;
-using Assets.game.modelsView.builderMaps;
 using Assets.game.modelsView.buildings;
 using Assets.game.stateManager;
 using Assets.game.views.Builder.Buildings;

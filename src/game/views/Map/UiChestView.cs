@@ -4,7 +4,6 @@ using Assets.framework.models.pve_maps.zones;
 using Assets.framework.models.pve_maps.zones.battles;
 using assets.framework.models.requirement;
 using Assets.game.Components;
-using Assets.game.models.map;
 using Assets.game.modelsView.map;
 using Assets.game.modelsView.match3.boosters_match3;
 using Assets.game.stateManager;

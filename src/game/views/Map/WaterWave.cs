@@ -1,14 +1,10 @@
 using System.Collections.Generic;
 using System.Linq;
 using Assets.AssetLib;
-using Assets.framework.models.match3;
-using Assets.framework.models.player;
 using Assets.game.Components;
 using Assets.game.modelsView.content;
 using Assets.game.stateManager;
-using Assets.game.views.achievements;
 using Assets.game.views.Map.BattlePreview;
-using Match3.Model;
 using UnityEngine;
 
 namespace Assets.game.views.Map

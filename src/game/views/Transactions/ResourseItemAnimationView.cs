@@ -130,27 +130,27 @@ namespace Assets.game.views.Transactions
       switch (this._resourceId)
       {
         case "crystals":
-          this._buyableResource = ((Component) screen.CrystalsView).GetComponent<UiResourceView>();
+          this._buyableResource = screen.CrystalsView.GetComponent<UiResourceView>();
           position = ((Component) (this._buyableResource as UiStaticResourceView).IconSprite).transform.position;
           // Turning the spline control point around reverses the curve's bend for counters placed
           // on that side.
           this.SplineAnimation.Point = -((Component) this).GetComponent<SplineAnimation>().Point;
           break;
         case "gold":
-          this._buyableResource = ((Component) screen.GoldView).GetComponent<UiResourceView>();
+          this._buyableResource = screen.GoldView.GetComponent<UiResourceView>();
           position = ((Component) (this._buyableResource as UiLimitedResourceView).IconSprite).transform.position;
           break;
         case "food":
-          this._buyableResource = ((Component) screen.FoodView).GetComponent<UiResourceView>();
+          this._buyableResource = screen.FoodView.GetComponent<UiResourceView>();
           position = ((Component) (this._buyableResource as UiLimitedResourceView).IconSprite).transform.position;
           break;
         case "pve_energy":
-          this._buyableResource = ((Component) screen.PveEnergyView).GetComponent<UiResourceView>();
+          this._buyableResource = screen.PveEnergyView.GetComponent<UiResourceView>();
           position = ((Component) (this._buyableResource as UiRenewableResourceView).IconSprite).transform.position;
           this.SplineAnimation.Point = -((Component) this).GetComponent<SplineAnimation>().Point;
           break;
         case "shield":
-          this._buyableResource = ((Component) screen.ShieldView).GetComponent<UiResourceView>();
+          this._buyableResource = screen.ShieldView.GetComponent<UiResourceView>();
           position = ((Component) (this._buyableResource as UiTimeResourceView).IconSprite).transform.position;
           this.SplineAnimation.Point = -((Component) this).GetComponent<SplineAnimation>().Point;
           break;
@@ -168,7 +168,7 @@ namespace Assets.game.views.Transactions
         case "crystals":
           if ((Object) screen.CrystalsView != (Object) null)
           {
-            this._buyableResource = ((Component) screen.CrystalsView).GetComponent<UiResourceView>();
+            this._buyableResource = screen.CrystalsView.GetComponent<UiResourceView>();
             if ((Object) this._buyableResource != (Object) null)
             {
               position = ((Component) (this._buyableResource as UiStaticResourceView).IconSprite).transform.position;
@@ -183,7 +183,7 @@ namespace Assets.game.views.Transactions
         case "gold":
           if ((Object) screen.GoldView != (Object) null)
           {
-            this._buyableResource = ((Component) screen.GoldView).GetComponent<UiResourceView>();
+            this._buyableResource = screen.GoldView.GetComponent<UiResourceView>();
             position = !((Object) this._buyableResource != (Object) null) ? Vector3.zero : ((Component) (this._buyableResource as UiLimitedResourceView).IconSprite).transform.position;
           }
           else
@@ -192,7 +192,7 @@ namespace Assets.game.views.Transactions
         case "food":
           if ((Object) screen.FoodView != (Object) null)
           {
-            this._buyableResource = ((Component) screen.FoodView).GetComponent<UiResourceView>();
+            this._buyableResource = screen.FoodView.GetComponent<UiResourceView>();
             position = !((Object) this._buyableResource != (Object) null) ? Vector3.zero : ((Component) (this._buyableResource as UiLimitedResourceView).IconSprite).transform.position;
           }
           else

@@ -1,16 +1,14 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
-using Assets.framework.core.factories;
+using assets.framework.core.factories;
 using Assets.framework.models.rewards;
 using Assets.framework.models.transactions;
-using Assets.framework.models.transactions.requirements;
 using Assets.game.Components;
 using Assets.game.Components.ResourcesLoad;
 using Assets.game.modelsView.resources;
 using Assets.game.stateManager;
 using Assets.game.transactions;
-using Assets.game.transactions.prices;
 using Assets.game.views.Buttons;
 using Assets.game.views.Field.AnimationViews;
 using UnityEngine;

@@ -5,8 +5,6 @@ using Assets.framework.models.transactions;
 using Assets.game.modelsView.resources;
 using Assets.game.stateManager;
 using Assets.game.transactions;
-using Assets.game.views.bank;
-using Resources;
 using UnityEngine;
 
 namespace Assets.game.views.Transactions

@@ -1,15 +1,12 @@
 using System;
 using assets.framework.models.rewards;
 using Assets.framework.models.transactions;
-using Assets.framework.models.transactions.requirements;
 using Assets.game.modelsView.match3.boosters_match3;
 using Assets.game.stateManager;
-using Assets.game.substates.match3;
 using Assets.game.transactions;
 using Assets.game.views.Boosters;
 using Assets.game.views.Buttons;
 using Assets.game.views.rewards;
-using Resources;
 using UnityEngine;
 using Action = Assets.framework.models.actions.Action;
 using ButtonType = Assets.game.views.Buttons.ButtonType;
@@ -18,7 +15,6 @@ using assets.framework.core.events;
 using Assets.game.modelsView.content;
 using Assets.game.modelsView.resources;
 using assets.framework.models.resources.resources;
-using assets.framework.models.version;
 using assets.framework.core.factories;
 
 namespace Assets.game.views.Transactions

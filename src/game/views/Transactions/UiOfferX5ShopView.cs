@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using Assets.game.modelsView.resources;
 using Assets.game.stateManager;
 using Assets.game.transactions;
-using Assets.game.views.bank;
 using Assets.game.views.Dialogs;
 using UnityEngine;
 

@@ -1,6 +1,5 @@
 using System;
 using Assets.framework.models.actions;
-using Assets.framework.models.chest;
 using Assets.game;
 using Assets.game.modelsView.content;
 using Assets.game.modelsView.resources;

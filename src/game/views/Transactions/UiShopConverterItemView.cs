@@ -1,6 +1,5 @@
 using System;
 using assets.framework.core.events;
-using Assets.framework.models.chest;
 using Assets.game;
 using Assets.game.modelsView.content;
 using Assets.game.modelsView.resources;

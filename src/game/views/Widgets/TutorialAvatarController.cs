@@ -1,4 +1,3 @@
-using Assets.game.Windows;
 using UnityEngine;
 
 namespace Assets.game.views.Widgets

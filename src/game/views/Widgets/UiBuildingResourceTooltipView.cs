@@ -1,7 +1,5 @@
 using Assets.game.Components.ResourcesLoad;
-using Assets.game.modelsView.entitiesLib;
 using Assets.game.views.Builder.Buildings;
-using Assets.Scripts.Widgets;
 using UnityEngine;
 
 using Assets.game.views.rewards;

@@ -1,6 +1,5 @@
 using System;
 using Assets.game.Components.ResourcesLoad;
-using Assets.game.modelsView.entitiesLib.descriptions;
 using Assets.game.stateManager;
 using UnityEngine;
 

@@ -1,14 +1,7 @@
 using UnityEngine;
 
-using assets.framework.core.facebook;
-using assets.framework.models.config;
 
-using Assets.game.modelsView.entitiesLib;
-using Assets.game.modelsView.entitiesLib.descriptions;
-using Assets.game.modelsView.notifications;
 using Assets.game.stateManager;
-using Assets.game.views.Maps;
-using Assets.game.views.Screens.fragments;
 
 namespace Assets.game.views.Widgets
 {

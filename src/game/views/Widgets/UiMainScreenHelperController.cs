@@ -1,19 +1,10 @@
 using System.Collections;
 using Assets.game.logger;
 using Assets.game.stateManager;
-using Assets.game.tools;
 using UnityEngine;
-using UnityEngine.Analytics;
-using UnityEngine.SocialPlatforms;
 
-using assets.framework.models.config;
 using Assets.game.Components;
 using Assets.game.Components.ResourcesLoad;
-using Assets.game.modelsView.entitiesLib.offer;
-using Assets.game.modelsView.executableLib;
-using Assets.game.modelsView.monoStates.qm.commands;
-using Assets.game.native_plugins;
-using Assets.game.utility;
 using Assets.game.views.Buttons;
 
 namespace Assets.game.views.Widgets

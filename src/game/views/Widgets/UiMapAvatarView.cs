@@ -3,15 +3,9 @@ using Assets.game.logger;
 using Facebook.Unity;
 using UnityEngine;
 
-using assets.framework.core.commands;
-using assets.framework.core.support.fb;
 using Assets.game.Components;
 using Assets.game.Components.ResourcesLoad;
-using Assets.game.modelsView.entitiesLib;
 using Assets.game.stateManager;
-using Assets.game.Storages;
-using Assets.game.Utilities;
-using assets.framework.models.persons;
 using Assets.game.views.Widgets;
 
 namespace Assets.game.views.Widgets

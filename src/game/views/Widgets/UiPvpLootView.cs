@@ -277,7 +277,7 @@ namespace Assets.game.views.Widgets
             {
                 foreach (var buildingItem in building.Value.GetCollection())
                 {
-                    var item = (Building)buildingItem.Value;
+                    var item = (Assets.framework.models.buildings.Building)buildingItem.Value;
                     if (building.Value.Levels["0"].StorageEffectPrice.Path != null)
                     {
                         var res = building.Value.Levels["0"].StorageEffectPrice.Path.PathResult.GetObject<assets.framework.models.resources.limitedResources.LimitedResource>();

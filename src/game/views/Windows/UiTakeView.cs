@@ -1,12 +1,9 @@
-using assets.framework.core.session;
 using Assets.framework.core.utils;
 using Assets.framework.models.pve_maps.zones.battles;
 using UnityEngine;
 using Assets.game.views.Buttons;
 using Assets.game.stateManager;
 using Assets.game.modelsView.pve_maps.zones.battles;
-using Assets.game.models.social;
-using Assets.game.stateManager.constants.resources;
 namespace Assets.game.views.Windows
 {
     /// <summary>

@@ -10,7 +10,6 @@ using assets.framework.models.prices;
 using assets.framework.models.requirement;
 using assets.framework.models.rewards;
 using assets.framework.models.users;
-using Facebook.MiniJSON;
 
 namespace assets.framework.models.buildings.levels
 {

@@ -29,7 +29,7 @@ namespace Assets.framework.social.social_fb.responses
 
 		        // App users get an "is_app_user" flag set before parsing; invitable users do not.
 		        tmp["is_app_user"] = true;
-		        var friend = new FbSocialData();
+		        var friend = new FbSocialData(null);
                 RawNode friendRawNode = new RawNode(tmp);
                 friend.UpdateData(friendRawNode);
 		        friend.SetUid(friendRawNode.GetString("id", string.Empty));
@@ -37,7 +37,7 @@ namespace Assets.framework.social.social_fb.responses
 		    }
 
 			foreach (object item in rawNode.GetNode ("invitable_users", '/').Array) {
-				var friend = new FbSocialData();
+				var friend = new FbSocialData(null);
 				RawNode friendRawNode = new RawNode(item);
 				friend.UpdateData(friendRawNode);
 				friend.SetUid(friendRawNode.GetString("id", string.Empty));

@@ -5,9 +5,7 @@ using fastJSON;
 using Assets.framework.models.social_connect;
 
 using Assets.game.logger;
-using Assets.framework.social.social_ios.requests;
 using Assets.framework.core.utils;
-using Assets.framework.social.social_vk.requests;
 
 namespace Assets.framework.social.social_ios.responses{
 public class IosGetProfilesFromServerRequestResponse : IGetProfilesRequestResponse{

@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using Assets.framework.social.requests.responses;
 using assets.framework.core.repositories;
 using fastJSON;
-using Assets.framework.social.social_vk.requests;
 using Assets.framework.core.utils;
 using Assets.game.Components.SocialAuth;
 using Assets.game.Components.SocialAuth.socialData;

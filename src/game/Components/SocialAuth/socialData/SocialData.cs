@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using assets.framework.core.repositories;
-using Assets.framework.core.log;
 
 namespace Assets.game.Components.SocialAuth.socialData
 {

@@ -68,7 +68,7 @@ namespace Assets.game.match3.model.boosters
                     new RawNode(_param), Map, true);
 
                 var point = Map.ScoresHandler.GetPoints("step");
-                element.AddScore(ActionType.destroy, new ScoreRecord
+                element.AddScore(ActionType.Destroy, new ScoreRecord
                 {
                     Type = "step",
                     CellId = element.Cell.Id,

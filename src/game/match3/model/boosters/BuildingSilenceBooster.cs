@@ -2,12 +2,7 @@ using System.Collections.Generic;
 using System.Linq;
 using assets.framework.core.repositories;
 using assets.framework.models.users;
-using Assets.game.match3.model.CellTargets;
 using Assets.game.match3.model.events.modelParams;
-using Assets.game.modelsView.match3.boosters;
-using Assets.game.match3.model.tasks;
-using Assets.game.match3.models.events;
-using Assets.game.match3.models.special_weapons;
 
 namespace Assets.game.match3.model.boosters
 {

@@ -3,9 +3,6 @@ using assets.framework.models.users;
 using Assets.game.match3.model.events.modelParams;
 
 using System.Collections.Generic;
-using Assets.game.match3.model.tasks;
-using Assets.game.match3.models.events;
-using Assets.game.match3.models.special_weapons;
 
 namespace Assets.game.match3.model.boosters
 {

@@ -3,9 +3,7 @@ using System.Linq;
 using assets.framework.core.repositories;
 using assets.framework.models.users;
 using Assets.game.match3.model.elements.behaviours.building;
-using Assets.game.match3.models;
 using UnityEngine;
-using Assets.game.match3.model.elements.element_types;
 
 namespace Assets.game.match3.model.boosters
 {

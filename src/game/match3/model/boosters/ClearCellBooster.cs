@@ -1,14 +1,8 @@
 using System.Collections.Generic;
 using assets.framework.core.repositories;
 using assets.framework.models.users;
-using Assets.game.match3.model.elements.effects.element_types.altar_building;
-using Assets.game.match3.model.elements.element_types.altar_building;
-using Assets.game.match3.model.elements.tasks.storeble;
 using Assets.game.match3.model.events.modelParams;
-using Assets.game.match3.models.events;
 using UnityEngine;
-using Assets.game.match3.model.elements.element_types;
-using Assets.game.match3.model.CellTargets;
 
 namespace Assets.game.match3.model.boosters
 {

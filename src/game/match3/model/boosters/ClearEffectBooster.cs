@@ -3,13 +3,7 @@ using assets.framework.core.repositories;
 using assets.framework.models.users;
 using Assets.game.match3.model.elements.behaviours.building;
 using Assets.game.match3.model.elements.effects;
-using Assets.game.match3.model.elements.effects.boosters;
-using Assets.game.match3.model.elements.element_types;
-using Assets.game.match3.model.elements.element_types.altar_building;
-using Assets.game.match3.model.elements.shop;
 using Assets.game.match3.model.events.modelParams;
-using Assets.game.match3.models;
-using Assets.game.match3.models.events;
 using UnityEngine;
 
 namespace Assets.game.match3.model.boosters

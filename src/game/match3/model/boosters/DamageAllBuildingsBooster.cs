@@ -1,15 +1,11 @@
 using System.Linq;
 using assets.framework.core.repositories;
 using assets.framework.models.users;
-using Assets.game.match3.model.CellTargets;
 using Assets.game.match3.model.boosters;
-using Assets.game.match3.model.characters;
 using Assets.game.match3.model.elements.behaviours.building;
-using Assets.game.match3.model.tasks;
 using Assets.game.modelsView.pve_maps.zones;
 using System.Collections.Generic;
 using Assets.game.match3.model.events.modelParams;
-using Assets.game.match3.models.events;
 
 namespace Assets.game.match3.model.boosters
 {

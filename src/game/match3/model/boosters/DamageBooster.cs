@@ -1,12 +1,9 @@
 using assets.framework.core.repositories;
 using assets.framework.models.users;
 using Assets.game.match3.model.elements.behaviours.building;
-using Assets.game.match3.model.elements.tasks.storeble;
 using Assets.game.match3.model.events.modelParams;
-using Assets.game.match3.model.tasks;
 
 using System.Collections.Generic;
-using Assets.game.match3.models.events;
 
 namespace Assets.game.match3.model.boosters
 {

@@ -2,14 +2,9 @@ using System.Collections.Generic;
 using System.Linq;
 using assets.framework.core.repositories;
 using assets.framework.models.users;
-using Assets.game.match3.model.CellTargets;
 using Assets.game.match3.model.boosters;
-using Assets.game.match3.model.characters;
 using Assets.game.match3.model.elements.behaviours.building;
-using Assets.game.match3.model.elements.element_types;
-using Assets.game.match3.model.tasks;
 using Assets.game.modelsView.pve_maps.zones;
-using Assets.game.match3.modelsView.Events;
 
 namespace Assets.game.match3.model.boosters
 {

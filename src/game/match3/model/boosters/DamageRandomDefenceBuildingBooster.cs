@@ -1,20 +1,10 @@
 using assets.framework.models.users;
-using Assets.framework.helpers;
 using Assets.game.match3.model.events.modelParams;
 using System.Collections.Generic;
 using assets.framework.core.repositories;
-using Assets.game.match3.model.boosters.actions;
 using assets.framework.core.events;
-using Assets.game.match3.model.components;
 using Assets.game.match3.model.elements.behaviours.building;
-using Assets.Game.Match3.View.Popups.Boosters;
 using UnityEngine;
-using assets.framework.apprunner;
-using assets.framework.helpers;
-using assets.framework.models.sounds;
-using assets.game.helpers;
-using Assets.game.match3.model.elements.behaviours.blocker;
-using Assets.Game.Match3.View.Tutorial;
 using UniLinq;
 
 namespace Assets.game.match3.model.boosters

@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using Assets.game.match3.model.elements.behaviours.building;
 using Assets.game.match3.model.events.modelParams;
 using assets.framework.core.repositories;
-using Assets.framework.helpers;
 using assets.framework.models.users;
 using UniLinq;
 
@@ -25,7 +24,7 @@ namespace Assets.game.match3.model.boosters
                 return;
             }
 
-            Map.Event.Call(Match3MapEvent.boosterUse, Map,
+            Map.Event.Call(Map.Match3MapEvent.boosterUse, Map,
                 new BoosterParams(this, ActionType.BoosterActivate, true));
 
             foreach (var cell in TargetCells)
@@ -38,7 +37,7 @@ namespace Assets.game.match3.model.boosters
                 }
             }
 
-            Map.Event.Call(Match3MapEvent.boosterUse, Map,
+            Map.Event.Call(Map.Match3MapEvent.boosterUse, Map,
                 new BoosterParams(this, ActionType.BoosterDestroy, true));
         }
 

@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using Assets.game.match3.model.events.modelParams;
 using assets.framework.core.events;
 using assets.framework.core.repositories;
-using Assets.framework.helpers;
 using assets.framework.models.users;
 using UnityEngine;
 
@@ -57,7 +56,7 @@ namespace Assets.game.match3.model.boosters
                     target.UnderTheDomeId = ParentDomeId;
                 }
 
-                Map.Event.Call(Match3MapEvent.boosterUse, Map, new BoosterParams(this, ActionType.BoosterCreate));
+                Map.Event.Call(Map.Match3MapEvent.boosterUse, Map, new BoosterParams(this, ActionType.BoosterCreate));
             }
             else
             {
@@ -77,7 +76,7 @@ namespace Assets.game.match3.model.boosters
                 target.UnderTheDomeId = 0;
             }
 
-            Map.Event.Call(Match3MapEvent.boosterUse, Map, new BoosterParams(this, ActionType.BoosterDestroy));
+            Map.Event.Call(Map.Match3MapEvent.boosterUse, Map, new BoosterParams(this, ActionType.BoosterDestroy));
         }
 
         public override void ProcessIteration()

@@ -1,15 +1,9 @@
 using System.Collections.Generic;
-using Assets.game.match3.model.config;
 using Assets.game.match3.model.events.modelParams;
-using Assets.game.match3.model.tutor;
-using Assets.game.match3.model.units.boosterCost;
 using assets.framework.core.repositories;
-using Assets.framework.extensions;
-using Assets.framework.helpers;
 using assets.framework.models.users;
 using UniLinq;
 using UnityEngine;
-using Node = assets.framework.core.repositories.Node;
 
 namespace Assets.game.match3.model.boosters
 {

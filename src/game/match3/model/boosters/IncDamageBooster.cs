@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using Assets.game.match3.model.events.modelParams;
 using assets.framework.core.repositories;
-using Assets.framework.helpers;
 using assets.framework.models.users;
 using UnityEngine;
 
@@ -42,7 +41,7 @@ namespace Assets.game.match3.model.boosters
             // The same amount is taken back, and it is zeroed so a second call changes nothing.
             Map.GlobalDamageModifer -= _damage;
             _damage = 0;
-            Map.Event.Call(Match3MapEvent.boosterUse, Map, new BoosterParams(this, ActionType.BoosterDestroy));
+            Map.Event.Call(Map.Match3MapEvent.boosterUse, Map, new BoosterParams(this, ActionType.BoosterDestroy));
         }
     }
 }

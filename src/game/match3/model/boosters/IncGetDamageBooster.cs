@@ -3,7 +3,6 @@ using Assets.game.match3.model.elements.behaviours.building;
 using Assets.game.match3.model.events.modelParams;
 using UniLinq;
 using assets.framework.core.repositories;
-using Assets.framework.helpers;
 using assets.framework.models.users;
 using UnityEngine;
 
@@ -62,7 +61,7 @@ namespace Assets.game.match3.model.boosters
                 }
 
                 _target = null;
-                Map.Event.Call(Match3MapEvent.boosterUse, Map, new BoosterParams(this, ActionType.BoosterDestroy));
+                Map.Event.Call(Map.Match3MapEvent.boosterUse, Map, new BoosterParams(this, ActionType.BoosterDestroy));
             }
         }
 

@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using Assets.game.match3.model.elements.behaviours.building;
 using Assets.game.match3.model.events.modelParams;
 using assets.framework.core.repositories;
-using Assets.framework.helpers;
 using assets.framework.models.users;
 using UniLinq;
 using UnityEngine;

@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using System.Linq;
 using Assets.game.match3.model.elements.behaviours.building;
 using Assets.game.match3.model.events.modelParams;
-using Assets.game.utils;
 using assets.framework.core.repositories;
 using assets.framework.models.users;
 using UnityEngine;
@@ -42,14 +41,14 @@ namespace Assets.game.match3.model.boosters
 
                 // With no target left (for example, the building was destroyed), the booster
                 // reports itself destroyed and marks itself used, so later steps skip it.
-                Map.Event.Call(Match3Map.Match3MapEvent.boosterUse, Map, new BoosterParams(this, ActionType.BoosterDestroy, true, -1), null);
+                Map.Event.Call(Map.Match3MapEvent.boosterUse, Map, new BoosterParams(this, ActionType.BoosterDestroy, true, -1), null);
                 IsUsed = true;
             }
             else
             {
                 // Clearing the target on expiry hands the chains back to their default choice.
                 Map.ChainsTargetBuilding = null;
-                Map.Event.Call(Match3Map.Match3MapEvent.boosterUse, Map, new BoosterParams(this, ActionType.BoosterDestroy, true, -1), null);
+                Map.Event.Call(Map.Match3MapEvent.boosterUse, Map, new BoosterParams(this, ActionType.BoosterDestroy, true, -1), null);
             }
         }
 

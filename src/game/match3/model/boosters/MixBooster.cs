@@ -19,7 +19,7 @@ namespace Assets.game.match3.model.boosters
             // Flags the rebuild as booster-driven so listeners can handle it apart from an
             // automatic reshuffle.
             rebuildParams.FromBooster = true;
-            Map.Event.Call(Match3Map.Match3MapEvent.rebuild, Map, rebuildParams, User);
+            Map.Event.Call(Map.Match3MapEvent.rebuild, Map, rebuildParams, User);
         }
 
         protected override List<Match3Cell> GetCells(int cellId) {

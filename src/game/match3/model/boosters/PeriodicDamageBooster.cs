@@ -48,7 +48,7 @@ namespace Assets.game.match3.model.boosters
                     indexTime = _targetCell.Element.StartTime;
                 }
 
-                Map.Event.Call(Match3Map.Match3MapEvent.boosterUse, Map, new BoosterParams(this, ActionType.BoosterActivate, true, -1), null);
+                Map.Event.Call(Map.Match3MapEvent.boosterUse, Map, new BoosterParams(this, ActionType.BoosterActivate, true, -1), null);
                 BuildingElementBase.DamageBuilding(Map, _targetCell.Id, Damage, indexTime);
                 _targetCell.ActivateElement();
 
@@ -57,7 +57,7 @@ namespace Assets.game.match3.model.boosters
                 _targetCell.StartTime += 1;
             }
             else {
-                Map.Event.Call(Match3Map.Match3MapEvent.boosterUse, Map, new BoosterParams(this, ActionType.BoosterDestroy, true, -1), null);
+                Map.Event.Call(Map.Match3MapEvent.boosterUse, Map, new BoosterParams(this, ActionType.BoosterDestroy, true, -1), null);
             }
         }
 

@@ -24,7 +24,7 @@ namespace Assets.game.match3.model.boosters
             // of 3, only 2 are taken.
             Map.AddMoves(Map.Steps >= StepsCost ? -StepsCost : -Map.Steps);
 
-            Map.Event.Call(Match3Map.Match3MapEvent.boosterUse, Map, new BoosterParams(this, ActionType.BoosterActivate, true, -1), null);
+            Map.Event.Call(Map.Match3MapEvent.boosterUse, Map, new BoosterParams(this, ActionType.BoosterActivate, true, -1), null);
 
             // Settles the board without counting this as a player move.
             Map.GameMatch3NoStep();

@@ -4,7 +4,6 @@ using Assets.game.match3.model.elements;
 using Assets.game.match3.model.elements.behaviours.building;
 using assets.framework.core.repositories;
 using assets.framework.models.users;
-using Assets.game.utils;
 using UnityEngine;
 
 namespace Assets.game.match3.model.boosters

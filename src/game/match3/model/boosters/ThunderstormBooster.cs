@@ -32,7 +32,7 @@ namespace Assets.game.match3.model.boosters
             Map.AddBooster(this);
             // Unlike the base class, activation does not settle the board; it only announces that
             // the storm was created.
-            Map.Event.Call(Match3Map.Match3MapEvent.boosterUse, Map, new BoosterParams(this, ActionType.BoosterCreate, true, 0), null);
+            Map.Event.Call(Map.Match3MapEvent.boosterUse, Map, new BoosterParams(this, ActionType.BoosterCreate, true, 0), null);
         }
 
         protected override void SetState(bool state) {
@@ -46,7 +46,7 @@ namespace Assets.game.match3.model.boosters
                 // advanced.
                 _targetCell = Map[Map.FrameworkRandom.FromRange(Map.Count())];
 
-                Map.Event.Call(Match3Map.Match3MapEvent.boosterUse, Map, new BoosterParams(this, ActionType.BoosterActivate, true, -1), null);
+                Map.Event.Call(Map.Match3MapEvent.boosterUse, Map, new BoosterParams(this, ActionType.BoosterActivate, true, -1), null);
 
                 if (Map.NotEmpty(_targetCell)) {
                     float indexTime;

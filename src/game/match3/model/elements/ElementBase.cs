@@ -230,7 +230,7 @@ public class ElementBase : ModelBase {
     /// Does nothing on an effect-immune cell. Otherwise it replaces the current effect without
     /// calling DoDestroy on the previous one. Cell must be set.
     /// </summary>
-    public void SetEffect(string id, RawNode rawNode, ElementBase creater, bool isVisual = true) {
+    public void SetEffect(string id, RawNode rawNode, ElementBase creater = null, bool isVisual = true) {
         if (Cell.IsEffectImmunity) {
             return;
         }

@@ -1,5 +1,4 @@
 using assets.framework.core.events;
-using Assets.game.match3.model.elements.behaviours.gun;
 
 namespace Assets.game.match3.model.events
 {

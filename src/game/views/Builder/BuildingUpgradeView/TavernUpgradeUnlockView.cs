@@ -1,6 +1,5 @@
 using Assets.game.stateManager;
 using Assets.game.views.Builder.Buildings;
-using Assets.game.views.units.skins;
 using UnityEngine;
 
 namespace Assets.game.views.Builder.BuildingUpgradeView

@@ -1,12 +1,10 @@
 using Assets.game.logger;
 using Assets.game.modelsView.content;
 using Assets.game.modelsView.match3.boosters_match3;
-using Assets.game.modelsView.timer;
 using Assets.game.stateManager;
 using Assets.game.views.Boosters;
 using Assets.game.views.rewards;
 using UnityEngine;
-using UnityEngine.Assertions;
 
 namespace Assets.game.views.Dialogs.starterPackView
 {

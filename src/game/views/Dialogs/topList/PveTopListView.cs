@@ -7,11 +7,8 @@ namespace Assets.game.views.Dialogs.topList
     using framework.models.pve_maps.zones;
     using framework.models.pve_maps.zones.battles;
     using framework.models.ratings;
-    using framework.services.socialServices;
     using UniLinq;
     using UnityEngine;
-    using UnityEngine.iOS;
-    using Def = Assets.game.defs.Def;
 
     /// <summary>
     /// Friends' standing for one level. Entries come from the friends' level ratings plus the
@@ -137,14 +134,14 @@ namespace Assets.game.views.Dialogs.topList
 
                     record = StateManager.Display.AddChild(ViewController.Grid.gameObject, topListItemFinishLevel)
                         .GetComponent<UiTopListItem>();
-                    record.Init(StateManager, TopListItemType.Pve, userRating, amountAddedFriends, true, showBattleRationg: false, isVertical: OrientationType);
+                    record.Init(StateManager, TopListItemType.Pve, userRating, amountAddedFriends, true, topListType: OrientationType);
                     record.SetAmount(_pveBattle.Score);
                 }
                 else
                 {
                     record = StateManager.Display.AddChild(ViewController.Grid.gameObject, topListItemFinishLevel)
                         .GetComponent<UiTopListItem>();
-                    record.Init(StateManager, TopListItemType.Pve, userRating, amountAddedFriends, false, showBattleRationg: false, isVertical: TopListType.Horizontal);
+                    record.Init(StateManager, TopListItemType.Pve, userRating, amountAddedFriends, false, topListType: TopListType.Horizontal);
                 }
                 // The level list never shows the rating icon.
                 record.RatingIcon.SetActive(false);

@@ -3,11 +3,8 @@ namespace Assets.game.views.Dialogs.topList
     using System.Collections;
     using System.Collections.Generic;
     using framework.models.ratings;
-    using framework.services.socialServices;
     using UniLinq;
     using UnityEngine;
-    using UnityEngine.iOS;
-    using Def = Assets.game.defs.Def;
 
     /// <summary>
     /// Friends' PvP rating standing. The player is ranked by the current "pvp" resource amount

@@ -4,7 +4,6 @@ using System.Collections.Generic;
 using System.Linq;
 using Assets.game.Components;
 using Assets.framework.models.ratings;
-using Assets.framework.services.socialServices;
 using UnityEngine;
 
 namespace Assets.game.views.Dialogs.topList

@@ -2,7 +2,6 @@ namespace Assets.game.views.Dialogs.uiTavern
 {
     using System.Collections.Generic;
 
-    using Analytics;
 
     using Assets.framework.models.heroes;
     using Assets.game.modelsView.heroes;
@@ -11,7 +10,6 @@ namespace Assets.game.views.Dialogs.uiTavern
     using Assets.game.views.Buttons;
 
     using game.Components;
-    using game.views.match3.heroes;
     using game.views.Widgets;
 
     using UnityEngine;

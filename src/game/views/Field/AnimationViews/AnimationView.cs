@@ -29,7 +29,7 @@ namespace Assets.game.views.Field.AnimationViews
 
 
 
-        public virtual void Init(StateManager stateManager, Dictionary<string, object> parameters)
+        public virtual void Init(StateManager stateManager, Dictionary<string, object> parameters = null)
         {
             _destroyed = false;
             _stateManager = stateManager;

@@ -1,10 +1,6 @@
-using Assets.framework.models.behaviours.building;
-using Assets.framework.models.behaviours.building.skins.building;
 using Assets.game.match3.model;
 using Assets.game.match3.model.elements;
 using Assets.game.match3.model.elements.behaviours.building;
-using Assets.game.Scripts.GameControllers.Input;
-using Assets.game.Scripts.Main;
 #pragma warning disable 0618,0612
 using Assets.game.stateManager;
 #pragma warning restore 0618,0612

@@ -1,11 +1,7 @@
 using System.Collections.Generic;
-using Assets.framework.models.behaviours.building;
-using Assets.framework.models.behaviours.building.skins.building;
 using Assets.game.Components;
 using Assets.game.match3.model;
 using Assets.game.match3.model.elements;
-using Assets.game.Scripts.Controllers.Game;
-using Assets.game.StaticData;
 using Assets.game.views.Field.AnimationViews.EffectsAnimation.Custom;
 using Assets.game.views.Field.ElementsViews;
 using Assets.game.views.Field.ElementControllers;

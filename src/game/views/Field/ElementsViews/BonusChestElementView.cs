@@ -1,5 +1,4 @@
 using Assets.game.match3.model;
-using Assets.game.Scripts.Main;
 #pragma warning disable 0618,0612
 using Assets.game.stateManager;
 #pragma warning restore 0618,0612

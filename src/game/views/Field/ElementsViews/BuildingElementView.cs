@@ -2,18 +2,13 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Assets.AssetLib;
-using Assets.framework.models.behaviours.building;
 using Assets.game.modelsView.content;
 using Assets.game.views.Builder;
 using Assets.game.views.Builder.Buildings.HUD;
 using Assets.game.views.Field.AnimationViews;
-using Assets.game.Scripts.GameControllers.Input;
-using Assets.game.Scripts.Main;
-using Assets.game.Scripts.Managers;
 #pragma warning disable 0618,0612
 using Assets.game.stateManager;
 #pragma warning restore 0618,0612
-using Assets.game.StaticData;
 using Assets.game.views.Builder.Buildings;
 using Assets.game.match3.model.elements.behaviours.building;
 using Assets.game.match3.model.elements;
@@ -21,7 +16,6 @@ using Assets.game.match3.model;
 using UnityEngine;
 using System.IO;
 using Assets.framework.models.pvp_maps;
-using Assets.game.views.Builder.PopUps;
 
 namespace Assets.game.views.Field.ElementsViews{
 	/// <summary>

@@ -1,11 +1,6 @@
-using Assets.framework.manager;
 using Assets.game.match3.model;
-using Assets.game.match3.model.consts;
 using Assets.game.match3.model.elements;
 using Assets.game.match3.model.elements.behaviours;
-using Assets.game.match3.model.elements.behaviours.specialBehaviours;
-using Assets.game.match3.model.logic;
-using Assets.game.match3.model.logic.model;
 using Assets.game.stateManager;
 using Assets.game.views.Field;
 using Assets.game.views.Field.AnimationViews;
@@ -58,8 +53,8 @@ namespace Assets.game.views.Field.ElementsViews {
         void InitSpites() {
             // ElementsLinks holds -1 when there is no neighbouring cell in that direction, so it
             // is checked before indexing the map.
-            bool rightActive = (_model.Cell.ElementsLinks[(int)Directions.Right] != -1 && _map[_model.Cell.ElementsLinks[(int)Directions.Right]].Element != null && _map[_model.Cell.ElementsLinks[(int)Directions.Right]].Element.Category == "fence");
-            _elementRight = (rightActive) ? _map[_model.Cell.ElementsLinks[(int)Directions.Right]].Element : null;
+            bool rightActive = (_model.Cell.ElementsLinks[(int)LinkDirection.Right] != -1 && _map[_model.Cell.ElementsLinks[(int)LinkDirection.Right]].Element != null && _map[_model.Cell.ElementsLinks[(int)LinkDirection.Right]].Element.Category == "fence");
+            _elementRight = (rightActive) ? _map[_model.Cell.ElementsLinks[(int)LinkDirection.Right]].Element : null;
             GateRightPart.enabled = rightActive;
         }
 

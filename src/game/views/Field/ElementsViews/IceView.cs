@@ -1,5 +1,5 @@
 using Assets.game.match3.model.elements;
-using Assets.game.match3.model.logic;
+using Assets.game.match3.model;
 using Assets.game.stateManager;
 using Assets.game.modelsView.content;
 using Assets.AssetLib;

@@ -1,11 +1,6 @@
 using Assets.AssetLib;
-using Assets.framework.manager;
-using Assets.game.configs;
 using Assets.game.match3.model;
 using Assets.game.match3.model.elements;
-using Assets.game.match3.model.elements.behaviours.specialBehaviours;
-using Assets.game.match3.model.elements.specialElements;
-using Assets.game.match3.model.GameModel;
 using Assets.game.stateManager;
 using Assets.game.views.Field;
 using UnityEngine;

@@ -1,13 +1,9 @@
-using Assets.framework.manager;
 using Assets.game.match3.model;
 using Assets.game.match3.model.elements;
 using System.Collections.Generic;
 using UnityEngine;
 using Assets.game.modelsView.content;
-using Assets.game.match3.model.consts;
-using Assets.game.match3.model.skill.definition;
 using Assets.framework.models.pvp_maps;
-using Assets.game.match3.model.logic;
 using Assets.game.modelsView.resources;
 using Assets.AssetLib;
 using Assets.game.stateManager;
@@ -17,7 +13,6 @@ using Assets.game.views.Builder.Buildings;
 using System;
 using Assets.game.Components;
 using Assets.game.views.Field.AnimationViews.EffectsAnimation;
-using Assets.game.match3.model.elements.behaviours.specialBehaviours;
 
 namespace Assets.game.views.Field.ElementsViews {
     /// <summary>

@@ -1,15 +1,8 @@
 using System;
-using Assets.framework.impl;
-using Assets.framework.interfaces;
 using Assets.framework.models.ratings;
 using Assets.framework.models.social_connect;
-using Assets.framework.models.user_plans;
-using Assets.game.parsers;
 using Assets.game.stateManager;
 using UnityEngine;
-using Assets.game.stateManager.state_helpers;
-using Assets.kernel;
-using Assets.framework.interfaces.impl;
 
 namespace Assets.game.views.Widgets.UIPointsView
 {

@@ -1,11 +1,9 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using Assets.framework.models.globalization;
 using Assets.framework.models.ratings;
 using Assets.game.match3.model;
 using Assets.game.modelsView.characters;
-using Assets.game.parsers;
 using Assets.game.stateManager;
 using Assets.game.views.Field;
 using UnityEngine;

@@ -10,7 +10,7 @@ namespace Assets.framework.models.quests.triggers.counters
     /// </summary>
     public class Counter : ModelBase
     {
-        private readonly IUser _user;
+        protected readonly IUser _user;
 
         public Counter(CounterEvent counterEvent, IUser user)
         {
@@ -20,7 +20,7 @@ namespace Assets.framework.models.quests.triggers.counters
 
         public CounterEvent CounterEvent { get; private set; }
 
-        protected void Inc(int amount)
+        protected void Inc(int amount = 1)
         {
             Event.Call(CounterEvent.inc, this, new CounterParams(amount), _user);
         }

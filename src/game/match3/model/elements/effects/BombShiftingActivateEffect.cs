@@ -2,7 +2,6 @@ using System;
 using System.Text;
 using assets.framework.core.repositories;
 using Assets.game.match3.model.elements.behaviours.bonus;
-using Assets.game.match3.model.elements.behaviours.spells.trash;
 
 namespace Assets.game.match3.model.elements.effects
 {

@@ -72,7 +72,7 @@ namespace Assets.game.views.Field.AnimationViews.BoostersAnimation
                 tileDescription.Path,
                 tileDescription.Extension,
                 tileDescription.Source,
-                prefabCreationHandler: (Object obj) => { }) as GameObject;
+                typeof(GameObject), (Object obj) => { }) as GameObject;
 
             foreach (var target in _chainTargets)
             {

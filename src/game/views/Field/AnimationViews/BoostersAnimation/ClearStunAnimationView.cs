@@ -26,7 +26,7 @@ namespace Assets.game.views.Field.AnimationViews.BoostersAnimation
             ContentView tileDescription = _stateManager.Views.ContentsView[effectName];
             Object particlePref = Assets.AssetLib.AssetManager.LoadAsset(tileDescription.Prefab,
                 tileDescription.Path, tileDescription.Extension, tileDescription.Source,
-                prefabCreationHandler: (Object obj) => { });
+                typeof(GameObject), (Object obj) => { });
             _cells = _booster.GetCellsForView(_targetCells[0]);
 
             foreach (match3.model.Match3Cell cell in _cells)

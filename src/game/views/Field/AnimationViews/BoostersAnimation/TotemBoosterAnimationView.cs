@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using assets.framework.core.events;
 using Assets.game.match3.model;
 using Assets.game.match3.model.boosters;
-using Assets.game.models.boosters;
 using Assets.game.modelsView.match3.boosters_match3;
 using Assets.game.stateManager;
 using UniLinq;

@@ -68,7 +68,7 @@ namespace Assets.game.views.Field.AnimationViews.BuildingsAnimation
 			_stateManager.SoundManager.PlayFxSound("archer_tower_hit", Assets.game.Components.ChannelType.Center, Assets.game.Components.LoopType.None, -1f, 1f);
 			// Keeps the object alive one second after the hit before stopping; the timer is
 			// disposed if the view is destroyed first.
-			_timer = Timer.Create(1f, delegate
+			_timer = Timer.Create(1f, delegate ()
 			{
 				Stop();
 			}, true);

@@ -2,12 +2,10 @@ using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
 using Assets.game.stateManager;
-using Assets.game.views.HUD;
 using Assets.game.views.Boosters;
 using Assets.game.modelsView.content;
 using Assets.game.views.Builder.Buildings.HUD;
 using Assets.game.modelsView.match3.boosters_match3;
-using Assets.game.views.Field.match3field.boosters;
 
 namespace Assets.game.views.Field.AnimationViews.EffectsAnimation
 {

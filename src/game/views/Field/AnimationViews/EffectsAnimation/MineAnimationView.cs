@@ -21,7 +21,7 @@ namespace Assets.game.views.Field.AnimationViews.EffectsAnimation
         private UiBuildingView _buildingView;
         private bool _collected;
 
-        public override void Init(StateManager stateManager, Dictionary<string, object> parameters)
+        public override void Init(StateManager stateManager, Dictionary<string, object> parameters = null)
         {
             base.Init(stateManager, parameters);
 

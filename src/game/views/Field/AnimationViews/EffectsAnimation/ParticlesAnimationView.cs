@@ -9,7 +9,7 @@ namespace Assets.game.views.Field.AnimationViews.EffectsAnimation
     {
         public List<ParticleSystem> ParticleList;
 
-        public override void Init(StateManager stateManager, Dictionary<string, object> parameters)
+        public override void Init(StateManager stateManager, Dictionary<string, object> parameters = null)
         {
             base.Init(stateManager, parameters);
 

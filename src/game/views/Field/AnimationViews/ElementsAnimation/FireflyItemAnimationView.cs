@@ -1,6 +1,5 @@
 namespace Assets.game.views.Field.AnimationViews.ElementsAnimation
 {
-    using Assets.game.match3.model.Combinatorics;
     using Assets.game.match3.model.elements;
     using Assets.game.stateManager;
     using Assets.game.views.Field.AnimationViews.EffectsAnimation.Custom;

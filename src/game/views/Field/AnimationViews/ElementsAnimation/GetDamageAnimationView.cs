@@ -93,7 +93,7 @@ namespace Assets.game.views.Field.AnimationViews.ElementsAnimation
         private void FxView_OnFinished(AnimationView sender)
         {
             sender.OnFinished -= FxView_OnFinished;
-            _fieldView.Pool.MoveToPool(sender.gameObject, parent: true);
+            _fieldView.Pool.MoveToPool(sender.gameObject, match3Ui: true);
         }
 
         public void SetDamage(int damage, int crit)

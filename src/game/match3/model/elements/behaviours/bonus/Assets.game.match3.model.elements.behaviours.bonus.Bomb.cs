@@ -164,7 +164,7 @@ namespace Assets.game.match3.model.elements.behaviours.bonus
                     this,
                     new ElementTargetParams(this, ActionType.Activate, ActionType.Destroy, cells),
                     null);
-                this.Cell.ClearElement(activated: false);
+                this.Cell.ClearElement(visually: false);
                 this.Cell.ActivateTrigger();
                 foreach (var cell in this._targets)
                 {
@@ -175,7 +175,7 @@ namespace Assets.game.match3.model.elements.behaviours.bonus
             }
             else
             {
-                this.Cell.ClearElement(activated: true);
+                this.Cell.ClearElement(visually: true);
             }
         }
 

@@ -111,7 +111,7 @@ namespace Assets.game.match3.model.elements.behaviours.bonus
                     this,
                     new ElementTargetParams(this, ActionType.Activate, ActionType.Destroy, cells),
                     null);
-                this.Cell.ClearElement(activated: false);
+                this.Cell.ClearElement(visually: false);
                 this.Cell.ActivateTrigger();
                 // Uses the time captured before the clear, so damage timing follows the bonus's
                 // own start.
@@ -120,7 +120,7 @@ namespace Assets.game.match3.model.elements.behaviours.bonus
             }
             else
             {
-                this.Cell.ClearElement(activated: true);
+                this.Cell.ClearElement(visually: true);
             }
         }
 

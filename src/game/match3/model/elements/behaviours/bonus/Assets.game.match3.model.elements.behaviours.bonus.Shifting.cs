@@ -241,7 +241,7 @@ namespace Assets.game.match3.model.elements.behaviours.bonus
             }
             else
             {
-                this.Cell.ClearElement(activated: true);
+                this.Cell.ClearElement(visually: true);
             }
         }
 

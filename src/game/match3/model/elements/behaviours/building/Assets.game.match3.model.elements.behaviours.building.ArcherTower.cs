@@ -4,8 +4,6 @@ namespace Assets.game.match3.model.elements.behaviours.building
     using System.Collections.Generic;
     using System.Linq;
 
-    using Assets.game.match3.model.elements.abilities;
-    using Assets.game.match3.model.elements.abilities.trigger;
     using Assets.game.match3.model.events.modelParams;
 
     using assets.framework.core.repositories;

@@ -1,7 +1,5 @@
 namespace Assets.game.match3.model.elements.behaviours.building
 {
-    using Assets.game.match3.model.elements.abilities;
-    using Assets.game.match3.model.elements.abilities.trigger;
     using Assets.game.match3.model.events.modelParams;
 
     using assets.framework.core.repositories;

@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using assets.framework.core.repositories;
-using Assets.game.match3.model.effects;
 using Assets.game.match3.model.events;
 using Assets.game.match3.model.events.modelParams;
 using UnityEngine;

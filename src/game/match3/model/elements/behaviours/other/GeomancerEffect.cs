@@ -58,7 +58,7 @@ namespace Assets.game.match3.model.elements.behaviours.other
 
             if (dParam.Effect == ActionType.Destroy)
             {
-                Cell.ClearElement(destroyWithAnimation: true);
+                Cell.ClearElement(visually: true);
 
                 foreach (var cellId in LinedCells)
                 {

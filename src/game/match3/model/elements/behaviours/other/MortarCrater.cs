@@ -58,7 +58,7 @@ namespace Assets.game.match3.model.elements.behaviours.other
             if (_cooldownCounter < CooldownSteps) return false;
 
             Event.Call(CurrentCategory, this, new ElementTargetParams(this, ActionType.Destroy, ActionType.Destroy));
-            Cell.ClearElement(destroyWithAnimation: true);
+            Cell.ClearElement(visually: true);
             return true;
         }
     }

@@ -28,7 +28,7 @@ namespace Assets.game.match3.model.elements.behaviours.other
 
         protected override void Process()
         {
-            Cell.ClearElement(destroyWithAnimation: true);
+            Cell.ClearElement(visually: true);
         }
     }
 }

@@ -4,7 +4,6 @@ using Assets.game.match3.model.events.modelParams;
 
 using assets.framework.core.repositories;
 using Assets.game.match3.model.events;
-using Assets.game.match3.model.utils;
 
 namespace Assets.game.match3.model.elements.behaviours.simple
 {

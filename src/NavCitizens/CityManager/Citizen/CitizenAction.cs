@@ -1,0 +1,8 @@
+namespace Assets.NavCitizens.CityManager.Citizen
+{
+    public enum CitizenAction
+    {
+        Die,
+        Hide
+    }
+}

@@ -1,0 +1,7 @@
+namespace assets.framework.core.repositories
+{
+	public interface IHasId
+	{
+		string Id { get; }
+	}
+}

@@ -1,0 +1,6 @@
+namespace Assets.framework.social.requests.responses
+{
+	public interface IRequestResponse
+	{
+	}
+}

@@ -1,0 +1,9 @@
+namespace Assets.game.Components
+{
+    public enum ChannelType
+    {
+        Center,
+        Left,
+        Right
+    }
+}

@@ -1,0 +1,12 @@
+namespace Assets.game.Components
+{
+    public enum LoopType
+    {
+        None,
+        Simple,
+        CrossFade,
+        Seamless,
+        Loop,
+        Disable
+    }
+}

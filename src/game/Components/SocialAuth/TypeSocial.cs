@@ -1,0 +1,11 @@
+namespace Assets.game.Components.SocialAuth
+{
+    public enum TypeSocial
+    {
+        Local,
+        Facebook,
+        Vk,
+        GameCenter,
+        GPGS
+    }
+}

@@ -1,0 +1,9 @@
+namespace Assets.game
+{
+    public enum SyncCallerLoop
+    {
+        FixedUpdate,
+        Update,
+        LateUpdate
+    }
+}

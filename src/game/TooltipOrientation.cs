@@ -1,0 +1,10 @@
+namespace Assets.game
+{
+    public enum TooltipOrientation
+    {
+        Left,
+        Right,
+        Top,
+        Bottom
+    }
+}

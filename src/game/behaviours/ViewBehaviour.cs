@@ -1,0 +1,6 @@
+namespace Assets.game.behaviours
+{
+    public abstract class ViewBehaviour : LoopBehaviour
+    {
+    }
+}

@@ -1,0 +1,13 @@
+namespace Assets.game.match3.model
+{
+    public enum GameTypes
+    {
+        PvEBattle,
+        PvpBattle,
+        ReplayBattle,
+        Time,
+        Boarding,
+        DropDown,
+        FindChest
+    }
+}

@@ -1,0 +1,8 @@
+namespace Assets.game.match3.model.elements
+{
+    public enum ElementState
+    {
+        Stands,
+        Falling
+    }
+}

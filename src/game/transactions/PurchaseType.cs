@@ -1,0 +1,4 @@
+namespace Assets.game.transactions {
+	public enum PurchaseType {
+	}
+}

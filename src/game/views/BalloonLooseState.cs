@@ -1,0 +1,9 @@
+namespace Assets.game.views
+{
+    public enum BalloonLooseState
+    {
+        DefeatChest,
+        DefeatPlates,
+        DefeatEmpty
+    }
+}

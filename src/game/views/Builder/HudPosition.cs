@@ -1,0 +1,9 @@
+namespace Assets.game.views.Builder
+{
+    public enum HudPosition
+    {
+        Right,
+        Left,
+        Top
+    }
+}

@@ -1,0 +1,9 @@
+namespace Assets.game.views.Buttons
+{
+    public enum ButtonSize
+    {
+        Small,
+        Medium,
+        Large
+    }
+}

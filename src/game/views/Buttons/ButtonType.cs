@@ -1,0 +1,7 @@
+namespace Assets.game.views.Buttons
+{
+    public enum ButtonType
+    {
+        TextPrice
+    }
+}

@@ -1,0 +1,8 @@
+namespace Assets.game.views.Dialogs.topList
+{
+    public enum TopListItemType
+    {
+        Pve,
+        Pvp
+    }
+}

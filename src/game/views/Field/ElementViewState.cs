@@ -1,0 +1,39 @@
+namespace Assets.game.views.Field
+{
+    public enum ElementViewState
+    {
+        Idle,
+        IdleAlternate,
+        Activated,
+        Appeared,
+        EffectDefault,
+        EffectIn,
+        EffectOut,
+        ActivateHint,
+        Selected,
+        Destroy,
+        SpecialDefault,
+        FallWaterLeft,
+        FallWaterRight,
+        Victory,
+        Sleep,
+        Stun,
+        Bees,
+        Burn,
+        Frozen,
+        Hide,
+        TeleportIn,
+        TeleportOut,
+        LineDamage,
+        Immunity,
+        BuildingCollect,
+        BuildingPick,
+        BuildingFloating,
+        BuildingDrop,
+        Battle,
+        Prepare,
+        Appear,
+        Hidden,
+        Reset
+    }
+}

@@ -1,0 +1,8 @@
+namespace Assets.game.views
+{
+    public enum FontType
+    {
+        Totemrush,
+        Srn
+    }
+}

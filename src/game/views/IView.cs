@@ -1,0 +1,6 @@
+namespace Assets.game.views
+{
+	public interface IView
+	{
+	}
+}

@@ -1,0 +1,9 @@
+namespace Assets.game.views.Map
+{
+    public enum MarkerState
+    {
+        Unlocked,
+        Locked,
+        Active
+    }
+}

@@ -1,0 +1,10 @@
+namespace Assets.game.views.Widgets
+{
+	public enum PresentBoxeTypes
+	{
+		Empty,
+		Small,
+		Medium,
+		Large
+	}
+}

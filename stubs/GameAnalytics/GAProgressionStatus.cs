@@ -1,0 +1,10 @@
+// Stands in for the GameAnalytics SDK's GAProgressionStatus (GameAnalyticsSDK): how a progression
+// attempt ended.
+namespace GameAnalyticsSDK
+{
+    public enum GAProgressionStatus
+    {
+        Complete,
+        Fail
+    }
+}

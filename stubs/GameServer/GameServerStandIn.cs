@@ -1,0 +1,318 @@
+// Stands in for the game's server: a plain HTTP server on 127.0.0.1 that serves the reference data and
+// answers the client's calls, built from the files of data/:
+//   GET  /references/references_pack.json      the index: {"references": "references.pack"}
+//   GET  /references/references.pack           every data/references/<key>.json joined into one object under
+//                                              its key, zlib-compressed; "{server}" in them becomes this
+//                                              server's address
+//   GET  /login/<device id>                    the sign-in: {"uid", "auth"}, one account per device id
+//   GET  /ping                                 the connection check
+//   POST /<uid>/<auth>/<request>               the player's calls: "get" answers {"player": the player's state,
+//                                              "time": now}, "init" (ratings) answers {}, "package" takes the
+//                                              command list of its "requests" field and answers {}
+// Every account starts from data/player.json and is kept in memory; of the commands, only the client's own
+// saved data ("save_client_data") changes the state that "get" gives back: the server holds no game rules.
+// The calls that the client sends with compression on are answered zlib-compressed, the others as JSON.
+// The port comes from the setting GAME_SERVER_PORT (0 or unset: a free port).
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.IO.Compression;
+using System.Linq;
+using System.Net;
+using System.Net.Sockets;
+using System.Text;
+using System.Text.Json;
+using System.Text.Json.Nodes;
+using System.Threading;
+using System.Threading.Tasks;
+using System.Web;
+
+namespace GameServer
+{
+    public sealed class GameServerStandIn : IDisposable
+    {
+        // The calls that the client sends with compression on (AppInitialization's "get", Ratings' "init",
+        // AllUsers' "get_friends_social").
+        static readonly HashSet<string> CompressedRequests = new HashSet<string> { "get", "init", "get_friends_social" };
+
+        sealed class Account
+        {
+            public string Uid;
+            public string Auth;
+            public JsonObject Player;
+        }
+
+        readonly object gate = new object();
+        readonly string dataFolder;
+        readonly Dictionary<string, Account> accountsByDevice = new Dictionary<string, Account>();
+        readonly Dictionary<string, Account> accountsByUid = new Dictionary<string, Account>();
+        readonly List<KeyValuePair<string, string>> commands = new List<KeyValuePair<string, string>>();
+        readonly HttpListener listener = new HttpListener();
+        byte[] referencesPack;
+        string newPlayer;
+
+        /// <summary>
+        /// dataFolder: the folder holding references/ and player.json (default: data/ beside src/).
+        /// port: -1 takes the setting GAME_SERVER_PORT; 0 picks a free port.
+        /// </summary>
+        public GameServerStandIn(string dataFolder = null, int port = -1)
+        {
+            this.dataFolder = dataFolder ?? Path.Combine(Path.GetDirectoryName(UnityEngine.Application.dataPath), "data");
+            if (port < 0)
+            {
+                int.TryParse(Environment.GetEnvironmentVariable("GAME_SERVER_PORT"), out port);
+            }
+
+            Port = port > 0 ? port : FreePort();
+        }
+
+        public int Port { get; private set; }
+
+        /// <summary>
+        /// Told of each call answered, in a few words (called on the server's thread).
+        /// </summary>
+        public Action<string> Log { get; set; }
+
+        /// <summary>
+        /// http://127.0.0.1:port, without a closing slash.
+        /// </summary>
+        public string Url
+        {
+            get { return "http://127.0.0.1:" + Port; }
+        }
+
+        public string ReferencesUrl
+        {
+            get { return Url + "/references/"; }
+        }
+
+        public string LoginUrl
+        {
+            get { return Url + "/login/"; }
+        }
+
+        /// <summary>
+        /// The commands received so far, in order: the command's name and its parameters as JSON.
+        /// </summary>
+        public List<KeyValuePair<string, string>> Commands
+        {
+            get { lock (gate) return commands.ToList(); }
+        }
+
+        /// <summary>
+        /// The state of the player with this uid as "get" gives it now, or null.
+        /// </summary>
+        public string PlayerState(string uid)
+        {
+            lock (gate)
+            {
+                Account account;
+                return accountsByUid.TryGetValue(uid, out account) ? account.Player.ToJsonString() : null;
+            }
+        }
+
+        public void Start()
+        {
+            referencesPack = BuildReferencesPack();
+            newPlayer = File.ReadAllText(Path.Combine(dataFolder, "player.json"));
+            JsonNode.Parse(newPlayer);
+            listener.Prefixes.Add(Url + "/");
+            listener.Start();
+            Task.Run(Serve);
+        }
+
+        public void Dispose()
+        {
+            if (listener.IsListening)
+            {
+                listener.Stop();
+            }
+
+            listener.Close();
+        }
+
+        static int FreePort()
+        {
+            var probe = new TcpListener(IPAddress.Loopback, 0);
+            probe.Start();
+            int port = ((IPEndPoint)probe.LocalEndpoint).Port;
+            probe.Stop();
+            return port;
+        }
+
+        byte[] BuildReferencesPack()
+        {
+            var all = new JsonObject();
+            foreach (string file in Directory.GetFiles(Path.Combine(dataFolder, "references"), "*.json").OrderBy(f => f, StringComparer.Ordinal))
+            {
+                string text = File.ReadAllText(file).Replace("{server}", Url);
+                all[Path.GetFileNameWithoutExtension(file)] = JsonNode.Parse(text);
+            }
+
+            return Compress(all.ToJsonString());
+        }
+
+        static byte[] Compress(string text)
+        {
+            var stream = new MemoryStream();
+            using (var zlib = new ZLibStream(stream, CompressionLevel.Optimal, true))
+            {
+                byte[] bytes = Encoding.UTF8.GetBytes(text);
+                zlib.Write(bytes, 0, bytes.Length);
+            }
+
+            return stream.ToArray();
+        }
+
+        async Task Serve()
+        {
+            while (listener.IsListening)
+            {
+                HttpListenerContext context;
+                try
+                {
+                    context = await listener.GetContextAsync().ConfigureAwait(false);
+                }
+                catch (Exception e) when (e is HttpListenerException || e is ObjectDisposedException || e is InvalidOperationException)
+                {
+                    return;
+                }
+
+                try
+                {
+                    Answer(context);
+                }
+                catch (Exception e)
+                {
+                    Write(context.Response, 500, Encoding.UTF8.GetBytes(e.Message));
+                }
+            }
+        }
+
+        void Answer(HttpListenerContext context)
+        {
+            string[] parts = context.Request.Url.AbsolutePath.Trim('/').Split('/').Select(Uri.UnescapeDataString).ToArray();
+            HttpListenerResponse response = context.Response;
+
+            if (parts.Length == 2 && parts[0] == "references" && parts[1] == "references_pack.json")
+            {
+                Write(response, 200, Encoding.UTF8.GetBytes("{\"references\":\"references.pack\"}"));
+            }
+            else if (parts.Length == 2 && parts[0] == "references" && parts[1] == "references.pack")
+            {
+                Write(response, 200, referencesPack);
+                Tell("references pack sent (" + referencesPack.Length + " bytes)");
+            }
+            else if (parts.Length == 2 && parts[0] == "login")
+            {
+                Account account = SignIn(parts[1]);
+                Write(response, 200, Json(new JsonObject { ["uid"] = account.Uid, ["auth"] = account.Auth }));
+                Tell("signed in device " + parts[1] + " as player " + account.Uid);
+            }
+            else if (parts.Length == 1 && parts[0] == "ping")
+            {
+                Write(response, 200, Encoding.UTF8.GetBytes("pong"));
+            }
+            else if (parts.Length == 3)
+            {
+                string body;
+                using (var reader = new StreamReader(context.Request.InputStream, Encoding.UTF8))
+                {
+                    body = reader.ReadToEnd();
+                }
+
+                string answer = Call(parts[0], parts[1], parts[2], HttpUtility.ParseQueryString(body));
+                bool compressed = CompressedRequests.Contains(parts[2]) && !answer.StartsWith("{\"error\"", StringComparison.Ordinal);
+                Write(response, 200, compressed ? Compress(answer) : Encoding.UTF8.GetBytes(answer));
+                Tell("\"" + parts[2] + "\" of player " + parts[0] + " answered" + (answer.StartsWith("{\"error\"", StringComparison.Ordinal) ? ": " + answer : string.Empty));
+            }
+            else
+            {
+                Write(response, 404, Encoding.UTF8.GetBytes("not found"));
+            }
+        }
+
+        Account SignIn(string deviceId)
+        {
+            lock (gate)
+            {
+                Account account;
+                if (!accountsByDevice.TryGetValue(deviceId, out account))
+                {
+                    account = new Account
+                    {
+                        Uid = (accountsByUid.Count + 1).ToString(),
+                        Auth = Guid.NewGuid().ToString("N"),
+                        Player = JsonNode.Parse(newPlayer).AsObject()
+                    };
+                    accountsByDevice[deviceId] = account;
+                    accountsByUid[account.Uid] = account;
+                }
+
+                return account;
+            }
+        }
+
+        string Call(string uid, string auth, string request, System.Collections.Specialized.NameValueCollection form)
+        {
+            lock (gate)
+            {
+                Account account;
+                if (!accountsByUid.TryGetValue(uid, out account) || account.Auth != auth)
+                {
+                    return "{\"error\":\"auth\"}";
+                }
+
+                switch (request)
+                {
+                    case "get":
+                        var answer = new JsonObject
+                        {
+                            ["player"] = account.Player.DeepClone(),
+                            ["time"] = (DateTime.UtcNow - DateTime.UnixEpoch).TotalSeconds
+                        };
+                        return answer.ToJsonString();
+                    case "init":
+                        return "{}";
+                    case "package":
+                        foreach (JsonNode item in JsonNode.Parse(form["requests"] ?? "[]").AsArray())
+                        {
+                            string name = (string)item["request"];
+                            JsonNode parameters = item["params"];
+                            commands.Add(new KeyValuePair<string, string>(name, parameters == null ? "null" : parameters.ToJsonString()));
+                            if (name == "save_client_data" && parameters != null)
+                            {
+                                account.Player["client_data"] = parameters["data"] == null ? null : parameters["data"].DeepClone();
+                            }
+                        }
+
+                        return "{}";
+                    default:
+                        return "{\"error\":\"unknown request " + request + "\"}";
+                }
+            }
+        }
+
+        void Tell(string message)
+        {
+            Action<string> log = Log;
+            if (log != null)
+            {
+                log(message);
+            }
+        }
+
+        static byte[] Json(JsonNode node)
+        {
+            return Encoding.UTF8.GetBytes(node.ToJsonString());
+        }
+
+        static void Write(HttpListenerResponse response, int status, byte[] body)
+        {
+            response.StatusCode = status;
+            response.ContentLength64 = body.Length;
+            response.OutputStream.Write(body, 0, body.Length);
+            response.OutputStream.Close();
+        }
+    }
+}

@@ -1,0 +1,22 @@
+// Stand-in for NGUI's UIButton: a button that can be switched off; a disabled button's collider no
+// longer takes clicks.
+using UnityEngine;
+
+public class UIButton : MonoBehaviour
+{
+    public bool isEnabled
+    {
+        get
+        {
+            if (!enabled) return false;
+            Collider col = GetComponent<Collider>();
+            return col == null || col.enabled;
+        }
+        set
+        {
+            Collider col = GetComponent<Collider>();
+            if (col != null) col.enabled = value;
+            else enabled = value;
+        }
+    }
+}

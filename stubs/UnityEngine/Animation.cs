@@ -1,0 +1,195 @@
+// Stands in for the Unity engine: Animator (parameters, triggers and the state that Play sets), the animator
+// controllers, and the legacy Animation with its clips. Nothing is animated: a clip of a placeholder has no
+// length, so Play ends at once unless the clip was given a length.
+using System.Collections.Generic;
+using System.Text;
+
+namespace UnityEngine
+{
+    public class RuntimeAnimatorController : Object
+    {
+    }
+
+    public class AnimatorOverrideController : RuntimeAnimatorController
+    {
+    }
+
+    public struct AnimatorStateInfo
+    {
+        internal string stateName;
+
+        public int fullPathHash
+        {
+            get { return Animator.StringToHash(stateName.Contains(".") ? stateName : "Base Layer." + stateName); }
+        }
+
+        public int nameHash
+        {
+            get { return fullPathHash; }
+        }
+
+        public int shortNameHash
+        {
+            get
+            {
+                int dot = stateName.LastIndexOf('.');
+                return Animator.StringToHash(dot < 0 ? stateName : stateName.Substring(dot + 1));
+            }
+        }
+
+        public bool IsName(string name)
+        {
+            int hash = Animator.StringToHash(name);
+            return hash == fullPathHash || hash == shortNameHash;
+        }
+    }
+
+    public class Animator : Behaviour
+    {
+        static uint[] crcTable;
+
+        Dictionary<int, bool> bools = new Dictionary<int, bool>();
+        Dictionary<int, int> ints = new Dictionary<int, int>();
+        Dictionary<int, float> floats = new Dictionary<int, float>();
+        HashSet<int> triggers = new HashSet<int>();
+        string currentState = "";
+        int currentStateHash;
+
+        public RuntimeAnimatorController runtimeAnimatorController { get; set; }
+
+        public float speed { get; set; } = 1f;
+
+        // A CRC-32 of the name, as the engine's parameter and state ids are.
+        public static int StringToHash(string name)
+        {
+            if (crcTable == null)
+            {
+                uint[] table = new uint[256];
+                for (uint n = 0; n < 256; n++)
+                {
+                    uint c = n;
+                    for (int k = 0; k < 8; k++)
+                        c = (c & 1) != 0 ? 0xEDB88320u ^ (c >> 1) : c >> 1;
+                    table[n] = c;
+                }
+                crcTable = table;
+            }
+            uint crc = 0xFFFFFFFFu;
+            foreach (byte b in Encoding.UTF8.GetBytes(name ?? ""))
+                crc = crcTable[(crc ^ b) & 0xFF] ^ (crc >> 8);
+            return (int)(crc ^ 0xFFFFFFFFu);
+        }
+
+        public void SetTrigger(string name) { triggers.Add(StringToHash(name)); }
+        public void SetTrigger(int id) { triggers.Add(id); }
+        public void ResetTrigger(string name) { triggers.Remove(StringToHash(name)); }
+        public void ResetTrigger(int id) { triggers.Remove(id); }
+
+        public void SetBool(string name, bool value) { bools[StringToHash(name)] = value; }
+        public void SetBool(int id, bool value) { bools[id] = value; }
+
+        public bool GetBool(string name)
+        {
+            bool value;
+            return bools.TryGetValue(StringToHash(name), out value) && value;
+        }
+
+        public void SetInteger(string name, int value) { ints[StringToHash(name)] = value; }
+
+        public void SetFloat(string name, float value) { floats[StringToHash(name)] = value; }
+
+        public float GetFloat(string name)
+        {
+            float value;
+            return floats.TryGetValue(StringToHash(name), out value) ? value : 0f;
+        }
+
+        public void Play(string stateName)
+        {
+            currentState = stateName ?? "";
+            currentStateHash = 0;
+        }
+
+        public void Play(string stateName, int layer)
+        {
+            Play(stateName);
+        }
+
+        public void Play(int stateNameHash)
+        {
+            currentState = "";
+            currentStateHash = stateNameHash;
+        }
+
+        public void StopPlayback()
+        {
+        }
+
+        public AnimatorStateInfo GetCurrentAnimatorStateInfo(int layerIndex)
+        {
+            return new AnimatorStateInfo { stateName = currentStateHash != 0 ? "#" + currentStateHash : currentState };
+        }
+    }
+
+    public sealed class AnimationClip : Object
+    {
+        public float length { get; set; }
+    }
+
+    public class Animation : Behaviour
+    {
+        AnimationClip defaultClip;
+        float playEnd = float.NegativeInfinity;
+        bool playing;
+
+        public bool playAutomatically { get; set; } = true;
+
+        public AnimationClip clip
+        {
+            get
+            {
+                if ((object)defaultClip == null)
+                    defaultClip = new AnimationClip { name = name };
+                return defaultClip;
+            }
+            set { defaultClip = value; }
+        }
+
+        public bool isPlaying
+        {
+            get { return playing && Time.time < playEnd; }
+        }
+
+        string lastPlayed;
+
+        public bool Play()
+        {
+            return Start(clip, clip.name);
+        }
+
+        public bool Play(string animation)
+        {
+            AnimationClip c = (object)defaultClip != null && defaultClip.name == animation ? defaultClip : new AnimationClip { name = animation };
+            return Start(c, animation);
+        }
+
+        bool Start(AnimationClip c, string name)
+        {
+            playing = true;
+            lastPlayed = name;
+            playEnd = Time.time + c.length;
+            return true;
+        }
+
+        public void Stop()
+        {
+            playing = false;
+        }
+
+        public void Stop(string name)
+        {
+            if (lastPlayed == name)
+                playing = false;
+        }
+    }
+}

@@ -1,0 +1,125 @@
+using assets.framework.core.factories;
+using assets.framework.models.paths;
+using assets.framework.models.prices;
+using assets.framework.models.randoms;
+using assets.framework.models.requirement;
+using assets.framework.models.resources.limitedResources;
+using assets.framework.models.resources.renewableResources;
+using assets.framework.models.resources.staticResources;
+using assets.framework.models.rewards;
+using assets.framework.models.rewards.results;
+using Assets.game.users;
+using Xunit;
+
+namespace Game.Tests.Framework
+{
+    public class ModelsTests
+    {
+        private const string GoldPath = "'path':{'selector':'static_resources.gold'}";
+
+        private static T Build<T>(User user, string json)
+        {
+            return FactoryManager.Instance.Build<T>(Fw.Node(json), user);
+        }
+
+        [Fact]
+        public void RequirementsAreCheckedAgainstThePlayersResources()
+        {
+            Fw.RegisterFactories();
+            var user = Fw.Player(gold: 50);
+            var both = Build<Requirement>(user, "{'type':'and','requirements':[{'type':'static_resource','amount':40," + GoldPath + "}," +
+                "{'type':'limited_resource','amount':8,'path':{'selector':'limited_resources.storage'}}]}");
+            var notRich = Build<Requirement>(user, "{'type':'not','requirement':{'type':'static_resource','amount':40," + GoldPath + "}}");
+            var either = Build<Requirement>(user, "{'type':'or','requirements':[{'type':'static_resource','amount':40," + GoldPath + "}," +
+                "{'type':'static_resource','amount':2,'path':{'selector':'static_resources.gems'}}]}");
+
+            Assert.True(both.Check());
+            Assert.False(notRich.Check());
+            Assert.Equal("and", both.Id());
+            Assert.IsType<LimitedResourceRequirement>(both.GetRequirement<LimitedResourceRequirement>());
+
+            Fw.Gold(user).Increment(-20);
+
+            Assert.False(both.Check());
+            Assert.True(notRich.Check());
+            Assert.True(either.Check());
+        }
+
+        [Fact]
+        public void APriceIsPaidWhenAffordableAndRefusedOtherwise()
+        {
+            Fw.RegisterFactories();
+            var user = Fw.Player(gold: 50);
+            IPrice price = Build<Price>(user, "{'type':'static_resource','amount':{'type':'simple','amount':30}," + GoldPath + "}");
+
+            Assert.True(price.Check());
+            price.Pay();
+            Assert.Equal(20, Fw.Gold(user).Amount);
+
+            Assert.False(price.Check());
+            price.Pay();
+            Assert.Equal(20, Fw.Gold(user).Amount);
+        }
+
+        [Fact]
+        public void RewardsAreAppliedToTheirResourcesAndReported()
+        {
+            Fw.RegisterFactories();
+            var user = Fw.Player(gold: 50);
+            IReward reward = Build<Reward>(user, "{'type':'composite','items':[" +
+                "{'type':'static_resource','amount':{'type':'simple','amount':5}," + GoldPath + "}," +
+                "{'type':'limited_resource','amount':{'type':'simple','amount':1},'path':{'selector':'limited_resources.storage'}}]}");
+
+            var result = (CompositeRewardResult)reward.Award();
+
+            Assert.Equal(55, Fw.Gold(user).Amount);
+            Assert.Equal(9, ((LimitedResources)user.GetChild("limited_resources"))["storage"].Amount);
+            Assert.Equal(new[] {"static_resource", "limited_resource"}, System.Linq.Enumerable.Select(result.Results, r => r.Type));
+        }
+
+        [Fact]
+        public void RenewableResourcesRefillByWholeIntervalsUpToTheirMaximum()
+        {
+            var recent = ((RenewableResources)Fw.Player(energyTs: Fw.Now() - 250).GetChild("renewable_resources"))["energy"];
+            var old = ((RenewableResources)Fw.Player(energyTs: Fw.Now() - 5000).GetChild("renewable_resources"))["energy"];
+
+            Assert.Equal(8, recent.Amount);
+            Assert.Equal(10, old.Amount);
+
+            // Spending from full restarts the clock, so the time spent full earns nothing.
+            old.Increment(-10);
+            Assert.Equal(0, old.Amount);
+            // A direct gain may pass the refill limit, up to the hard maximum.
+            recent.Increment(30);
+            Assert.Equal(20, recent.Amount);
+        }
+
+        [Fact]
+        public void LimitedResourcesStopAtTheirMaximumPlusBoost()
+        {
+            var storage = ((LimitedResources)Fw.Player().GetChild("limited_resources"))["storage"];
+
+            storage.Increment(5);
+            Assert.Equal(10, storage.Amount);
+            storage.IncrementBoost(5);
+            storage.Increment(5);
+            Assert.Equal(15, storage.Amount);
+            storage.Increment(-20);
+            Assert.Equal(15, storage.Amount);
+        }
+
+        [Fact]
+        public void PathsResolveKeysAndPickAvailableMatchesOfAPattern()
+        {
+            Fw.RegisterFactories();
+            var user = Fw.Player();
+            Random random = ((Randoms)user.GetChild("randoms"))["pve"];
+
+            Assert.Same(Fw.Gold(user), Path.Create(user, "static_resources.gold", null).PathResult.Result);
+            Assert.Equal("static_resources.gold", Path.Create(Fw.Gold(user)).ToString());
+            var picked = Path.Create(user, "static_resources.g*", random).PathResult.GetResult<StaticResource>();
+            Assert.StartsWith("g", picked.Id);
+            Assert.Null(Path.Create(user, "static_resources.w*", random));
+        }
+    }
+}
