@@ -49,7 +49,8 @@ namespace Assets.game
 
         /// <summary>
         /// Runs every timer whose time has come, in the order they were made; a repeating timer
-        /// fires at most once per call. Timers made or disposed by an action take effect at once.
+        /// fires at most once per call. A timer that an action makes waits for the next call, and
+        /// one that an action disposes does not fire.
         /// </summary>
         public static void Process()
         {

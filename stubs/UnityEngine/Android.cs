@@ -4,7 +4,7 @@ using System;
 
 namespace UnityEngine
 {
-    public class AndroidJavaObject : IDisposable
+    public class AndroidJavaObject
     {
         readonly string className;
 
@@ -16,10 +16,6 @@ namespace UnityEngine
         public void CallStatic(string methodName, params object[] args)
         {
             Debug.Log("AndroidJavaObject " + className + "." + methodName + "(" + string.Join(", ", Array.ConvertAll(args ?? new object[0], a => a == null ? "null" : a.ToString())) + "): no Android device");
-        }
-
-        public void Dispose()
-        {
         }
     }
 

@@ -1,6 +1,7 @@
 // Stands in for the Unity engine: Animator (parameters, triggers and the state that Play sets), the animator
 // controllers, and the legacy Animation with its clips. Nothing is animated: a clip of a placeholder has no
 // length, so Play ends at once unless the clip was given a length.
+using System;
 using System.Collections.Generic;
 using System.Text;
 
@@ -48,16 +49,19 @@ namespace UnityEngine
     {
         static uint[] crcTable;
 
+        // Parameters and state are play-time state: a copy starts without them.
+        [NonSerialized]
         Dictionary<int, bool> bools = new Dictionary<int, bool>();
+        [NonSerialized]
         Dictionary<int, int> ints = new Dictionary<int, int>();
-        Dictionary<int, float> floats = new Dictionary<int, float>();
+        [NonSerialized]
         HashSet<int> triggers = new HashSet<int>();
+        [NonSerialized]
         string currentState = "";
+        [NonSerialized]
         int currentStateHash;
 
         public RuntimeAnimatorController runtimeAnimatorController { get; set; }
-
-        public float speed { get; set; } = 1f;
 
         // A CRC-32 of the name, as the engine's parameter and state ids are.
         public static int StringToHash(string name)
@@ -83,10 +87,8 @@ namespace UnityEngine
         public void SetTrigger(string name) { triggers.Add(StringToHash(name)); }
         public void SetTrigger(int id) { triggers.Add(id); }
         public void ResetTrigger(string name) { triggers.Remove(StringToHash(name)); }
-        public void ResetTrigger(int id) { triggers.Remove(id); }
 
         public void SetBool(string name, bool value) { bools[StringToHash(name)] = value; }
-        public void SetBool(int id, bool value) { bools[id] = value; }
 
         public bool GetBool(string name)
         {
@@ -96,23 +98,10 @@ namespace UnityEngine
 
         public void SetInteger(string name, int value) { ints[StringToHash(name)] = value; }
 
-        public void SetFloat(string name, float value) { floats[StringToHash(name)] = value; }
-
-        public float GetFloat(string name)
-        {
-            float value;
-            return floats.TryGetValue(StringToHash(name), out value) ? value : 0f;
-        }
-
         public void Play(string stateName)
         {
             currentState = stateName ?? "";
             currentStateHash = 0;
-        }
-
-        public void Play(string stateName, int layer)
-        {
-            Play(stateName);
         }
 
         public void Play(int stateNameHash)
@@ -139,7 +128,9 @@ namespace UnityEngine
     public class Animation : Behaviour
     {
         AnimationClip defaultClip;
+        [NonSerialized]
         float playEnd = float.NegativeInfinity;
+        [NonSerialized]
         bool playing;
 
         public bool playAutomatically { get; set; } = true;
@@ -160,23 +151,20 @@ namespace UnityEngine
             get { return playing && Time.time < playEnd; }
         }
 
-        string lastPlayed;
-
         public bool Play()
         {
-            return Start(clip, clip.name);
+            return Begin(clip);
         }
 
         public bool Play(string animation)
         {
             AnimationClip c = (object)defaultClip != null && defaultClip.name == animation ? defaultClip : new AnimationClip { name = animation };
-            return Start(c, animation);
+            return Begin(c);
         }
 
-        bool Start(AnimationClip c, string name)
+        bool Begin(AnimationClip c)
         {
             playing = true;
-            lastPlayed = name;
             playEnd = Time.time + c.length;
             return true;
         }
@@ -184,12 +172,6 @@ namespace UnityEngine
         public void Stop()
         {
             playing = false;
-        }
-
-        public void Stop(string name)
-        {
-            if (lastPlayed == name)
-                playing = false;
         }
     }
 }

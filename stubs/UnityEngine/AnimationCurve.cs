@@ -53,16 +53,6 @@ namespace UnityEngine
             }
         }
 
-        public int length
-        {
-            get { return keyList.Count; }
-        }
-
-        public Keyframe this[int index]
-        {
-            get { return keyList[index]; }
-        }
-
         // Adds a key and returns its index; -1 when a key at that time exists already.
         public int AddKey(Keyframe key)
         {
@@ -78,11 +68,6 @@ namespace UnityEngine
             }
             keyList.Add(key);
             return keyList.Count - 1;
-        }
-
-        public int AddKey(float time, float value)
-        {
-            return AddKey(new Keyframe(time, value));
         }
 
         public float Evaluate(float time)

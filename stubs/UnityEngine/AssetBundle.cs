@@ -17,7 +17,6 @@ namespace UnityEngine
 
     public class AssetBundleCreateRequest : AsyncOperation
     {
-        public AssetBundle assetBundle { get; internal set; }
     }
 
     public class AssetBundle : Object

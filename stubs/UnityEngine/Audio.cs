@@ -1,5 +1,7 @@
 // Stands in for the Unity engine: AudioClip and AudioSource. No sound is made; a source keeps its settings and
 // plays for the clip's length (a missing sound is a placeholder clip of no length).
+using System;
+
 namespace UnityEngine
 {
     public sealed class AudioClip : Object
@@ -14,7 +16,9 @@ namespace UnityEngine
 
     public class AudioSource : Behaviour
     {
+        [NonSerialized]
         bool playing;
+        [NonSerialized]
         float startedAt;
 
         public AudioClip clip { get; set; }
@@ -61,11 +65,6 @@ namespace UnityEngine
         }
 
         public void Stop()
-        {
-            playing = false;
-        }
-
-        public void Pause()
         {
             playing = false;
         }

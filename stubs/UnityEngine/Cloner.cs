@@ -1,8 +1,9 @@
 // Stands in for the Unity engine's Object.Instantiate: copies a GameObject tree with its components.
 // Fields are copied as Unity's serializer would (public or [SerializeField] fields of serializable types:
 // primitives, strings, enums, structs, engine objects, [Serializable] classes, arrays and lists of them);
-// the stand-ins' own components (this assembly) have all their fields copied. A reference to an object
-// of the copied tree points at its copy; other references stay shared. Awake/OnEnable then run on the copies.
+// the stand-ins' own components (this assembly) have all their fields copied but [NonSerialized] ones, which
+// hold play-time state. A reference to an object of the copied tree points at its copy; other references
+// stay shared. Awake/OnEnable then run on the copies.
 using System;
 using System.Collections;
 using System.Collections.Generic;

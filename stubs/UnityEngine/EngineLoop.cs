@@ -261,23 +261,31 @@ namespace UnityEngine
             if (go.isAsset)
                 return;
             List<GameObject> tree = new List<GameObject>(go.transform.SelfAndDescendants());
+            foreach (MonoBehaviour mb in LiveBehaviours(tree))
+            {
+                if (nowActive)
+                {
+                    if (mb.gameObject.activeInHierarchy)
+                        AwakeAndEnable(mb);
+                }
+                else if (!mb.gameObject.activeInHierarchy)
+                {
+                    Disable(mb);
+                    StopCoroutines(mb, co => true);
+                }
+            }
+        }
+
+        // The behaviours of a tree that are not destroyed, parents first.
+        static IEnumerable<MonoBehaviour> LiveBehaviours(List<GameObject> tree)
+        {
             foreach (GameObject g in tree)
             {
                 foreach (Component c in g.components.ToArray())
                 {
                     MonoBehaviour mb = c as MonoBehaviour;
-                    if ((object)mb == null || mb.destroyed)
-                        continue;
-                    if (nowActive)
-                    {
-                        if (g.activeInHierarchy)
-                            AwakeAndEnable(mb);
-                    }
-                    else if (!g.activeInHierarchy)
-                    {
-                        Disable(mb);
-                        StopCoroutines(mb, co => true);
-                    }
+                    if ((object)mb != null && !mb.destroyed)
+                        yield return mb;
                 }
             }
         }
@@ -296,7 +304,7 @@ namespace UnityEngine
                     object result = Call(mb, LifeMethods.Of(mb).Start, null);
                     IEnumerator routine = result as IEnumerator;
                     if (routine != null && mb.gameObject.activeInHierarchy)
-                        StartCoroutine(mb, routine, "Start");
+                        StartCoroutine(mb, routine);
                 }
             }
         }
@@ -333,9 +341,9 @@ namespace UnityEngine
 
         // Coroutines
 
-        internal static Coroutine StartCoroutine(MonoBehaviour owner, IEnumerator routine, string methodName)
+        internal static Coroutine StartCoroutine(MonoBehaviour owner, IEnumerator routine)
         {
-            Coroutine c = new Coroutine(owner, routine, methodName);
+            Coroutine c = new Coroutine(owner, routine);
             coroutines.Add(c);
             Step(c);
             return c;
@@ -456,16 +464,6 @@ namespace UnityEngine
             }
         }
 
-        internal static bool IsInvoking(MonoBehaviour target, string method)
-        {
-            foreach (InvokeEntry e in invokes)
-            {
-                if (!e.cancelled && ReferenceEquals(e.target, target) && (method == null || e.method == method))
-                    return true;
-            }
-            return false;
-        }
-
         static void RunInvokes()
         {
             foreach (InvokeEntry e in invokes.ToArray())
@@ -520,23 +518,12 @@ namespace UnityEngine
             if (go.destroyed)
                 return;
             List<GameObject> tree = new List<GameObject>(go.transform.SelfAndDescendants());
-            foreach (GameObject g in tree)
+            foreach (MonoBehaviour mb in LiveBehaviours(tree))
+                Disable(mb);
+            foreach (MonoBehaviour mb in LiveBehaviours(tree))
             {
-                foreach (Component c in g.components.ToArray())
-                {
-                    MonoBehaviour mb = c as MonoBehaviour;
-                    if ((object)mb != null && !mb.destroyed)
-                        Disable(mb);
-                }
-            }
-            foreach (GameObject g in tree)
-            {
-                foreach (Component c in g.components.ToArray())
-                {
-                    MonoBehaviour mb = c as MonoBehaviour;
-                    if ((object)mb != null && !mb.destroyed && mb.awoken)
-                        Call(mb, LifeMethods.Of(mb).OnDestroy, null);
-                }
+                if (mb.awoken)
+                    Call(mb, LifeMethods.Of(mb).OnDestroy, null);
             }
             foreach (GameObject g in tree)
             {

@@ -7,8 +7,8 @@ namespace UnityEngine
 {
     public enum SendMessageOptions
     {
-        RequireReceiver = 0,
-        DontRequireReceiver = 1
+        RequireReceiver,
+        DontRequireReceiver
     }
 
     public sealed class GameObject : Object
@@ -134,33 +134,10 @@ namespace UnityEngine
             return null;
         }
 
-        public Component GetComponent(string type)
-        {
-            foreach (Component c in components)
-            {
-                if ((c.GetType().Name == type || c.GetType().FullName == type) && !c.destroyed)
-                    return c;
-            }
-            return null;
-        }
-
         public T[] GetComponents<T>()
         {
             List<T> found = new List<T>();
             Collect(this, typeof(T), found);
-            return found.ToArray();
-        }
-
-        public void GetComponents<T>(List<T> results)
-        {
-            results.Clear();
-            Collect(this, typeof(T), results);
-        }
-
-        public Component[] GetComponents(Type type)
-        {
-            List<Component> found = new List<Component>();
-            Collect(this, type, found);
             return found.ToArray();
         }
 
@@ -172,11 +149,6 @@ namespace UnityEngine
         public T GetComponentInChildren<T>(bool includeInactive)
         {
             return (T)(object)GetComponentInChildren(typeof(T), includeInactive);
-        }
-
-        public Component GetComponentInChildren(Type type)
-        {
-            return GetComponentInChildren(type, false);
         }
 
         public Component GetComponentInChildren(Type type, bool includeInactive)
@@ -198,29 +170,6 @@ namespace UnityEngine
             return found.ToArray();
         }
 
-        public void GetComponentsInChildren<T>(bool includeInactive, List<T> results)
-        {
-            results.Clear();
-            CollectInChildren(this, typeof(T), includeInactive, results, false);
-        }
-
-        public void GetComponentsInChildren<T>(List<T> results)
-        {
-            GetComponentsInChildren(false, results);
-        }
-
-        public Component[] GetComponentsInChildren(Type type)
-        {
-            return GetComponentsInChildren(type, false);
-        }
-
-        public Component[] GetComponentsInChildren(Type type, bool includeInactive)
-        {
-            List<Component> found = new List<Component>();
-            CollectInChildren(this, type, includeInactive, found, false);
-            return found.ToArray();
-        }
-
         public T GetComponentInParent<T>()
         {
             return (T)(object)GetComponentInParent(typeof(T));
@@ -237,22 +186,6 @@ namespace UnityEngine
                     return c;
             }
             return null;
-        }
-
-        public T[] GetComponentsInParent<T>()
-        {
-            return GetComponentsInParent<T>(false);
-        }
-
-        public T[] GetComponentsInParent<T>(bool includeInactive)
-        {
-            List<T> found = new List<T>();
-            for (Transform t = ownTransform; (object)t != null; t = t.parentTransform)
-            {
-                if (includeInactive || t.gameObject.activeInHierarchy)
-                    Collect(t.gameObject, typeof(T), found);
-            }
-            return found.ToArray();
         }
 
         static void Collect<T>(GameObject go, Type type, List<T> found)
@@ -286,19 +219,20 @@ namespace UnityEngine
             return false;
         }
 
-        // Finds an active object by name, or by a path like "Root/Child" from the scene's roots.
+        // Finds an active object by name, or by a path like "Parent/Child" ("/Root/Child" starts at the scene's roots).
         public static GameObject Find(string name)
         {
             if (name == null)
                 return null;
             if (name.Contains("/"))
             {
+                bool fromRoot = name.StartsWith("/");
                 string path = name.TrimStart('/');
                 int cut = path.IndexOf('/');
-                string rootName = cut < 0 ? path : path.Substring(0, cut);
+                string firstName = cut < 0 ? path : path.Substring(0, cut);
                 foreach (GameObject go in EngineLoop.SceneObjects())
                 {
-                    if ((object)go.ownTransform.parentTransform != null || go.name != rootName)
+                    if ((fromRoot && (object)go.ownTransform.parentTransform != null) || go.name != firstName)
                         continue;
                     Transform found = cut < 0 ? go.ownTransform : go.ownTransform.Find(path.Substring(cut + 1));
                     if ((object)found != null && found.gameObject.activeInHierarchy)
@@ -345,11 +279,6 @@ namespace UnityEngine
             SendMessage(methodName, null, SendMessageOptions.RequireReceiver);
         }
 
-        public void SendMessage(string methodName, object value)
-        {
-            SendMessage(methodName, value, SendMessageOptions.RequireReceiver);
-        }
-
         public void SendMessage(string methodName, SendMessageOptions options)
         {
             SendMessage(methodName, null, options);
@@ -364,16 +293,6 @@ namespace UnityEngine
         public void BroadcastMessage(string methodName)
         {
             BroadcastMessage(methodName, null, SendMessageOptions.RequireReceiver);
-        }
-
-        public void BroadcastMessage(string methodName, object parameter)
-        {
-            BroadcastMessage(methodName, parameter, SendMessageOptions.RequireReceiver);
-        }
-
-        public void BroadcastMessage(string methodName, SendMessageOptions options)
-        {
-            BroadcastMessage(methodName, null, options);
         }
 
         public void BroadcastMessage(string methodName, object parameter, SendMessageOptions options)

@@ -7,15 +7,11 @@ namespace UnityEngine
     public enum TouchPhase
     {
         Began,
-        Moved,
-        Stationary,
-        Ended,
-        Canceled
+        Moved
     }
 
     public enum KeyCode
     {
-        None,
         Escape
     }
 

@@ -44,9 +44,7 @@ namespace UnityEngine
         public void SetColor(string propertyName, Color color) { properties[propertyName] = color; }
         public Color GetColor(string propertyName) { return Get(propertyName, Color.white); }
         public void SetFloat(string propertyName, float value) { properties[propertyName] = value; }
-        public void SetFloat(int nameID, float value) { SetFloat(Shader.IdToName(nameID), value); }
         public float GetFloat(string propertyName) { return Get(propertyName, 0f); }
-        public float GetFloat(int nameID) { return GetFloat(Shader.IdToName(nameID)); }
         public void SetVector(string propertyName, Vector4 vector) { properties[propertyName] = vector; }
         public void SetTexture(string propertyName, Texture texture) { properties[propertyName] = texture; }
         public Texture GetTexture(string propertyName) { return Get<Texture>(propertyName, null); }
@@ -99,23 +97,9 @@ namespace UnityEngine
     {
         readonly Dictionary<string, float> floats = new Dictionary<string, float>();
 
-        public void SetFloat(string name, float value) { floats[name] = value; }
-        public void SetFloat(int nameID, float value) { floats[Shader.IdToName(nameID)] = value; }
-
-        public float GetFloat(string name)
+        public void SetFloat(int nameID, float value)
         {
-            float value;
-            return floats.TryGetValue(name, out value) ? value : 0f;
-        }
-
-        public float GetFloat(int nameID)
-        {
-            return GetFloat(Shader.IdToName(nameID));
-        }
-
-        public void Clear()
-        {
-            floats.Clear();
+            floats[Shader.IdToName(nameID)] = value;
         }
 
         internal void CopyFrom(MaterialPropertyBlock other)

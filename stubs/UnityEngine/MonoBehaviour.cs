@@ -2,7 +2,6 @@
 // Awake/OnEnable/Start/Update/... messages are called by EngineLoop).
 using System;
 using System.Collections;
-using System.Reflection;
 
 namespace UnityEngine
 {
@@ -14,28 +13,6 @@ namespace UnityEngine
 
         public Coroutine StartCoroutine(IEnumerator routine)
         {
-            return StartCoroutine(routine, null);
-        }
-
-        public Coroutine StartCoroutine(string methodName)
-        {
-            return StartCoroutine(methodName, null);
-        }
-
-        public Coroutine StartCoroutine(string methodName, object value)
-        {
-            MethodInfo m = MessageMethods.Find(GetType(), methodName, value);
-            if (m == null || !typeof(IEnumerator).IsAssignableFrom(m.ReturnType))
-            {
-                Debug.LogError("Coroutine '" + methodName + "' couldn't be started!");
-                return null;
-            }
-            object[] args = m.GetParameters().Length == 0 ? null : new[] { value };
-            return StartCoroutine((IEnumerator)m.Invoke(this, args), methodName);
-        }
-
-        Coroutine StartCoroutine(IEnumerator routine, string methodName)
-        {
             if (routine == null)
                 throw new NullReferenceException("routine is null");
             if (!gameObject.activeInHierarchy)
@@ -43,7 +20,7 @@ namespace UnityEngine
                 Debug.LogError("Coroutine couldn't be started because the the game object '" + name + "' is inactive!");
                 return null;
             }
-            return EngineLoop.StartCoroutine(this, routine, methodName);
+            return EngineLoop.StartCoroutine(this, routine);
         }
 
         public void StopCoroutine(IEnumerator routine)
@@ -54,11 +31,6 @@ namespace UnityEngine
         public void StopCoroutine(Coroutine routine)
         {
             EngineLoop.StopCoroutines(this, c => ReferenceEquals(c, routine));
-        }
-
-        public void StopCoroutine(string methodName)
-        {
-            EngineLoop.StopCoroutines(this, c => c.methodName == methodName);
         }
 
         public void StopAllCoroutines()
@@ -84,21 +56,6 @@ namespace UnityEngine
         public void CancelInvoke(string methodName)
         {
             EngineLoop.CancelInvoke(this, methodName);
-        }
-
-        public bool IsInvoking()
-        {
-            return EngineLoop.IsInvoking(this, null);
-        }
-
-        public bool IsInvoking(string methodName)
-        {
-            return EngineLoop.IsInvoking(this, methodName);
-        }
-
-        public static void print(object message)
-        {
-            Debug.Log(message);
         }
     }
 }

@@ -1,10 +1,14 @@
 // Stands in for the Unity engine: NavMeshAgent, NavMesh and NavMeshHit. The whole plane is walkable: an agent with a
 // destination walks straight toward it at its speed, each frame.
+using System;
+
 namespace UnityEngine
 {
     public class NavMeshAgent : Behaviour, IFrameUpdate
     {
+        [NonSerialized]
         Vector3 target;
+        [NonSerialized]
         bool hasPath;
 
         public float speed { get; set; } = 3.5f;

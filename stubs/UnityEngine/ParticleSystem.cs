@@ -1,14 +1,15 @@
 // Stands in for the Unity engine: ParticleSystem and ParticleSystemRenderer. It draws nothing and emits on its own
 // nothing; the particles that Emit or SetParticles give it move by their velocity and age each frame.
 // A system plays for its duration (or until Stop when it loops).
+using System;
 using System.Collections.Generic;
 
 namespace UnityEngine
 {
     public enum ParticleSystemSimulationSpace
     {
-        Local = 0,
-        World = 1
+        Local,
+        World
     }
 
     public class ParticleSystem : Component, IFrameUpdate
@@ -21,8 +22,11 @@ namespace UnityEngine
             public float startLifetime { get; set; }
         }
 
+        [NonSerialized]
         List<Particle> particles = new List<Particle>();
+        [NonSerialized]
         bool playing;
+        [NonSerialized]
         float playEnd;
 
         public float duration { get; set; } = 1f;
@@ -81,17 +85,6 @@ namespace UnityEngine
         {
             foreach (ParticleSystem ps in Systems(withChildren))
                 ps.playing = false;
-        }
-
-        public void Clear()
-        {
-            Clear(true);
-        }
-
-        public void Clear(bool withChildren)
-        {
-            foreach (ParticleSystem ps in Systems(withChildren))
-                ps.particles.Clear();
         }
 
         public bool IsAlive()

@@ -5,8 +5,6 @@ namespace UnityEngine
     public class Collider : Component
     {
         public bool enabled { get; set; } = true;
-
-        public bool isTrigger { get; set; }
     }
 
     public class BoxCollider : Collider
@@ -18,9 +16,6 @@ namespace UnityEngine
 
     public class SphereCollider : Collider
     {
-        public Vector3 center { get; set; }
-
-        public float radius { get; set; } = 0.5f;
     }
 
     public class Collider2D : Behaviour
@@ -29,22 +24,10 @@ namespace UnityEngine
 
     public class Collision
     {
-        public Collider collider { get; internal set; }
-
-        public GameObject gameObject
-        {
-            get { return (object)collider == null ? null : collider.gameObject; }
-        }
     }
 
     public class Collision2D
     {
-        public Collider2D collider { get; internal set; }
-
-        public GameObject gameObject
-        {
-            get { return (object)collider == null ? null : collider.gameObject; }
-        }
     }
 
     public struct Ray
@@ -57,24 +40,13 @@ namespace UnityEngine
             originValue = origin;
             directionValue = direction.normalized;
         }
-
-        public Vector3 origin { get { return originValue; } set { originValue = value; } }
-
-        public Vector3 direction { get { return directionValue; } set { directionValue = value.normalized; } }
     }
 
     public struct RaycastHit
     {
         public Vector3 point { get; set; }
 
-        public float distance { get; set; }
-
         public Collider collider { get; set; }
-
-        public Transform transform
-        {
-            get { return (object)collider == null ? null : collider.transform; }
-        }
     }
 
     public sealed class Physics
@@ -83,16 +55,6 @@ namespace UnityEngine
         {
             hitInfo = new RaycastHit();
             return false;
-        }
-
-        public static bool Raycast(Ray ray, out RaycastHit hitInfo, float maxDistance)
-        {
-            return Raycast(ray, out hitInfo, maxDistance, -1);
-        }
-
-        public static bool Raycast(Ray ray, out RaycastHit hitInfo)
-        {
-            return Raycast(ray, out hitInfo, float.PositiveInfinity, -1);
         }
     }
 }

@@ -11,7 +11,6 @@ namespace UnityEngine
         sealed class Stored
         {
             public Dictionary<string, int> ints { get; set; } = new Dictionary<string, int>();
-            public Dictionary<string, float> floats { get; set; } = new Dictionary<string, float>();
             public Dictionary<string, string> strings { get; set; } = new Dictionary<string, string>();
         }
 
@@ -40,8 +39,6 @@ namespace UnityEngine
                 Stored s = JsonSerializer.Deserialize<Stored>(File.ReadAllText(value)) ?? new Stored();
                 foreach (KeyValuePair<string, int> p in s.ints)
                     values[p.Key] = p.Value;
-                foreach (KeyValuePair<string, float> p in s.floats)
-                    values[p.Key] = p.Value;
                 foreach (KeyValuePair<string, string> p in s.strings)
                     values[p.Key] = p.Value;
             }
@@ -55,10 +52,6 @@ namespace UnityEngine
 
         public static void SetInt(string key, int value) { values[key] = value; }
         public static int GetInt(string key) { return Get(key, 0); }
-        public static int GetInt(string key, int defaultValue) { return Get(key, defaultValue); }
-        public static void SetFloat(string key, float value) { values[key] = value; }
-        public static float GetFloat(string key) { return Get(key, 0f); }
-        public static float GetFloat(string key, float defaultValue) { return Get(key, defaultValue); }
         public static void SetString(string key, string value) { values[key] = value; }
         public static string GetString(string key) { return Get(key, ""); }
         public static string GetString(string key, string defaultValue) { return Get(key, defaultValue); }
@@ -74,8 +67,6 @@ namespace UnityEngine
             {
                 if (p.Value is int)
                     s.ints[p.Key] = (int)p.Value;
-                else if (p.Value is float)
-                    s.floats[p.Key] = (float)p.Value;
                 else
                     s.strings[p.Key] = (string)p.Value;
             }

@@ -3,20 +3,7 @@ namespace UnityEngine
 {
     public sealed class Random
     {
-        static System.Random generator = new System.Random();
-        static int seedValue;
-
-        public static int seed
-        {
-            get { return seedValue; }
-            set { InitState(value); }
-        }
-
-        public static void InitState(int seed)
-        {
-            seedValue = seed;
-            generator = new System.Random(seed);
-        }
+        static readonly System.Random generator = new System.Random();
 
         // Between 0 and 1, both inclusive.
         public static float value
@@ -36,11 +23,6 @@ namespace UnityEngine
             if (min < max)
                 return min + (int)(generator.NextDouble() * ((long)max - min));
             return max + 1 + (int)(generator.NextDouble() * ((long)min - max));
-        }
-
-        public static float RandomRange(float min, float max)
-        {
-            return Range(min, max);
         }
 
         public static int RandomRange(int min, int max)

@@ -1,5 +1,6 @@
 // Stands in for the Unity engine: the renderers (Renderer, SpriteRenderer, MeshRenderer, SkinnedMeshRenderer,
 // TrailRenderer), TextMesh, MeshFilter, Mesh, Gizmos and LayerMask. They keep what the code sets and draw nothing.
+using System;
 using System.Collections.Generic;
 
 namespace UnityEngine
@@ -7,7 +8,10 @@ namespace UnityEngine
     public class Renderer : Component
     {
         Material[] shared = new Material[1];
-        bool[] instanced = new bool[1];
+
+        // The materials that this renderer made its own copies of (a copied renderer owns none yet).
+        [NonSerialized]
+        HashSet<Material> owned = new HashSet<Material>();
 
         public bool enabled { get; set; } = true;
 
@@ -21,20 +25,15 @@ namespace UnityEngine
             set
             {
                 if (shared.Length == 0)
-                    sharedMaterials = new Material[1];
+                    shared = new Material[1];
                 shared[0] = value;
-                instanced[0] = false;
             }
         }
 
         public Material[] sharedMaterials
         {
             get { return (Material[])shared.Clone(); }
-            set
-            {
-                shared = (Material[])value.Clone();
-                instanced = new bool[shared.Length];
-            }
+            set { shared = (Material[])value.Clone(); }
         }
 
         // Like Unity: reading material gives this renderer its own copy of the shared material.
@@ -43,13 +42,13 @@ namespace UnityEngine
             get
             {
                 if (shared.Length == 0)
-                    sharedMaterials = new Material[1];
+                    shared = new Material[1];
                 return Own(0);
             }
             set
             {
                 sharedMaterial = value;
-                instanced[0] = true;
+                owned.Add(value);
             }
         }
 
@@ -65,17 +64,16 @@ namespace UnityEngine
             set
             {
                 sharedMaterials = value;
-                for (int i = 0; i < instanced.Length; i++)
-                    instanced[i] = true;
+                owned.UnionWith(value);
             }
         }
 
         Material Own(int i)
         {
-            if (!instanced[i])
+            if ((object)shared[i] == null || !owned.Contains(shared[i]))
             {
                 shared[i] = (object)shared[i] == null ? new Material((Shader)null) : new Material(shared[i]);
-                instanced[i] = true;
+                owned.Add(shared[i]);
             }
             return shared[i];
         }

@@ -71,11 +71,6 @@ namespace UnityEngine
         {
             return (ScriptableObject)Activator.CreateInstance(type, true);
         }
-
-        public static T CreateInstance<T>() where T : ScriptableObject
-        {
-            return (T)CreateInstance(typeof(T));
-        }
     }
 
     public sealed class Resources

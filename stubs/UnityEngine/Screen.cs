@@ -83,8 +83,6 @@ namespace UnityEngine
 
     public enum CursorMode
     {
-        Auto,
-        ForceSoftware
     }
 
     public sealed class Cursor

@@ -6,25 +6,23 @@ namespace UnityEngine
 {
     public enum TextureFormat
     {
-        RGBA32 = 4,
-        ARGB32 = 5
+        RGBA32,
+        ARGB32
     }
 
     public enum TextureWrapMode
     {
-        Repeat = 0,
-        Clamp = 1
+        Clamp
     }
 
     public enum RenderTextureFormat
     {
-        ARGB32 = 0
+        ARGB32
     }
 
     public enum SpriteMeshType
     {
-        FullRect = 0,
-        Tight = 1
+        FullRect
     }
 
     public class Texture : Object
@@ -98,11 +96,6 @@ namespace UnityEngine
             return (Color[])Pixels().Clone();
         }
 
-        public void SetPixels(Color[] colors)
-        {
-            SetPixels(0, 0, width, height, colors);
-        }
-
         public void SetPixels(int x, int y, int blockWidth, int blockHeight, Color[] colors)
         {
             if (colors.Length < blockWidth * blockHeight)
@@ -133,10 +126,6 @@ namespace UnityEngine
         }
 
         public void Apply()
-        {
-        }
-
-        public void Apply(bool updateMipmaps)
         {
         }
 
@@ -208,12 +197,12 @@ namespace UnityEngine
 
         public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot)
         {
-            return Create(texture, rect, pivot, 100f, 0, SpriteMeshType.Tight);
+            return Create(texture, rect, pivot, 100f, 0, SpriteMeshType.FullRect);
         }
 
         public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot, float pixelsPerUnit)
         {
-            return Create(texture, rect, pivot, pixelsPerUnit, 0, SpriteMeshType.Tight);
+            return Create(texture, rect, pivot, pixelsPerUnit, 0, SpriteMeshType.FullRect);
         }
 
         public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot, float pixelsPerUnit, uint extrude, SpriteMeshType meshType)

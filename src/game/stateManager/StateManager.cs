@@ -58,7 +58,6 @@ namespace Assets.game.stateManager
 			GameAnalyticsManager = new GameAnalyticsManager(this);
 
 			SocialServices = new SocialServices();
-			SocialServices.Init(this);
 
 			PaymentsManager = new PaymentsManager();
 			PaymentsManager.Init(this);

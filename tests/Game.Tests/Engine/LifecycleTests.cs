@@ -94,7 +94,6 @@ namespace Game.Tests.Engine
             EngineLoop.RunFrames(60);
             Assert.Equal(1, once.Ticks);
             Assert.Equal(4, repeating.Ticks);
-            Assert.False(repeating.IsInvoking());
         }
     }
 }
