@@ -33,6 +33,13 @@ namespace Assets.game.Components.SocialAuth
         public override void Init()
         {
             _platform = PlayGamesPlatform.Activate();
+            // The platform reports its start on a later frame, as Play Games does once it is up;
+            // SocialServices counts the reports only after every service is registered.
+            SyncCaller.Add(OnInitComplete, SyncCallerLoop.Update);
+        }
+
+        private void OnInitComplete()
+        {
             Initialized = true;
             if (CompleteInitialize != null)
             {
