@@ -37,12 +37,15 @@ namespace Assets.game
             _timers.Add(this);
         }
 
-        public static Timer Create(float seconds, Action action, bool once = false)
+        /// <summary>
+        /// Unlike the constructor, Create makes a one-shot timer unless the third argument is false.
+        /// </summary>
+        public static Timer Create(float seconds, Action action, bool once = true)
         {
             return new Timer(seconds, action, once);
         }
 
-        public static Timer Create(float seconds, Action<Timer> action, bool once = false)
+        public static Timer Create(float seconds, Action<Timer> action, bool once = true)
         {
             return new Timer(seconds, action, once);
         }

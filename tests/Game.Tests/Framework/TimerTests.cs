@@ -21,7 +21,7 @@ namespace Game.Tests.Framework
         {
             EngineLoop.Reset();
             var calls = 0;
-            Timer.Create(1f, () => calls++, true);
+            Timer.Create(1f, () => calls++);
 
             Run(0.75f);
             Assert.Equal(0, calls);
@@ -36,7 +36,7 @@ namespace Game.Tests.Framework
         {
             EngineLoop.Reset();
             var calls = 0;
-            var timer = Timer.Create(1f, () => calls++);
+            var timer = Timer.Create(1f, () => calls++, false);
 
             Run(2f);
             Assert.Equal(2, calls);

@@ -48,7 +48,7 @@ namespace Assets.game.Components.SocialAuth
                 }
             }
             // The batching timer is started once here and is expected to keep calling OnTimerTick.
-            Timer.Create(0.5f, OnTimerTick);
+            Timer.Create(0.5f, OnTimerTick, false);
         }
 
         public void Add(SocialConnect socialData, string id)

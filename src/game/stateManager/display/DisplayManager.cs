@@ -591,7 +591,7 @@ namespace Assets.game.stateManager.display
                 if (_currentDialog != null || !(_current is UiMainScreenView ) || !predicate()) return;
                 ShowDialog(viewName, param, onLoadingCompleteCallback);
                 _showDialogСonditionTimer.Dispose();
-            });
+            }, false);
         }
 
         public void InitJabberDialog()

@@ -344,7 +344,7 @@ namespace Assets.game.views.Dialogs.uiTavern
                     };
                     // Refreshes the countdown every 0.3 s and closes the dialog once training
                     // ends.
-                    _timer = Timer.Create(0.3f, UpgradeOnTime);
+                    _timer = Timer.Create(0.3f, UpgradeOnTime, false);
                 }
             }
             else

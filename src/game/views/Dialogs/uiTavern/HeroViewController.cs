@@ -90,7 +90,7 @@ namespace Assets.game.views.Dialogs.uiTavern
             if (_timer == null)
             {
                 SetTrigger("Default");
-                _timer = Timer.Create(_time, AnimateIdle);
+                _timer = Timer.Create(_time, AnimateIdle, false);
             }
             else if (!_states.Contains(_currentState) && _currentState != "Default")
             {

@@ -114,11 +114,8 @@ namespace Assets.game.modelsView.pve_maps.zones.battles.complexity
 				StartCountElements = descrNode.GetInt("start_count_elements_pvp", 0);
 				BuildingHelpOnStart = descrNode.GetInt("building_help_on_start", 0);
 				IsNeedRemoveBigChain = descrNode.GetInt("remove_big_chain", 0);
-				// The keys and properties are crossed here: LengthBigChainAfter reads
-				// "lenght_big_chain" and LengthBigChain reads "after_lenght_big_chain". Check
-				// which is meant before renaming either one.
-				LengthBigChainAfter = descrNode.GetInt("lenght_big_chain", 0);
-				LengthBigChain = descrNode.GetInt("after_lenght_big_chain", 0);
+				LengthBigChainAfter = descrNode.GetInt("after_lenght_big_chain", 0);
+				LengthBigChain = descrNode.GetInt("lenght_big_chain", 0);
 			}
 		}
 	}
