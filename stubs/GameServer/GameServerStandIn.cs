@@ -7,8 +7,9 @@
 //   GET  /login/<device id>                    the sign-in: {"uid", "auth"}, one account per device id
 //   GET  /ping                                 the connection check
 //   POST /<uid>/<auth>/<request>               the player's calls: "get" answers {"player": the player's state,
-//                                              "time": now}, "init" (ratings) answers {}, "package" takes the
-//                                              command list of its "requests" field and answers {}
+//                                              "time": now}, "init" (ratings) answers {}, "get_friends_social"
+//                                              the saved social data of the known players asked for, "package"
+//                                              takes the command list of its "requests" field and answers {}
 // Every account starts from data/player.json and is kept in memory; of the commands, only the client's own
 // saved data ("save_client_data") changes the state that "get" gives back: the server holds no game rules.
 // The calls that the client sends with compression on are answered zlib-compressed, the others as JSON.
@@ -21,9 +22,7 @@ using System.Linq;
 using System.Net;
 using System.Net.Sockets;
 using System.Text;
-using System.Text.Json;
 using System.Text.Json.Nodes;
-using System.Threading;
 using System.Threading.Tasks;
 using System.Web;
 
@@ -221,10 +220,11 @@ namespace GameServer
                     body = reader.ReadToEnd();
                 }
 
-                string answer = Call(parts[0], parts[1], parts[2], HttpUtility.ParseQueryString(body));
+                string received;
+                string answer = Call(parts[0], parts[1], parts[2], HttpUtility.ParseQueryString(body), out received);
                 bool compressed = CompressedRequests.Contains(parts[2]) && !answer.StartsWith("{\"error\"", StringComparison.Ordinal);
                 Write(response, 200, compressed ? Compress(answer) : Encoding.UTF8.GetBytes(answer));
-                Tell("\"" + parts[2] + "\" of player " + parts[0] + " answered" + (answer.StartsWith("{\"error\"", StringComparison.Ordinal) ? ": " + answer : string.Empty));
+                Tell("\"" + parts[2] + "\" of player " + parts[0] + received + " answered" + (answer.StartsWith("{\"error\"", StringComparison.Ordinal) ? ": " + answer : string.Empty));
             }
             else
             {
@@ -253,8 +253,9 @@ namespace GameServer
             }
         }
 
-        string Call(string uid, string auth, string request, System.Collections.Specialized.NameValueCollection form)
+        string Call(string uid, string auth, string request, System.Collections.Specialized.NameValueCollection form, out string received)
         {
+            received = string.Empty;
             lock (gate)
             {
                 Account account;
@@ -274,18 +275,32 @@ namespace GameServer
                         return answer.ToJsonString();
                     case "init":
                         return "{}";
+                    case "get_friends_social":
+                        var profiles = new JsonArray();
+                        foreach (JsonNode id in JsonNode.Parse(form["friends"] ?? "[]").AsArray())
+                        {
+                            Account friend;
+                            if (accountsByUid.TryGetValue((string)id, out friend))
+                            {
+                                profiles.Add(new JsonArray(friend.Uid, friend.Player["social"] == null ? new JsonObject() : friend.Player["social"].DeepClone()));
+                            }
+                        }
+
+                        return new JsonObject { ["friends_social"] = profiles }.ToJsonString();
                     case "package":
                         foreach (JsonNode item in JsonNode.Parse(form["requests"] ?? "[]").AsArray())
                         {
                             string name = (string)item["request"];
                             JsonNode parameters = item["params"];
                             commands.Add(new KeyValuePair<string, string>(name, parameters == null ? "null" : parameters.ToJsonString()));
+                            received += (received.Length == 0 ? " (" : ", ") + name;
                             if (name == "save_client_data" && parameters != null)
                             {
                                 account.Player["client_data"] = parameters["data"] == null ? null : parameters["data"].DeepClone();
                             }
                         }
 
+                        received += received.Length == 0 ? string.Empty : ")";
                         return "{}";
                     default:
                         return "{\"error\":\"unknown request " + request + "\"}";

@@ -1,6 +1,7 @@
 // Stands in for the Unity engine: Animator (parameters, triggers and the state that Play sets), the animator
 // controllers, and the legacy Animation with its clips. Nothing is animated: a clip of a placeholder has no
-// length, so Play ends at once unless the clip was given a length.
+// length, so Play ends at once unless the clip was given a length; a clip's events are sent to the object
+// as play passes their times.
 using System;
 using System.Collections.Generic;
 using System.Text;
@@ -120,16 +121,33 @@ namespace UnityEngine
         }
     }
 
+    // An event of a clip: when play passes its time, functionName is sent to the animated object.
+    public sealed class AnimationEvent
+    {
+        public string functionName;
+        public float time;
+    }
+
     public sealed class AnimationClip : Object
     {
         public float length { get; set; }
+
+        public AnimationEvent[] events { get; set; } = new AnimationEvent[0];
     }
 
-    public class Animation : Behaviour
+    public class Animation : Behaviour, IFrameUpdate
     {
         AnimationClip defaultClip;
+        // The named clips that Play(name) plays (a prefab gives them: "clips": [{"name", "length", "events"}]).
+        AnimationClip[] clips = new AnimationClip[0];
+        [NonSerialized]
+        AnimationClip current;
+        [NonSerialized]
+        float playStart;
         [NonSerialized]
         float playEnd = float.NegativeInfinity;
+        [NonSerialized]
+        int nextEvent;
         [NonSerialized]
         bool playing;
 
@@ -158,20 +176,34 @@ namespace UnityEngine
 
         public bool Play(string animation)
         {
-            AnimationClip c = (object)defaultClip != null && defaultClip.name == animation ? defaultClip : new AnimationClip { name = animation };
+            AnimationClip c = Array.Find(clips, x => x != null && x.name == animation);
+            if ((object)c == null)
+                c = (object)defaultClip != null && defaultClip.name == animation ? defaultClip : new AnimationClip { name = animation };
             return Begin(c);
         }
 
         bool Begin(AnimationClip c)
         {
+            current = c;
             playing = true;
+            playStart = Time.time;
             playEnd = Time.time + c.length;
+            nextEvent = 0;
             return true;
         }
 
         public void Stop()
         {
             playing = false;
+        }
+
+        void IFrameUpdate.FrameUpdate()
+        {
+            if (!playing || !isActiveAndEnabled)
+                return;
+            AnimationEvent[] events = current.events ?? new AnimationEvent[0];
+            while (playing && nextEvent < events.Length && events[nextEvent].time <= Time.time - playStart)
+                gameObject.SendMessage(events[nextEvent++].functionName, SendMessageOptions.DontRequireReceiver);
         }
     }
 }

@@ -1,0 +1,118 @@
+using System;
+using System.Collections;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using System.Text.Json;
+using assets.framework.core.factories;
+using Assets.game.stateManager;
+using Assets.game.views;
+using Assets.game.views.Map;
+using GameServer;
+using Host;
+using UnityEngine;
+using Xunit;
+using Timer = Assets.game.Timer;
+
+namespace Game.Tests.Host
+{
+    /// <summary>
+    /// The program's start as the host runs it: the scene, the game-server stand-in serving data/, and the frame loop.
+    /// </summary>
+    public class StartTests : IDisposable
+    {
+        /// <summary>
+        /// The game ends with the test as it would with the program: its objects, and its timers, which would
+        /// otherwise go on sending the web service's queue to whatever server takes the port next.
+        /// </summary>
+        public void Dispose()
+        {
+            EngineLoop.Reset();
+            var timers = (IList)typeof(Timer).GetField("_timers", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
+            foreach (var timer in timers.Cast<Timer>().ToList())
+            {
+                timer.Dispose();
+            }
+        }
+
+        /// <summary>
+        /// A new player: the references and the player's state come from data/ through the server stand-in, and the
+        /// first screen that RunGame picks (the map, for the "pve_start_a" start) opens on that player.
+        /// </summary>
+        [Fact]
+        public void FirstScreen_OpensOnThePlayerFromData()
+        {
+            using (var server = new GameServerStandIn(null, 0))
+            {
+                server.Start();
+                var exceptions = Start(server, () => Program.FirstScreen() != null);
+
+                Assert.Empty(exceptions);
+                var screen = Assert.IsType<UiMapScreenView>(Program.FirstScreen());
+                Assert.Equal("UIMapScreenView", screen.Id);
+
+                var stateManager = (StateManager)typeof(UiView)
+                    .GetProperty("StateManager", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(screen);
+                var data = JsonDocument.Parse(File.ReadAllText(Path.Combine(DataDir(), "player.json"))).RootElement;
+                Assert.Equal(data.GetProperty("static_resources").GetProperty("crystals").GetProperty("amount").GetInt32(),
+                    stateManager.Player.StaticResources["crystals"].Amount);
+                Assert.NotNull(server.PlayerState(stateManager.Service.Uid));
+
+                // The map shows the player's first battle, and the player's marker stands on the road.
+                Assert.NotNull(screen.GetComponentsInChildren<UiMapMarkerView>().SingleOrDefault(m => m.name == "MapMarker_0"));
+                Assert.True(screen.GetComponentInChildren<UiPlayerMarkerView>().gameObject.activeInHierarchy);
+                // The balloon that a new player has never had is generated and sent in a command package.
+                Assert.True(Program.RunFrames(() => server.Commands.Any(c => c.Key == "balloon_generate"), 600));
+            }
+        }
+
+        /// <summary>
+        /// With the game's server down, the start-up ends in the code's own connection-error dialog
+        /// (NetworkChecker.ShowErrorConnection), not in an exception.
+        /// </summary>
+        [Fact]
+        public void ServerDown_EndsInTheConnectionErrorDialog()
+        {
+            using (var server = new GameServerStandIn(null, 0))
+            {
+                var exceptions = Start(server, Program.ConnectionLost);
+
+                Assert.Empty(exceptions);
+                Assert.True(Program.ConnectionLost());
+                Assert.Null(Program.FirstScreen());
+            }
+        }
+
+        static System.Collections.Generic.List<string> Start(GameServerStandIn server, Func<bool> done)
+        {
+            EngineLoop.Reset();
+            FactoryManager.ResetInstance();
+            var exceptions = new System.Collections.Generic.List<string>();
+            Application.LogCallback log = (condition, stackTrace, type) =>
+            {
+                if (type == LogType.Exception)
+                {
+                    exceptions.Add(condition);
+                }
+            };
+            Application.logMessageReceived += log;
+            try
+            {
+                Program.PointAt(server);
+                Program.BuildScene();
+                Program.RunFrames(() => exceptions.Count > 0 || done(), Program.FrameLimit);
+            }
+            finally
+            {
+                Application.logMessageReceived -= log;
+            }
+
+            return exceptions;
+        }
+
+        static string DataDir()
+        {
+            return Path.Combine(Path.GetDirectoryName(Application.dataPath), "data");
+        }
+    }
+}
