@@ -78,6 +78,25 @@ namespace Game.Tests.Framework
         }
 
         [Fact]
+        public void AOneOfRewardDrawsEachOptionByItsWeight()
+        {
+            Fw.RegisterFactories();
+            var user = Fw.Player(gold: 50);
+            IReward reward = Build<Reward>(user, "{'type':'composite_one','random':'pve','items':[" +
+                "{'type':'weight','weight':1,'reward':{'type':'static_resource','amount':{'type':'simple','amount':1}," + GoldPath + "}}," +
+                "{'type':'weight','weight':1,'reward':{'type':'static_resource','amount':{'type':'simple','amount':1},'path':{'selector':'static_resources.gems'}}}]}");
+
+            for (int i = 0; i < 4; i++)
+            {
+                reward.Award();
+            }
+
+            // Four draws from the 'pve' stream land on both halves of the total weight.
+            Assert.Equal(51, Fw.Gold(user).Amount);
+            Assert.Equal(5, ((StaticResources)user.GetChild("static_resources"))["gems"].Amount);
+        }
+
+        [Fact]
         public void RenewableResourcesRefillByWholeIntervalsUpToTheirMaximum()
         {
             var recent = ((RenewableResources)Fw.Player(energyTs: Fw.Now() - 250).GetChild("renewable_resources"))["energy"];

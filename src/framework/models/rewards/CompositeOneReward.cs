@@ -62,9 +62,9 @@ namespace assets.framework.models.rewards
             {
                 Randoms _randoms = (Randoms) _user.GetChild("randoms");
                 int cursor = 0;
-                // The draw is expected to fall in 0..sum-1. For weights 3 and 1, values 0-2 pick
-                // the first child and 3 picks the second.
-                int result = _randoms[_randomId].GetInt(sum - 1, true);
+                // The draw falls in 0..sum-1. For weights 3 and 1, values 0-2 pick the first child
+                // and 3 picks the second.
+                int result = _randoms[_randomId].GetInt(sum, true);
             
                 foreach (var option in listOptions)
                 {
