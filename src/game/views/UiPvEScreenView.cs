@@ -234,6 +234,7 @@ namespace Assets.game.views
             ChangeOrientationButtons();
             ChangeOrientationBoosters();
             ChangeOrientationTasks();
+            ChangeOrientationResources();
         }
 
         private void ChangeOrientationResources()
@@ -1085,7 +1086,7 @@ namespace Assets.game.views
             {
                 StateManager.Display.DisableBatchBackground(this);
 
-                StateManager.Display.BundlesLoader.OnFinishedAnimationOutAction -= StartAnimationBattle;
+                StateManager.Display.BundlesLoader.OnFinishedAnimationOutAction -= OnVignetteHidden;
             }
             
             if (_pveBattle != null)

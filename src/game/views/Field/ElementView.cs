@@ -1226,7 +1226,7 @@ namespace Assets.game.views.Field
                 var curVec = TransformIndexToPosition(Model.AnimationTarget.TargetCell.Id) - TransformIndexToPosition(cell);
                 var curDist = curVec.magnitude;
 
-                if (distance < curDist)
+                if (distance > curDist)
                     piecesTowardTarget++;
             }
 
