@@ -147,6 +147,34 @@ namespace Game.Tests.Match3
             Assert.DoesNotContain(battle.Map.GetAllElements(), e => targets.Contains(e.UniqueId));
         }
 
+        [Fact]
+        public void Lined_SwappedWithShifting_TurnsItsColourIntoLinesThatFire()
+        {
+            // The shipped data has no lined_shifting pair; it is configured as a level would.
+            var game = Match3Game.Boot();
+            var repository = game.Player.Match3Repository.Dictionary;
+            ((Dictionary<string, object>)repository["interactions"])["lined_shifting"] =
+                new Dictionary<string, object> { { "type", "lined_shifting" } };
+            ((Dictionary<string, object>)((Dictionary<string, object>)repository["elements"])["lined"])["interactions"] =
+                new List<object> { "lined_shifting" };
+            repository["effects"] = new Dictionary<string, object>
+            {
+                { "lined_shifting_activate", new Dictionary<string, object> { { "type", "lined_shifting_activate" } } }
+            };
+            var battle = new Match3Battle(game);
+            battle.PaintQuiet();
+            battle.Paint("5...5", ".", ".", ".", ".", ".", "..5");
+            int lined = Cell(battle, 3, 4), shifting = Cell(battle, 3, 5);
+            SetBonus(battle, lined, "lined", "h");
+            SetBonus(battle, shifting, "shifting", "h");
+            var colour = battle.Map.GetAllCells(c => battle.Map.IsFriendOf(c, "5")).Select(c => c.Element.UniqueId).ToList();
+            Assert.Equal(4, colour.Count);
+
+            Assert.Equal(3, battle.Swap(lined, shifting));
+
+            Assert.DoesNotContain(battle.Map.GetAllElements(), e => colour.Contains(e.UniqueId));
+        }
+
         // --- boosters
 
         [Fact]

@@ -113,7 +113,7 @@ namespace Assets.game.match3.model.elements.InteractionVariants
 
             // Only the first direction is random; after that, each converted element alternates
             // between horizontal and vertical.
-            bool horizontal = Map.FrameworkRandom.FromRange(0, 100) > 50;
+            bool horizontal = Map.FrameworkRandom.FromRange(100, 0) > 50;
             float timeBufer = 0.1f;
 
             List<ElementBase> processedElements = new List<ElementBase>();
