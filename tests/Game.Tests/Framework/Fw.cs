@@ -1,7 +1,4 @@
 using System;
-using System.Reflection;
-using System.Runtime.CompilerServices;
-using assets.framework.core.factories;
 using assets.framework.core.repositories;
 using assets.framework.models.randoms;
 using assets.framework.models.resources.limitedResources;
@@ -21,14 +18,6 @@ namespace Game.Tests.Framework
         public static RawNode Node(string json)
         {
             return new RawNode(JSON.Instance.Parse(json.Replace('\'', '"')));
-        }
-
-        // The program's own factory registration (AppInitialization.Factories), on a fresh FactoryManager.
-        public static void RegisterFactories()
-        {
-            FactoryManager.ResetInstance();
-            Type type = typeof(FactoryManager).Assembly.GetType("Assets.preloader.AppInitialization");
-            type.GetMethod("Factories", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(RuntimeHelpers.GetUninitializedObject(type), null);
         }
 
         public static double Now()

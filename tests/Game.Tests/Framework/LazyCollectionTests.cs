@@ -27,7 +27,8 @@ namespace Game.Tests.Framework
         [Fact]
         public void LazyDictionaryBuildsTheVariantThatEachNodeNames()
         {
-            Fw.RegisterFactories();
+            GameSetup.Reset();
+            GameSetup.RegisterFactories();
             var amounts = new LazyDictionary<Amount>(Fw.Node("{'a':{'type':'simple','amount':4},'b':{'type':'range','min':2,'max':2}}"));
 
             Assert.IsType<SimpleAmount>(amounts["a"]);

@@ -25,7 +25,8 @@ namespace Game.Tests.Framework
         [Fact]
         public void RequirementsAreCheckedAgainstThePlayersResources()
         {
-            Fw.RegisterFactories();
+            GameSetup.Reset();
+            GameSetup.RegisterFactories();
             var user = Fw.Player(gold: 50);
             var both = Build<Requirement>(user, "{'type':'and','requirements':[{'type':'static_resource','amount':40," + GoldPath + "}," +
                 "{'type':'limited_resource','amount':8,'path':{'selector':'limited_resources.storage'}}]}");
@@ -48,7 +49,8 @@ namespace Game.Tests.Framework
         [Fact]
         public void APriceIsPaidWhenAffordableAndRefusedOtherwise()
         {
-            Fw.RegisterFactories();
+            GameSetup.Reset();
+            GameSetup.RegisterFactories();
             var user = Fw.Player(gold: 50);
             IPrice price = Build<Price>(user, "{'type':'static_resource','amount':{'type':'simple','amount':30}," + GoldPath + "}");
 
@@ -64,7 +66,8 @@ namespace Game.Tests.Framework
         [Fact]
         public void RewardsAreAppliedToTheirResourcesAndReported()
         {
-            Fw.RegisterFactories();
+            GameSetup.Reset();
+            GameSetup.RegisterFactories();
             var user = Fw.Player(gold: 50);
             IReward reward = Build<Reward>(user, "{'type':'composite','items':[" +
                 "{'type':'static_resource','amount':{'type':'simple','amount':5}," + GoldPath + "}," +
@@ -80,7 +83,8 @@ namespace Game.Tests.Framework
         [Fact]
         public void AOneOfRewardDrawsEachOptionByItsWeight()
         {
-            Fw.RegisterFactories();
+            GameSetup.Reset();
+            GameSetup.RegisterFactories();
             var user = Fw.Player(gold: 50);
             IReward reward = Build<Reward>(user, "{'type':'composite_one','random':'pve','items':[" +
                 "{'type':'weight','weight':1,'reward':{'type':'static_resource','amount':{'type':'simple','amount':1}," + GoldPath + "}}," +
@@ -130,7 +134,8 @@ namespace Game.Tests.Framework
         [Fact]
         public void PathsResolveKeysAndPickAvailableMatchesOfAPattern()
         {
-            Fw.RegisterFactories();
+            GameSetup.Reset();
+            GameSetup.RegisterFactories();
             var user = Fw.Player();
             Random random = ((Randoms)user.GetChild("randoms"))["pve"];
 

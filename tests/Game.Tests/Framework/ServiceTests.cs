@@ -48,7 +48,7 @@ namespace Game.Tests.Framework
         [Fact]
         public void SingleRequestsGoOutOneAtATimeInTheirOrder()
         {
-            EngineLoop.Reset();
+            GameSetup.Reset();
             var log = new List<string>();
             using (var server = new LoopbackServer(request => "{\"answer\":\"" + request.Split(' ')[1] + "\"}"))
             {
@@ -68,7 +68,7 @@ namespace Game.Tests.Framework
         [Fact]
         public void AServerErrorFailsTheRequestWhileMissingItemsAndLostConnectionsAreRetried()
         {
-            EngineLoop.Reset();
+            GameSetup.Reset();
             var log = new List<string>();
             var buyCalls = 0;
             int port = LoopbackServer.FreePort();
@@ -100,7 +100,7 @@ namespace Game.Tests.Framework
         [Fact]
         public void TheCommandManagerSendsTheCaughtCommandsAsOnePackage()
         {
-            EngineLoop.Reset();
+            GameSetup.Reset();
             var user = Fw.Player();
             var social = new SocialConnect(new RawNode(), new SocialConnectEvent(), user);
             user.AddChild("social", social);

@@ -19,7 +19,7 @@ namespace Game.Tests.Framework
         [Fact]
         public void AOneShotTimerFiresOnceAfterItsDelay()
         {
-            EngineLoop.Reset();
+            GameSetup.Reset();
             var calls = 0;
             Timer.Create(1f, () => calls++);
 
@@ -34,7 +34,7 @@ namespace Game.Tests.Framework
         [Fact]
         public void ARepeatingTimerFiresEveryPeriodKeepsItsTimeWhilePausedAndStopsWhenDisposed()
         {
-            EngineLoop.Reset();
+            GameSetup.Reset();
             var calls = 0;
             var timer = Timer.Create(1f, () => calls++, false);
 
@@ -55,7 +55,7 @@ namespace Game.Tests.Framework
         [Fact]
         public void ATimerCanDisposeItselfFromItsOwnAction()
         {
-            EngineLoop.Reset();
+            GameSetup.Reset();
             var calls = 0;
             Timer timer = null;
             timer = new Timer(0.5f, () =>

@@ -1,10 +1,8 @@
 using System;
-using System.Collections;
 using System.IO;
 using System.Linq;
 using System.Reflection;
 using System.Text.Json;
-using assets.framework.core.factories;
 using Assets.game.stateManager;
 using Assets.game.views;
 using Assets.game.views.Map;
@@ -12,29 +10,14 @@ using GameServer;
 using Host;
 using UnityEngine;
 using Xunit;
-using Timer = Assets.game.Timer;
 
 namespace Game.Tests.Host
 {
     /// <summary>
     /// The program's start as the host runs it: the scene, the game-server stand-in serving data/, and the frame loop.
     /// </summary>
-    public class StartTests : IDisposable
+    public class StartTests
     {
-        /// <summary>
-        /// The game ends with the test as it would with the program: its objects, and its timers, which would
-        /// otherwise go on sending the web service's queue to whatever server takes the port next.
-        /// </summary>
-        public void Dispose()
-        {
-            EngineLoop.Reset();
-            var timers = (IList)typeof(Timer).GetField("_timers", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
-            foreach (var timer in timers.Cast<Timer>().ToList())
-            {
-                timer.Dispose();
-            }
-        }
-
         /// <summary>
         /// A new player: the references and the player's state come from data/ through the server stand-in, and the
         /// first screen that RunGame picks (the map, for the "pve_start_a" start) opens on that player.
@@ -85,8 +68,7 @@ namespace Game.Tests.Host
 
         static System.Collections.Generic.List<string> Start(GameServerStandIn server, Func<bool> done)
         {
-            EngineLoop.Reset();
-            FactoryManager.ResetInstance();
+            GameSetup.Reset();
             var exceptions = new System.Collections.Generic.List<string>();
             Application.LogCallback log = (condition, stackTrace, type) =>
             {
@@ -112,7 +94,7 @@ namespace Game.Tests.Host
 
         static string DataDir()
         {
-            return Path.Combine(Path.GetDirectoryName(Application.dataPath), "data");
+            return Path.Combine(GameSetup.ProjectDir, "data");
         }
     }
 }

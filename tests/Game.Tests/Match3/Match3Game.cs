@@ -1,10 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
-using System.Reflection;
-using System.Runtime.CompilerServices;
 using assets.framework.commands;
-using assets.framework.core.factories;
 using assets.framework.core.repositories;
 using assets.framework.service;
 using Assets.game;
@@ -29,12 +26,9 @@ namespace Game.Tests.Match3
 
         public static StateManager Boot()
         {
-            EngineLoop.Reset();
+            GameSetup.Reset();
             Sent.Clear();
-
-            FactoryManager.ResetInstance();
-            var init = RuntimeHelpers.GetUninitializedObject(AppInitialization);
-            AppInitialization.GetMethod("Factories", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(init, null);
+            GameSetup.RegisterFactories();
 
             var references = new Dictionary<string, object>();
             foreach (var file in Directory.GetFiles(Path.Combine(DataDir(), "references"), "*.json"))
@@ -49,23 +43,10 @@ namespace Game.Tests.Match3
             var player = new Player("player", repositories, playerNode, config);
             var views = new AllViews(repositories, config, player);
             var commandManager = new CommandManager(service, player);
-            AppInitialization.GetMethod("Commands", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(init, new object[] { commandManager, player });
+            GameSetup.RegisterCommands(commandManager, player);
 
-            // The models a battle reads; the screens, sound and sign-in the constructor also starts
-            // are not part of a battle.
-            var stateManager = (StateManager)RuntimeHelpers.GetUninitializedObject(typeof(StateManager));
-            Set(stateManager, "Player", player);
-            Set(stateManager, "Repositories", repositories);
-            Set(stateManager, "Views", views);
-            Set(stateManager, "Service", service);
-            Set(stateManager, "Config", config);
-            Set(stateManager, "GameAnalyticsManager", new GameAnalyticsManager(stateManager));
-            return stateManager;
-        }
-
-        private static void Set(StateManager stateManager, string property, object value)
-        {
-            typeof(StateManager).GetProperty(property).SetValue(stateManager, value);
+            new GameObject("Audio").AddComponent<SoundManagerCustom>();
+            return new StateManager(player, repositories, views, service, null, null, config);
         }
 
         /// <summary>What UiPvEScreenView.OnBattleWon does with the won battle.</summary>
@@ -88,19 +69,9 @@ namespace Game.Tests.Match3
             return Sent;
         }
 
-        private static Type AppInitialization
-        {
-            get { return typeof(FactoryManager).Assembly.GetType("Assets.preloader.AppInitialization"); }
-        }
-
         private static string DataDir()
         {
-            var dir = new DirectoryInfo(AppContext.BaseDirectory);
-            while (dir != null && !File.Exists(Path.Combine(dir.FullName, "Game.sln")))
-            {
-                dir = dir.Parent;
-            }
-            return Path.Combine(dir.FullName, "data");
+            return Path.Combine(GameSetup.ProjectDir, "data");
         }
 
         /// <summary>The offline service, noting each command it is given.</summary>

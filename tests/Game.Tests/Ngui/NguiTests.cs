@@ -84,17 +84,14 @@ namespace Game.Tests.Ngui
         public void Hud_text_rises_to_its_end_and_reports_finished_once()
         {
             EngineLoop.Reset();
-            // The view is internal to the game's assembly; it is reached the way the engine would,
-            // by type.
-            Type viewType = typeof(FontType).Assembly.GetType("Assets.game.views.UiHUDTextItemView");
             GameObject go = new GameObject("HudText");
             go.AddComponent<UILabel>();
-            Component view = go.AddComponent(viewType);
+            var view = go.AddComponent<UiHUDTextItemView>();
             int finished = 0;
-            viewType.GetField("OnFinished").SetValue(view, (Action<GameObject>)(g => finished++));
+            view.OnFinished = g => finished++;
             go.transform.localPosition = new Vector3(10f, 20f, 0f);
 
-            viewType.GetMethod("Show").Invoke(view, new object[] { "+5", null, 40, 0.5f, "", FontType.Totemrush, false });
+            view.Show("+5", null, 40, 0.5f, "", FontType.Totemrush, false);
             TweenPosition rise = go.GetComponent<TweenPosition>();
             Assert.True(EngineLoop.RunUntil(() => !rise.enabled, 60));
 

@@ -13,7 +13,7 @@ namespace Game.Tests.Startup
         [Fact]
         public void CompressedPackIsReadIntoRepositories()
         {
-            EngineLoop.Reset();
+            GameSetup.Reset();
             var dir = Directory.CreateTempSubdirectory("startup-refs").FullName;
             File.WriteAllBytes(Path.Combine(dir, "references.pack"), ZlibStream.CompressString(
                 "{\"version_view\":{\"version_prod\":4,\"prod_urls\":{\"server_url\":\"http://127.0.0.1:1/main\"}},\"mock\":{}}"));
@@ -36,7 +36,7 @@ namespace Game.Tests.Startup
         [Fact]
         public void IndexFileIsParsedAndMalformedTextBecomesAnErrorNode()
         {
-            EngineLoop.Reset();
+            GameSetup.Reset();
             var dir = Directory.CreateTempSubdirectory("startup-index").FullName;
             File.WriteAllText(Path.Combine(dir, "good.json"), "{\"references\": \"references.pack\"}");
             File.WriteAllText(Path.Combine(dir, "bad.json"), "{\"references\": \"references.pack\",}");

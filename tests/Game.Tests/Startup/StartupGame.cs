@@ -2,11 +2,8 @@ using System;
 using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
-using System.Reflection;
-using System.Runtime.CompilerServices;
 using System.Threading;
 using assets.framework.commands;
-using assets.framework.core.factories;
 using assets.framework.core.repositories;
 using assets.framework.models.time;
 using assets.framework.service;
@@ -40,16 +37,14 @@ namespace Game.Tests.Startup
 
         public static StartupGame Boot()
         {
-            EngineLoop.Reset();
-            FactoryManager.ResetInstance();
+            GameSetup.Reset();
             var game = new StartupGame();
             game.Server.Start();
             IosConfig.StaticServerUrl = game.Server.Url;
             IosConfig.StaticAssetbundleBaseUrl = game.Server.ReferencesUrl;
             IosConfig.StaticBattleLoginUrl = game.Server.LoginUrl;
 
-            var init = RuntimeHelpers.GetUninitializedObject(AppInitialization);
-            Invoke(init, "Factories");
+            GameSetup.RegisterFactories();
             game.Config = new IosConfig(null);
 
             var index = new JsonResource(game.Config.AssetbundleBaseUrl);
@@ -76,7 +71,7 @@ namespace Game.Tests.Startup
             TimeValue.SetServerTime(answer.GetDouble("time"));
             var views = new AllViews(repositories, game.Config, player);
             game.CommandManager = new CommandManager(service, player);
-            Invoke(init, "Commands", game.CommandManager, player);
+            GameSetup.RegisterCommands(game.CommandManager, player);
             // As LoadCoroutine does: enumerating builds every construction slot, so that a purchase
             // finds a free one.
             foreach (var slot in player.BuilderMaps["0"].CurrentConstructions)
@@ -126,24 +121,9 @@ namespace Game.Tests.Startup
             }
         }
 
-        private static void Invoke(object init, string method, params object[] args)
-        {
-            AppInitialization.GetMethod(method, BindingFlags.Instance | BindingFlags.NonPublic).Invoke(init, args);
-        }
-
         private static string DataDir()
         {
-            var dir = new DirectoryInfo(AppContext.BaseDirectory);
-            while (!File.Exists(Path.Combine(dir.FullName, "Game.sln")))
-            {
-                dir = dir.Parent;
-            }
-            return Path.Combine(dir.FullName, "tests", "Game.Tests", "Startup", "data");
-        }
-
-        private static Type AppInitialization
-        {
-            get { return typeof(FactoryManager).Assembly.GetType("Assets.preloader.AppInitialization"); }
+            return Path.Combine(GameSetup.ProjectDir, "tests", "Game.Tests", "Startup", "data");
         }
     }
 }
