@@ -22,7 +22,7 @@ namespace Assets.game.views.Dialogs.uiTavern.HeroViewStates
 			HeroController.HeroViewController.CooldownAnimation();
 			HeroController.RestingTimeGo.SetActive(true);
 			SetButton("ui-finish_now", OnButtonClick);
-			StartTimer(OnTick);
+			StartTimer(() => CountDown(SecondsLeft()));
 		}
 
 		/// <summary>
@@ -31,19 +31,6 @@ namespace Assets.game.views.Dialogs.uiTavern.HeroViewStates
 		private int SecondsLeft()
 		{
 			return (int)Math.Ceiling(Hero.CurrentLevel.CooldownTime + Hero.CooldownTs - TimeValue.GetUnixTime());
-		}
-
-		private bool OnTick()
-		{
-			var secondsLeft = SecondsLeft();
-			if (secondsLeft <= 0)
-			{
-				HeroController.UpdateHeroStates();
-				return false;
-			}
-			HeroController.RestingTimeLabel.text = UiTavernController.ParsTimeDigits(secondsLeft);
-			UpdateSkipDialog(secondsLeft);
-			return true;
 		}
 
 		private void OnButtonClick(GameObject go)

@@ -100,6 +100,22 @@ namespace Assets.game.views.Dialogs.uiTavern.HeroViewStates
 		}
 
 		/// <summary>
+		/// One tick of a countdown on the card: the time left, or, once it has run out, the
+		/// hero's states again. False when it has run out.
+		/// </summary>
+		protected bool CountDown(int secondsLeft)
+		{
+			if (secondsLeft <= 0)
+			{
+				HeroController.UpdateHeroStates();
+				return false;
+			}
+			HeroController.RestingTimeLabel.text = UiTavernController.ParsTimeDigits(secondsLeft);
+			UpdateSkipDialog(secondsLeft);
+			return true;
+		}
+
+		/// <summary>
 		/// Calls onTick once a second until it returns false.
 		/// </summary>
 		protected void StartTimer(Func<bool> onTick)

@@ -26,7 +26,7 @@ namespace Assets.game.views.Dialogs.uiTavern.HeroViewStates
 			HeroController.Tavern.LockUpgrade(Hero.Id, true, Localization.Get("ui-tavern_busy"));
 			HeroController.RestingTimeGo.SetActive(true);
 			SetButton("ui-finish_now", OnButtonClick);
-			StartTimer(OnTick);
+			StartTimer(() => CountDown(SecondsLeft()));
 		}
 
 		/// <summary>
@@ -35,19 +35,6 @@ namespace Assets.game.views.Dialogs.uiTavern.HeroViewStates
 		private int SecondsLeft()
 		{
 			return (int)Math.Ceiling(Hero.CurrentLevel.UpgradeTime + Hero.UpgradeTs - TimeValue.GetUnixTime());
-		}
-
-		private bool OnTick()
-		{
-			var secondsLeft = SecondsLeft();
-			if (secondsLeft <= 0)
-			{
-				HeroController.UpdateHeroStates();
-				return false;
-			}
-			HeroController.RestingTimeLabel.text = UiTavernController.ParsTimeDigits(secondsLeft);
-			UpdateSkipDialog(secondsLeft);
-			return true;
 		}
 
 		private void OnButtonClick(GameObject go)
