@@ -2,6 +2,10 @@ namespace Host
 {
     using System;
     using System.Collections.Generic;
+    using System.Globalization;
+    using System.IO;
+    using System.Linq;
+    using System.Reflection;
     using System.Threading;
 
     using Assets.AssetLib;
@@ -11,7 +15,9 @@ namespace Host
     using Assets.game.config;
     using Assets.game.stateManager.display;
     using Assets.game.views;
+    using Assets.game.views.Builder;
     using Assets.game.views.Dialogs;
+    using Assets.game.views.Field;
     using Assets.Jabber;
     using Assets.preloader;
 
@@ -23,7 +29,8 @@ namespace Host
 
     /// <summary>
     /// The engine's part of the game: builds the scene's objects, starts the game-server stand-in and
-    /// runs the frame loop until the first screen is up.
+    /// runs the frame loop until the first screen is up; then takes typed input from standard input
+    /// (Type), the touch screen's stand-in.
     /// </summary>
     public static class Program
     {
@@ -34,12 +41,12 @@ namespace Host
 
         public static int Main(string[] args)
         {
-            int exceptions = 0;
+            string exception = null;
             Application.logMessageReceived += (condition, stackTrace, type) =>
             {
-                if (type == LogType.Exception)
+                if (type == LogType.Exception && exception == null)
                 {
-                    exceptions++;
+                    exception = condition + " (" + (stackTrace ?? string.Empty).Trim().Split('\n')[0].Trim() + ")";
                 }
             };
 
@@ -51,25 +58,10 @@ namespace Host
                 PointAt(server);
 
                 EngineLoop.SceneBuilder = level => BuildScene();
-                BuildScene();
-
-                string stage = null;
-                RunFrames(() =>
+                var screen = StartGame(Console.Out, () => exception != null);
+                if (exception != null)
                 {
-                    string now = Stage();
-                    if (now != stage)
-                    {
-                        stage = now;
-                        Console.WriteLine(stage);
-                    }
-
-                    return exceptions > 0 || EngineLoop.QuitRequested || ConnectionLost() || FirstScreen() != null;
-                }, FrameLimit);
-
-                var screen = FirstScreen();
-                if (exceptions > 0)
-                {
-                    Console.WriteLine("stopped: the game threw an exception");
+                    Console.WriteLine("stopped: the game threw an exception: " + exception);
                     return 1;
                 }
 
@@ -82,8 +74,40 @@ namespace Host
                 }
 
                 Console.WriteLine("first screen up: " + screen.Id + " (" + screen.GetType().Name + ")");
+                string line;
+                while ((line = Console.ReadLine()) != null && Type(line, Console.Out))
+                {
+                    if (exception != null)
+                    {
+                        Console.WriteLine("stopped: the game threw an exception: " + exception);
+                        return 1;
+                    }
+                }
+
                 return 0;
             }
+        }
+
+        /// <summary>
+        /// Builds the scene and runs frames until the first screen is up (or failed holds, the game
+        /// quits or loses its connection), printing each new stage; returns the screen, or null.
+        /// </summary>
+        public static UiScreenView StartGame(TextWriter output, Func<bool> failed)
+        {
+            BuildScene();
+            string stage = null;
+            RunFrames(() =>
+            {
+                string now = Stage();
+                if (now != stage)
+                {
+                    stage = now;
+                    output.WriteLine(stage);
+                }
+
+                return failed() || EngineLoop.QuitRequested || ConnectionLost() || FirstScreen() != null;
+            }, FrameLimit);
+            return failed() ? null : FirstScreen();
         }
 
         /// <summary>
@@ -159,6 +183,430 @@ namespace Host
             }
 
             return stage;
+        }
+
+        /// <summary>
+        /// Frames run after a line until the game settles: ten seconds.
+        /// </summary>
+        public const int SettleLimit = 600;
+
+        /// <summary>
+        /// One typed line (README gives the forms): does what it says, runs frames until the game
+        /// settles and prints the stage. False when the line is "quit".
+        /// </summary>
+        public static bool Type(string line, TextWriter output)
+        {
+            string[] words = line.Trim().Split(new[] { ' ' }, 3, StringSplitOptions.RemoveEmptyEntries);
+            if (words.Length == 0)
+            {
+                return true;
+            }
+
+            string command = words[0];
+            if (command == "quit")
+            {
+                return false;
+            }
+
+            if (command == "look")
+            {
+                Settle();
+                output.WriteLine(Stage());
+                Look(output);
+                return true;
+            }
+
+            float seconds, dx = 0, dy = 0;
+            if (command == "wait" && words.Length == 2 && float.TryParse(words[1], NumberStyles.Float, CultureInfo.InvariantCulture, out seconds))
+            {
+                RunFrames(() => false, (int)(seconds * 60));
+            }
+            else if ((command == "tap" && words.Length == 2) || (command == "type" && words.Length == 3)
+                || (command == "drag" && words.Length == 3 && words[2].Split(' ').Length == 2
+                    && float.TryParse(words[2].Split(' ')[0], NumberStyles.Float, CultureInfo.InvariantCulture, out dx)
+                    && float.TryParse(words[2].Split(' ')[1], NumberStyles.Float, CultureInfo.InvariantCulture, out dy)))
+            {
+                Vector3 point;
+                var found = Find(words[1], out point);
+                if (found == null)
+                {
+                    output.WriteLine(words[1] + " is not on the screen");
+                    return true;
+                }
+
+                if (command == "tap")
+                {
+                    Tap(found, point);
+                }
+                else if (command == "drag")
+                {
+                    Drag(found, point, new Vector3(dx, dy, 0));
+                }
+                else if (!Enter(found, words[2]))
+                {
+                    output.WriteLine("no text field on " + words[1]);
+                    return true;
+                }
+            }
+            else
+            {
+                output.WriteLine("not understood: " + line.Trim() + " (tap <object>, drag <object> <dx> <dy>, type <object> <text>, wait <seconds>, look, quit)");
+                return true;
+            }
+
+            Settle();
+            output.WriteLine(Stage());
+            return true;
+        }
+
+        /// <summary>
+        /// The active object that a typed name gives: its name or the end of its path ("parent/child"),
+        /// "#n" for the nth match, or "cell:n" for what stands on cell n of the open match-3 field or
+        /// city grid. point: its screen point, through the camera that shows it.
+        /// </summary>
+        public static GameObject Find(string name, out Vector3 point)
+        {
+            GameObject found = null;
+            int cell;
+            if (name.StartsWith("cell:", StringComparison.Ordinal) && int.TryParse(name.Substring(5), out cell))
+            {
+                var field = UnityEngine.Object.FindObjectOfType<FieldView>();
+                var builder = UnityEngine.Object.FindObjectOfType<UiBuilderView>();
+                Transform grid = null;
+                if (field != null && field.Model != null && cell >= 0 && cell < field.Cells.Count)
+                {
+                    var element = field.Model[cell].Element;
+                    found = element != null && field.Elements.ContainsKey(element) && field.Elements[element] != null
+                        ? field.Elements[element].gameObject
+                        : field.Cells[cell].gameObject;
+                    grid = field.CellsRoot.transform;
+                }
+                else if (builder != null && cell >= 0 && cell < builder.Cells.Count)
+                {
+                    var building = builder.Buildings == null ? null : builder.Buildings.FirstOrDefault(b => b.Key.Cells != null && b.Key.Cells.Contains(cell)).Value;
+                    found = building != null ? (building.DragObject != null ? building.DragObject.gameObject : building.gameObject) : builder.Cells[cell].gameObject;
+                    grid = builder.Grid.transform;
+                }
+
+                var camera = GameCamera();
+                point = grid == null || camera == null ? Vector3.zero : camera.WorldToScreenPoint(grid.TransformPoint(ElementView.TransformIndexToPosition(cell)));
+                return found;
+            }
+
+            string[] parts = name.Split('#');
+            int nth;
+            if (parts.Length != 2 || !int.TryParse(parts[1], out nth))
+            {
+                nth = 1;
+            }
+
+            found = Shown().Where(go => PathEndsWith(go, parts[0])).Skip(nth - 1).FirstOrDefault();
+            point = found == null ? Vector3.zero : CameraOf(found).WorldToScreenPoint(found.transform.position);
+            return found;
+        }
+
+        static Camera GameCamera()
+        {
+            var go = GameObject.FindWithTag("GameCamera");
+            return go == null ? null : go.GetComponent<Camera>();
+        }
+
+        // The game camera shows the match-3 field and the city grid, the UI camera the rest.
+        static Camera CameraOf(GameObject go)
+        {
+            bool game = go.GetComponentInParent<FieldView>() != null || go.GetComponentInParent<UiBuilderView>() != null;
+            return (game ? GameCamera() : null) ?? GameObject.FindWithTag("UIMainCamera").GetComponent<Camera>();
+        }
+
+        /// <summary>
+        /// A touch and release of the object, as NGUI's UICamera sends them to what the touch hits:
+        /// OnPress(true), a frame, OnPress(false) and OnClick.
+        /// </summary>
+        static void Tap(GameObject found, Vector3 point)
+        {
+            var target = TapTarget(found);
+            Press(target, point);
+            RunFrames(() => false, 1);
+            Release(target, point, true);
+        }
+
+        /// <summary>
+        /// A press with mouse button 0 held, a move by delta screen pixels over ten frames (OnDragStart,
+        /// then OnDrag with each step, the mouse following), and the release (OnDragEnd, OnPress(false),
+        /// OnDrop on what is under the pointer).
+        /// </summary>
+        static void Drag(GameObject found, Vector3 point, Vector3 delta)
+        {
+            const int Steps = 10;
+            var target = TapTarget(found);
+            Press(target, point);
+            RunFrames(() => false, 1);
+            for (int step = 1; step <= Steps; step++)
+            {
+                Vector3 next = point + delta * step / Steps;
+                Vector2 move = next - point - delta * (step - 1) / Steps;
+                Input.SetMouse(next, 0);
+                UICamera.lastTouchPosition = next;
+                UICamera.currentTouch.totalDelta += move;
+                if (step == 1)
+                {
+                    Send(target, "OnDragStart", null);
+                }
+
+                Send(target, "OnDrag", move);
+                RunFrames(() => false, 1);
+            }
+
+            Release(target, point + delta, false);
+        }
+
+        static void Press(GameObject target, Vector3 point)
+        {
+            Input.SetMouse(point, 0);
+            UICamera.currentTouch.pressed = target;
+            UICamera.currentTouch.totalDelta = Vector2.zero;
+            UICamera.hoveredObject = target;
+            UICamera.lastTouchPosition = point;
+            UICamera.lastHit = new RaycastHit { point = target.transform.position, collider = target.GetComponent<Collider>() };
+            Send(target, "OnPress", true);
+        }
+
+        static void Release(GameObject target, Vector3 point, bool click)
+        {
+            Input.SetMouse(point);
+            UICamera.lastTouchPosition = point;
+            if (!click)
+            {
+                Send(target, "OnDragEnd", null);
+            }
+
+            Send(target, "OnPress", false);
+            if (click)
+            {
+                Send(target, "OnClick", null);
+            }
+            else
+            {
+                var under = Shown().Where(go => go != target && Hit(go, point)).LastOrDefault();
+                Send(under ?? target, "OnDrop", target);
+            }
+
+            UICamera.currentTouch.pressed = null;
+        }
+
+        static void Send(GameObject target, string message, object value)
+        {
+            if (target != null && target.activeInHierarchy)
+            {
+                target.SendMessage(message, value, SendMessageOptions.DontRequireReceiver);
+            }
+        }
+
+        // The point is inside an enabled box collider of the object, on the screen.
+        static bool Hit(GameObject go, Vector3 point)
+        {
+            var box = go.GetComponent<BoxCollider>();
+            if (box == null || !box.enabled)
+            {
+                return false;
+            }
+
+            var camera = CameraOf(go);
+            Vector3 a = camera.WorldToScreenPoint(go.transform.TransformPoint(box.center - box.size / 2));
+            Vector3 b = camera.WorldToScreenPoint(go.transform.TransformPoint(box.center + box.size / 2));
+            return point.x >= Mathf.Min(a.x, b.x) && point.x <= Mathf.Max(a.x, b.x) && point.y >= Mathf.Min(a.y, b.y) && point.y <= Mathf.Max(a.y, b.y);
+        }
+
+        /// <summary>
+        /// The text entered in the UIInput on the object (or under it) as a keyboard enters it, a
+        /// character at a time; a closing "\n" is the return key, which submits it.
+        /// </summary>
+        static bool Enter(GameObject found, string text)
+        {
+            var input = found.GetComponentInChildren<UIInput>();
+            if (input == null)
+            {
+                return false;
+            }
+
+            bool submit = text.EndsWith("\\n", StringComparison.Ordinal);
+            text = submit ? text.Substring(0, text.Length - 2) : text;
+            input.value = string.Empty;
+            foreach (char c in text)
+            {
+                input.value += c;
+            }
+
+            if (submit)
+            {
+                EventDelegate.Execute(input.onSubmit);
+            }
+
+            return true;
+        }
+
+        /// <summary>
+        /// Runs frames until the game has settled for ten frames in a row (nothing loading, no loader
+        /// shown, no one-way tween or animation running), or SettleLimit frames.
+        /// </summary>
+        static void Settle()
+        {
+            int quiet = 0;
+            RunFrames(() => (quiet = Settled() ? quiet + 1 : 0) >= 10, SettleLimit);
+        }
+
+        static bool Settled()
+        {
+            var loader = GameObject.Find("BundlesLoader");
+            return !EngineLoop.Loading
+                && (loader == null || !loader.GetComponent<BundlesLoader>().IsShow)
+                && !UnityEngine.Object.FindObjectsOfType<UITweener>().Any(t => t.enabled && t.style == UITweener.Style.Once)
+                && !UnityEngine.Object.FindObjectsOfType<Animation>().Any(a => a.isPlaying);
+        }
+
+        /// <summary>
+        /// Prints each active object that takes a tap: the name that Find takes for it, its labels'
+        /// text, and "(off)" when its colliders are all switched off.
+        /// </summary>
+        static void Look(TextWriter output)
+        {
+            foreach (var go in Shown().Where(TakesTaps).ToList())
+            {
+                string name = Path(go);
+                var labels = Labels(go).Select(l => "\"" + l.text.Replace("\n", " ") + "\"");
+                var colliders = go.GetComponents<Collider>();
+                output.WriteLine("  " + string.Join(" ", new[] { name }.Concat(labels))
+                    + (colliders.Length > 0 && colliders.All(c => !c.enabled) ? " (off)" : string.Empty));
+            }
+        }
+
+        // The shortest end of the object's path that Find gives it by, with "#n" when no end is unique.
+        static string Path(GameObject go)
+        {
+            var shown = Shown().ToList();
+            string path = go.name;
+            for (var parent = go.transform.parent; ; parent = parent.parent)
+            {
+                string end = path;
+                var matches = shown.Where(other => PathEndsWith(other, end)).ToList();
+                if (matches.Count == 1)
+                {
+                    return path;
+                }
+
+                if (parent == null)
+                {
+                    matches = shown.Where(other => PathEndsWith(other, go.name)).ToList();
+                    return go.name + "#" + (matches.IndexOf(go) + 1);
+                }
+
+                path = parent.name + "/" + path;
+            }
+        }
+
+        static bool PathEndsWith(GameObject go, string path)
+        {
+            var t = go.transform;
+            string[] names = path.Split('/');
+            for (int i = names.Length - 1; i >= 0; i--, t = t.parent)
+            {
+                if (t == null || t.name != names[i])
+                {
+                    return false;
+                }
+            }
+
+            return true;
+        }
+
+        // The active objects, each root followed by its children, depth first.
+        static IEnumerable<GameObject> Shown()
+        {
+            var roots = UnityEngine.Object.FindObjectsOfType<Transform>().Where(t => t.parent == null).ToList();
+            var stack = new Stack<Transform>(Enumerable.Reverse(roots));
+            while (stack.Count > 0)
+            {
+                var t = stack.Pop();
+                if (!t.gameObject.activeInHierarchy)
+                {
+                    continue;
+                }
+
+                yield return t.gameObject;
+                for (int i = t.childCount - 1; i >= 0; i--)
+                {
+                    stack.Push(t.GetChild(i));
+                }
+            }
+        }
+
+        /// <summary>
+        /// A collider, or a component answering OnClick or OnPress (a UIEventListener, UIButton,
+        /// UIToggle, a view's own handler), is on the object.
+        /// </summary>
+        static bool TakesTaps(GameObject go)
+        {
+            return go.GetComponents<Component>().Any(c => c is Collider
+                || (c is MonoBehaviour && (Handles(c.GetType(), "OnClick") || Handles(c.GetType(), "OnPress"))));
+        }
+
+        static bool Handles(Type type, string message)
+        {
+            for (; type != null && type != typeof(MonoBehaviour); type = type.BaseType)
+            {
+                if (type.GetMethod(message, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly) != null)
+                {
+                    return true;
+                }
+            }
+
+            return false;
+        }
+
+        // What a touch on the object reaches: the object when it takes taps, else the first object under
+        // it that does, else the nearest one above it.
+        static GameObject TapTarget(GameObject go)
+        {
+            if (TakesTaps(go))
+            {
+                return go;
+            }
+
+            var below = go.GetComponentsInChildren<Transform>().Select(t => t.gameObject).FirstOrDefault(TakesTaps);
+            if (below != null)
+            {
+                return below;
+            }
+
+            for (var t = go.transform.parent; t != null; t = t.parent)
+            {
+                if (TakesTaps(t.gameObject))
+                {
+                    return t.gameObject;
+                }
+            }
+
+            return go;
+        }
+
+        // The labels of the object and of the objects under it that take no tap of their own.
+        static IEnumerable<UILabel> Labels(GameObject go)
+        {
+            foreach (var label in go.GetComponents<UILabel>().Where(l => !string.IsNullOrEmpty(l.text)))
+            {
+                yield return label;
+            }
+
+            foreach (Transform child in go.transform)
+            {
+                if (child.gameObject.activeInHierarchy && !TakesTaps(child.gameObject))
+                {
+                    foreach (var label in Labels(child.gameObject))
+                    {
+                        yield return label;
+                    }
+                }
+            }
         }
 
         /// <summary>

@@ -10,8 +10,10 @@
 //                                              "time": now}, "init" (ratings) answers {}, "get_friends_social"
 //                                              the saved social data of the known players asked for, "package"
 //                                              takes the command list of its "requests" field and answers {}
-// Every account starts from data/player.json and is kept in memory; of the commands, only the client's own
+// Every account starts from the player file of data/ (PlayerFile: the setting GAME_PLAYER_FILE, else player.json;
+// returning_player.json is a player past the tutorials) and is kept in memory; of the commands, only the client's own
 // saved data ("save_client_data") changes the state that "get" gives back: the server holds no game rules.
+// Log is told of each call with its parameters, and of each command of a package with its parameters.
 // The calls that the client sends with compression on are answered zlib-compressed, the others as JSON.
 // The port comes from the setting GAME_SERVER_PORT (0 or unset: a free port).
 using System;
@@ -68,6 +70,11 @@ namespace GameServer
         public int Port { get; private set; }
 
         /// <summary>
+        /// The file of the data folder that new accounts start from; set before Start.
+        /// </summary>
+        public string PlayerFile { get; set; } = Environment.GetEnvironmentVariable("GAME_PLAYER_FILE") is string file && file.Length > 0 ? file : "player.json";
+
+        /// <summary>
         /// Told of each call answered, in a few words (called on the server's thread).
         /// </summary>
         public Action<string> Log { get; set; }
@@ -113,7 +120,7 @@ namespace GameServer
         public void Start()
         {
             referencesPack = BuildReferencesPack();
-            newPlayer = File.ReadAllText(Path.Combine(dataFolder, "player.json"));
+            newPlayer = File.ReadAllText(Path.Combine(dataFolder, PlayerFile));
             JsonNode.Parse(newPlayer);
             listener.Prefixes.Add(Url + "/");
             listener.Start();
@@ -224,7 +231,7 @@ namespace GameServer
                 string answer = Call(parts[0], parts[1], parts[2], HttpUtility.ParseQueryString(body), out received);
                 bool compressed = CompressedRequests.Contains(parts[2]) && !answer.StartsWith("{\"error\"", StringComparison.Ordinal);
                 Write(response, 200, compressed ? Compress(answer) : Encoding.UTF8.GetBytes(answer));
-                Tell("\"" + parts[2] + "\" of player " + parts[0] + received + " answered" + (answer.StartsWith("{\"error\"", StringComparison.Ordinal) ? ": " + answer : string.Empty));
+                Tell("\"" + parts[2] + "\" of player " + parts[0] + Parameters(body) + " answered" + (answer.StartsWith("{\"error\"", StringComparison.Ordinal) ? ": " + answer : string.Empty) + received);
             }
             else
             {
@@ -293,19 +300,32 @@ namespace GameServer
                             string name = (string)item["request"];
                             JsonNode parameters = item["params"];
                             commands.Add(new KeyValuePair<string, string>(name, parameters == null ? "null" : parameters.ToJsonString()));
-                            received += (received.Length == 0 ? " (" : ", ") + name;
+                            received += "\n  command " + name + " " + Shorter(parameters == null ? "null" : parameters.ToJsonString());
                             if (name == "save_client_data" && parameters != null)
                             {
                                 account.Player["client_data"] = parameters["data"] == null ? null : parameters["data"].DeepClone();
                             }
                         }
 
-                        received += received.Length == 0 ? string.Empty : ")";
                         return "{}";
                     default:
                         return "{\"error\":\"unknown request " + request + "\"}";
                 }
             }
+        }
+
+        // The form fields of a call, but the package's command list, which is told command by command.
+        static string Parameters(string body)
+        {
+            var form = HttpUtility.ParseQueryString(body);
+            var fields = form.AllKeys.Where(key => key != null && key != "requests").Select(key => key + "=" + Shorter(form[key]));
+            string text = string.Join(" ", fields);
+            return text.Length == 0 ? string.Empty : " (" + text + ")";
+        }
+
+        static string Shorter(string text)
+        {
+            return text.Length <= 400 ? text : text.Substring(0, 400) + "...";
         }
 
         void Tell(string message)

@@ -110,6 +110,12 @@ namespace UnityEngine
 
         internal static int loadsInFlight;
 
+        // Stand-in only: a WWW is still loading in the background.
+        public static bool Loading
+        {
+            get { return System.Threading.Volatile.Read(ref loadsInFlight) > 0; }
+        }
+
         // Destroys every object and resets Time, Input, PlayerPrefs (in memory) and the other engine state.
         public static void Reset()
         {

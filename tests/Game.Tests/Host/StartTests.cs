@@ -1,9 +1,7 @@
 using System;
 using System.IO;
 using System.Linq;
-using System.Reflection;
 using System.Text.Json;
-using Assets.game.stateManager;
 using Assets.game.views;
 using Assets.game.views.Map;
 using GameServer;
@@ -20,32 +18,31 @@ namespace Game.Tests.Host
     {
         /// <summary>
         /// A new player: the references and the player's state come from data/ through the server stand-in, and the
-        /// first screen that RunGame picks (the map, for the "pve_start_a" start) opens on that player.
+        /// first screen that RunGame picks (the map) opens on that player; typed lines then reach it.
         /// </summary>
         [Fact]
         public void FirstScreen_OpensOnThePlayerFromData()
         {
-            using (var server = new GameServerStandIn(null, 0))
+            using (var session = Session.Start())
             {
-                server.Start();
-                var exceptions = Start(server, () => Program.FirstScreen() != null);
-
-                Assert.Empty(exceptions);
                 var screen = Assert.IsType<UiMapScreenView>(Program.FirstScreen());
                 Assert.Equal("UIMapScreenView", screen.Id);
 
-                var stateManager = (StateManager)typeof(UiView)
-                    .GetProperty("StateManager", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(screen);
                 var data = JsonDocument.Parse(File.ReadAllText(Path.Combine(DataDir(), "player.json"))).RootElement;
                 Assert.Equal(data.GetProperty("static_resources").GetProperty("crystals").GetProperty("amount").GetInt32(),
-                    stateManager.Player.StaticResources["crystals"].Amount);
-                Assert.NotNull(server.PlayerState(stateManager.Service.Uid));
+                    session.StateManager.Player.StaticResources["crystals"].Amount);
+                Assert.NotNull(session.Server.PlayerState(session.StateManager.Service.Uid));
 
                 // The map shows the player's first battle, and the player's marker stands on the road.
                 Assert.NotNull(screen.GetComponentsInChildren<UiMapMarkerView>().SingleOrDefault(m => m.name == "MapMarker_0"));
                 Assert.True(screen.GetComponentInChildren<UiPlayerMarkerView>().gameObject.activeInHierarchy);
                 // The balloon that a new player has never had is generated and sent in a command package.
-                Assert.True(Program.RunFrames(() => server.Commands.Any(c => c.Key == "balloon_generate"), 600));
+                Assert.True(Program.RunFrames(() => session.Server.Commands.Any(c => c.Key == "balloon_generate"), 600));
+
+                // Typed input: look lists the map's tappable objects; an unknown object is named and the session goes on.
+                Assert.Contains("\n  MapMarker_0", session.Type("look"));
+                Assert.StartsWith("no_such_object is not on the screen", session.Type("tap no_such_object"));
+                Assert.Contains("screen UIMapScreenView initialised", session.Type("wait 0.1"));
             }
         }
 

@@ -1,0 +1,123 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Reflection;
+using Assets.game.stateManager;
+using Assets.game.views;
+using GameServer;
+using Host;
+using UnityEngine;
+using Xunit;
+
+namespace Game.Tests
+{
+    /// <summary>
+    /// The game started as the host starts it (scene, game-server stand-in on a free port, frames up to
+    /// the first screen), then driven by typed lines as the host takes them from standard input.
+    /// </summary>
+    internal sealed class Session : IDisposable
+    {
+        readonly object gate = new object();
+        readonly Application.LogCallback log;
+        TextWriter output = TextWriter.Null;
+
+        Session(string playerFile)
+        {
+            Exceptions = new List<string>();
+            log = (condition, stackTrace, type) =>
+            {
+                if (type == LogType.Exception)
+                {
+                    Exceptions.Add(condition + "\n" + stackTrace);
+                }
+            };
+            Server = new GameServerStandIn(null, 0);
+            if (playerFile != null)
+            {
+                Server.PlayerFile = playerFile;
+            }
+
+            Server.Log = message =>
+            {
+                lock (gate)
+                {
+                    output.WriteLine("game server: " + message);
+                }
+            };
+        }
+
+        public GameServerStandIn Server { get; private set; }
+
+        public StateManager StateManager { get; private set; }
+
+        /// <summary>
+        /// The exceptions that the game logged, with their stack traces.
+        /// </summary>
+        public List<string> Exceptions { get; private set; }
+
+        /// <summary>
+        /// A new account on data/&lt;playerFile&gt; (null: the server's default, data/player.json), the
+        /// game up to its first screen; fails the test if it does not come up or throws.
+        /// </summary>
+        public static Session Start(string playerFile = null)
+        {
+            GameSetup.Reset();
+            var session = new Session(playerFile);
+            Application.logMessageReceived += session.log;
+            try
+            {
+                session.Server.Start();
+                Program.PointAt(session.Server);
+                EngineLoop.SceneBuilder = level => Program.BuildScene();
+                var screen = Program.StartGame(TextWriter.Null, () => session.Exceptions.Count > 0);
+                Assert.Empty(session.Exceptions);
+                Assert.True(screen != null, Program.ConnectionLost() ? "the game lost its connection" : "no screen came up");
+                session.StateManager = (StateManager)typeof(UiView)
+                    .GetProperty("StateManager", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(screen);
+                return session;
+            }
+            catch
+            {
+                session.Dispose();
+                throw;
+            }
+        }
+
+        /// <summary>
+        /// One typed line, handled as the host handles a line of standard input; returns what it
+        /// printed, the server stand-in's lines among it. Fails the test when the game throws.
+        /// </summary>
+        public string Type(string line)
+        {
+            var written = new StringWriter();
+            lock (gate)
+            {
+                output = TextWriter.Synchronized(written);
+            }
+
+            int before = Exceptions.Count;
+            try
+            {
+                Program.Type(line, output);
+            }
+            finally
+            {
+                lock (gate)
+                {
+                    output = TextWriter.Null;
+                }
+            }
+
+            Assert.True(Exceptions.Count == before, "\"" + line + "\" threw: " + string.Join("\n", Exceptions.GetRange(before, Exceptions.Count - before)));
+            return written.ToString();
+        }
+
+        public void Dispose()
+        {
+            Application.logMessageReceived -= log;
+            Server.Dispose();
+            EngineLoop.SceneBuilder = null;
+            GameSetup.Reset();
+        }
+    }
+}
