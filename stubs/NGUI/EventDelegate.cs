@@ -1,12 +1,23 @@
 // Stand-in for NGUI's EventDelegate: a callback kept in a list (a tween's onFinished, a toggle's or
-// an input's onChange), run when that event happens.
+// an input's onChange, a button's onClick), run when that event happens. One set in a prefab names
+// its target component and the method without parameters to call on it, as the inspector wires it.
+using System;
 using System.Collections.Generic;
+using System.Reflection;
+using UnityEngine;
 
+[Serializable]
 public class EventDelegate
 {
     public delegate void Callback();
 
     readonly Callback mCallback;
+    [SerializeField] MonoBehaviour mTarget;
+    [SerializeField] string mMethodName;
+
+    public EventDelegate()
+    {
+    }
 
     /// <summary>
     /// A one-shot delegate leaves its list after it has run once.
@@ -21,6 +32,8 @@ public class EventDelegate
     public void Execute()
     {
         if (mCallback != null) mCallback();
+        else if (mTarget != null && !string.IsNullOrEmpty(mMethodName))
+            mTarget.GetType().GetMethod(mMethodName, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, Type.EmptyTypes, null).Invoke(mTarget, null);
     }
 
     /// <summary>
