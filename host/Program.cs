@@ -311,11 +311,28 @@ namespace Host
             return go == null ? null : go.GetComponent<Camera>();
         }
 
-        // The game camera shows the match-3 field and the city grid, the UI camera the rest.
+        // The game camera shows the match-3 field, the city grid and what it is dragged over (the map);
+        // the UI camera shows the rest.
         static Camera CameraOf(GameObject go)
         {
-            bool game = go.GetComponentInParent<FieldView>() != null || go.GetComponentInParent<UiBuilderView>() != null;
-            return (game ? GameCamera() : null) ?? GameObject.FindWithTag("UIMainCamera").GetComponent<Camera>();
+            var camera = GameCamera();
+            var bounds = camera == null ? null : camera.GetComponent<UIDraggableCamera>().rootForBounds;
+            bool game = go.GetComponentInParent<FieldView>() != null || go.GetComponentInParent<UiBuilderView>() != null
+                || Under(go.transform, bounds);
+            return game && camera != null ? camera : GameObject.FindWithTag("UIMainCamera").GetComponent<Camera>();
+        }
+
+        static bool Under(Transform t, Transform root)
+        {
+            for (; root != null && t != null; t = t.parent)
+            {
+                if (t == root)
+                {
+                    return true;
+                }
+            }
+
+            return false;
         }
 
         /// <summary>
@@ -634,14 +651,22 @@ namespace Host
             Camera(uiRoot, "UITavernCamera");
             Child(uiRoot, "HudTextPanel", "HudTextPanel").AddComponent<UIPanel>();
             Child(uiRoot, "TooltipPanel", "TooltipPanel").AddComponent<UIPanel>();
-            Child(uiRoot, "BuilderBounds", "BuilderBounds").AddComponent<UIWidget>();
+            var builderBounds = Child(uiRoot, "BuilderBounds", "BuilderBounds").AddComponent<UIWidget>();
             var pool = Child(uiRoot, "PrefabPool").AddComponent<PrefabPool>();
             pool.ActivePoolGo = Child(pool.gameObject, "ActivePool").transform;
             pool.StoragePoolGo = Child(pool.gameObject, "StoragePool").transform;
 
-            var gameCamera = Inactive("GameCamera", "GameCamera");
-            gameCamera.AddComponent<Camera>();
-            gameCamera.AddComponent<UIDraggableCamera>();
+            // The game camera (the map, the city and the match-3 field) and the tavern's camera move in the UI's
+            // units, under its root.
+            var gameCamera = Camera(uiRoot, "GameCamera");
+            var cameraDrag = gameCamera.gameObject.AddComponent<UIDraggableCamera>();
+            var cameraScale = gameCamera.gameObject.AddComponent<CameraScale>();
+            cameraScale.Cameras = new List<Camera> { gameCamera };
+            cameraScale.UiRoot = uiRoot.GetComponent<UIRoot>();
+            cameraScale.Bounds = builderBounds;
+            cameraScale.DraggableCamera = cameraDrag;
+            var tavernCamera = Camera(Child(uiRoot, "Tavern"), "TavernCamera");
+            tavernCamera.gameObject.AddComponent<UIDraggableCamera>().rootForBounds = Child(tavernCamera.transform.parent.gameObject, "TavernBounds").AddComponent<UIWidget>().transform;
 
             var backgroundCamera = Inactive("BackgroundCamera", "BackgroundCamera");
             backgroundCamera.AddComponent<Camera>();
@@ -657,7 +682,6 @@ namespace Host
             viewport.bottomRight = scaler.BottomRightWidget;
 
             Inactive("EffectsCamera", "EffectsCamera").AddComponent<Camera>();
-            Inactive("TavernCamera", "TavernCamera").AddComponent<Camera>();
 
             var batch = Inactive("BatchController", "BatchController");
             batch.AddComponent<Camera>();
@@ -699,6 +723,9 @@ namespace Host
             loader.ProgressBarMain = ProgressBar(loader.Panel, "ProgressBarMain");
             loader.ProgressBarBackground = ProgressBar(loader.Panel, "ProgressBarBackground");
 
+            // Tells the code the screen's size and orientation, and sets the UI's height for it.
+            Inactive("ScreenInfo").AddComponent<ScreenInfo>();
+
             var gameLoop = Inactive("GameLoop");
             gameLoop.AddComponent<GameLoop>();
 
@@ -737,9 +764,13 @@ namespace Host
             return go;
         }
 
+        // An orthographic camera whose view is two units high, as NGUI's cameras are.
         static Camera Camera(GameObject parent, string tag)
         {
-            return Child(parent, tag, tag).AddComponent<Camera>();
+            var camera = Child(parent, tag, tag).AddComponent<Camera>();
+            camera.orthographic = true;
+            camera.orthographicSize = 1;
+            return camera;
         }
 
         static ProgressBarLoader ProgressBar(GameObject parent, string name)

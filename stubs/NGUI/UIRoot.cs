@@ -1,5 +1,6 @@
 // Stand-in for NGUI's UIRoot: the root of the UI. Every enabled root is listed in UIRoot.list; the
-// UI's virtual height follows the screen height, clamped between minimumHeight and maximumHeight.
+// UI's virtual height follows the screen height, clamped between minimumHeight and maximumHeight, and the
+// root is scaled so that the UI's height is two units: the view of a camera of orthographicSize 1.
 using System.Collections.Generic;
 using UnityEngine;
 
@@ -37,6 +38,18 @@ public class UIRoot : MonoBehaviour
     protected virtual void OnEnable()
     {
         list.Add(this);
+        UpdateScale();
+    }
+
+    protected virtual void Update()
+    {
+        UpdateScale();
+    }
+
+    void UpdateScale()
+    {
+        float size = 2f / activeHeight;
+        transform.localScale = new Vector3(size, size, size);
     }
 
     protected virtual void OnDisable()
