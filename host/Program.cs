@@ -244,7 +244,7 @@ namespace Host
                 }
                 else if (!Enter(found, words[2]))
                 {
-                    output.WriteLine("no text field on " + words[1]);
+                    output.WriteLine("no text field or list item \"" + words[2] + "\" on " + words[1]);
                     return true;
                 }
             }
@@ -436,14 +436,22 @@ namespace Host
 
         /// <summary>
         /// The text entered in the UIInput on the object (or under it) as a keyboard enters it, a
-        /// character at a time; a closing "\n" is the return key, which submits it.
+        /// character at a time; a closing "\n" is the return key, which submits it. On a UIPopupList
+        /// instead, the item of that text chosen from the opened list.
         /// </summary>
         static bool Enter(GameObject found, string text)
         {
             var input = found.GetComponentInChildren<UIInput>();
+            var popup = found.GetComponentInChildren<UIPopupList>();
             if (input == null)
             {
-                return false;
+                bool listed = popup != null && popup.items.Contains(text);
+                if (listed)
+                {
+                    popup.value = text;
+                }
+
+                return listed;
             }
 
             bool submit = text.EndsWith("\\n", StringComparison.Ordinal);

@@ -33,7 +33,7 @@ public class EventDelegate
     {
         if (mCallback != null) mCallback();
         else if (mTarget != null && !string.IsNullOrEmpty(mMethodName))
-            mTarget.GetType().GetMethod(mMethodName, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, Type.EmptyTypes, null).Invoke(mTarget, null);
+            mTarget.GetType().GetMethod(mMethodName, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, Type.EmptyTypes, null).Invoke(mTarget, BindingFlags.DoNotWrapExceptions, null, null, null);
     }
 
     /// <summary>

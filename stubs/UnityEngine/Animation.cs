@@ -1,7 +1,8 @@
 // Stands in for the Unity engine: Animator (parameters, triggers and the state that Play sets), the animator
 // controllers, and the legacy Animation with its clips. Nothing is animated: a clip of a placeholder has no
 // length, so Play ends at once unless the clip was given a length; a clip's events are sent to the object
-// as play passes their times.
+// as play passes their times. An Animator's states are its clips, by name: a state plays its clip when Play
+// names it or a trigger of its name is set, and sends the clip's events the same way.
 using System;
 using System.Collections.Generic;
 using System.Text;
@@ -46,9 +47,18 @@ namespace UnityEngine
         }
     }
 
-    public class Animator : Behaviour
+    public class Animator : Behaviour, IFrameUpdate
     {
         static uint[] crcTable;
+
+        // The states' clips (a prefab gives them: "clips": [{"name", "length", "events"}]).
+        AnimationClip[] clips = new AnimationClip[0];
+        [NonSerialized]
+        AnimationClip playing;
+        [NonSerialized]
+        float playStart;
+        [NonSerialized]
+        int nextEvent;
 
         // Parameters and state are play-time state: a copy starts without them.
         [NonSerialized]
@@ -85,7 +95,13 @@ namespace UnityEngine
             return (int)(crc ^ 0xFFFFFFFFu);
         }
 
-        public void SetTrigger(string name) { triggers.Add(StringToHash(name)); }
+        public void SetTrigger(string name)
+        {
+            triggers.Add(StringToHash(name));
+            if (State(StringToHash(name)) != null)
+                Play(name);
+        }
+
         public void SetTrigger(int id) { triggers.Add(id); }
         public void ResetTrigger(string name) { triggers.Remove(StringToHash(name)); }
 
@@ -103,12 +119,37 @@ namespace UnityEngine
         {
             currentState = stateName ?? "";
             currentStateHash = 0;
+            Begin(State(StringToHash(currentState.Substring(currentState.LastIndexOf('.') + 1))));
         }
 
         public void Play(int stateNameHash)
         {
             currentState = "";
             currentStateHash = stateNameHash;
+            Begin(State(stateNameHash));
+        }
+
+        // The clip of the state with this name hash, short or under the base layer.
+        AnimationClip State(int hash)
+        {
+            return Array.Find(clips, c => c != null && (StringToHash(c.name) == hash || StringToHash("Base Layer." + c.name) == hash));
+        }
+
+        void Begin(AnimationClip c)
+        {
+            playing = c;
+            playStart = Time.time;
+            nextEvent = 0;
+        }
+
+        void IFrameUpdate.FrameUpdate()
+        {
+            if ((object)playing == null || !isActiveAndEnabled)
+                return;
+            AnimationEvent[] events = playing.events ?? new AnimationEvent[0];
+            AnimationClip clip = playing;
+            while (playing == clip && nextEvent < events.Length && events[nextEvent].time <= Time.time - playStart)
+                gameObject.SendMessage(events[nextEvent++].functionName, SendMessageOptions.DontRequireReceiver);
         }
 
         public void StopPlayback()

@@ -24,6 +24,15 @@
 //   for colours, arrays for arrays and lists, objects for [Serializable] classes, {"ref": id} for an object or
 //   component of the same prefab (an object given for a component type gives that component of it), and
 //   {"asset": path} for something that Resources.Load gives.
+//   The handlers that Unity's inspector wires are fields too:
+//   - an EventDelegate list (UIButton.onClick, UIToggle.onChange, UIPopupList.onChange, UIInput.onChange and
+//     onSubmit, a tween's onFinished): [{"mTarget": {"ref": id}, "mMethodName": "Method"}], a method without
+//     parameters of that component. A click (OnClick) on an enabled UIButton runs onClick; a UIToggle's or
+//     UIPopupList's new value, or a UIInput's new text, runs onChange; the return key runs a UIInput's onSubmit.
+//   - the "clips" of an Animation or an Animator: [{"name": "Building_Drop", "length": 0.5, "events":
+//     [{"functionName": "OnSetCell", "time": 0.5}]}]. Animation.Play(name), Animator.Play(state) and
+//     Animator.SetTrigger(state) play the clip of that name, which sends each event's function to the object
+//     as play passes its time.
 // - A ScriptableObject type: "<path>.asset.json", an object of field values as above.
 // - Art (Texture2D, Texture, Sprite, AudioClip, Material) that has no file is a blank placeholder, as is a
 //   ScriptableObject with no file (its art fields hold placeholders).
