@@ -75,7 +75,7 @@ namespace Host
 
                 Console.WriteLine("first screen up: " + screen.Id + " (" + screen.GetType().Name + ")");
                 string line;
-                while ((line = Console.ReadLine()) != null && Type(line, Console.Out))
+                while (!EngineLoop.QuitRequested && (line = Console.ReadLine()) != null && Type(line, Console.Out))
                 {
                     if (exception != null)
                     {
