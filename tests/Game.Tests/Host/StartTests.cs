@@ -3,7 +3,7 @@ using System.IO;
 using System.Linq;
 using System.Text.Json;
 using Assets.game.views;
-using Assets.game.views.Map;
+using Assets.game.views.Builder.Buildings;
 using GameServer;
 using Host;
 using UnityEngine;
@@ -17,32 +17,42 @@ namespace Game.Tests.Host
     public class StartTests
     {
         /// <summary>
-        /// A new player: the references and the player's state come from data/ through the server stand-in, and the
-        /// first screen that RunGame picks (the map) opens on that player; typed lines then reach it.
+        /// The references and the player's state come from data/ through the server stand-in, and the first screen that
+        /// RunGame picks opens on that player: with no tutorial pending and no A/B version active, the city, for the new
+        /// player and for the returning one (GAME_PLAYER_FILE) alike; typed lines then reach it.
         /// </summary>
-        [Fact]
-        public void FirstScreen_OpensOnThePlayerFromData()
+        [Theory]
+        [InlineData("player.json")]
+        [InlineData("returning_player.json")]
+        public void FirstScreen_IsTheCityOfThePlayerFromData(string playerFile)
         {
-            using (var session = Session.Start())
+            using (var session = Session.Start(playerFile))
             {
-                var screen = Assert.IsType<UiMapScreenView>(Program.FirstScreen());
-                Assert.Equal("UIMapScreenView", screen.Id);
+                var screen = Assert.IsType<UiMainScreenView>(Program.FirstScreen());
+                Assert.Equal("UIMainScreenView", screen.Id);
 
-                var data = JsonDocument.Parse(File.ReadAllText(Path.Combine(DataDir(), "player.json"))).RootElement;
+                var data = JsonDocument.Parse(File.ReadAllText(Path.Combine(DataDir(), playerFile))).RootElement;
                 Assert.Equal(data.GetProperty("static_resources").GetProperty("crystals").GetProperty("amount").GetInt32(),
                     session.StateManager.Player.StaticResources["crystals"].Amount);
                 Assert.NotNull(session.Server.PlayerState(session.StateManager.Service.Uid));
 
-                // The map shows the player's first battle, and the player's marker stands on the road.
-                Assert.NotNull(screen.GetComponentsInChildren<UiMapMarkerView>().SingleOrDefault(m => m.name == "MapMarker_0"));
-                Assert.True(screen.GetComponentInChildren<UiPlayerMarkerView>().gameObject.activeInHierarchy);
-                // The balloon that a new player has never had is generated and sent in a command package.
+                // Every building of the player's city stands on its first cell.
+                var buildings = data.GetProperty("builder_maps").GetProperty("0").GetProperty("buildings").EnumerateObject()
+                    .SelectMany(t => t.Value.GetProperty("collection").EnumerateObject()).ToList();
+                Assert.Equal(buildings.Count, screen.UiBuilderView.Buildings.Count);
+                foreach (var building in buildings)
+                {
+                    int cell = building.Value.GetProperty("cells")[0].GetInt32();
+                    Assert.NotNull(screen.UiBuilderView.Cells[cell].BuildingPlace.GetComponentInChildren<UiBuildingView>());
+                }
+
+                // The balloon that a player has never had is generated and sent in a command package.
                 Assert.True(Program.RunFrames(() => session.Server.Commands.Any(c => c.Key == "balloon_generate"), 600));
 
-                // Typed input: look lists the map's tappable objects; an unknown object is named and the session goes on.
-                Assert.Contains("\n  MapMarker_0", session.Type("look"));
+                // Typed input: look lists the city's tappable objects; an unknown object is named and the session goes on.
+                Assert.Contains("\n  build_button", session.Type("look"));
                 Assert.StartsWith("no_such_object is not on the screen", session.Type("tap no_such_object"));
-                Assert.Contains("screen UIMapScreenView initialised", session.Type("wait 0.1"));
+                Assert.Contains("screen UIMainScreenView initialised", session.Type("wait 0.1"));
             }
         }
 
