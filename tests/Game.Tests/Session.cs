@@ -84,6 +84,22 @@ namespace Game.Tests
         }
 
         /// <summary>
+        /// The program started again on the same server stand-in: the same device signs in to the same
+        /// account, whose state the server has kept; the game up to its first screen.
+        /// </summary>
+        public void Restart()
+        {
+            GameSetup.Reset();
+            Program.PointAt(Server);
+            EngineLoop.SceneBuilder = level => Program.BuildScene();
+            var screen = Program.StartGame(TextWriter.Null, () => Exceptions.Count > 0);
+            Assert.Empty(Exceptions);
+            Assert.True(screen != null, "no screen came up on the restart");
+            StateManager = (StateManager)typeof(UiView)
+                .GetProperty("StateManager", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(screen);
+        }
+
+        /// <summary>
         /// One typed line, handled as the host handles a line of standard input; returns what it
         /// printed, the server stand-in's lines among it. Fails the test when the game throws.
         /// </summary>
