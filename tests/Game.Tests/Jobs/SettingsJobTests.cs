@@ -16,14 +16,14 @@ namespace Game.Tests.Jobs
         {
             using (var session = Session.Start())
             {
-                var look = session.Type("tap 3_settings_button");
+                var look = session.Type("tap 5_settings_button");
 
                 Assert.Contains("dialog UISettingsView", look);
                 // Never saved reads as muted (SoundManagerCustom.Init): both buttons say off.
                 look = session.Type("look");
                 Assert.Contains("MusicButtonPlacer/button_Medium_TextPrice(Clone) \"Off\"", look);
                 Assert.Contains("SoundButtonPlacer/button_Medium_TextPrice(Clone) \"Off\"", look);
-                Assert.Contains("3_settings_button (off)", look);
+                Assert.Contains("5_settings_button (off)", look);
             }
         }
 
@@ -32,7 +32,7 @@ namespace Game.Tests.Jobs
         {
             using (var session = Session.Start())
             {
-                session.Type("tap 3_settings_button");
+                session.Type("tap 5_settings_button");
                 session.Type("tap MusicButtonPlacer");
                 session.Type("tap SoundButtonPlacer");
                 Assert.False(session.StateManager.SoundManager.IsMuteSound);
@@ -57,7 +57,7 @@ namespace Game.Tests.Jobs
         {
             using (var session = Session.Start())
             {
-                session.Type("tap 3_settings_button");
+                session.Type("tap 5_settings_button");
                 var look = session.Type("tap CurrentFlag");
                 look = session.Type("look");
                 Assert.Contains("language_flag(Clone)#1 \"English\"", look);
@@ -82,12 +82,12 @@ namespace Game.Tests.Jobs
         {
             using (var session = Session.Start())
             {
-                session.Type("tap 3_settings_button");
+                session.Type("tap 5_settings_button");
                 var look = session.Type("tap close_button(Clone)");
 
                 Assert.DoesNotContain("dialog UISettingsView", look);
-                Assert.DoesNotContain("3_settings_button (off)", session.Type("look"));
-                Assert.Contains("dialog UISettingsView", session.Type("tap 3_settings_button"));
+                Assert.DoesNotContain("5_settings_button (off)", session.Type("look"));
+                Assert.Contains("dialog UISettingsView", session.Type("tap 5_settings_button"));
             }
         }
     }
