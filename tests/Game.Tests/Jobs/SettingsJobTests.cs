@@ -1,4 +1,6 @@
 using System.Linq;
+using System.Text.Json.Nodes;
+using Assets.game.Components;
 using Assets.game.views.Dialogs;
 using UnityEngine;
 using Xunit;
@@ -6,8 +8,8 @@ using Xunit;
 namespace Game.Tests.Jobs
 {
     /// <summary>
-    /// The settings dialog (social.md "Settings"): music and sounds on and off, the language, saved to
-    /// the server and given back on the next start of the same account.
+    /// The settings dialog (social.md "Settings"), from the city's settings button: music and sounds on
+    /// and off, the language, saved to the server and given back on the next start of the same account.
     /// </summary>
     public class SettingsJobTests
     {
@@ -16,11 +18,10 @@ namespace Game.Tests.Jobs
         {
             using (var session = Session.Start())
             {
-                var look = session.Type("tap 5_settings_button");
+                Assert.Contains("dialog UISettingsView", session.Type("tap 5_settings_button"));
 
-                Assert.Contains("dialog UISettingsView", look);
                 // Never saved reads as muted (SoundManagerCustom.Init): both buttons say off.
-                look = session.Type("look");
+                var look = session.Type("look");
                 Assert.Contains("MusicButtonPlacer/button_Medium_TextPrice(Clone) \"Off\"", look);
                 Assert.Contains("SoundButtonPlacer/button_Medium_TextPrice(Clone) \"Off\"", look);
                 Assert.Contains("5_settings_button (off)", look);
@@ -28,64 +29,77 @@ namespace Game.Tests.Jobs
         }
 
         [Fact]
-        public void MusicAndSounds_MuteAndUnmuteAndComeBackOnTheNextStart()
+        public void MusicAndSounds_MuteAndUnmuteAreSavedAndComeBackOnTheNextStart()
         {
-            using (var session = Session.Start())
+            using (var session = Session.Start("returning_player.json"))
             {
                 session.Type("tap 5_settings_button");
+                // The returning player saved music on and sounds off.
+                var look = session.Type("look");
+                Assert.Contains("MusicButtonPlacer/button_Medium_TextPrice(Clone) \"On\"", look);
+                Assert.Contains("SoundButtonPlacer/button_Medium_TextPrice(Clone) \"Off\"", look);
+
                 session.Type("tap MusicButtonPlacer");
                 session.Type("tap SoundButtonPlacer");
-                Assert.False(session.StateManager.SoundManager.IsMuteSound);
-                Assert.False(session.StateManager.SoundManager.IsMuteFxSound);
-                session.Type("tap SoundButtonPlacer");
-                Assert.True(session.StateManager.SoundManager.IsMuteFxSound);
-                Assert.Contains("SoundButtonPlacer/button_Medium_TextPrice(Clone) \"Off\"", session.Type("look"));
+                var sounds = session.StateManager.SoundManager;
+                Assert.True(sounds.IsMuteSound);
+                Assert.All(sounds.soundPlace.GetComponentsInChildren<CrossFadeSource>(), channel => Assert.True(channel.IsMute));
+                Assert.False(sounds.IsMuteFxSound);
+                look = session.Type("look");
+                Assert.Contains("MusicButtonPlacer/button_Medium_TextPrice(Clone) \"Off\"", look);
+                Assert.Contains("SoundButtonPlacer/button_Medium_TextPrice(Clone) \"On\"", look);
 
-                var saved = session.Type("wait 4");
-                Assert.Contains("save_client_data", saved);
-                Assert.Contains("\\u0022music\\u0022:true", saved);
-                Assert.Contains("\\u0022sounds\\u0022:false", saved);
+                session.Type("wait 5");
+                Assert.Contains("\"music\":false", Saved(session));
+                Assert.Contains("\"sounds\":true", Saved(session));
 
                 session.Restart();
-                Assert.False(session.StateManager.SoundManager.IsMuteSound);
-                Assert.True(session.StateManager.SoundManager.IsMuteFxSound);
+                Assert.True(session.StateManager.SoundManager.IsMuteSound);
+                Assert.False(session.StateManager.SoundManager.IsMuteFxSound);
             }
         }
 
         [Fact]
-        public void Flag_OpensTheLanguagesAndAnotherLanguageIsShownAndSaved()
+        public void Flag_OpensTheLanguagesAndAnotherLanguageIsShownSavedAndComesBack()
         {
             using (var session = Session.Start())
             {
                 session.Type("tap 5_settings_button");
-                var look = session.Type("tap CurrentFlag");
-                look = session.Type("look");
+                session.Type("tap CurrentFlag");
+                var look = session.Type("look");
                 Assert.Contains("language_flag(Clone)#1 \"English\"", look);
                 Assert.Contains("language_flag(Clone)#2 \"Русский\"", look);
 
                 session.Type("tap language_flag(Clone)#2");
                 Assert.Equal("RUSSIAN", Localization.language);
-                var dialog = Object.FindObjectOfType<UISettingsView>();
-                Assert.Equal("Настройки", dialog.DialogBackground.TitleLabel.text);
+                Assert.Equal("Настройки", Object.FindObjectOfType<UISettingsView>().DialogBackground.TitleLabel.text);
                 look = session.Type("look");
                 Assert.Contains("MusicButtonPlacer/button_Medium_TextPrice(Clone) \"Выкл.\"", look);
                 Assert.DoesNotContain("language_flag", look);
-                Assert.Contains("\\u0022language\\u0022:\\u0022RUSSIAN\\u0022", session.Type("wait 4"));
+                session.Type("wait 5");
+                Assert.Contains("\"language\":\"RUSSIAN\"", Saved(session));
 
                 session.Restart();
                 Assert.Equal("RUSSIAN", Localization.language);
             }
         }
 
+        // The settings that the last save_client_data carried, as the client wrote them.
+        static string Saved(Session session)
+        {
+            var save = session.Server.Commands.Last(c => c.Key == "save_client_data");
+            return (string)JsonNode.Parse(save.Value)["data"];
+        }
+
         [Fact]
         public void Close_ClosesTheDialogAndTheButtonOpensItAgain()
         {
-            using (var session = Session.Start())
+            using (var session = Session.Start("returning_player.json"))
             {
                 session.Type("tap 5_settings_button");
-                var look = session.Type("tap close_button(Clone)");
 
-                Assert.DoesNotContain("dialog UISettingsView", look);
+                Assert.DoesNotContain("dialog UISettingsView", session.Type("tap close_button(Clone)"));
+                Assert.Contains("5_settings_button", session.Type("look"));
                 Assert.DoesNotContain("5_settings_button (off)", session.Type("look"));
                 Assert.Contains("dialog UISettingsView", session.Type("tap 5_settings_button"));
             }
