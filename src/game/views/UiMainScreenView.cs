@@ -830,6 +830,9 @@ namespace Assets.game.views
 			CrystalsView = StateManager.Display.AddChild(gridGo, "UiStaticResourceView");
 			CrystalsView.GetComponent<UiStaticResourceView>().Init(StateManager, StateManager.Player.StaticResources["crystals"], default(int?), true, true, false);
 
+			ExtraBuilderView = StateManager.Display.AddChild(gridGo, "UiExtraBuilderResourceView");
+			ExtraBuilderView.GetComponent<UiExtraBuilderResourceView>().Init(StateManager);
+
 			RightSideResourcesGrid.Reposition();
 
 			yield break;
@@ -1388,7 +1391,8 @@ namespace Assets.game.views
 		{
 			ToggleButtonAlpha(MapButton, enable);
 			ToggleButtonAlpha(PvpButton, enable);
-			ToggleButtonAlpha(BattleButton, enable);
+			if (StateManager.Views.CommonSettings["UiBattleSelection"].IsActive)
+				ToggleButtonAlpha(BattleButton, enable);
 			ToggleButtonAlpha(_buildButton.gameObject, enable);
 			// The inventory buttons always take the opposite alpha to the battle and build
 			// buttons, so only one set is visible.
