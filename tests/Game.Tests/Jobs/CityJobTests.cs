@@ -222,6 +222,8 @@ namespace Game.Tests.Jobs
                 Assert.Equal("{\"action\":\"collect_food\"}", Command(session, "action"));
                 Assert.Equal(505, session.StateManager.Player.LimitedResources["food"].Amount);
                 Assert.Equal(1, session.StateManager.Player.ExpiringResources["collect_food"].Amount);
+                // The chicken dies and is gone.
+                Assert.Equal(2, city.AllChikens.Count);
             }
         }
 
