@@ -9,7 +9,9 @@
 //   POST /<uid>/<auth>/<request>               the player's calls: "get" answers {"player": the player's state,
 //                                              "time": now}, "init" (ratings) answers {}, "get_friends_social"
 //                                              the saved social data of the known players asked for, "package"
-//                                              takes the command list of its "requests" field and answers {}
+//                                              takes the command list of its "requests" field and answers {},
+//                                              "get_friend" (an opponent for PvP) answers {"result": "empty"} while
+//                                              there is none, and "init_pvp" answers {}
 // Every account starts from the player file of data/ (PlayerFile: the setting GAME_PLAYER_FILE, else player.json;
 // returning_player.json is a player past the tutorials) and is kept in memory; of the commands, only the client's own
 // saved data ("save_client_data") changes the state that "get" gives back: the server holds no game rules.
@@ -33,8 +35,8 @@ namespace GameServer
     public sealed class GameServerStandIn : IDisposable
     {
         // The calls that the client sends with compression on (AppInitialization's "get", Ratings' "init",
-        // AllUsers' "get_friends_social").
-        static readonly HashSet<string> CompressedRequests = new HashSet<string> { "get", "init", "get_friends_social" };
+        // AllUsers' "get_friends_social", FindFriendController's "get_friend").
+        static readonly HashSet<string> CompressedRequests = new HashSet<string> { "get", "init", "get_friends_social", "get_friend" };
 
         sealed class Account
         {
@@ -294,6 +296,10 @@ namespace GameServer
                         }
 
                         return new JsonObject { ["friends_social"] = profiles }.ToJsonString();
+                    case "get_friend":
+                        return "{\"result\":\"empty\"}";
+                    case "init_pvp":
+                        return "{}";
                     case "package":
                         foreach (JsonNode item in JsonNode.Parse(form["requests"] ?? "[]").AsArray())
                         {
