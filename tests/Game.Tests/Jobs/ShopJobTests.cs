@@ -1,0 +1,119 @@
+using System.Linq;
+using assets.framework.models.time;
+using Xunit;
+
+namespace Game.Tests.Jobs
+{
+    /// <summary>
+    /// The shop (shop.md part b, social.md "Daily bonus"), on the returning player: the resource
+    /// counters' buy buttons, resources and the shield for crystals, the daily bonus.
+    /// </summary>
+    public class ShopJobTests
+    {
+        const string Crystals = "UiStaticResourceView(Clone)/BuyButtonPlacer/buy_button(Clone)";
+        const string Gold = "buy_button(Clone)#1";
+        const string Food = "buy_button(Clone)#2";
+
+        [Fact]
+        public void GoldAndFoodBuyButtons_OpenTheShopOnTheResourcesTab()
+        {
+            using (var session = Session.Start("returning_player.json"))
+            {
+                var look = session.Type("tap " + Gold);
+                Assert.Contains("dialog UITransactionsView", look);
+                look = session.Type("look");
+                Assert.Contains("TabsResources (off)", look);
+                Assert.Contains("\"ui-shop_gold_10\" \"200\" \"2\"", look);
+
+                Assert.DoesNotContain("dialog UITransactionsView", session.Type("tap close_button(Clone)"));
+                session.Type("tap " + Food);
+                look = session.Type("look");
+                Assert.Contains("TabsResources (off)", look);
+                Assert.Contains("\"ui-shop_food_10\" \"100\" \"1\"", look);
+            }
+        }
+
+        [Fact]
+        public void GoldForCrystals_SendsTheConverterAndTurnsCrystalsIntoGold()
+        {
+            using (var session = Session.Start("returning_player.json"))
+            {
+                var player = session.StateManager.Player;
+                session.Type("tap " + Gold);
+                session.Type("tap GridGoldResources/UiTransactionItem(Clone)/IpadItem");
+
+                session.Type("wait 3");
+                Assert.Contains(session.Server.Commands, c => c.Key == "converter" && c.Value == "{\"converter\":\"gold_10\",\"amount\":200}");
+                Assert.Equal(800, player.LimitedResources["gold"].Amount);
+                Assert.Equal(198, player.StaticResources["crystals"].Amount);
+            }
+        }
+
+        [Fact]
+        public void ResourcesShortOfCrystals_ShowTheCrystalsTabAndSendNothing()
+        {
+            using (var session = Session.Start("returning_player.json"))
+            {
+                var player = session.StateManager.Player;
+                player.StaticResources["crystals"].Increment(-199);
+                session.Type("tap " + Gold);
+                session.Type("tap GridGoldResources/UiTransactionItem(Clone)/IpadItem");
+
+                Assert.Contains("TabsCrystal (off)", session.Type("look"));
+                session.Type("wait 3");
+                Assert.DoesNotContain(session.Server.Commands, c => c.Key == "converter");
+                Assert.Equal(600, player.LimitedResources["gold"].Amount);
+            }
+        }
+
+        [Fact]
+        public void ShieldForCrystals_SendsTheActionAndThenCoolsDown()
+        {
+            using (var session = Session.Start("returning_player.json"))
+            {
+                var player = session.StateManager.Player;
+                session.Type("tap " + Gold);
+                session.Type("tap TabsShield");
+                session.Type("tap GridShield/UiTransactionItem(Clone)/IpadItem");
+                session.Type("wait 3");
+                Assert.Contains(session.Server.Commands, c => c.Key == "action" && c.Value == "{\"action\":\"buy_shield_short\"}");
+                Assert.Equal(190, player.StaticResources["crystals"].Amount);
+                Assert.InRange(player.TimeResources["shield"].Amount - TimeValue.GetUnixTime(), 50, 60);
+
+                // The cooldown's requirement holds the other shield back.
+                session.Type("tap GridShield/UiTransactionItem(Clone)#2/IpadItem");
+                session.Type("wait 3");
+                Assert.Single(session.Server.Commands, c => c.Key == "action");
+                Assert.Equal(190, player.StaticResources["crystals"].Amount);
+            }
+        }
+
+        [Fact]
+        public void DailyBonus_CrystalsButtonOpensItsTabAndGetGivesTheDaysReward()
+        {
+            using (var session = Session.Start("returning_player.json"))
+            {
+                var player = session.StateManager.Player;
+                const string Day1 = "0_UiTransactionItem(Clone)/IpadItem/GetButtonPlacer/button_Medium_TextPrice(Clone)";
+                session.Type("tap " + Crystals);
+                var look = session.Type("look");
+                Assert.Contains("TabsDailyBonus (off)", look);
+                Assert.Contains("1_UiTransactionItem(Clone)/IpadItem/GetButtonPlacer/button_Medium_TextPrice(Clone) \"ui-achievements_get_award_btn\" (off)", look);
+
+                session.Type("tap " + Day1);
+                session.Type("wait 3");
+                Assert.Contains(session.Server.Commands, c => c.Key == "daily_bonus" && c.Value == "{\"action\":\"day1\"}");
+                Assert.Equal(210, player.StaticResources["crystals"].Amount);
+                look = session.Type("look");
+                Assert.Contains(Day1 + " \"ui-achievements_get_award_btn\" (off)", look);
+                Assert.Contains("1_UiTransactionItem(Clone)/IpadItem/GetButtonPlacer/button_Medium_TextPrice(Clone) \"ui-achievements_get_award_btn\" (off)", look);
+
+                // Spent, the bonus no longer leads: the button opens the crystals.
+                session.Type("tap close_button(Clone)");
+                session.Type("tap " + Crystals);
+                Assert.Contains("TabsCrystal (off)", session.Type("look"));
+                Assert.Single(session.Server.Commands, c => c.Key == "daily_bonus");
+            }
+        }
+    }
+}
