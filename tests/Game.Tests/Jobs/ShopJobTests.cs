@@ -39,12 +39,13 @@ namespace Game.Tests.Jobs
             using (var session = Session.Start("returning_player.json"))
             {
                 var player = session.StateManager.Player;
+                int gold = player.LimitedResources["gold"].Amount;
                 session.Type("tap " + Gold);
                 session.Type("tap GridGoldResources/UiTransactionItem(Clone)/IpadItem");
 
                 session.Type("wait 3");
                 Assert.Contains(session.Server.Commands, c => c.Key == "converter" && c.Value == "{\"converter\":\"gold_10\",\"amount\":200}");
-                Assert.Equal(800, player.LimitedResources["gold"].Amount);
+                Assert.Equal(gold + 200, player.LimitedResources["gold"].Amount);
                 Assert.Equal(198, player.StaticResources["crystals"].Amount);
             }
         }
@@ -55,6 +56,7 @@ namespace Game.Tests.Jobs
             using (var session = Session.Start("returning_player.json"))
             {
                 var player = session.StateManager.Player;
+                int gold = player.LimitedResources["gold"].Amount;
                 player.StaticResources["crystals"].Increment(-199);
                 session.Type("tap " + Gold);
                 session.Type("tap GridGoldResources/UiTransactionItem(Clone)/IpadItem");
@@ -62,7 +64,7 @@ namespace Game.Tests.Jobs
                 Assert.Contains("TabsCrystal (off)", session.Type("look"));
                 session.Type("wait 3");
                 Assert.DoesNotContain(session.Server.Commands, c => c.Key == "converter");
-                Assert.Equal(600, player.LimitedResources["gold"].Amount);
+                Assert.Equal(gold, player.LimitedResources["gold"].Amount);
             }
         }
 
