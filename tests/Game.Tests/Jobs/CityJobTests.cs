@@ -191,7 +191,7 @@ namespace Game.Tests.Jobs
         {
             using (var session = Session.Start("returning_player.json"))
             {
-                Assert.Contains("dialog UIExtraBuildersView", session.Type("tap buy_button(Clone)"));
+                Assert.Contains("dialog UIExtraBuildersView", session.Type("tap UiExtraBuilderResourceView(Clone)/BuyButtonPlacer/buy_button(Clone)"));
                 session.Type("tap ButtonPlacer/button_Large_TextPrice(Clone)");
 
                 Assert.Equal("{\"construction\":\"1\"}", Command(session, "construction_buy"));
