@@ -177,7 +177,8 @@ namespace Host
                 stage = loader == null ? "no loader" : "loading " + (int)(loader.GetComponent<BundlesLoader>().CurrentProgress * 100) + "%";
             }
 
-            foreach (var dialog in UnityEngine.Object.FindObjectsOfType<UiDialogController>())
+            // The shown dialogs: the chat's dialog stays in the scene while hidden.
+            foreach (var dialog in UnityEngine.Object.FindObjectsOfType<UiDialogController>().Where(d => d.IsShow))
             {
                 stage += ", dialog " + dialog.Id;
             }

@@ -89,7 +89,7 @@ namespace Assets.Jabber
 
             // Every 15 ticks of the timer, the newest message from another player is pushed to
             // OnMessageTimeRecieved.
-            _chatButtonTimer = Timer.Create(15, OnDelayUpdateMessage);
+            _chatButtonTimer = Timer.Create(15, OnDelayUpdateMessage, false);
             _muteUids = new List<string>();
 
             Connect();

@@ -11,10 +11,14 @@
 //                                              the saved social data of the known players asked for, "package"
 //                                              takes the command list of its "requests" field and answers {},
 //                                              "get_friend" (an opponent for PvP) answers {"result": "empty"} while
-//                                              there is none, and "init_pvp" answers {}
+//                                              there is none, "init_pvp" answers {}, and
+//                                              "get_friend_map" (a visit) answers {"builder_maps": the city of
+//                                              the player of its "friend" field}
 // Every account starts from the player file of data/ (PlayerFile: the setting GAME_PLAYER_FILE, else player.json;
 // returning_player.json is a player past the tutorials) and is kept in memory; of the commands, only the client's own
 // saved data ("save_client_data") changes the state that "get" gives back: the server holds no game rules.
+// The other players (opponents, friends, writers in the chat) are data/players/<uid>.json, each a player's state as
+// the player files are, with its "social" name; they sign in nowhere.
 // Log is told of each call with its parameters, and of each command of a package with its parameters.
 // The calls that the client sends with compression on are answered zlib-compressed, the others as JSON.
 // The port comes from the setting GAME_SERVER_PORT (0 or unset: a free port).
@@ -35,8 +39,8 @@ namespace GameServer
     public sealed class GameServerStandIn : IDisposable
     {
         // The calls that the client sends with compression on (AppInitialization's "get", Ratings' "init",
-        // AllUsers' "get_friends_social", FindFriendController's "get_friend").
-        static readonly HashSet<string> CompressedRequests = new HashSet<string> { "get", "init", "get_friends_social", "get_friend" };
+        // AllUsers' "get_friends_social", FindFriendController's "get_friend", UiGetFriendViewButton's "get_friend_map").
+        static readonly HashSet<string> CompressedRequests = new HashSet<string> { "get", "init", "get_friends_social", "get_friend", "get_friend_map" };
 
         sealed class Account
         {
@@ -124,6 +128,13 @@ namespace GameServer
             referencesPack = BuildReferencesPack();
             newPlayer = File.ReadAllText(Path.Combine(dataFolder, PlayerFile));
             JsonNode.Parse(newPlayer);
+            string players = Path.Combine(dataFolder, "players");
+            foreach (string file in Directory.Exists(players) ? Directory.GetFiles(players, "*.json") : new string[0])
+            {
+                string uid = Path.GetFileNameWithoutExtension(file);
+                accountsByUid[uid] = new Account { Uid = uid, Player = JsonNode.Parse(File.ReadAllText(file)).AsObject() };
+            }
+
             listener.Prefixes.Add(Url + "/");
             listener.Start();
             Task.Run(Serve);
@@ -250,7 +261,7 @@ namespace GameServer
                 {
                     account = new Account
                     {
-                        Uid = (accountsByUid.Count + 1).ToString(),
+                        Uid = (accountsByDevice.Count + 1).ToString(),
                         Auth = Guid.NewGuid().ToString("N"),
                         Player = JsonNode.Parse(newPlayer).AsObject()
                     };
@@ -300,6 +311,11 @@ namespace GameServer
                         return "{\"result\":\"empty\"}";
                     case "init_pvp":
                         return "{}";
+                    case "get_friend_map":
+                        Account visited;
+                        return accountsByUid.TryGetValue(form["friend"] ?? string.Empty, out visited)
+                            ? new JsonObject { ["builder_maps"] = visited.Player["builder_maps"]?.DeepClone() }.ToJsonString()
+                            : "{\"error\":\"unknown player\"}";
                     case "package":
                         foreach (JsonNode item in JsonNode.Parse(form["requests"] ?? "[]").AsArray())
                         {

@@ -46,7 +46,7 @@ namespace UnityEngine
         static readonly List<InvokeEntry> invokes = new List<InvokeEntry>();
         static int passSerial;
 
-        // One frame: Start of new behaviours, FixedUpdate steps, Update, coroutines and Invoke timers,
+        // One frame: Start of new behaviours, FixedUpdate steps, the plug-ins' UnitySendMessage, Update, coroutines and Invoke timers,
         // LateUpdate, then the end of the frame (WaitForEndOfFrame, Destroy).
         public static void Frame(float deltaTime = 1f / 60f)
         {
@@ -67,6 +67,7 @@ namespace UnityEngine
                 }
                 RunPendingStarts();
             }
+            UnityPlayer.Deliver();
             CallOnAll(m => m.Update);
             foreach (IFrameUpdate f in frameUpdates.ToArray())
             {

@@ -49,7 +49,7 @@ namespace Assets.game.views.Builder.Buildings {
                 var content = StateManager.Views.ContentsView["fx_mine"];
                 // Effects are built after the asset loads; they point at every placed target
                 // storage, or at the resource's counter when no such storage exists or no target
-                // building is set.
+                // building is set (a visited city shows no counters, so none there).
                 AssetManager.LoadAsset(content.Prefab, content.Path, content.Extension, content.Source, typeof(GameObject), (prefab) => {
                     _fxPrefab = prefab as GameObject;
                     if (_setAmountRewardView.TargetBuilding != string.Empty) {
@@ -58,12 +58,12 @@ namespace Assets.game.views.Builder.Buildings {
                         if (buildingCollection.Count > 0) {
                             CreateMineFx(CreatePointsFromCollection(buildingCollection));
                         } else {
-                            if (_setAmountRewardView.TargetResource != string.Empty && ResourceViews != null) {
+                            if (_setAmountRewardView.TargetResource != string.Empty && ResourceViews != null && ResourceViews.ContainsKey(_setAmountRewardView.TargetResource)) {
                                 CreateMineFx(ResourceViews[_setAmountRewardView.TargetResource].transform);
                             }
                         }
                     } else {
-                        if (_setAmountRewardView.TargetResource != string.Empty && ResourceViews != null) {
+                        if (_setAmountRewardView.TargetResource != string.Empty && ResourceViews != null && ResourceViews.ContainsKey(_setAmountRewardView.TargetResource)) {
                             CreateMineFx(ResourceViews[_setAmountRewardView.TargetResource].transform);
                         }
                     }
