@@ -1,7 +1,7 @@
 // Stand-in for NGUI's Localization: the table of UI texts. It is read from a CSV whose first row
 // names the key column and then one column per language, and whose values may be quoted (with ""
 // for a quote, and commas or line breaks inside). Until a CSV is handed to LoadCSV, the one in
-// Resources ("Localization") is used, if there is one.
+// Resources ("Localization") is used, if there is one; EngineLoop.Reset goes back to that state.
 using System;
 using System.Collections.Generic;
 using System.Text;
@@ -21,6 +21,17 @@ public static class Localization
     static Dictionary<string, string[]> mDictionary = new Dictionary<string, string[]>();
     static string mLanguage;
     static int mColumn = -1;
+
+    static Localization()
+    {
+        // A new start (EngineLoop.Reset) reads the CSV of Resources again, with no language chosen.
+        ResetHooks.Add(() =>
+        {
+            mLoaded = false;
+            mLanguage = null;
+            mColumn = -1;
+        });
+    }
 
     /// <summary>
     /// The language names of the CSV's first row, in their order.
