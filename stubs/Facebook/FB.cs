@@ -1,7 +1,7 @@
 // Stands in for the Facebook SDK's FB class (Facebook.Unity): initialisation, log-in, Graph API
 // calls, the feed share dialog and app requests. A log-in completes at once as the account of
-// FacebookStandInSettings; Graph API calls are answered here from the request (the user's own id,
-// an empty friends list, the id of a posted story) and need a logged-in user; shares and app
+// FacebookStandInSettings; Graph API calls are answered here from the request (the user's own profile and
+// friends from FacebookStandInSettings, the id of a posted story) and need a logged-in user; shares and app
 // requests complete as sent. No network is used.
 using System;
 using System.Collections.Generic;
@@ -158,15 +158,18 @@ namespace Facebook.Unity
 
             if (isUser && path.Length == 1 && method == HttpMethod.GET)
             {
-                return GraphResult(new Dictionary<string, object> { { "id", userId } });
+                return GraphResult(Profile(userId, FacebookStandInSettings.UserName));
             }
 
             if (isUser && path.Length == 2 && path[1] == "friends" && method == HttpMethod.GET)
             {
-                // The stand-in account has no friends.
+                var friends = FacebookStandInSettings.Friends.Split(new[] { ',' }, StringSplitOptions.RemoveEmptyEntries)
+                    .Select(friend => friend.Split(new[] { ':' }, 2))
+                    .Select(pair => (object)Profile(pair[0].Trim(), pair.Length > 1 ? pair[1].Trim() : string.Empty))
+                    .ToList();
                 return GraphResult(new Dictionary<string, object>
                 {
-                    { "data", new List<object>() },
+                    { "data", friends },
                     { "paging", new Dictionary<string, object>() }
                 });
             }
@@ -178,6 +181,18 @@ namespace Facebook.Unity
             }
 
             return ErrorResult("the stand-in does not answer " + method + " " + query);
+        }
+
+        // A user as the Graph API gives one: no picture to load (its url is empty).
+        private static Dictionary<string, object> Profile(string id, string firstName)
+        {
+            return new Dictionary<string, object>
+            {
+                { "id", id },
+                { "first_name", firstName },
+                { "locale", "en_US" },
+                { "picture", new Dictionary<string, object> { { "data", new Dictionary<string, object> { { "url", string.Empty } } } } }
+            };
         }
 
         private static Result GraphResult(Dictionary<string, object> answer)

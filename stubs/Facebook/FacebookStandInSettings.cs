@@ -1,7 +1,9 @@
 // Stand-in only (no counterpart in the Facebook SDK): the account that the Facebook stand-in logs
-// in as. Read from the environment variables FB_USER_ID and FB_ACCESS_TOKEN, with a local test
-// user as the default; a test may set the fields. An empty UserId makes every log-in come back
-// cancelled.
+// in as. Read from the environment variables FB_USER_ID, FB_ACCESS_TOKEN, FB_USER_NAME and
+// FB_FRIENDS, with a local test user as the default; a test may set the fields. An empty UserId
+// makes every log-in come back cancelled. Friends are "id:first name" pairs joined by commas: the
+// friends who play the game, as me/friends gives them (by default the ids that the game-server
+// stand-in's other players are bound to, data/players).
 using System;
 
 namespace Facebook.Unity
@@ -11,5 +13,9 @@ namespace Facebook.Unity
         public static string UserId = Environment.GetEnvironmentVariable("FB_USER_ID") ?? "local_test_user";
 
         public static string AccessToken = Environment.GetEnvironmentVariable("FB_ACCESS_TOKEN") ?? "local_test_token";
+
+        public static string UserName = Environment.GetEnvironmentVariable("FB_USER_NAME") ?? "Tester";
+
+        public static string Friends = Environment.GetEnvironmentVariable("FB_FRIENDS") ?? "100001001:Gorm,100001002:Aiyana";
     }
 }

@@ -5,10 +5,13 @@
 //                                              its key, zlib-compressed; "{server}" in them becomes this
 //                                              server's address
 //   GET  /login/<device id>                    the sign-in: {"uid", "auth"}, one account per device id
+//   POST /login/<uid>/<auth>                   the social bind of a network's account ("social", "social_uid",
+//                                              "method": get, bind or unbind), see SocialLogin
 //   GET  /ping                                 the connection check
 //   POST /<uid>/<auth>/<request>               the player's calls: "get" answers {"player": the player's state,
 //                                              "time": now}, "init" (ratings) answers {}, "get_friends_social"
-//                                              the saved social data of the known players asked for, "package"
+//                                              the saved social data of the known players asked for (by uid or
+//                                              by a network id bound to them), "package"
 //                                              takes the command list of its "requests" field and answers {},
 //                                              "get_friend" (an opponent for PvP) answers {"result": "empty"} while
 //                                              there is none, "init_pvp" answers {}, and
@@ -16,9 +19,9 @@
 //                                              the player of its "friend" field}
 // Every account starts from the player file of data/ (PlayerFile: the setting GAME_PLAYER_FILE, else player.json;
 // returning_player.json is a player past the tutorials) and is kept in memory; of the commands, only the client's own
-// saved data ("save_client_data") changes the state that "get" gives back: the server holds no game rules.
+// saved data ("save_client_data", "save_social") changes the state that "get" gives back: the server holds no game rules.
 // The other players (opponents, friends, writers in the chat) are data/players/<uid>.json, each a player's state as
-// the player files are, with its "social" name; they sign in nowhere.
+// the player files are, with its "social" name (and the network ids bound to it); they sign in nowhere.
 // Log is told of each call with its parameters, and of each command of a package with its parameters.
 // The calls that the client sends with compression on are answered zlib-compressed, the others as JSON.
 // The port comes from the setting GAME_SERVER_PORT (0 or unset: a free port).
@@ -228,6 +231,18 @@ namespace GameServer
                 Write(response, 200, Json(new JsonObject { ["uid"] = account.Uid, ["auth"] = account.Auth }));
                 Tell("signed in device " + parts[1] + " as player " + account.Uid);
             }
+            else if (parts.Length == 3 && parts[0] == "login")
+            {
+                string body;
+                using (var reader = new StreamReader(context.Request.InputStream, Encoding.UTF8))
+                {
+                    body = reader.ReadToEnd();
+                }
+
+                string answer = SocialLogin(parts[1], parts[2], HttpUtility.ParseQueryString(body));
+                Write(response, 200, Encoding.UTF8.GetBytes(answer));
+                Tell("social sign-in of player " + parts[1] + Parameters(body) + " answered " + answer);
+            }
             else if (parts.Length == 1 && parts[0] == "ping")
             {
                 Write(response, 200, Encoding.UTF8.GetBytes("pong"));
@@ -273,6 +288,60 @@ namespace GameServer
             }
         }
 
+        // The social bind: a network's account ("social" fb, vk or gpgs, "social_uid") is bound to the player whose
+        // social data holds it under "<social>_id", where the client's save_social also writes it. "get" answers the
+        // bound player's uid and auth, else {"error":"notfound"}; "bind" binds it to the caller, "unbind" unbinds.
+        string SocialLogin(string uid, string auth, System.Collections.Specialized.NameValueCollection form)
+        {
+            lock (gate)
+            {
+                Account account;
+                if (!accountsByUid.TryGetValue(uid, out account) || account.Auth != auth)
+                {
+                    return "{\"error\":\"auth\"}";
+                }
+
+                string key = form["social"] + "_id";
+                string socialUid = form["social_uid"] ?? string.Empty;
+                switch (form["method"])
+                {
+                    case "get":
+                        Account bound = accountsByUid.Values.FirstOrDefault(a => socialUid.Length > 0 && (string)a.Player["social"]?[key] == socialUid);
+                        return bound == null
+                            ? "{\"error\":\"notfound\"}"
+                            : new JsonObject { ["uid"] = bound.Uid, ["auth"] = bound.Auth ?? string.Empty }.ToJsonString();
+                    case "bind":
+                        Social(account)[key] = socialUid;
+                        return "{}";
+                    case "unbind":
+                        Social(account).Remove(key);
+                        return "{}";
+                    default:
+                        return "{\"error\":\"unknown method " + form["method"] + "\"}";
+                }
+            }
+        }
+
+        static JsonObject Social(Account account)
+        {
+            if (account.Player["social"] == null)
+            {
+                account.Player["social"] = new JsonObject();
+            }
+
+            return account.Player["social"].AsObject();
+        }
+
+        // A player asked for by uid, or by a network id bound to it ("fb_id", "vk_id" or "gpgs_id" of its social data).
+        Account Known(string id)
+        {
+            Account account;
+            return accountsByUid.TryGetValue(id, out account)
+                ? account
+                : accountsByUid.Values.FirstOrDefault(a => a.Player["social"] is JsonObject social
+                    && new[] { "fb_id", "vk_id", "gpgs_id" }.Any(key => (string)social[key] == id));
+        }
+
         string Call(string uid, string auth, string request, System.Collections.Specialized.NameValueCollection form, out string received)
         {
             received = string.Empty;
@@ -299,10 +368,10 @@ namespace GameServer
                         var profiles = new JsonArray();
                         foreach (JsonNode id in JsonNode.Parse(form["friends"] ?? "[]").AsArray())
                         {
-                            Account friend;
-                            if (accountsByUid.TryGetValue((string)id, out friend))
+                            Account friend = Known((string)id);
+                            if (friend != null)
                             {
-                                profiles.Add(new JsonArray(friend.Uid, friend.Player["social"] == null ? new JsonObject() : friend.Player["social"].DeepClone()));
+                                profiles.Add(new JsonArray((string)id, friend.Player["social"] == null ? new JsonObject() : friend.Player["social"].DeepClone()));
                             }
                         }
 
@@ -326,6 +395,10 @@ namespace GameServer
                             if (name == "save_client_data" && parameters != null)
                             {
                                 account.Player["client_data"] = parameters["data"] == null ? null : parameters["data"].DeepClone();
+                            }
+                            else if (name == "save_social" && parameters != null)
+                            {
+                                Social(account)[(string)parameters["key"]] = parameters["value"] == null ? null : parameters["value"].DeepClone();
                             }
                         }
 

@@ -1,6 +1,6 @@
 // Stands in for the VK plug-in's VkApi (com.calroRix.VkUnityPlugin): log-in and VK API calls. A
 // log-in completes at once as the account of VkStandInSettings; calls are answered here from the
-// request (users.get gives the asked ids, friends.get an empty list, groups.join and
+// request (users.get and friends.get give the user and the friends of VkStandInSettings, groups.join and
 // groups.isMember keep the groups joined, wall.post and apps.sendRequest give new ids) and need a
 // logged-in user. The token and the joined groups are kept in PlayerPrefs, so that a fresh
 // PlayerPrefs is a device where nobody has logged in. No network is used.
@@ -114,15 +114,22 @@ namespace com.calroRix.VkUnityPlugin
             {
                 case "users.get":
                     var users = new List<object>();
+                    var known = Friends();
+                    known[userId] = VkStandInSettings.UserName;
                     foreach (var id in Arg(args, "user_ids", userId).Split(','))
                     {
-                        users.Add(new Dictionary<string, object> { { "id", IdValue(id) } });
+                        string name;
+                        users.Add(User(id, known.TryGetValue(id, out name) ? name : string.Empty));
                     }
                     response = users;
                     break;
                 case "friends.get":
-                    // The stand-in account has no friends.
-                    response = new Dictionary<string, object> { { "count", 0L }, { "items", new List<object>() } };
+                    var friends = new List<object>();
+                    foreach (var friend in Friends())
+                    {
+                        friends.Add(User(friend.Key, friend.Value));
+                    }
+                    response = new Dictionary<string, object> { { "count", (long)friends.Count }, { "items", friends } };
                     break;
                 case "groups.join":
                     var groups = JoinedGroups();
@@ -146,6 +153,31 @@ namespace com.calroRix.VkUnityPlugin
             }
 
             request.response = fastJSON.JSON.Instance.ToJSON(new Dictionary<string, object> { { "response", response } });
+        }
+
+        // The account's friends from VkStandInSettings: id to "first last".
+        private static Dictionary<string, string> Friends()
+        {
+            var friends = new Dictionary<string, string>();
+            foreach (var friend in VkStandInSettings.Friends.Split(new[] { ',' }, StringSplitOptions.RemoveEmptyEntries))
+            {
+                var pair = friend.Split(new[] { ':' }, 2);
+                friends[pair[0].Trim()] = pair.Length > 1 ? pair[1].Trim() : string.Empty;
+            }
+            return friends;
+        }
+
+        // A user as the API gives one: no photo to load (photo_50 is empty).
+        private static Dictionary<string, object> User(string id, string name)
+        {
+            var names = name.Split(new[] { ' ' }, 2);
+            return new Dictionary<string, object>
+            {
+                { "id", IdValue(id) },
+                { "first_name", names[0] },
+                { "last_name", names.Length > 1 ? names[1] : string.Empty },
+                { "photo_50", string.Empty }
+            };
         }
 
         private static List<object> JoinedGroups()

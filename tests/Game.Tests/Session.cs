@@ -19,6 +19,7 @@ namespace Game.Tests
     {
         readonly object gate = new object();
         readonly Application.LogCallback log;
+        readonly string prefsFile = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "session-prefs-" + Guid.NewGuid().ToString("N") + ".json");
         TextWriter output = TextWriter.Null;
 
         Session(string playerFile)
@@ -64,6 +65,7 @@ namespace Game.Tests
             GameSetup.Reset();
             var session = new Session(playerFile);
             Application.logMessageReceived += session.log;
+            PlayerPrefs.StorageFile = session.prefsFile;
             try
             {
                 session.Server.Start();
@@ -85,11 +87,14 @@ namespace Game.Tests
 
         /// <summary>
         /// The program started again on the same server stand-in: the same device signs in to the same
-        /// account, whose state the server has kept; the game up to its first screen.
+        /// account, whose state the server has kept, with the PlayerPrefs that the device kept (saved as
+        /// the game quits); the game up to its first screen.
         /// </summary>
         public void Restart()
         {
+            PlayerPrefs.Save();
             GameSetup.Reset();
+            PlayerPrefs.StorageFile = prefsFile;
             Program.PointAt(Server);
             EngineLoop.SceneBuilder = level => Program.BuildScene();
             var screen = Program.StartGame(TextWriter.Null, () => Exceptions.Count > 0);
@@ -134,6 +139,7 @@ namespace Game.Tests
             Server.Dispose();
             EngineLoop.SceneBuilder = null;
             GameSetup.Reset();
+            File.Delete(prefsFile);
         }
     }
 }

@@ -1,12 +1,12 @@
 namespace Assets.game.Components.SocialAuth
 {
     /// <summary>
-    /// Which friends a friend list gives: app users, the others, or all.
+    /// Which friends a friend list gives: app users (All, which callers also name App) or the others.
     /// </summary>
     public enum TypeUsers
     {
         All,
-        App,
+        App = All,
         NotApp
     }
 }

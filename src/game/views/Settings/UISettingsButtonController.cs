@@ -48,13 +48,13 @@ namespace Assets.game.views.Settings
 
             var bp = SocialConnectButtonPlacer.GetComponent<ButtonPlacer>();
             bp.IconName = SocialService.IconName;
-            _socialConnectButtonView = StateManager.Display.AddChild(SocialConnectButtonPlacer.gameObject, "button_" + bp.ButtonSize + "_" + bp.ButtonType, true).GetComponent<UiButtonTextController>();
+            _socialConnectButtonView = StateManager.Display.AddChild(SocialConnectButtonPlacer.gameObject, "button_" + bp.ButtonSize + "_" + bp.ButtonType).GetComponent<UiButtonTextController>();
             _socialConnectButtonView.Init(StateManager, bp);
             UIEventListener.Get(_socialConnectButtonView.gameObject).onClickCustom += OnSocialConnectClicked;
 
             bp = PlatformConnectButtonPlacer.GetComponent<ButtonPlacer>();
             bp.IconName = PlatformService.IconName;
-            _platformConnectButtonView = StateManager.Display.AddChild(PlatformConnectButtonPlacer.gameObject, "button_" + bp.ButtonSize + "_" + bp.ButtonType, true).GetComponent<UiButtonTextController>();
+            _platformConnectButtonView = StateManager.Display.AddChild(PlatformConnectButtonPlacer.gameObject, "button_" + bp.ButtonSize + "_" + bp.ButtonType).GetComponent<UiButtonTextController>();
             _platformConnectButtonView.Init(StateManager, bp);
             _platformConnectButtonView.TextLabel.text = Localization.Get("ui-connect");
             UIEventListener.Get(_platformConnectButtonView.gameObject).onClickCustom += OnPlatformConnectClicked;

@@ -29,6 +29,7 @@ namespace Assets.game.Components.SocialAuth.socialData
             string url = node.GetNode("picture", '/').GetNode("data", '/').GetString("url");
             SetPhotoUrl(url);
             SetLocale(node.GetString("locale"));
+            IsAppUser = node.GetBool("is_app_user");
         }
 
         public virtual void SetLocale(string locale)

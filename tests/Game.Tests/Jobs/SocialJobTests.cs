@@ -1,0 +1,43 @@
+using System.Globalization;
+using System.Linq;
+using Assets.game.Components.SocialAuth;
+using UnityEngine;
+using Xunit;
+
+namespace Game.Tests.Jobs
+{
+    /// <summary>
+    /// The social jobs (social.md "Social"): signing in with Facebook, VK or Google Play Games from the
+    /// settings dialog and the server's bind, friends, presents, invites, wall posts and rate us.
+    /// </summary>
+    public class SocialJobTests
+    {
+        [Fact]
+        public void SettingsConnect_BindsFacebookAndPlayGamesAndDisconnectUnbinds()
+        {
+            using (var session = Session.Start("returning_player.json"))
+            {
+                session.Type("tap 5_settings_button");
+                var printed = session.Type("tap SocialConnectButtonPlacer") + session.Type("wait 4") + session.Type("wait 2");
+                Assert.Contains("social=fb social_uid=local_test_user social_auth_key=local_test_token method=get) answered {\"error\":\"notfound\"}", printed);
+                Assert.Contains("social=fb social_uid=local_test_user social_auth_key=local_test_token method=bind) answered {}", printed);
+                Assert.Contains(session.Server.Commands, c => c.Key == "save_social" && c.Value == "{\"key\":\"fb_id\",\"value\":\"local_test_user\"}");
+                Assert.Contains(session.Server.Commands, c => c.Key == "save_social" && c.Value == "{\"key\":\"name\",\"value\":\"Tester\"}");
+                Assert.True(session.StateManager.SocialServices.SocialService.IsConnected());
+                Assert.Contains("SocialConnectButtonPlacer/button_Medium_TextPrice(Clone) \"Disconnect\"", session.Type("look"));
+
+                printed = session.Type("tap PlatformConnectButtonPlacer") + session.Type("wait 4");
+                Assert.Contains("social=gpgs social_uid=local_test_user social_auth_key=local_test_token method=bind) answered {}", printed);
+                Assert.True(session.StateManager.SocialServices.PlatfromService.IsConnected());
+                // A connected platform account is not offered for disconnecting.
+                Assert.DoesNotContain("PlatformConnectButtonPlacer", session.Type("look"));
+
+                printed = session.Type("tap SocialConnectButtonPlacer") + session.Type("wait 4");
+                Assert.Contains("social=fb social_uid=local_test_user social_auth_key=local_test_token method=unbind) answered {}", printed);
+                Assert.False(session.StateManager.SocialServices.SocialService.IsConnected());
+                Assert.Contains("SocialConnectButtonPlacer/button_Medium_TextPrice(Clone) \"Connect\"", session.Type("look"));
+                Assert.Contains(session.Server.Commands, c => c.Key == "save_social" && c.Value == "{\"key\":\"fb_id\",\"value\":\"\"}");
+            }
+        }
+    }
+}
