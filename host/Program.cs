@@ -56,9 +56,6 @@ namespace Host
                 server.Start();
                 Console.WriteLine("game server stand-in on " + server.Url);
                 PointAt(server);
-                // GAME_PREFS_FILE: the device's PlayerPrefs, kept in that file from run to run (unset: a fresh device).
-                string prefs = Environment.GetEnvironmentVariable("GAME_PREFS_FILE");
-                PlayerPrefs.StorageFile = string.IsNullOrEmpty(prefs) ? null : prefs;
 
                 EngineLoop.SceneBuilder = level => BuildScene();
                 var screen = StartGame(Console.Out, () => exception != null);
@@ -87,7 +84,6 @@ namespace Host
                     }
                 }
 
-                PlayerPrefs.Save();
                 return 0;
             }
         }

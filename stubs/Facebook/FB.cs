@@ -1,6 +1,6 @@
 // Stands in for the Facebook SDK's FB class (Facebook.Unity): initialisation, log-in, Graph API
 // calls, the feed share dialog and app requests. A log-in completes at once as the account of
-// FacebookStandInSettings; Graph API calls are answered here from the request (the user's own profile and
+// FacebookStandInSettings (Init signs it in when the settings say the device was signed in before); Graph API calls are answered here from the request (the user's own profile and
 // friends from FacebookStandInSettings, the id of a posted story) and need a logged-in user; shares and app
 // requests complete as sent. No network is used.
 using System;
@@ -27,6 +27,10 @@ namespace Facebook.Unity
         public static void Init(InitDelegate onInitComplete = null)
         {
             IsInitialized = true;
+            if (FacebookStandInSettings.SignedIn && AccessToken.CurrentAccessToken == null)
+            {
+                LogIn(new[] { "public_profile", "user_friends" }, null);
+            }
             if (onInitComplete != null)
             {
                 onInitComplete();

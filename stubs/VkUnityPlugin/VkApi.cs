@@ -1,5 +1,6 @@
 // Stands in for the VK plug-in's VkApi (com.calroRix.VkUnityPlugin): log-in and VK API calls. A
-// log-in completes at once as the account of VkStandInSettings; calls are answered here from the
+// log-in completes at once as the account of VkStandInSettings (signed in from the start when the
+// settings say the device was signed in before); calls are answered here from the
 // request (users.get and friends.get give the user and the friends of VkStandInSettings, groups.join and
 // groups.isMember keep the groups joined, wall.post and apps.sendRequest give new ids) and need a
 // logged-in user. The token and the joined groups are kept in PlayerPrefs, so that a fresh
@@ -19,6 +20,14 @@ namespace com.calroRix.VkUnityPlugin
         private static long _lastId;
 
         public static VkApi VkApiInstance { get; } = new VkApi();
+
+        private VkApi()
+        {
+            if (VkStandInSettings.SignedIn && CurrentToken == null)
+            {
+                SaveToken();
+            }
+        }
 
         public static VKToken CurrentToken
         {
@@ -58,16 +67,21 @@ namespace com.calroRix.VkUnityPlugin
                 return;
             }
 
+            SaveToken();
+            if (LoggedIn != null)
+            {
+                LoggedIn();
+            }
+        }
+
+        private static void SaveToken()
+        {
             PlayerPrefs.SetString(TokenKey, fastJSON.JSON.Instance.ToJSON(new Dictionary<string, object>
             {
                 { "user_id", VkStandInSettings.UserId },
                 { "access_token", VkStandInSettings.AccessToken },
                 { "expires", DateTime.UtcNow.AddSeconds(TokenLifetimeSeconds).ToBinary() }
             }));
-            if (LoggedIn != null)
-            {
-                LoggedIn();
-            }
         }
 
         public void Logout()

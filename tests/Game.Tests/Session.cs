@@ -52,6 +52,12 @@ namespace Game.Tests
         public StateManager StateManager { get; private set; }
 
         /// <summary>
+        /// What the last start printed: its stages (the loading, the dialogs shown, the first screen) and
+        /// the server stand-in's lines.
+        /// </summary>
+        public string Started { get; private set; }
+
+        /// <summary>
         /// The exceptions that the game logged, with their stack traces.
         /// </summary>
         public List<string> Exceptions { get; private set; }
@@ -71,7 +77,7 @@ namespace Game.Tests
                 session.Server.Start();
                 Program.PointAt(session.Server);
                 EngineLoop.SceneBuilder = level => Program.BuildScene();
-                var screen = Program.StartGame(TextWriter.Null, () => session.Exceptions.Count > 0);
+                var screen = session.StartGame();
                 Assert.Empty(session.Exceptions);
                 Assert.True(screen != null, Program.ConnectionLost() ? "the game lost its connection" : "no screen came up");
                 session.StateManager = (StateManager)typeof(UiView)
@@ -97,11 +103,35 @@ namespace Game.Tests
             PlayerPrefs.StorageFile = prefsFile;
             Program.PointAt(Server);
             EngineLoop.SceneBuilder = level => Program.BuildScene();
-            var screen = Program.StartGame(TextWriter.Null, () => Exceptions.Count > 0);
+            var screen = StartGame();
             Assert.Empty(Exceptions);
             Assert.True(screen != null, "no screen came up on the restart");
             StateManager = (StateManager)typeof(UiView)
                 .GetProperty("StateManager", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(screen);
+        }
+
+        // Program.StartGame, its stages and the server stand-in's lines kept in Started.
+        UiScreenView StartGame()
+        {
+            var started = new StringWriter();
+            lock (gate)
+            {
+                output = TextWriter.Synchronized(started);
+            }
+
+            try
+            {
+                return Program.StartGame(output, () => Exceptions.Count > 0);
+            }
+            finally
+            {
+                lock (gate)
+                {
+                    output = TextWriter.Null;
+                }
+
+                Started = started.ToString();
+            }
         }
 
         /// <summary>

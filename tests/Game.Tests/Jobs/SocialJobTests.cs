@@ -39,5 +39,30 @@ namespace Game.Tests.Jobs
                 Assert.Contains(session.Server.Commands, c => c.Key == "save_social" && c.Value == "{\"key\":\"fb_id\",\"value\":\"\"}");
             }
         }
+
+        [Fact]
+        public void StartUpWarning_ShowsForAnUnboundPlayerAndNotForABoundOne_WhoGetsTheFriends()
+        {
+            using (var session = Session.Start("returning_player.json"))
+            {
+                Assert.Contains("dialog UIConfirmView", session.Started);
+                Assert.Empty(session.StateManager.SocialServices.SocialService.Friends);
+
+                session.Type("tap 5_settings_button");
+                session.Type("tap SocialConnectButtonPlacer");
+                session.Type("wait 4");
+                // Two days later the warning is due again; the device is still signed in to Facebook.
+                PlayerPrefs.DeleteKey("social_warning_last_ts");
+                session.Restart();
+                var printed = session.Started + session.Type("wait 4");
+
+                Assert.DoesNotContain("dialog UIConfirmView", printed);
+                Assert.Contains("social=fb social_uid=local_test_user social_auth_key=local_test_token method=get) answered {\"uid\":\"1\"", printed);
+                var service = session.StateManager.SocialServices.SocialService;
+                Assert.True(service.IsConnected());
+                Assert.Equal(new[] { "Aiyana", "Gorm" }, service.Friends.Values.Select(f => f.Name).OrderBy(n => n));
+                Assert.Equal(2, service.GetRandomFriends(TypeUsers.App).Count);
+            }
+        }
     }
 }
