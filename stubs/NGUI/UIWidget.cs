@@ -37,6 +37,15 @@ public class UIWidget : UIRect
     protected AspectRatioSource mKeepAspectRatio = AspectRatioSource.Free;
     protected float mAspectRatio = 1f;
 
+    /// <summary>
+    /// The panel that draws the widget, the nearest above it; code broadcasts "CreatePanel" after it
+    /// moves widgets.
+    /// </summary>
+    public UIPanel CreatePanel()
+    {
+        return gameObject.GetComponentInParent<UIPanel>();
+    }
+
     public Color color
     {
         get { return mColor; }
