@@ -2,7 +2,7 @@
 // calls, the feed share dialog and app requests. A log-in completes at once as the account of
 // FacebookStandInSettings (Init signs it in when the settings say the device was signed in before); Graph API calls are answered here from the request (the user's own profile and
 // friends from FacebookStandInSettings, the id of a posted story) and need a logged-in user; shares and app
-// requests complete as sent. No network is used.
+// requests complete as sent. Stories, shares and app requests are logged. No network is used.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -54,7 +54,7 @@ namespace Facebook.Unity
 
         public static void API(string query, HttpMethod method, FacebookDelegate<IGraphResult> callback, IDictionary<string, string> formData)
         {
-            var result = AnswerGraph(query, method);
+            var result = AnswerGraph(query, method, formData);
             if (callback != null)
             {
                 callback(result);
@@ -72,6 +72,7 @@ namespace Facebook.Unity
             else
             {
                 var postId = AccessToken.CurrentAccessToken.UserId + "_" + NextId();
+                UnityEngine.Debug.Log("Facebook feed share to " + toId + ": " + linkName + " / " + linkDescription + " (link " + link + ", picture " + picture + ")");
                 result = new Result
                 {
                     PostId = postId,
@@ -96,6 +97,7 @@ namespace Facebook.Unity
             else
             {
                 var requestId = NextId().ToString();
+                UnityEngine.Debug.Log("Facebook app request to " + string.Join(",", to ?? new string[0]) + ": " + title + " / " + message);
                 result = new Result
                 {
                     RequestID = requestId,
@@ -149,7 +151,7 @@ namespace Facebook.Unity
             }
         }
 
-        private static Result AnswerGraph(string query, HttpMethod method)
+        private static Result AnswerGraph(string query, HttpMethod method, IDictionary<string, string> formData)
         {
             if (!IsLoggedIn)
             {
@@ -181,6 +183,7 @@ namespace Facebook.Unity
             if (isUser && path.Length == 2 && path[1].Contains(":") && method == HttpMethod.POST)
             {
                 // An open graph story: the answer is the id of the new action.
+                UnityEngine.Debug.Log("Facebook story " + path[1] + ": " + string.Join(", ", (formData ?? new Dictionary<string, string>()).Select(p => p.Key + "=" + p.Value)));
                 return GraphResult(new Dictionary<string, object> { { "id", NextId().ToString() } });
             }
 

@@ -2,8 +2,8 @@
 // log-in completes at once as the account of VkStandInSettings (signed in from the start when the
 // settings say the device was signed in before); calls are answered here from the
 // request (users.get and friends.get give the user and the friends of VkStandInSettings, groups.join and
-// groups.isMember keep the groups joined, wall.post and apps.sendRequest give new ids) and need a
-// logged-in user. The token and the joined groups are kept in PlayerPrefs, so that a fresh
+// groups.isMember keep the groups joined, wall.post and apps.sendRequest give new ids and are logged) and
+// need a logged-in user. The token and the joined groups are kept in PlayerPrefs, so that a fresh
 // PlayerPrefs is a device where nobody has logged in. No network is used.
 using System;
 using System.Collections.Generic;
@@ -157,9 +157,11 @@ namespace com.calroRix.VkUnityPlugin
                     break;
                 case "wall.post":
                     response = new Dictionary<string, object> { { "post_id", ++_lastId } };
+                    Debug.Log("VK wall post: " + Arg(args, "message", string.Empty) + " (attachments " + Arg(args, "attachments", "none") + ")");
                     break;
                 case "apps.sendRequest":
                     response = ++_lastId;
+                    Debug.Log("VK app request (" + Arg(args, "type", string.Empty) + ") to " + Arg(args, "user_id", string.Empty));
                     break;
                 default:
                     request.error = new Error { error_code = 3, error_msg = "unknown method passed: " + method };

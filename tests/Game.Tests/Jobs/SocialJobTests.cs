@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Globalization;
 using System.Linq;
 using System.Text;
@@ -62,6 +63,82 @@ namespace Game.Tests.Jobs
                 Assert.True(service.IsConnected());
                 Assert.Equal(new[] { "Aiyana", "Gorm" }, service.Friends.Values.Select(f => f.Name).OrderBy(n => n));
                 Assert.Equal(2, service.GetRandomFriends(TypeUsers.App).Count);
+            }
+        }
+
+        [Fact]
+        public void InviteFriends_TheVkInviteBoxOfTheSignedInNetworkGoesToTheChosenFriends()
+        {
+            var culture = CultureInfo.CurrentUICulture;
+            var logged = new List<string>();
+            Application.LogCallback log = (condition, stackTrace, type) => logged.Add(condition);
+            try
+            {
+                // A Russian device signs in with VK.
+                CultureInfo.CurrentUICulture = new CultureInfo("ru-RU");
+                using (var session = Session.Start("returning_player.json"))
+                {
+                    Assert.Equal(TypeSocial.Vk, session.StateManager.SocialServices.SocialService.Type);
+                    session.Type("tap 5_settings_button");
+                    var printed = session.Type("tap SocialConnectButtonPlacer") + WaitUntil(session, () => Saved(session, "vk_id", "local_test_user"));
+                    Assert.Contains("social=vk social_uid=local_test_user social_auth_key=local_test_token method=bind) answered {}", printed);
+                    Assert.True(Saved(session, "vk_name", "Local Tester"));
+
+                    // The friends come with the next start, two that play and two that don't.
+                    session.Restart();
+                    var service = session.StateManager.SocialServices.SocialService;
+                    WaitUntil(session, () => service.Friends.Count > 0);
+                    Assert.Equal(4, service.GetRandomFriends(TypeUsers.NotApp).Count);
+
+                    session.Type("tap 1_presents_button");
+                    Assert.Contains("dialog UIAddFriendView", session.Type("tap AddFriendButtonPlacer"));
+                    var rows = UnityEngine.Object.FindObjectsOfType<Assets.game.views.Dialogs.UiAddFriendViewItem>();
+                    Assert.Equal(new[] { "Aiyana Lee", "Gorm Hansen", "Ivan Sokolov", "Olga Petrova" }, rows.Select(r => r.NameLabel.text).OrderBy(n => n));
+
+                    Application.logMessageReceived += log;
+                    session.Type("tap Toggle#1");
+                    session.Type("tap Toggle#3");
+                    session.Type("tap SendAllButtonPlacer");
+                    var chosen = new[] { rows[0].FriendId.Uid, rows[2].FriendId.Uid };
+                    Assert.Equal(chosen.Select(uid => "VK app request (invite) to " + uid), logged.Where(l => l.StartsWith("VK app request", StringComparison.Ordinal)));
+                    Assert.Equal(2, UnityEngine.Object.FindObjectsOfType<Assets.game.views.Dialogs.UiAddFriendViewItem>().Length);
+                }
+            }
+            finally
+            {
+                Application.logMessageReceived -= log;
+                CultureInfo.CurrentUICulture = culture;
+            }
+        }
+
+        [Fact]
+        public void InviteToFacebook_FromTheCityConnectsAndItsContinuePostsTheStory()
+        {
+            var logged = new List<string>();
+            Application.LogCallback log = (condition, stackTrace, type) => logged.Add(condition);
+            Application.logMessageReceived += log;
+            try
+            {
+                using (var session = Session.Start("returning_player.json"))
+                {
+                    Assert.Contains("dialog UIInviteToFBView", session.Type("tap ConnectToFacebookObject"));
+                    Assert.Contains("FacebookConnectButtonPlacer/button_Medium_TextPrice(Clone) \"+10\"", session.Type("look"));
+
+                    session.Type("tap FacebookConnectButtonPlacer");
+                    WaitUntil(session, () => session.StateManager.SocialServices.SocialService.IsConnected());
+                    var look = session.Type("look");
+                    Assert.DoesNotContain("FacebookConnectButtonPlacer", look);
+                    Assert.Contains("FbStoryToggle", look);
+
+                    session.Type("tap FbStoryToggle");
+                    var printed = session.Type("tap ContinueButtonPlacer");
+                    Assert.DoesNotContain("UIInviteToFBView", printed);
+                    Assert.Contains("Facebook story totemrush:connect: description=social-connect_story_text, profile=local_test_user, fb:explicitly_shared=true", logged);
+                }
+            }
+            finally
+            {
+                Application.logMessageReceived -= log;
             }
         }
 

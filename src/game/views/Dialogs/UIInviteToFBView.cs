@@ -61,6 +61,7 @@ namespace Assets.game.views.Dialogs
 			UiButtonTextController continueButton 		= StateManager.Display.AddChild(ContinueButtonPlacer.gameObject, "button_" + placer.ButtonSize + "_" + placer.ButtonType).GetComponent<UiButtonTextController>();
 			continueButton.Init(StateManager, placer);
 			continueButton.TextLabel.text = Localization.Get("ui-continue");
+			UIEventListener.Get(continueButton.gameObject).onClickCustom += OnContinueClicked;
 		}
 
 		private void OnContinueClicked(GameObject go)
