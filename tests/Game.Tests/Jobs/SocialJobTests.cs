@@ -67,6 +67,46 @@ namespace Game.Tests.Jobs
         }
 
         [Fact]
+        public void Presents_ListsWhatFriendsSent_GettingOneGivesItsReward_ARequestIsAnsweredWithAPresent()
+        {
+            using (var session = Session.Start("returning_player.json"))
+            {
+                Assert.Contains("1_presents_button \"3\"", session.Type("look"));
+                Assert.Contains("dialog UIPresents", session.Type("tap 1_presents_button"));
+                WaitUntil(session, () => Rows().All(r => r.NameLabel.text.Length > 0));
+                Assert.Equal(new[] { "Aiyana", "Gorm", "character_mayor" }, Rows().Select(r => r.NameLabel.text).OrderBy(n => n, StringComparer.Ordinal));
+
+                var energy = session.StateManager.Player.RenewableResources["pve_energy"];
+                int before = energy.Amount;
+                var gorm = Rows().Single(r => r.NameLabel.text == "Gorm");
+                session.Type("tap " + Path(gorm) + "/GetPresentButtonPlacer");
+                WaitUntil(session, () => session.Server.Commands.Any(c => c.Key == "use_present"));
+                Assert.Contains(session.Server.Commands, c => c.Key == "use_present" && c.Value == "{\"present\":\"energy\",\"friend\":\"1001\",\"time\":60}");
+                Assert.Equal(before + 1, energy.Amount);
+                Assert.Equal(2, Rows().Length);
+
+                // Aiyana asks for energy: her request is taken and a present goes back to her.
+                session.Type("tap SendPresnetButtonPlacer/button_Medium_TextPrice(Clone)");
+                WaitUntil(session, () => session.Server.Commands.Any(c => c.Key == "send_present"));
+                Assert.Contains(session.Server.Commands, c => c.Key == "use_present" && c.Value == "{\"present\":\"energy_request\",\"friend\":\"1002\",\"time\":90}");
+                Assert.Contains(session.Server.Commands, c => c.Key == "send_present" && c.Value == "{\"present\":\"energy\",\"friend\":\"1002\"}");
+                Assert.False(session.StateManager.Player.PresentsEnergy.CheckSend("1002"));
+                Assert.Equal("character_mayor", Rows().Single().NameLabel.text);
+            }
+        }
+
+        static Assets.game.Components.UiPresentFriendItem[] Rows()
+        {
+            return UnityEngine.Object.FindObjectsOfType<Assets.game.Components.UiPresentFriendItem>();
+        }
+
+        // The row's name for a typed line: UiPresentFriendItem(Clone), numbered among the rows.
+        static string Path(Assets.game.Components.UiPresentFriendItem row)
+        {
+            return "UiPresentFriendItem(Clone)#" + (Array.IndexOf(Rows(), row) + 1);
+        }
+
+        [Fact]
         public void InviteFriends_TheVkInviteBoxOfTheSignedInNetworkGoesToTheChosenFriends()
         {
             var culture = CultureInfo.CurrentUICulture;
