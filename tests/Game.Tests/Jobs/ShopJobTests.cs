@@ -1,5 +1,8 @@
 using System.Linq;
 using assets.framework.models.time;
+using Assets.game.views.Dialogs;
+using Assets.game.views.Dialogs.starterPackView;
+using UnityEngine;
 using Xunit;
 
 namespace Game.Tests.Jobs
@@ -115,6 +118,40 @@ namespace Game.Tests.Jobs
                 session.Type("tap " + Crystals);
                 Assert.Contains("TabsCrystal (off)", session.Type("look"));
                 Assert.Single(session.Server.Commands, c => c.Key == "daily_bonus");
+            }
+        }
+        [Fact]
+        public void StarterPackButton_OpensItsDialogWithTheRewardsAndCloses()
+        {
+            using (var session = Session.Start("returning_player.json"))
+            {
+                // The city makes the offer's button a second after it opens.
+                session.Type("wait 1");
+                Assert.Contains("dialog UiStarterPackView", session.Type("tap buy_starterpack_button"));
+                var look = session.Type("look");
+                Assert.Contains("buy_starter_pack_button(Clone)", look);
+                Assert.Contains("UIConversations(Clone) \"conversation-show_starter_pack_0\"", look);
+                // Crystals, gold and food; the pack's own marker is hidden.
+                Assert.Equal(3, Object.FindObjectsOfType<UiStarterPackItem>().Length);
+
+                Assert.DoesNotContain("dialog UiStarterPackView", session.Type("tap close_button(Clone)"));
+                session.Type("wait 2");
+                Assert.Null(Object.FindObjectOfType<UiConversationController>());
+                Assert.Contains("buy_starterpack_button", session.Type("look"));
+            }
+        }
+
+        [Fact]
+        public void OfferTab_ShowsTheEndlessSalesDialog()
+        {
+            using (var session = Session.Start("returning_player.json"))
+            {
+                session.Type("tap " + Gold);
+                session.Type("tap TabsOfferX5");
+                var offer = Object.FindObjectOfType<UiOfferView>();
+                Assert.NotNull(offer);
+                Assert.True(offer.IPadOrientation.gameObject.activeInHierarchy);
+                Assert.Contains("BuyButtonPlacer/button_Medium_TextPrice(Clone)", session.Type("look"));
             }
         }
     }
