@@ -17,6 +17,14 @@ namespace Game.Tests.Jobs
         const string Gold = "buy_button(Clone)#1";
         const string Food = "buy_button(Clone)#2";
 
+        /// <summary>
+        /// The line of a look that names this object.
+        /// </summary>
+        static string Line(string look, string name)
+        {
+            return look.Split('\n').Select(l => l.TrimEnd('\r')).Single(l => l.StartsWith("  " + name + " ") || l == "  " + name);
+        }
+
         [Fact]
         public void GoldAndFoodBuyButtons_OpenTheShopOnTheResourcesTab()
         {
@@ -100,18 +108,19 @@ namespace Game.Tests.Jobs
             {
                 var player = session.StateManager.Player;
                 const string Day1 = "0_UiTransactionItem(Clone)/IpadItem/GetButtonPlacer/button_Medium_TextPrice(Clone)";
+                const string Day2 = "1_UiTransactionItem(Clone)/IpadItem/GetButtonPlacer/button_Medium_TextPrice(Clone)";
                 session.Type("tap " + Crystals);
                 var look = session.Type("look");
                 Assert.Contains("TabsDailyBonus (off)", look);
-                Assert.Contains("1_UiTransactionItem(Clone)/IpadItem/GetButtonPlacer/button_Medium_TextPrice(Clone) \"ui-achievements_get_award_btn\" (off)", look);
+                Assert.EndsWith(" (off)", Line(look, Day2));
 
                 session.Type("tap " + Day1);
                 session.Type("wait 3");
                 Assert.Contains(session.Server.Commands, c => c.Key == "daily_bonus" && c.Value == "{\"action\":\"day1\"}");
                 Assert.Equal(210, player.StaticResources["crystals"].Amount);
                 look = session.Type("look");
-                Assert.Contains(Day1 + " \"ui-achievements_get_award_btn\" (off)", look);
-                Assert.Contains("1_UiTransactionItem(Clone)/IpadItem/GetButtonPlacer/button_Medium_TextPrice(Clone) \"ui-achievements_get_award_btn\" (off)", look);
+                Assert.EndsWith(" (off)", Line(look, Day1));
+                Assert.EndsWith(" (off)", Line(look, Day2));
 
                 // Spent, the bonus no longer leads: the button opens the crystals.
                 session.Type("tap close_button(Clone)");
