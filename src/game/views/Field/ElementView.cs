@@ -1176,7 +1176,7 @@ namespace Assets.game.views.Field
 					var fall = Mathf.Min((int)(maxSize) / 2, 2) + 1;
                     _stateManager.SoundManager.PlayFxSound("basic_fall_" + fall, GetChannelType());
 				}
-			});
+			}, true);
 
 			_tweenPosition.ResetToBeginning();
 			// An upward-linked step is modelled as deceleration from StartSpeed: time = v/a and
