@@ -9,14 +9,15 @@
 //                                              "method": get, bind or unbind), see SocialLogin
 //   GET  /ping                                 the connection check
 //   POST /<uid>/<auth>/<request>               the player's calls: "get" answers {"player": the player's state,
-//                                              "time": now}, "init" (ratings) answers {}, "get_friends_social"
+//                                              "time": now}, "init" the ratings' top lists (Tops), "get_friends_social"
 //                                              the saved social data of the known players asked for (by uid or
 //                                              by a network id bound to them), "package"
 //                                              takes the command list of its "requests" field and answers {},
 //                                              "get_friend" (an opponent for PvP) answers {"result": "empty"} while
 //                                              there is none, "init_pvp" answers {}, and
 //                                              "get_friend_map" (a visit) answers {"builder_maps": the city of
-//                                              the player of its "friend" field}
+//                                              the player of its "friend" field}, or {"result": "empty"} when
+//                                              that player has none
 // Every account starts from the player file of data/ (PlayerFile: the setting GAME_PLAYER_FILE, else player.json;
 // returning_player.json is a player past the tutorials) and is kept in memory; of the commands, only the client's own
 // saved data ("save_client_data", "save_social") changes the state that "get" gives back: the server holds no game rules.
@@ -363,7 +364,7 @@ namespace GameServer
                         };
                         return answer.ToJsonString();
                     case "init":
-                        return "{}";
+                        return Tops().ToJsonString();
                     case "get_friends_social":
                         var profiles = new JsonArray();
                         foreach (JsonNode id in JsonNode.Parse(form["friends"] ?? "[]").AsArray())
@@ -382,9 +383,14 @@ namespace GameServer
                         return "{}";
                     case "get_friend_map":
                         Account visited;
-                        return accountsByUid.TryGetValue(form["friend"] ?? string.Empty, out visited)
-                            ? new JsonObject { ["builder_maps"] = visited.Player["builder_maps"]?.DeepClone() }.ToJsonString()
-                            : "{\"error\":\"unknown player\"}";
+                        if (!accountsByUid.TryGetValue(form["friend"] ?? string.Empty, out visited))
+                        {
+                            return "{\"error\":\"unknown player\"}";
+                        }
+
+                        return visited.Player["builder_maps"] == null
+                            ? "{\"result\":\"empty\"}"
+                            : new JsonObject { ["builder_maps"] = visited.Player["builder_maps"].DeepClone() }.ToJsonString();
                     case "package":
                         foreach (JsonNode item in JsonNode.Parse(form["requests"] ?? "[]").AsArray())
                         {
@@ -416,6 +422,49 @@ namespace GameServer
             var fields = form.AllKeys.Where(key => key != null && key != "requests").Select(key => key + "=" + Shorter(form[key]));
             string text = string.Join(" ", fields);
             return text.Length == 0 ? string.Empty : " (" + text + ")";
+        }
+
+        // The ratings' "init": in top100, every player's pvp and experience, best first, as [uid, score]; in friend_tops,
+        // those of the other players who are bound to a network (the friends who play the game) and their battle scores
+        // ("<map>-<zone>-<battle>"), each score negated, as the client reads them.
+        JsonObject Tops()
+        {
+            var friends = accountsByUid.Values.Where(a => a.Auth == null && a.Player["social"] is JsonObject social
+                && new[] { "fb_id", "vk_id", "gpgs_id" }.Any(key => social[key] != null)).ToList();
+            var top100 = new JsonObject();
+            var friendTops = new JsonArray();
+            foreach (string kind in new[] { "pvp", "experience" })
+            {
+                string path = kind == "pvp" ? "static_resources" : "experiences";
+                Func<Account, int> score = a => (int?)a.Player[path]?[kind]?["amount"] ?? 0;
+                top100[kind] = new JsonArray(accountsByUid.Values.Where(a => score(a) > 0).OrderByDescending(score).Take(100)
+                    .Select(a => (JsonNode)new JsonArray(a.Uid, score(a))).ToArray());
+                friendTops.Add(new JsonArray(kind, new JsonArray(friends.Select(a => (JsonNode)new JsonArray(a.Uid, -score(a))).ToArray())));
+            }
+
+            var battles = new SortedDictionary<string, JsonArray>();
+            foreach (Account friend in friends)
+            {
+                foreach (var map in friend.Player["pve_maps"] as JsonObject ?? new JsonObject())
+                foreach (var zone in map.Value?["zones"] as JsonObject ?? new JsonObject())
+                foreach (var battle in zone.Value?["battles"] as JsonObject ?? new JsonObject())
+                {
+                    string key = map.Key + "-" + zone.Key + "-" + battle.Key;
+                    if (!battles.ContainsKey(key))
+                    {
+                        battles[key] = new JsonArray();
+                    }
+
+                    battles[key].Add(new JsonArray(friend.Uid, -((int?)battle.Value?["score"] ?? 0)));
+                }
+            }
+
+            foreach (var battle in battles)
+            {
+                friendTops.Add(new JsonArray(battle.Key, battle.Value));
+            }
+
+            return new JsonObject { ["top100"] = top100, ["friend_tops"] = friendTops };
         }
 
         static string Shorter(string text)

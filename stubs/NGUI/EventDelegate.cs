@@ -1,6 +1,6 @@
 // Stand-in for NGUI's EventDelegate: a callback kept in a list (a tween's onFinished, a toggle's or
 // an input's onChange, a button's onClick), run when that event happens. One set in a prefab names
-// its target component and the method without parameters to call on it, as the inspector wires it.
+// its target component and the method to call on it, as the inspector wires it (parameters left unset).
 using System;
 using System.Collections.Generic;
 using System.Reflection;
@@ -33,7 +33,14 @@ public class EventDelegate
     {
         if (mCallback != null) mCallback();
         else if (mTarget != null && !string.IsNullOrEmpty(mMethodName))
-            mTarget.GetType().GetMethod(mMethodName, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, Type.EmptyTypes, null).Invoke(mTarget, BindingFlags.DoNotWrapExceptions, null, null, null);
+        {
+            // Parameters that the inspector leaves unset take their defaults.
+            const BindingFlags flags = BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic;
+            MethodInfo method = mTarget.GetType().GetMethod(mMethodName, flags, null, Type.EmptyTypes, null) ?? mTarget.GetType().GetMethod(mMethodName, flags);
+            object[] args = Array.ConvertAll(method.GetParameters(), p => p.HasDefaultValue ? p.DefaultValue
+                : p.ParameterType.IsValueType ? Activator.CreateInstance(p.ParameterType) : null);
+            method.Invoke(mTarget, BindingFlags.DoNotWrapExceptions, null, args, null);
+        }
     }
 
     /// <summary>

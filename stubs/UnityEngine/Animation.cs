@@ -1,8 +1,9 @@
 // Stands in for the Unity engine: Animator (parameters, triggers and the state that Play sets), the animator
 // controllers, and the legacy Animation with its clips. Nothing is animated: a clip of a placeholder has no
 // length, so Play ends at once unless the clip was given a length; a clip's events are sent to the object
-// as play passes their times. An Animator's states are its clips, by name: a state plays its clip when Play
-// names it or a trigger of its name is set, and sends the clip's events the same way.
+// as play passes their times, and a legacy clip's "actives" show or hide objects under it as it starts. An
+// Animator's states are its clips, by name: a state plays its clip when Play names it, a trigger of its name
+// is set or, for its defaultState, once it is enabled, and sends the clip's events the same way.
 using System;
 using System.Collections.Generic;
 using System.Text;
@@ -72,7 +73,14 @@ namespace UnityEngine
         [NonSerialized]
         int currentStateHash;
 
+        [NonSerialized]
+        bool entered;
+
         public RuntimeAnimatorController runtimeAnimatorController { get; set; }
+
+        // The state that it plays once it is enabled, as its controller's default state (unset: none, it waits
+        // for Play or a trigger).
+        public string defaultState { get; set; }
 
         // A CRC-32 of the name, as the engine's parameter and state ids are.
         public static int StringToHash(string name)
@@ -144,6 +152,12 @@ namespace UnityEngine
 
         void IFrameUpdate.FrameUpdate()
         {
+            if (!entered && isActiveAndEnabled && !string.IsNullOrEmpty(defaultState))
+            {
+                entered = true;
+                if ((object)playing == null)
+                    Play(defaultState);
+            }
             if ((object)playing == null || !isActiveAndEnabled)
                 return;
             AnimationEvent[] events = playing.events ?? new AnimationEvent[0];
@@ -169,17 +183,29 @@ namespace UnityEngine
         public float time;
     }
 
+    // An object under the animated one (path from it) that a legacy Animation's clip shows or hides as it starts:
+    // the curve of its active state.
+    [Serializable]
+    public sealed class AnimationActiveCurve
+    {
+        public string path;
+        public bool active;
+    }
+
     public sealed class AnimationClip : Object
     {
         public float length { get; set; }
 
         public AnimationEvent[] events { get; set; } = new AnimationEvent[0];
+
+        public AnimationActiveCurve[] actives { get; set; } = new AnimationActiveCurve[0];
     }
 
     public class Animation : Behaviour, IFrameUpdate
     {
         AnimationClip defaultClip;
-        // The named clips that Play(name) plays (a prefab gives them: "clips": [{"name", "length", "events"}]).
+        // The named clips that Play(name) plays (a prefab gives them: "clips": [{"name", "length", "events",
+        // "actives": [{"path", "active"}]}]).
         AnimationClip[] clips = new AnimationClip[0];
         [NonSerialized]
         AnimationClip current;
@@ -225,6 +251,12 @@ namespace UnityEngine
 
         bool Begin(AnimationClip c)
         {
+            foreach (AnimationActiveCurve curve in c.actives ?? new AnimationActiveCurve[0])
+            {
+                Transform t = transform.Find(curve.path);
+                if (t != null)
+                    t.gameObject.SetActive(curve.active);
+            }
             current = c;
             playing = true;
             playStart = Time.time;

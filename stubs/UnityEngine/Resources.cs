@@ -26,13 +26,15 @@
 //   {"asset": path} for something that Resources.Load gives.
 //   The handlers that Unity's inspector wires are fields too:
 //   - an EventDelegate list (UIButton.onClick, UIToggle.onChange, UIPopupList.onChange, UIInput.onChange and
-//     onSubmit, a tween's onFinished): [{"mTarget": {"ref": id}, "mMethodName": "Method"}], a method without
-//     parameters of that component. A click (OnClick) on an enabled UIButton runs onClick; a UIToggle's or
+//     onSubmit, a tween's onFinished): [{"mTarget": {"ref": id}, "mMethodName": "Method"}], a method of that
+//     component, whose parameters (none set in the inspector) take their defaults. A click (OnClick) on an enabled UIButton runs onClick; a UIToggle's or
 //     UIPopupList's new value, or a UIInput's new text, runs onChange; the return key runs a UIInput's onSubmit.
 //   - the "clips" of an Animation or an Animator: [{"name": "Building_Drop", "length": 0.5, "events":
 //     [{"functionName": "OnSetCell", "time": 0.5}]}]. Animation.Play(name), Animator.Play(state) and
 //     Animator.SetTrigger(state) play the clip of that name, which sends each event's function to the object
-//     as play passes its time.
+//     as play passes its time; a legacy Animation's clip may also show or hide objects under it as it starts:
+//     "actives": [{"path": "Visit", "active": true}]. An Animator's "defaultState" names the clip that it plays
+//     once it is enabled.
 // - A ScriptableObject type: "<path>.asset.json", an object of field values as above.
 // - Art (Texture2D, Texture, Sprite, AudioClip, Material) that has no file is a blank placeholder, as is a
 //   ScriptableObject with no file (its art fields hold placeholders).

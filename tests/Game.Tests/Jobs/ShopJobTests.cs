@@ -1,5 +1,6 @@
 using System.Linq;
 using assets.framework.models.time;
+using Billing;
 using Assets.game.views.Dialogs;
 using Assets.game.views.Dialogs.starterPackView;
 using UnityEngine;
@@ -161,6 +162,47 @@ namespace Game.Tests.Jobs
                 Assert.NotNull(offer);
                 Assert.True(offer.IPadOrientation.gameObject.activeInHierarchy);
                 Assert.Contains("BuyButtonPlacer/button_Medium_TextPrice(Clone)", session.Type("look"));
+            }
+        }
+        [Fact]
+        public void RealMoney_APackAnOfferAndTheStarterPackStayUnpaid()
+        {
+            using (var session = Session.Start("returning_player.json"))
+            {
+                var player = session.StateManager.Player;
+                session.Type("tap " + Gold);
+                session.Type("tap TabsCrystal");
+                session.Type("tap GridCrystals/0_UiTransactionItem(Clone)/IpadItem");
+                Assert.Null(Object.FindObjectOfType<UILoadingBattleDialog>());
+                session.Type("tap TabsOfferX5");
+                session.Type("tap BuyButtonPlacer/button_Medium_TextPrice(Clone)");
+                Assert.Null(Object.FindObjectOfType<UILoadingBattleDialog>());
+                session.Type("tap close_button(Clone)");
+                session.Type("tap buy_starterpack_button");
+                session.Type("tap buy_starter_pack_button(Clone)");
+                Assert.Null(Object.FindObjectOfType<UILoadingBattleDialog>());
+                Assert.Contains("dialog UiStarterPackView", session.Type("wait 3"));
+
+                Assert.DoesNotContain(session.Server.Commands, c => c.Key == "transaction_use");
+                Assert.Equal(200, player.StaticResources["crystals"].Amount);
+                Assert.Equal(0, player.StaticResources["starter_pack_bought"].Amount);
+            }
+        }
+
+        [Fact]
+        public void RealMoney_APackMarkedPaidIsUsedAndGiven()
+        {
+            using (var session = Session.Start("returning_player.json"))
+            {
+                session.Type("tap " + Gold);
+                session.Type("tap TabsCrystal");
+                InAppStore.SetPaid("crystals_small");
+                session.Type("tap GridCrystals/0_UiTransactionItem(Clone)/IpadItem");
+                session.Type("wait 3");
+
+                Assert.Contains(session.Server.Commands, c => c.Key == "transaction_use" && c.Value == "{\"transaction\":\"crystals_small\"}");
+                Assert.Equal(300, session.StateManager.Player.StaticResources["crystals"].Amount);
+                Assert.Single(session.StateManager.Player.UsedTransactions.Transactions["crystals_small"]);
             }
         }
     }

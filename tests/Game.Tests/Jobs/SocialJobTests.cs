@@ -42,6 +42,29 @@ namespace Game.Tests.Jobs
         }
 
         [Fact]
+        public void SettingsConnect_ACancelledSignInBindsNothing()
+        {
+            var user = Facebook.Unity.FacebookStandInSettings.UserId;
+            Facebook.Unity.FacebookStandInSettings.UserId = string.Empty;
+            try
+            {
+                using (var session = Session.Start("returning_player.json"))
+                {
+                    session.Type("tap 5_settings_button");
+                    var printed = session.Type("tap SocialConnectButtonPlacer") + session.Type("wait 2");
+                    Assert.DoesNotContain("social sign-in", printed);
+                    Assert.EndsWith("dialog UISettingsView\n", printed);
+                    Assert.False(session.StateManager.SocialServices.SocialService.IsConnected());
+                    Assert.Contains("SocialConnectButtonPlacer/button_Medium_TextPrice(Clone) \"Connect\"", session.Type("look"));
+                }
+            }
+            finally
+            {
+                Facebook.Unity.FacebookStandInSettings.UserId = user;
+            }
+        }
+
+        [Fact]
         public void StartUpWarning_ShowsForAnUnboundPlayerAndNotForABoundOne_WhoGetsTheFriends()
         {
             using (var session = Session.Start("returning_player.json"))

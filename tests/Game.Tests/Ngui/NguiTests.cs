@@ -8,7 +8,7 @@ using Xunit;
 
 namespace Game.Tests.Ngui
 {
-    public class NguiTests : IDisposable
+    public class NguiTests
     {
         // A header of languages, a quoted value holding a comma, doubled quotes and a line break,
         // an empty line, and a row that lacks its second language.
@@ -17,12 +17,6 @@ namespace Game.Tests.Ngui
                            "ui-quote,\"Say \"\"hi\"\", friend\",\"Скажи\nпривет\"\r\n" +
                            "\r\n" +
                            "ui-short,Only\n";
-
-        // The game's own texts back for the tests that follow: Localization is static.
-        public void Dispose()
-        {
-            Localization.LoadCSV(Resources.Load<TextAsset>("Localization").bytes);
-        }
 
         [Fact]
         public void LanguageSelection_switches_the_language_that_the_loaded_csv_is_read_in()
