@@ -74,6 +74,11 @@ namespace Host
                 }
 
                 Console.WriteLine("first screen up: " + screen.Id + " (" + screen.GetType().Name + ")");
+                if (args.Contains("virtual-player"))
+                {
+                    HoldVirtualPlayer(screen, Console.Out);
+                }
+
                 string line;
                 while (!EngineLoop.QuitRequested && (line = Console.ReadLine()) != null && Type(line, Console.Out))
                 {
@@ -108,6 +113,19 @@ namespace Host
                 return failed() || EngineLoop.QuitRequested || ConnectionLost() || FirstScreen() != null;
             }, FrameLimit);
             return failed() ? null : FirstScreen();
+        }
+
+        /// <summary>
+        /// The virtual player's dialog (src/AssetLib/VPlayer), which nothing in the game opens: a developer's
+        /// scene holds it beside the game's. Opened on the screen's StateManager once the first screen is up.
+        /// </summary>
+        public static void HoldVirtualPlayer(UiScreenView screen, TextWriter output)
+        {
+            var stateManager = (Assets.game.stateManager.StateManager)typeof(UiView)
+                .GetProperty("StateManager", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(screen);
+            stateManager.Display.ShowDialog("UIVirtualPlayer");
+            Settle();
+            output.WriteLine(Stage());
         }
 
         /// <summary>

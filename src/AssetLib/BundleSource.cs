@@ -56,13 +56,12 @@ namespace Assets.AssetLib
         void InnerLoadBundle()
         {
             // The timer field doubles as the guard that only one load is in progress.
+            _www = WWW.LoadFromCacheOrDownload(AssetManager.RepositoryUrl + Url, Version);
             _timer = Timer.Create(0.05f, OnTimerTickLoadPart, false);
         }
 
         void OnTimerTickLoadPart()
         {
-            // _www must be assigned before the timer ticks; this class never assigns it except on
-            // the error path below.
             Progress = _www.progress;
 			if (_www.isDone)
 			{

@@ -8,6 +8,9 @@
 //   POST /login/<uid>/<auth>                   the social bind of a network's account ("social", "social_uid",
 //                                              "method": get, bind or unbind), see SocialLogin
 //   GET  /ping                                 the connection check
+//   GET  /bundles/<url>                        an asset bundle: the files under data/bundles/<url>/ (prefabs in the
+//                                              format of src/Resources, at their paths there) as a zip archive; 404
+//                                              for a bundle that data/bundles/ does not have
 //   POST /<uid>/<auth>/<request>               the player's calls: "get" answers {"player": the player's state,
 //                                              "time": now}, "init" the ratings' top lists (Tops), "get_friends_social"
 //                                              the saved social data of the known players asked for (by uid or
@@ -175,6 +178,26 @@ namespace GameServer
             return Compress(all.ToJsonString());
         }
 
+        byte[] Bundle(string url)
+        {
+            string folder = Path.Combine(dataFolder, "bundles", url);
+            if (url.Contains("..") || !Directory.Exists(folder))
+            {
+                return null;
+            }
+
+            var stream = new MemoryStream();
+            using (var zip = new ZipArchive(stream, ZipArchiveMode.Create, true))
+            {
+                foreach (string file in Directory.GetFiles(folder, "*", SearchOption.AllDirectories).OrderBy(f => f, StringComparer.Ordinal))
+                {
+                    zip.CreateEntryFromFile(file, Path.GetRelativePath(folder, file).Replace('\\', '/'));
+                }
+            }
+
+            return stream.ToArray();
+        }
+
         static byte[] Compress(string text)
         {
             var stream = new MemoryStream();
@@ -243,6 +266,12 @@ namespace GameServer
                 string answer = SocialLogin(parts[1], parts[2], HttpUtility.ParseQueryString(body));
                 Write(response, 200, Encoding.UTF8.GetBytes(answer));
                 Tell("social sign-in of player " + parts[1] + Parameters(body) + " answered " + answer);
+            }
+            else if (parts.Length == 2 && parts[0] == "bundles")
+            {
+                byte[] bundle = Bundle(parts[1]);
+                Write(response, bundle == null ? 404 : 200, bundle ?? Encoding.UTF8.GetBytes("not found"));
+                Tell("bundle " + parts[1] + (bundle == null ? " not found" : " sent (" + bundle.Length + " bytes)"));
             }
             else if (parts.Length == 1 && parts[0] == "ping")
             {

@@ -1,6 +1,8 @@
 // Stands in for the Unity engine: AssetBundle and its requests. A bundle's bytes are a zip archive whose entries
 // load as the files of src/Resources do (see Resources.cs); bytes that are not an archive give an empty bundle,
-// in which art still loads as placeholders. Requests finish at once.
+// in which art still loads as placeholders. An asset is named by its path in the archive or, as in Unity, by its
+// file's name with or without the extension ("map_marker" or "map_marker.prefab" for
+// Common/Build/Prefabs/UI/map_marker/map_marker.prefab.json). Requests finish at once.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -100,7 +102,23 @@ namespace UnityEngine
 
         public Object LoadAsset(string name, Type type)
         {
-            return store.Load(name, type);
+            return store.Load(PathOf(name), type);
+        }
+
+        string PathOf(string name)
+        {
+            string bare = name.EndsWith(".prefab", StringComparison.Ordinal) ? name.Substring(0, name.Length - ".prefab".Length) : name;
+            List<string> names = new List<string>(entries.Keys);
+            names.Sort(StringComparer.Ordinal);
+            foreach (string n in names)
+            {
+                string file = n.Substring(n.LastIndexOf('/') + 1);
+                if (n == bare + ".prefab.json" || file == bare + ".prefab.json")
+                    return n.Substring(0, n.Length - ".prefab.json".Length);
+                if (n == name || file == name)
+                    return n;
+            }
+            return name;
         }
 
         public AssetBundleRequest LoadAssetAsync(string name, Type type)
