@@ -127,6 +127,11 @@ namespace Game.Tests.Jobs
                 Assert.Contains("\"zone\":\"1\",\"battle\":\"0\",\"score\":" + battle.Score + ",", Command(session, "complete_battle"));
 
                 session.Type("tap ContinueBigButtonPlacer/button_Large_TextPrice(Clone)");
+                // The player passed friends (RatingJobTests): the second continue leaves, and the friend
+                // left behind on this battle is shown before the next level.
+                session.Type("tap ContinueButtonPlacer/button_Medium_TextPrice(Clone)");
+                session.Type("wait 3");
+                session.Type("tap UIUpRating(Clone)/UIDialogBackground(Clone)/CloseButtonPlacer/close_button(Clone)");
                 Assert.Contains("dialog UILevelDialog", session.Type("wait 3"));
                 Assert.IsType<UiMapScreenView>(session.StateManager.Display.CurrentScreen);
                 Assert.Equal("1", Param<PveBattle>(session.StateManager.Display.CurrentDialog, "battle").Id);
