@@ -130,6 +130,30 @@ namespace Game.Tests.Jobs
         }
 
         [Fact]
+        public void AskFriendsForEnergy_FromTheEnergyDialog_TheRequestGoesToEachChosenFriend()
+        {
+            using (var session = Session.Start("returning_player.json"))
+            {
+                SignInWithFacebookAndRestart(session);
+                Assert.Contains("dialog UIPveEnergyDialog", session.Type("tap UiRenewableResourceView(Clone)/BuyButtonPlacer/buy_button(Clone)"));
+                Assert.Contains("dialog UiSendPresents", session.Type("tap AskFriendButtonPlacer/button_Medium_TextPrice(Clone)"));
+                var rows = UnityEngine.Object.FindObjectsOfType<Assets.game.views.Dialogs.UiSendPresentsItem>();
+                WaitUntil(session, () => rows.All(r => r.NameLabel.text.Length > 0));
+                Assert.Equal(new[] { "Aiyana", "Gorm" }, rows.Select(r => r.NameLabel.text).OrderBy(n => n));
+
+                session.Type("tap Toggle#1");
+                session.Type("tap Toggle#2");
+                Assert.DoesNotContain("dialog UiSendPresents", session.Type("tap SendAllButtonPlacer"));
+                WaitUntil(session, () => session.Server.Commands.Count(c => c.Key == "send_present") == 2);
+                foreach (var friend in new[] { "100001001", "100001002" })
+                {
+                    Assert.Contains(session.Server.Commands, c => c.Key == "send_present" && c.Value == "{\"present\":\"energy_request\",\"friend\":\"" + friend + "\"}");
+                    Assert.False(session.StateManager.Player.PresentsEnergy.CheckSend(friend));
+                }
+            }
+        }
+
+        [Fact]
         public void InviteFriends_TheVkInviteBoxOfTheSignedInNetworkGoesToTheChosenFriends()
         {
             var culture = CultureInfo.CurrentUICulture;
@@ -203,6 +227,17 @@ namespace Game.Tests.Jobs
             {
                 Application.logMessageReceived -= log;
             }
+        }
+
+        // Facebook connected from the settings, then the next start, which gets the account's friends.
+        static void SignInWithFacebookAndRestart(Session session)
+        {
+            session.Type("tap 5_settings_button");
+            session.Type("tap SocialConnectButtonPlacer");
+            WaitUntil(session, () => Saved(session, "fb_id", "local_test_user"));
+            session.Restart();
+            var service = session.StateManager.SocialServices.SocialService;
+            WaitUntil(session, () => service.Friends.Count > 0);
         }
 
         // Types "wait 1" until done holds, for at most that many seconds; returns what was printed.
