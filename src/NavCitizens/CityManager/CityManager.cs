@@ -1817,12 +1817,14 @@ namespace Assets.NavCitizens.CityManager
         }
 
         /// <summary>
-        /// Coroutines are stopped first so pending spawns do not touch the cleared lists.
+        /// Coroutines are stopped first so pending spawns do not touch the cleared lists, and Update
+        /// stops until the object is gone at the end of the frame.
         /// Characters stay under their own parents, and only this object is destroyed.
         /// </summary>
         public void Destroy()
         {
             StopAllCoroutines();
+            _isInitialized = false;
             DetachEvents();
             _fieldView = null;
             _builderView = null;

@@ -154,6 +154,41 @@ namespace Game.Tests.Jobs
         }
 
         [Fact]
+        public void VictoryShare_OvertakingAFriend_ThePostGoesToTheNetworkWithTheZonesAttachment()
+        {
+            var logged = new List<string>();
+            Application.LogCallback log = (condition, stackTrace, type) => logged.Add(condition);
+            try
+            {
+                using (var session = Session.Start("returning_player.json"))
+                {
+                    SignInWithFacebookAndRestart(session);
+                    // Zone 0's first battle again: Gorm's 800 points are beaten.
+                    session.Type("tap map_button(Clone)");
+                    session.Type("tap PrevButtonPlacer/next_button(Clone)");
+                    session.Type("wait 1");
+                    session.Type("tap MapMarker_0");
+                    session.Type("wait 1");
+                    session.Type("tap PlayButtonPlacer/button_Large_TextPrice(Clone)");
+                    session.Type("wait 4");
+                    session.Type("drag cell:51 -40 0");
+                    WaitUntil(session, () => session.StateManager.Display.CurrentDialog is Assets.game.Components.UiPveVictoryController, 30);
+
+                    session.Type("tap ContinueBigButtonPlacer/button_Large_TextPrice(Clone)");
+                    Assert.Contains("ShareButtonPlacer/button_Medium_TextPrice(Clone) \"Share\"", session.Type("look"));
+                    Application.logMessageReceived += log;
+                    session.Type("tap ShareButtonPlacer");
+                    var url = session.Server.Url;
+                    Assert.Contains("Facebook feed share to local_test_user: Zone complete! / I have passed battle_0! (link " + url + "/, picture " + url + "/images/zone_complete_post.png)", logged);
+                }
+            }
+            finally
+            {
+                Application.logMessageReceived -= log;
+            }
+        }
+
+        [Fact]
         public void InviteFriends_TheVkInviteBoxOfTheSignedInNetworkGoesToTheChosenFriends()
         {
             var culture = CultureInfo.CurrentUICulture;
