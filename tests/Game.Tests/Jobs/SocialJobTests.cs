@@ -189,6 +189,31 @@ namespace Game.Tests.Jobs
         }
 
         [Fact]
+        public void RateUs_AfterTheTwentiethBattleWon_TheStarsAndItsButtonSaveRated()
+        {
+            // The veteran has won 19 battles; the 20th, first won with three stars, brings rate us.
+            using (var session = Session.Start("veteran_player.json"))
+            {
+                session.Type("tap map_button(Clone)");
+                session.Type("tap MapMarker_17");
+                session.Type("wait 1");
+                session.Type("tap PlayButtonPlacer/button_Large_TextPrice(Clone)");
+                session.Type("wait 4");
+                session.Type("drag cell:51 -40 0");
+                WaitUntil(session, () => session.StateManager.Display.CurrentDialog is Assets.game.Components.UiPveVictoryController, 30);
+                session.Type("tap ContinueBigButtonPlacer/button_Large_TextPrice(Clone)");
+                WaitUntil(session, () => session.StateManager.Display.CurrentDialog is Assets.game.views.Dialogs.UiRateUsView);
+
+                session.Type("tap Star4");
+                var stars = UnityEngine.Object.FindObjectsOfType<Assets.game.views.Dialogs.UiRateUsStarController>();
+                Assert.Equal(new[] { 1, 2, 3, 4 }, stars.Where(star => star.ActiveSprite.enabled).Select(star => star.Id).OrderBy(id => id));
+                Assert.DoesNotContain("UIRateUsView", session.Type("tap ButtonPlacer"));
+                WaitUntil(session, () => session.Server.Commands.Any(c => c.Key == "save_client_data" && c.Value.Contains("rated")));
+                Assert.Contains(session.Server.Commands, c => c.Key == "save_client_data" && c.Value.Contains("\\u0022rated\\u0022:true"));
+            }
+        }
+
+        [Fact]
         public void InviteFriends_TheVkInviteBoxOfTheSignedInNetworkGoesToTheChosenFriends()
         {
             var culture = CultureInfo.CurrentUICulture;
