@@ -42,6 +42,31 @@ namespace Game.Tests.Jobs
         }
 
         [Fact]
+        public void SettingsConnect_AUkrainianDeviceBindsVk()
+        {
+            var culture = CultureInfo.CurrentUICulture;
+            try
+            {
+                CultureInfo.CurrentUICulture = new CultureInfo("uk-UA");
+                using (var session = Session.Start("returning_player.json"))
+                {
+                    session.Type("tap 5_settings_button");
+                    var printed = session.Type("tap SocialConnectButtonPlacer") + WaitUntil(session, () => Saved(session, "vk_id", "local_test_user"));
+                    Assert.Contains("social=vk social_uid=local_test_user social_auth_key=local_test_token method=bind) answered {}", printed);
+                    Assert.True(Saved(session, "vk_name", "Local Tester"));
+                    Assert.True(session.StateManager.SocialServices.SocialService.IsConnected());
+                    var look = session.Type("look");
+                    Assert.Contains("SocialConnectButtonPlacer/button_Medium_TextPrice(Clone) \"Disconnect\"", look);
+                    Assert.Contains("GameVkPlacer", look);
+                }
+            }
+            finally
+            {
+                CultureInfo.CurrentUICulture = culture;
+            }
+        }
+
+        [Fact]
         public void SettingsConnect_ACancelledSignInBindsNothing()
         {
             var user = Facebook.Unity.FacebookStandInSettings.UserId;
@@ -227,9 +252,8 @@ namespace Game.Tests.Jobs
                 {
                     Assert.Equal(TypeSocial.Vk, session.StateManager.SocialServices.SocialService.Type);
                     session.Type("tap 5_settings_button");
-                    var printed = session.Type("tap SocialConnectButtonPlacer") + WaitUntil(session, () => Saved(session, "vk_id", "local_test_user"));
-                    Assert.Contains("social=vk social_uid=local_test_user social_auth_key=local_test_token method=bind) answered {}", printed);
-                    Assert.True(Saved(session, "vk_name", "Local Tester"));
+                    session.Type("tap SocialConnectButtonPlacer");
+                    WaitUntil(session, () => Saved(session, "vk_id", "local_test_user"));
 
                     // The friends come with the next start, two that play and two that don't.
                     session.Restart();
