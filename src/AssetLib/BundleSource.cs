@@ -71,13 +71,16 @@ namespace Assets.AssetLib
 
 				if (!string.IsNullOrEmpty(_www.error))
 				{
-					// On error the request is retried with a version-prefixed URL, for example
-					// version 3 and Url "a.unity3d" gives "3_a.unity3d"; the timer is already
-					// disposed, so the retry is not polled here.
+					// On error the request is retried once with a version-prefixed URL, for example
+					// version 3 and Url "a.unity3d" gives "3_a.unity3d", polled by a new timer; when
+					// the retry fails too, the load ends in its error, as AssetSource's does.
+					if (_www.url == AssetManager.RepositoryUrl + Version + "_" + Url)
+						throw new Exception(_www.error);
 					if (Application.platform != RuntimePlatform.WebGLPlayer)
 						_www = WWW.LoadFromCacheOrDownload(AssetManager.RepositoryUrl + Version + "_" + Url, Version);
 					else
 						_www = new WWW(AssetManager.RepositoryUrl + Version + "_" + Url);
+					_timer = Timer.Create(0.05f, OnTimerTickLoadPart, false);
 					return;
 
 				}

@@ -79,6 +79,11 @@ namespace UnityEngine
             return new WWW(url);
         }
 
+        public string url
+        {
+            get { return requestUrl; }
+        }
+
         public bool isDone
         {
             get { lock (gate) return done; }

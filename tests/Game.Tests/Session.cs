@@ -22,7 +22,7 @@ namespace Game.Tests
         readonly string prefsFile = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "session-prefs-" + Guid.NewGuid().ToString("N") + ".json");
         TextWriter output = TextWriter.Null;
 
-        Session(string playerFile)
+        Session(string playerFile, string dataFolder)
         {
             Exceptions = new List<string>();
             log = (condition, stackTrace, type) =>
@@ -32,7 +32,7 @@ namespace Game.Tests
                     Exceptions.Add(condition + "\n" + stackTrace);
                 }
             };
-            Server = new GameServerStandIn(null, 0);
+            Server = new GameServerStandIn(dataFolder, 0);
             if (playerFile != null)
             {
                 Server.PlayerFile = playerFile;
@@ -64,12 +64,13 @@ namespace Game.Tests
 
         /// <summary>
         /// A new account on data/&lt;playerFile&gt; (null: the server's default, data/player.json), the
-        /// game up to its first screen; fails the test if it does not come up or throws.
+        /// game up to its first screen; fails the test if it does not come up or throws. dataFolder: the
+        /// server stand-in's data in place of data/.
         /// </summary>
-        public static Session Start(string playerFile = null)
+        public static Session Start(string playerFile = null, string dataFolder = null)
         {
             GameSetup.Reset();
-            var session = new Session(playerFile);
+            var session = new Session(playerFile, dataFolder);
             Application.logMessageReceived += session.log;
             PlayerPrefs.StorageFile = session.prefsFile;
             try

@@ -1,3 +1,5 @@
+using System.IO;
+using System.Linq;
 using Assets.game.views.Map;
 using UnityEngine;
 using Xunit;
@@ -7,7 +9,8 @@ namespace Game.Tests.Jobs
     /// <summary>
     /// Asset bundles downloaded from the server (tutorial.md (b)): the map's bundle "sector0" (both zones' sectors,
     /// the markers and the zone buttons) is of type "bundle" in data/references/bundles.json, so BundleSource
-    /// downloads it from the repository URL, which the server stand-in serves from data/bundles/sector0.
+    /// downloads it from the repository URL, which the server stand-in serves from data/bundles/sector0; a server that
+    /// lacks it answers 404.
     /// </summary>
     public class BundleJobTests
     {
@@ -26,6 +29,33 @@ namespace Game.Tests.Jobs
                 output = session.Type("tap PrevButtonPlacer/next_button(Clone)") + session.Type("wait 1");
                 Assert.DoesNotContain("bundle", output);
                 Assert.Equal("map_sector_0(Clone)", Object.FindObjectOfType<MapRoad>().CurrentSector.name);
+            }
+        }
+
+        [Fact]
+        public void MapButton_ABundleTheServerLacks_EndsInTheDownloadsError()
+        {
+            // The game's data/ without data/bundles: bundles.json still names sector0.
+            string data = Path.Combine(Path.GetTempPath(), "data-" + System.Guid.NewGuid().ToString("N"));
+            string source = Path.Combine(Path.GetDirectoryName(Application.dataPath), "data");
+            foreach (string file in Directory.GetFiles(source, "*", SearchOption.AllDirectories).Where(f => !f.StartsWith(Path.Combine(source, "bundles"))))
+            {
+                Directory.CreateDirectory(Path.GetDirectoryName(file.Replace(source, data)));
+                File.Copy(file, file.Replace(source, data));
+            }
+
+            try
+            {
+                using (var session = Session.Start("returning_player.json", data))
+                {
+                    // Both the bundle and its version-prefixed retry are not found: the load throws.
+                    Assert.NotNull(Record.Exception(() => session.Type("tap map_button(Clone)")));
+                    Assert.StartsWith("Exception: 404 Not Found\n   at Assets.AssetLib.BundleSource.OnTimerTickLoadPart()", Assert.Single(session.Exceptions));
+                }
+            }
+            finally
+            {
+                Directory.Delete(data, true);
             }
         }
     }
