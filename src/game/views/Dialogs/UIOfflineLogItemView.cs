@@ -211,7 +211,7 @@ namespace Assets.game.views.Dialogs
             ids.Add(playerId);
             ids.Add(opponentId);
 
-            Decoder decoder = new Decoder(ids, "REPLAY_DECODER_KEY_PLACEHOLDER");
+            Decoder decoder = new Decoder(ids, "REPLACE_WITH_REPLAY_KEY");
             // The replay is decoded first, then uncompressed with zlib, then read as JSON.
             string decodedReplay = ZlibStream.UncompressString(decoder.Decode(_item.Replay.Replay));
             GameLogger.Log(decodedReplay);

@@ -1,0 +1,61 @@
+using System.Linq;
+using Assets.game.views;
+using Assets.game.views.Dialogs;
+using Host;
+using UnityEngine;
+using Xunit;
+
+namespace Game.Tests.Jobs
+{
+    /// <summary>
+    /// The defence log (pvp.md b), driven by typed input on the returning player, whose pvp_incoming holds one attack
+    /// by Gorm (1001, rating 140, hero 0): two stars, 12 rating points, 50 food and 100 gold taken, and its replay as
+    /// the game's PvpCompleteCommand wrote it (two swaps, cell 58 to 66 and cell 63 to 71, on a field of seed 0).
+    /// </summary>
+    public class DefenceLogJobTests
+    {
+        const string Replay = "tap Record_0/ReplayButtonPlacer/button_Small_TextPrice(Clone)";
+
+        [Fact]
+        public void ReplaysButton_ListsTheAttack_AndSavesTheTimeSeen()
+        {
+            using (var session = Session.Start("returning_player.json"))
+            {
+                Assert.Contains("4_replays_button \"1\"", session.Type("look"));
+                Assert.Contains("dialog UIOfflineLogView", session.Type("tap 4_replays_button"));
+
+                Assert.Contains("offline_log_ts", Command(session, "save_client_data"));
+                // The attacker's name comes with get_friends_social.
+                session.Type("wait 2");
+                Assert.Contains("Record_0 \"ui-log_defeat\" \"Gorm\" \"140\"", session.Type("look"));
+                Assert.Contains("\"-12\" \"-50\" \"-100\"", session.Type("look"));
+                Assert.False(string.IsNullOrEmpty(session.StateManager.Player.Settings.GetString("offline_log_ts", string.Empty)));
+            }
+        }
+
+        [Fact]
+        public void Replay_PlaysTheRecordedMoves_ThenTheEndDialogLeadsToTheCity()
+        {
+            using (var session = Session.Start("returning_player.json"))
+            {
+                session.Type("tap 4_replays_button");
+                Assert.Contains("screen UIReplayScreenView", session.Type(Replay));
+                var screen = Assert.IsType<UiReplayScreenView>(session.StateManager.Display.CurrentScreen);
+
+                session.Type("tap StartButtonPlacer/button_Large_TextPrice(Clone)");
+                Assert.Contains("dialog UIReplayEnd", session.Type("wait 10"));
+                Assert.Equal(2, screen.MapModel.SpentSteps);
+
+                Assert.Contains("screen UIMainScreenView", session.Type("tap HomeButtonPlacer/button_Large_TextPrice(Clone)"));
+                Assert.Empty(session.Exceptions);
+            }
+        }
+
+        // The parameters of the last command of that name that reached the server stand-in, once one has.
+        static string Command(Session session, string name)
+        {
+            Program.RunFrames(() => session.Server.Commands.Any(c => c.Key == name), 600);
+            return session.Server.Commands.LastOrDefault(c => c.Key == name).Value;
+        }
+    }
+}
