@@ -51,6 +51,20 @@ namespace Game.Tests.Jobs
             }
         }
 
+        [Fact]
+        public void Revenge_OpensTheTavern_AndItsHeroLooksForTheAttacker()
+        {
+            using (var session = Session.Start("returning_player.json"))
+            {
+                session.Type("tap 4_replays_button");
+                Assert.Contains("dialog UITavern", session.Type("tap Record_0/RevengeButtonPlacer/button_Small_TextPrice(Clone)"));
+
+                var shown = session.Type("tap HeroView_1000/ButtonPlace/button_Medium_TextPrice(Clone)") + session.Type("wait 3");
+                Assert.Contains("\"get_friend\" of player 1 (ts=", shown);
+                Assert.Contains(" friend=1001) answered", shown);
+            }
+        }
+
         // The parameters of the last command of that name that reached the server stand-in, once one has.
         static string Command(Session session, string name)
         {
