@@ -460,6 +460,9 @@ namespace Assets.preloader
 			AssetManager.Setup(_config.RepositoryUrl, _repositories.Get("bundles"), _stateManager);
 
 			_stateManager.Display.Init(_config.ResourcesImageUrl);
+			// The fade is there before the bundles download, since a dialog (the unbound-progress
+			// warning) may show while they do.
+			_stateManager.Display.AddFade();
 
 			yield return new WaitForEndOfFrame();
 
@@ -547,12 +550,11 @@ namespace Assets.preloader
 		}
 
 		/// <summary>
-		/// Last loading step: the fade overlay and sounds, then the "Load:Completed" analytics
+		/// Last loading step: the sounds, then the "Load:Completed" analytics
 		/// event that pairs with "Load:Started" in Run.
 		/// </summary>
 		private void OnMainResourcesLoaded(bool obj)
 		{
-			_stateManager.Display.AddFade();
 			_stateManager.SoundManager.LoadSound();
 			GameAnalytics.NewDesignEvent("Load:Completed");
 

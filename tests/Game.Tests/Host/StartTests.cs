@@ -18,11 +18,12 @@ namespace Game.Tests.Host
     {
         /// <summary>
         /// The references and the player's state come from data/ through the server stand-in, and the first screen that
-        /// RunGame picks opens on that player: with no tutorial pending and no A/B version active, the city, for the new
-        /// player and for the returning one (GAME_PLAYER_FILE) alike; typed lines then reach it.
+        /// RunGame picks opens on that player: with no tutorial pending and no A/B version active, the city, for the player
+        /// past the tutorial (the new player's city) and for the returning one (GAME_PLAYER_FILE) alike; typed lines then
+        /// reach it. The new player (data/player.json) starts on the tutorial instead (TutorialJobTests).
         /// </summary>
         [Theory]
-        [InlineData("player.json")]
+        [InlineData("tutorial_done_player.json")]
         [InlineData("returning_player.json")]
         public void FirstScreen_IsTheCityOfThePlayerFromData(string playerFile)
         {

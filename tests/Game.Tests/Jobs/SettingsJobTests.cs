@@ -16,7 +16,7 @@ namespace Game.Tests.Jobs
         [Fact]
         public void SettingsButton_OpensTheDialogShowingMusicAndSoundsAsTheyAre()
         {
-            using (var session = Session.Start())
+            using (var session = Session.Start("tutorial_done_player.json"))
             {
                 Assert.Contains("dialog UISettingsView", session.Type("tap 5_settings_button"));
 
@@ -62,7 +62,7 @@ namespace Game.Tests.Jobs
         [Fact]
         public void Flag_OpensTheLanguagesAndAnotherLanguageIsShownSavedAndComesBack()
         {
-            using (var session = Session.Start())
+            using (var session = Session.Start("tutorial_done_player.json"))
             {
                 session.Type("tap 5_settings_button");
                 session.Type("tap CurrentFlag");

@@ -21,7 +21,7 @@ namespace Game.Tests.Jobs
             string before = File.Exists(result) ? File.ReadAllText(result) : null;
             try
             {
-                using (var session = Session.Start())
+                using (var session = Session.Start("tutorial_done_player.json"))
                 {
                     Program.HoldVirtualPlayer(Program.FirstScreen(), TextWriter.Null);
                     session.Type("type Zones 0");

@@ -427,7 +427,12 @@ namespace Assets.game.views.Comix
 
 				if (instant)
 				{
-					DestroyWindow();
+					// An inactive comic over the tutorial screen hops on to the battle, as
+					// HideWButtonDisappear does after a shown one.
+					if (screenView is UiTutorialScreenView)
+						ShowNextScreen("UIPvEScreenView");
+					else
+						DestroyWindow();
 				}
 				else if (_fadeOutHide)
 				{
