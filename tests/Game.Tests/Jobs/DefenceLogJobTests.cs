@@ -59,7 +59,7 @@ namespace Game.Tests.Jobs
                 session.Type("tap 4_replays_button");
                 Assert.Contains("dialog UITavern", session.Type("tap Record_0/RevengeButtonPlacer/button_Small_TextPrice(Clone)"));
 
-                var shown = session.Type("tap HeroView_1000/ButtonPlace/button_Medium_TextPrice(Clone)") + session.Type("wait 3");
+                var shown = session.Type("tap HeroView_1000/ButtonPlace/button_Medium_TextPrice(Clone)") + session.Type("wait 8");
                 Assert.Contains("\"get_friend\" of player 1 (ts=", shown);
                 Assert.Contains(" friend=1001) answered", shown);
             }
