@@ -16,8 +16,10 @@
 //                                              the saved social data of the known players asked for (by uid or
 //                                              by a network id bound to them), "package"
 //                                              takes the command list of its "requests" field and answers {},
-//                                              "get_friend" (an opponent for PvP) answers {"result": "empty"} while
-//                                              there is none, "init_pvp" answers {}, and
+//                                              "get_friend" (an opponent for PvP) answers the player of its "friend"
+//                                              field, else the next of the other players with a city and resources
+//                                              in turn (Opponent), or {"result": "empty"} while there is none,
+//                                              "init_pvp" answers {}, and
 //                                              "get_friend_map" (a visit) answers {"builder_maps": the city of
 //                                              the player of its "friend" field}, or {"result": "empty"} when
 //                                              that player has none
@@ -54,6 +56,7 @@ namespace GameServer
             public string Uid;
             public string Auth;
             public JsonObject Player;
+            public int Opponents;
         }
 
         readonly object gate = new object();
@@ -407,7 +410,7 @@ namespace GameServer
 
                         return new JsonObject { ["friends_social"] = profiles }.ToJsonString();
                     case "get_friend":
-                        return "{\"result\":\"empty\"}";
+                        return Opponent(account, form["friend"] ?? string.Empty);
                     case "init_pvp":
                         return "{}";
                     case "get_friend_map":
@@ -442,6 +445,30 @@ namespace GameServer
                         return "{\"error\":\"unknown request " + request + "\"}";
                 }
             }
+        }
+
+        // The opponent of a PvP fight in the shape that PvpBattle.Set and FindFriendController read: the player asked
+        // for, else the next in uid order of the other players who have a city and resources, each call the one after.
+        string Opponent(Account account, string friend)
+        {
+            var opponents = accountsByUid.Values.Where(a => a.Auth == null && a.Player["builder_maps"] != null && a.Player["limited_resources"] != null)
+                .OrderBy(a => a.Uid, StringComparer.Ordinal).ToList();
+            Account opponent = opponents.FirstOrDefault(a => a.Uid == friend);
+            if (opponent == null && friend.Length == 0 && opponents.Count > 0)
+            {
+                opponent = opponents[account.Opponents++ % opponents.Count];
+            }
+
+            return opponent == null
+                ? "{\"result\":\"empty\"}"
+                : new JsonObject
+                {
+                    ["friend"] = opponent.Uid,
+                    ["pvp"] = (int?)opponent.Player["static_resources"]?["pvp"]?["amount"] ?? 0,
+                    ["fake_friend"] = false,
+                    ["resources"] = opponent.Player["limited_resources"].DeepClone(),
+                    ["builder_maps"] = opponent.Player["builder_maps"].DeepClone()
+                }.ToJsonString();
         }
 
         // The form fields of a call, but the package's command list, which is told command by command.

@@ -26,7 +26,7 @@ namespace Assets.game.match3.model.elements.behaviours.building
             }
             Event.Call(CurrentCategory, this,
                 new ElementTargetParams(this, ActionType.Activate));
-            Cell.ClearElement();
+            Cell.ClearElement(null, true, string.Empty, true);
         }
     }
 }

@@ -1,0 +1,123 @@
+using System.Linq;
+using Assets.game.views;
+using Host;
+using Xunit;
+
+namespace Game.Tests.Jobs
+{
+    /// <summary>
+    /// PvP fights (pvp.md a), driven by typed input on the returning player: hero 0 hired (card HeroView_1000), pvp 120,
+    /// 500 gold, 500 food, 200 crystals. The server stand-in's opponents are Gorm (data/players/1001.json: 400 gold, a
+    /// townhall on cell 19, a tower on cell 53) and then Aiyana (1002). pvp_maps_view 0 holds blue elements so that
+    /// cell 17 moved right and cell 21 moved left make lines of four beside Gorm's townhall (10 hp, 2 taken by the
+    /// opening strike), which falls with its gold, and cell 30 moved left a line of three over the tower, the last task.
+    /// The new player past the tutorials (tutorial_done_player.json) has won no battle, which PvP requires.
+    /// </summary>
+    public class PvpJobTests
+    {
+        const string Attack = "tap HeroView_1000/ButtonPlace/button_Medium_TextPrice(Clone)";
+
+        [Fact]
+        public void PvpButton_TheTavernsAttack_ShowsAnOpponentsCity_AndNextShowsAnother()
+        {
+            using (var session = Session.Start("returning_player.json"))
+            {
+                session.Type("tap pvp_button(Clone)");
+                session.Type(Attack);
+                session.Type("wait 5");
+                Assert.Contains("element_tower(Clone)#1 \"Gorm\" \"140\"", session.Type("look"));
+                var battle = Screen(session).GetCurrentBattle();
+                Assert.Equal("1001", battle.OpponentId);
+                Assert.Equal(400, battle.LimitedResources["gold"].Amount);
+
+                session.Type("tap next_opponent_button(Clone)");
+                session.Type("wait 5");
+                Assert.Contains("element_tower(Clone)#1 \"Aiyana\" \"95\"", session.Type("look"));
+                Assert.Equal("1002", Screen(session).GetCurrentBattle().OpponentId);
+                // Each opponent found costs 10 food (price_get for the townhall's level 1).
+                Assert.Equal(480, session.StateManager.Player.LimitedResources["food"].Amount);
+            }
+        }
+
+        [Fact]
+        public void Win_SendsCompletePvp_RaisesRatingAndLoot_ThenTheHerosCooldownIsSkipped()
+        {
+            using (var session = Session.Start("returning_player.json"))
+            {
+                session.Type("tap pvp_button(Clone)");
+                session.Type(Attack);
+                session.Type("wait 3");
+                session.Type("tap button_Medium_TextPrice(Clone)");
+                Assert.Equal("{\"hero\":\"0\"}", Command(session, "begin_pvp"));
+                // The opening strike on every building plays out first.
+                session.Type("wait 3");
+                session.Type("drag cell:17 40 0");
+                session.Type("wait 6");
+                session.Type("drag cell:21 -40 0");
+                session.Type("wait 6");
+                session.Type("drag cell:30 -40 0");
+                session.Type("wait 10");
+
+                var look = session.Type("look");
+                Assert.Contains("dialog UIPVPVictoryDialog", look);
+                Assert.Contains("top_list_item(Clone)#1 \"Gorm\" \"140\"", look);
+                Assert.Contains("\"stars\":66", Command(session, "complete_pvp"));
+                Assert.Contains("\\u0022replay\\u0022:", Command(session, "complete_pvp"));
+                Assert.Equal(132, session.StateManager.Player.StaticResources["pvp"].Amount);
+                Assert.Equal(900, session.StateManager.Player.LimitedResources["gold"].Amount);
+
+                Assert.Contains("screen UIMainScreenView", session.Type("tap ContinueBigButtonPlacer/button_Large_TextPrice(Clone)"));
+                session.Type("tap pvp_button(Clone)");
+                Assert.Contains("dialog UiSkipRequirement", session.Type(Attack));
+                session.Type("tap SkipButtonPlacer/button_Large_TextPrice(Clone)");
+                Assert.Equal("{\"hero\":\"0\"}", Command(session, "hero_skip_cooldown"));
+                // A fifth of a crystal for each of the cooldown's 60 seconds that are left.
+                Assert.InRange(session.StateManager.Player.StaticResources["crystals"].Amount, 188, 190);
+            }
+        }
+
+        [Fact]
+        public void Quit_SendsCompletePvpAsALoss_ShowsTheLossDialogWithATip()
+        {
+            using (var session = Session.Start("returning_player.json"))
+            {
+                session.Type("tap pvp_button(Clone)");
+                session.Type(Attack);
+                session.Type("wait 3");
+                session.Type("tap button_Medium_TextPrice(Clone)");
+                session.Type("tap quit_button(Clone)");
+                // The confirmation's buttons change places: its yes, "ui-quit", stands on the left.
+                Assert.Contains("dialog UIPVPLooseDialog", session.Type("tap NoButtonPlacer/button_Medium_TextPrice(Clone)"));
+
+                Assert.Contains("\"stars\":0,", Command(session, "complete_pvp"));
+                Assert.Equal(113, session.StateManager.Player.StaticResources["pvp"].Amount);
+                var look = session.Type("look");
+                Assert.Contains("top_list_item(Clone)#2 \"Oona\" \"113\"", look);
+                Assert.StartsWith("pvp_loose_tip_", UnityEngine.GameObject.Find("TipPlacer").transform.GetChild(0).name);
+                Assert.Contains("screen UIMainScreenView", session.Type("tap HomeButtonPlacer/button_Medium_TextPrice(Clone)"));
+            }
+        }
+
+        [Fact]
+        public void Locked_ForANewPlayerPastTheTutorials_ThePvpButtonShowsWhatUnlocksIt()
+        {
+            using (var session = Session.Start("tutorial_done_player.json"))
+            {
+                Assert.Contains("dialog UIPvpLockedView", session.Type("tap pvp_button(Clone)"));
+                Assert.IsNotType<UiPvPScreenView>(session.StateManager.Display.CurrentScreen);
+            }
+        }
+
+        static UiPvPScreenView Screen(Session session)
+        {
+            return Assert.IsType<UiPvPScreenView>(session.StateManager.Display.CurrentScreen);
+        }
+
+        // The parameters of the last command of that name that reached the server stand-in, once one has.
+        static string Command(Session session, string name)
+        {
+            Program.RunFrames(() => session.Server.Commands.Any(c => c.Key == name), 600);
+            return session.Server.Commands.LastOrDefault(c => c.Key == name).Value;
+        }
+    }
+}
