@@ -10,7 +10,8 @@ namespace Game.Tests.Jobs
     /// <summary>
     /// The defence log (pvp.md b), driven by typed input on the returning player, whose pvp_incoming holds one attack
     /// by Gorm (1001, rating 140, hero 0): two stars, 12 rating points, 50 food and 100 gold taken, and its replay as
-    /// the game's PvpCompleteCommand wrote it (two swaps, cell 58 to 66 and cell 63 to 71, on a field of seed 0).
+    /// the game's PvpCompleteCommand wrote it (two swaps, cell 58 to 66 and cell 63 to 71, on a field of seed 0); the
+    /// revenge fights Gorm's city from the server stand-in's data (data/players/1001.json).
     /// </summary>
     public class DefenceLogJobTests
     {
@@ -52,7 +53,7 @@ namespace Game.Tests.Jobs
         }
 
         [Fact]
-        public void Revenge_OpensTheTavern_AndItsHeroLooksForTheAttacker()
+        public void Revenge_OpensTheTavern_AndItsHeroFightsTheAttacker()
         {
             using (var session = Session.Start("returning_player.json"))
             {
@@ -60,8 +61,16 @@ namespace Game.Tests.Jobs
                 Assert.Contains("dialog UITavern", session.Type("tap Record_0/RevengeButtonPlacer/button_Small_TextPrice(Clone)"));
 
                 var shown = session.Type("tap HeroView_1000/ButtonPlace/button_Medium_TextPrice(Clone)") + session.Type("wait 8");
-                Assert.Contains("\"get_friend\" of player 1 (ts=", shown);
                 Assert.Contains(" friend=1001) answered", shown);
+                Assert.Contains("screen UIPvPScreenView", shown);
+                var screen = Assert.IsType<UiPvPScreenView>(session.StateManager.Display.CurrentScreen);
+                Assert.Equal("1001", screen.GetCurrentBattle().OpponentId);
+                // A revenge has no other opponent to go on to.
+                Assert.DoesNotContain("next_opponent_button", session.Type("look"));
+
+                session.Type("tap button_Medium_TextPrice(Clone)");
+                Assert.Equal("{\"hero\":\"0\"}", Command(session, "begin_pvp"));
+                Assert.Equal(1, session.StateManager.Player.IncomingPvp.Items["1001"].Revenged);
             }
         }
 
