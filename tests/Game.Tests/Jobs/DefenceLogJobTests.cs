@@ -9,9 +9,10 @@ namespace Game.Tests.Jobs
 {
     /// <summary>
     /// The defence log (pvp.md b), driven by typed input on the returning player, whose pvp_incoming holds one attack
-    /// by Gorm (1001, rating 140, hero 0): two stars, 12 rating points, 50 food and 100 gold taken, and its replay as
-    /// the game's PvpCompleteCommand wrote it (two swaps, cell 58 to 66 and cell 63 to 71, on a field of seed 0); the
-    /// revenge fights Gorm's city from the server stand-in's data (data/players/1001.json).
+    /// by Gorm (1001, rating 140, hero 0): two stars, 12 rating points and 100 gold taken, and its replay as the
+    /// game's PvpCompleteCommand wrote it in a fight on this player's city (FindFriendController's test mode): one swap,
+    /// cell 17 to 18, that crushed half the city for two stars; the revenge fights Gorm's city from the server
+    /// stand-in's data (data/players/1001.json).
     /// </summary>
     public class DefenceLogJobTests
     {
@@ -29,7 +30,7 @@ namespace Game.Tests.Jobs
                 // The attacker's name comes with get_friends_social.
                 session.Type("wait 2");
                 Assert.Contains("Record_0 \"ui-log_defeat\" \"Gorm\" \"140\"", session.Type("look"));
-                Assert.Contains("\"-12\" \"-50\" \"-100\"", session.Type("look"));
+                Assert.Contains("\"-12\" \"-100\"", session.Type("look"));
                 Assert.False(string.IsNullOrEmpty(session.StateManager.Player.Settings.GetString("offline_log_ts", string.Empty)));
             }
         }
@@ -45,7 +46,7 @@ namespace Game.Tests.Jobs
 
                 session.Type("tap StartButtonPlacer/button_Large_TextPrice(Clone)");
                 Assert.Contains("dialog UIReplayEnd", session.Type("wait 10"));
-                Assert.Equal(2, screen.MapModel.SpentSteps);
+                Assert.Equal(1, screen.MapModel.SpentSteps);
 
                 Assert.Contains("screen UIMainScreenView", session.Type("tap HomeButtonPlacer/button_Large_TextPrice(Clone)"));
                 Assert.Empty(session.Exceptions);
