@@ -1,6 +1,7 @@
 using System.Linq;
 using Assets.game.views;
 using Assets.game.views.Field;
+using Assets.game.views.Inventory;
 using UnityEngine;
 using Xunit;
 
@@ -11,7 +12,8 @@ namespace Game.Tests.Jobs
     /// whose steps (data/references/tutorials_view.json) are TutorialDirector's tutorial_0 actions. The comics come in
     /// the bundle "comix1-3" (type "bundle", data/bundles/comix1-3) that the start-up loader downloads. The tutorial
     /// battles tut_0 and tut_1 of zone 0 are won by one swap next to their tower (cell 51 to 50); at the first move
-    /// only cells 50 and 51 may move (tutorial_unlock_cells).
+    /// only cells 50 and 51 may move (tutorial_unlock_cells). data/tutorial_city_player.json is that player with both
+    /// battles won, at the city's trigger "02" (the first house); the last trigger "12" is the town hall's upgrade.
     /// </summary>
     public class TutorialJobTests
     {
@@ -46,6 +48,46 @@ namespace Game.Tests.Jobs
 
                 session.Type("tap comix_next_button(Clone)");
                 Assert.Contains("command begin_battle {\"pve_map\":\"0\",\"zone\":\"0\",\"battle\":\"tut_1\"}", session.Type("wait 5"));
+            }
+        }
+
+        [Fact]
+        public void City_TheTalksAskForTheHouseAndTheTownHall_TheirTapsSendTheCommands_AndTheTutorialCompletes()
+        {
+            using (var session = Session.Start("tutorial_city_player.json"))
+            {
+                Assert.IsType<UiMainScreenView>(session.StateManager.Display.CurrentScreen);
+                Assert.Equal("UIComix_3", session.StateManager.Display.CurrentComix.Id);
+                session.Type("wait 3");
+                session.Type("tap comix_next_button(Clone)");
+                session.Type("wait 10");
+                session.Type("wait 10");
+                Assert.Contains("UIConversations(Clone) \"Land ho! This island is ours now, chief.\"", session.Type("look"));
+
+                session.Type("tap UIConversations(Clone)");
+                // The build button opens the shop on the house alone.
+                session.Type("tap build_button(Clone)");
+                Assert.True(Object.FindObjectOfType<UiShopView>().IsShow);
+                session.Type("tap ShopItem_economics_0/IpadItem");
+                Assert.Contains("\"Take the house and place it on a free spot.\"", session.Type("look"));
+                session.Type("tap accept_button");
+                var output = session.Type("wait 3");
+                Assert.Contains("command buy_building {\"building\":\"house\",\"cell\":35}", output);
+                Assert.Contains("command action {\"action\":\"tutorial_0_house_placed\"}", output);
+
+                // The house stands once built: the town hall's talk.
+                session.Type("wait 5");
+                Assert.Contains("\"Now the town hall. Tap it.\"", session.Type("look"));
+                session.Type("tap townhall");
+                session.Type("tap building_menu_button_upgrade(Clone)");
+                session.Type("tap button_Large_TextPrice(Clone)");
+                output = session.Type("wait 3");
+                Assert.Contains("command start_upgrade_building {\"building\":\"townhall\",\"building_id\":\"1\"}", output);
+                Assert.Contains("command action {\"action\":\"tutorial_0_townhall_upgrade\"}", output);
+
+                session.Type("wait 10");
+                Assert.True(session.StateManager.Player.Tutorials["1"].IsCompleted());
+                Assert.False(session.StateManager.TutorialDirector.IsEnabled);
             }
         }
     }
