@@ -13,7 +13,9 @@ namespace Game.Tests.Jobs
     /// the bundle "comix1-3" (type "bundle", data/bundles/comix1-3) that the start-up loader downloads. The tutorial
     /// battles tut_0 and tut_1 of zone 0 are won by one swap next to their tower (cell 51 to 50); at the first move
     /// only cells 50 and 51 may move (tutorial_unlock_cells). data/tutorial_city_player.json is that player with both
-    /// battles won, at the city's trigger "02" (the first house); the last trigger "12" is the town hall's upgrade.
+    /// battles won, at the city's trigger "02" (the first house); after it the map's talks, each trigger finished by
+    /// the battle that it asks for (zone 0's battles 0 and 1, zone 1's battle 0), and the last trigger "12", the town
+    /// hall's upgrade. data/tutorial_map_player.json is at the last map talk, with the house built.
     /// </summary>
     public class TutorialJobTests
     {
@@ -52,7 +54,7 @@ namespace Game.Tests.Jobs
         }
 
         [Fact]
-        public void City_TheTalksAskForTheHouseAndTheTownHall_TheirTapsSendTheCommands_AndTheTutorialCompletes()
+        public void City_TheTalksAskForTheHouse_ItsTapsSendBuyBuildingAndTheStepsAction_ThenTheMapTalks()
         {
             using (var session = Session.Start("tutorial_city_player.json"))
             {
@@ -75,13 +77,33 @@ namespace Game.Tests.Jobs
                 Assert.Contains("command buy_building {\"building\":\"house\",\"cell\":35}", output);
                 Assert.Contains("command action {\"action\":\"tutorial_0_house_placed\"}", output);
 
-                // The house stands once built: the town hall's talk.
-                session.Type("wait 5");
+                // The house stands once built: the map opens with its first talk.
+                Assert.Contains("screen UIMapScreenView initialised", session.Type("wait 5"));
+                Assert.Contains("UIConversations(Clone) \"This is the sea map. Beat the pirates on the first island!\"", session.Type("look"));
+            }
+        }
+
+        [Fact]
+        public void MapTalk_ItsBattleWon_ThenTheTownHallsUpgrade_CompletesTheTutorial()
+        {
+            using (var session = Session.Start("tutorial_map_player.json"))
+            {
+                session.Type("wait 3");
+                Assert.Contains("UIConversations(Clone) \"More pirates ahead. Take the next island!\"", session.Type("look"));
+                session.Type("tap UIConversations(Clone)");
+                session.Type("tap MapMarker_0");
+                session.Type("wait 1");
+                session.Type("tap PlayButtonPlacer/button_Large_TextPrice(Clone)");
+                session.Type("wait 4");
+                session.Type("drag cell:51 -40 0");
+                var output = session.Type("wait 10") + session.Type("wait 5");
+                Assert.Contains("\"zone\":\"1\",\"battle\":\"0\"", output);
+                Assert.Contains("screen UIMainScreenView initialised", output);
+
                 Assert.Contains("\"Now the town hall. Tap it.\"", session.Type("look"));
                 session.Type("tap townhall");
                 session.Type("tap building_menu_button_upgrade(Clone)");
-                session.Type("tap button_Large_TextPrice(Clone)");
-                output = session.Type("wait 3");
+                output = session.Type("tap button_Large_TextPrice(Clone)") + session.Type("wait 3");
                 Assert.Contains("command start_upgrade_building {\"building\":\"townhall\",\"building_id\":\"1\"}", output);
                 Assert.Contains("command action {\"action\":\"tutorial_0_townhall_upgrade\"}", output);
 
