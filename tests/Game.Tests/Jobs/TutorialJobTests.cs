@@ -15,7 +15,8 @@ namespace Game.Tests.Jobs
     /// only cells 50 and 51 may move (tutorial_unlock_cells). data/tutorial_city_player.json is that player with both
     /// battles won, at the city's trigger "02" (the first house); after it the map's talks, each trigger finished by
     /// the battle that it asks for (zone 0's battles 0 and 1, zone 1's battle 0), and the last trigger "12", the town
-    /// hall's upgrade. data/tutorial_map_player.json is at the last map talk, with the house built.
+    /// hall's upgrade. Zone 0's battle 1 (two moves, nine reds) marks its tutorial swaps (highlight_cells): cell 34 to
+    /// 35, a red cross of seven, then cell 58 down, a red line. data/tutorial_map_player.json is at the last map talk, with the house built.
     /// </summary>
     public class TutorialJobTests
     {
