@@ -17,7 +17,8 @@ namespace Game.Tests.Jobs
     /// (data/returning_player.json): zone 0 scored (battle 0: 700, battle 1: 350), so the map opens on zone 1, whose
     /// battle 0 is open and battle 1 locked; one heart of energy, 200 crystals, one hammer booster. Battle 0 of zone 1
     /// is won by one swap next to its tower (cell 51 to 50); battle 1 of zone 0 has two moves, two prepared red lines
-    /// (cell 58 and cell 63 each one down) and the hammer, strike and extra-moves boosters.
+    /// (cell 58 and cell 63 each one down), the tutorial's red cross (cell 34 to 35) and the hammer, strike and
+    /// extra-moves boosters.
     /// </summary>
     public class PveJobTests
     {
