@@ -74,12 +74,13 @@ namespace Assets.AssetLib
 					// On error the request is retried once with a version-prefixed URL, for example
 					// version 3 and Url "a.unity3d" gives "3_a.unity3d", polled by a new timer; when
 					// the retry fails too, the load ends in its error, as AssetSource's does.
-					if (_www.url == AssetManager.RepositoryUrl + Version + "_" + Url)
+					string retryUrl = AssetManager.RepositoryUrl + Version + "_" + Url;
+					if (_www.url == retryUrl)
 						throw new Exception(_www.error);
 					if (Application.platform != RuntimePlatform.WebGLPlayer)
-						_www = WWW.LoadFromCacheOrDownload(AssetManager.RepositoryUrl + Version + "_" + Url, Version);
+						_www = WWW.LoadFromCacheOrDownload(retryUrl, Version);
 					else
-						_www = new WWW(AssetManager.RepositoryUrl + Version + "_" + Url);
+						_www = new WWW(retryUrl);
 					_timer = Timer.Create(0.05f, OnTimerTickLoadPart, false);
 					return;
 
