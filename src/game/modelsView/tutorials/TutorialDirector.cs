@@ -393,8 +393,8 @@ namespace Assets.game.modelsView.tutorials
 
         /// <summary>
         /// Builds the pending step list for the trigger and may schedule its first step. Later
-        /// steps are started only through SkipCondition, when the game reports a matching
-        /// condition.
+        /// steps are started through SkipCondition, when the game reports a matching condition,
+        /// or, with no condition, once the step before them has run.
         /// </summary>
         private void RunTutorialStep(Trigger trigger, bool firstRun = false)
         {
@@ -464,8 +464,8 @@ namespace Assets.game.modelsView.tutorials
                         // condition instead of firing.
                         if (firstRun) return;
                     }
-                    // The 0.1 s delay gives the current screen a moment to settle. If another step
-                    // is still active when the delay ends, this action is not run.
+                    // The 0.1 s delay gives the current screen a moment to settle. The timer polls
+                    // until no other step is active, then runs the action once.
                     _timers[tutorialStep.Action] = Timer.Create(0.1f, () =>
                     {
                         if (!this.ActiveStep)
@@ -492,8 +492,10 @@ namespace Assets.game.modelsView.tutorials
                                 _timers[actionId].Dispose();
                                 _timers.Remove(actionId);
                             }
+                            // A next step with no condition is handed on here.
+                            SkipCondition(string.Empty);
                         }
-                    });
+                    }, false);
                     // The step leaves the pending list as soon as it is scheduled, before the
                     // timer fires, so the next condition matches the following step.
                     _currentTriggerStepsView.Remove(tutorialStep);
@@ -545,8 +547,10 @@ namespace Assets.game.modelsView.tutorials
                                 _timers[actionId].Dispose();
                                 _timers.Remove(actionId);
                             }
+                            // A next step with no condition is handed on here.
+                            SkipCondition(string.Empty);
                         }
-                    });
+                    }, false);
                     // Dropped right away so that the same condition cannot schedule this step
                     // twice.
                     _currentTriggerStepsView.RemoveAt(0);
