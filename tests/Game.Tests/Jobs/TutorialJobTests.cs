@@ -1,4 +1,5 @@
 using System.Linq;
+using Assets.framework.models.quests.triggers;
 using Assets.game.views;
 using Assets.game.views.Field;
 using Assets.game.views.Inventory;
@@ -17,6 +18,10 @@ namespace Game.Tests.Jobs
     /// the battle that it asks for (zone 0's battles 0 and 1, zone 1's battle 0), and the last trigger "12", the town
     /// hall's upgrade. Zone 0's battle 1 (two moves, nine reds) marks its tutorial swaps (highlight_cells): cell 34 to
     /// 35, a red cross of seven, then cell 58 down, a red line. data/tutorial_map_player.json is at the last map talk, with the house built.
+    /// data/tutorial_pvp_player.json is at trigger "11", the PvP preparation, with hero 0 hired and one hammer: the tavern's
+    /// hero finds the tutorial opponent (tutorials_view "0"'s tutorial_player, Gorm's city, so the swaps of PvpJobTests win),
+    /// the hammer's use gives the rating (action tutorial_0_pvp_battle) that completes "11", and the victory's button
+    /// leads to "12", the town hall's upgrade.
     /// </summary>
     public class TutorialJobTests
     {
@@ -101,7 +106,45 @@ namespace Game.Tests.Jobs
                 Assert.Contains("\"zone\":\"1\",\"battle\":\"0\"", output);
                 Assert.Contains("screen UIMainScreenView initialised", output);
 
-                Assert.Contains("\"Now the town hall. Tap it.\"", session.Type("look"));
+                Assert.True(Trigger(session, "11").IsAvailable());
+            }
+        }
+
+        [Fact]
+        public void PvpPreparation_TheTavernsHeroFindsTheTutorialOpponent_ABoosterAndSwapsWin_ThenTheTownHallCompletesTheTutorial()
+        {
+            using (var session = Session.Start("tutorial_pvp_player.json"))
+            {
+                session.Type("wait 3");
+                Assert.Contains("UIConversations(Clone) \"Pirates sank our ship, chief! Time to pay them back.\"", session.Type("look"));
+                session.Type("tap UIConversations(Clone)");
+                Assert.Contains("dialog UITavern", session.Type("tap pvp_button(Clone)"));
+                session.Type("wait 1");
+                session.Type("tap HeroView_1000/ButtonPlace/button_Medium_TextPrice(Clone)");
+                session.Type("wait 3");
+                var screen = Assert.IsType<UiPvPScreenView>(session.StateManager.Display.CurrentScreen);
+                Assert.True(screen.TutorialBattle);
+                Assert.Equal("angry_neeson52", screen.GetCurrentBattle().OpponentId);
+
+                // The start and the booster that the steps mark; then Gorm's city (pvp_maps_view 0) falls to the swaps.
+                session.Type("tap button_Medium_TextPrice(Clone)");
+                session.Type("wait 5");
+                session.Type("tap UiBoosterCellView_000/Panel/Widget");
+                session.Type("wait 1");
+                session.Type("tap cell:20");
+                var output = session.Type("tap ConfirmButton") + session.Type("wait 3");
+                Assert.Contains("command action {\"action\":\"use_hammer\"}", output);
+                Assert.Contains("command action {\"action\":\"tutorial_0_pvp_battle\"}", output);
+                session.Type("drag cell:17 40 0");
+                session.Type("wait 6");
+                session.Type("drag cell:21 -40 0");
+                session.Type("wait 6");
+                session.Type("drag cell:30 -40 0");
+                Assert.Contains("dialog UIPVPVictoryDialog", session.Type("wait 10"));
+                Assert.True(Trigger(session, "11").IsCompleted());
+
+                session.Type("tap button_Large_TextPrice(Clone)");
+                Assert.Contains("\"Now the town hall. Tap it.\"", session.Type("wait 5") + session.Type("look"));
                 session.Type("tap townhall");
                 session.Type("tap building_menu_button_upgrade(Clone)");
                 output = session.Type("tap button_Large_TextPrice(Clone)") + session.Type("wait 3");
@@ -112,6 +155,12 @@ namespace Game.Tests.Jobs
                 Assert.True(session.StateManager.Player.Tutorials["1"].IsCompleted());
                 Assert.False(session.StateManager.TutorialDirector.IsEnabled);
             }
+        }
+
+        static Trigger Trigger(Session session, string id)
+        {
+            var start = (StartRequirementTrigger)session.StateManager.Player.Tutorials["1"].Trigger;
+            return ((ChainTrigger)start.Trigger).Triggers[id];
         }
     }
 }
