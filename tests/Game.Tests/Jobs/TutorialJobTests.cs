@@ -1,8 +1,10 @@
 using System.Linq;
 using Assets.framework.models.quests.triggers;
 using Assets.game.views;
+using Assets.game.views.Builder;
 using Assets.game.views.Field;
 using Assets.game.views.Inventory;
+using Assets.game.views.Widgets;
 using UnityEngine;
 using Xunit;
 
@@ -14,7 +16,10 @@ namespace Game.Tests.Jobs
     /// the bundle "comix1-3" (type "bundle", data/bundles/comix1-3) that the start-up loader downloads. The tutorial
     /// battles tut_0 and tut_1 of zone 0 are won by one swap next to their tower (cell 51 to 50); at the first move
     /// only cells 50 and 51 may move (tutorial_unlock_cells). data/tutorial_city_player.json is that player with both
-    /// battles won, at the city's trigger "02" (the first house); after it the map's talks, each trigger finished by
+    /// battles won and a chicken coop (cell 29, its food due), at the city's trigger "02" (the first house); once the house
+    /// stands "03" ends at once and "04" asks for the gold storage (builder_maps storage_gold, the shop's economics item 3),
+    /// whose standing ends "04" and "05" and opens "06": the full-screen helper tutorial_fullscreen_helper_resources, then the
+    /// talk tutorial_go_to_map, the coop's food tooltip (collect_tooltip) and the map button; after it the map's talks, each trigger finished by
     /// the battle that it asks for (zone 0's battles 0 and 1, zone 1's battle 0), and the last trigger "12", the town
     /// hall's upgrade. Zone 0's battle 1 (two moves, nine reds) marks its tutorial swaps (highlight_cells): cell 34 to
     /// 35, a red cross of seven, then cell 58 down, a red line. data/tutorial_map_player.json is at the last map talk, with the house built.
@@ -60,7 +65,7 @@ namespace Game.Tests.Jobs
         }
 
         [Fact]
-        public void City_TheTalksAskForTheHouse_ItsTapsSendBuyBuildingAndTheStepsAction_ThenTheMapTalks()
+        public void City_TheHouseThenTheGoldStorage_TheCoopsFoodCollected_ThenTheMapButtonOpensTheMap()
         {
             using (var session = Session.Start("tutorial_city_player.json"))
             {
@@ -71,6 +76,8 @@ namespace Game.Tests.Jobs
                 session.Type("wait 10");
                 session.Type("wait 10");
                 Assert.Contains("UIConversations(Clone) \"Land ho! This island is ours now, chief.\"", session.Type("look"));
+                // Steps 2_2 and 2_3 follow the talk: the rubble can be cleared.
+                Assert.Contains(Object.FindObjectsOfType<UiGarbageView>(), g => g.CanActivate);
 
                 session.Type("tap UIConversations(Clone)");
                 // The build button opens the shop on the house alone.
@@ -83,9 +90,33 @@ namespace Game.Tests.Jobs
                 Assert.Contains("command buy_building {\"building\":\"house\",\"cell\":35}", output);
                 Assert.Contains("command action {\"action\":\"tutorial_0_house_placed\"}", output);
 
-                // The house stands once built: the map opens with its first talk.
-                Assert.Contains("screen UIMapScreenView initialised", session.Type("wait 5"));
+                // Once the house stands ("02", and "03" at once), the talk asks for the gold storage alone.
+                Assert.Contains("\"Gold needs a storage. Tap the build button.\"", session.Type("wait 3") + session.Type("look"));
+                session.Type("tap build_button(Clone)");
+                session.Type("tap ShopItem_economics_3/IpadItem");
+                session.Type("tap accept_button");
+                output = session.Type("wait 3");
+                Assert.Contains("command buy_building {\"building\":\"storage_gold\",\"cell\":36}", output);
+                Assert.Contains("command action {\"action\":\"tutorial_0_storage_gold_placed\"}", output);
+
+                // The storage stands ("04", "05"): the resources' full-screen helper, then the coop's food.
+                Assert.NotNull(Object.FindObjectOfType<UiTutorialFullscreenHelper>());
+                session.Type("wait 4");
+                session.Type("tap tutorial_fullscreen_helper_resources(Clone)/ScreenCollider");
+                Assert.Contains("\"The chicken coop has food for us. Tap the food to collect it.\"", session.Type("wait 1") + session.Type("look"));
+                output = session.Type("tap collect_tooltip") + session.Type("wait 1");
+                Assert.Contains("command collect_building {\"building\":\"chicken_coop\",\"building_id\":\"2\"}", output);
+                Assert.Equal(240, session.StateManager.Player.LimitedResources["food"].Amount);
+
+                // The coop's tap shows the map button, whose tap opens the map with its first talk.
+                session.Type("tap UIConversations(Clone)");
+                session.Type("tap cell:29");
+                session.Type("wait 1");
+                Assert.Contains("screen UIMapScreenView initialised", session.Type("tap map_button(Clone)") + session.Type("wait 3"));
                 Assert.Contains("UIConversations(Clone) \"This is the sea map. Beat the pirates on the first island!\"", session.Type("look"));
+                var chain = (ChainTrigger)((StartRequirementTrigger)session.StateManager.Player.Tutorials["1"].Trigger).Trigger;
+                Assert.True(chain.Triggers["05"].IsCompleted());
+                Assert.True(chain.Triggers["06"].IsAvailable() && !chain.Triggers["06"].IsCompleted());
             }
         }
 
