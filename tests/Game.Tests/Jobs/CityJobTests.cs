@@ -12,7 +12,7 @@ namespace Game.Tests.Jobs
     /// <summary>
     /// The city builder and its citizens (city.md), driven by typed input on the returning player
     /// (data/returning_player.json): the townhall on 19, the tavern on 49, a house on 22, a gold mine on 35, a food
-    /// farm on 37, a tower on 53; 500 gold, 200 crystals, one builder bought and a second one for sale.
+    /// farm on 37, a watch tower on 53; 500 gold, 200 crystals, one builder bought and a second one for sale.
     /// </summary>
     public class CityJobTests
     {
@@ -64,7 +64,7 @@ namespace Game.Tests.Jobs
                 session.Type("drag tower 66 0");
 
                 Assert.Contains("\\u0022cell\\u0022:54", Command(session, "move_buildings"));
-                Assert.Equal(new[] { 54 }, Buildings(session, "tower")[0].Cells);
+                Assert.Equal(new[] { 54 }, Buildings(session, "watch_tower")[0].Cells);
                 Assert.True(session.StateManager.Player.BuilderMaps["0"].Cells["53"].Free());
             }
         }
@@ -79,8 +79,8 @@ namespace Game.Tests.Jobs
                 session.Type("tap building_menu_button_inventory(Clone)");
                 session.Type("tap InventorySaveButtonPlacer/button_Medium_TextPrice(Clone)");
 
-                Assert.Contains("\\u0022building\\u0022:\\u0022tower\\u0022", Command(session, "remove_buildings"));
-                Assert.Empty(Buildings(session, "tower")[0].Cells);
+                Assert.Contains("\\u0022building\\u0022:\\u0022watch_tower\\u0022", Command(session, "remove_buildings"));
+                Assert.Empty(Buildings(session, "watch_tower")[0].Cells);
                 Assert.True(session.StateManager.Player.BuilderMaps["0"].Cells["53"].Free());
                 // The tower's defence point comes back.
                 Assert.Equal(5, session.StateManager.Player.LimitedResources["buildings"].Amount);
@@ -115,7 +115,7 @@ namespace Game.Tests.Jobs
 
                 Assert.Equal("{\"construction\":\"0\"}", Command(session, "speedup_upgrade_building"));
                 Assert.Equal("{\"construction\":\"0\"}", Command(session, "complete_upgrade_building"));
-                Assert.Equal("1", Buildings(session, "tower")[0].Level.Id);
+                Assert.Equal("1", Buildings(session, "watch_tower")[0].Level.Id);
                 Assert.InRange(session.StateManager.Player.StaticResources["crystals"].Amount, 185, 189);
             }
         }
@@ -150,7 +150,7 @@ namespace Game.Tests.Jobs
                 session.Type(Skip);
 
                 Assert.Equal("{\"construction\":\"0\"}", Command(session, "speedup_upgrade_building"));
-                Assert.Equal("1", Buildings(session, "tower")[0].Level.Id);
+                Assert.Equal("1", Buildings(session, "watch_tower")[0].Level.Id);
                 Assert.Equal("{\"building\":\"house\",\"building_id\":\"3\"}", Command(session, "start_upgrade_building"));
                 Assert.True(Buildings(session, "house")[0].CheckIsUnderConstruction());
             }
@@ -232,7 +232,7 @@ namespace Game.Tests.Jobs
             session.Type("tap tower");
             session.Type("tap building_menu_button_upgrade(Clone)");
             session.Type(Upgrade);
-            Assert.True(Buildings(session, "tower")[0].CheckIsUnderConstruction());
+            Assert.True(Buildings(session, "watch_tower")[0].CheckIsUnderConstruction());
         }
 
         static Building[] Buildings(Session session, string template)

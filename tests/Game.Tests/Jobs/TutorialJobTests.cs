@@ -22,7 +22,11 @@ namespace Game.Tests.Jobs
     /// talk tutorial_go_to_map, the coop's food tooltip (collect_tooltip) and the map button; after it the map's talks, each trigger finished by
     /// the battle that it asks for (zone 0's battles 0 and 1, zone 1's battle 0), and the last trigger "12", the town
     /// hall's upgrade. Zone 0's battle 1 (two moves, nine reds) marks its tutorial swaps (highlight_cells): cell 34 to
-    /// 35, a red cross of seven, then cell 58 down, a red line. data/tutorial_map_player.json is at the last map talk, with the house built.
+    /// 35, a red cross of seven, then cell 58 down, a red line. data/tutorial_map_player.json is at the map talk before zone 1's battle 0, with the house built.
+    /// Trigger "09" follows that battle: the victory's continue opens the map's third talk, home the fence scene
+    /// (prefabs tutorial_pirate_ship, tutorial_avatar; talk tutorial_builder_build_watch_tower_talk), the shop locked to
+    /// the watch tower (builder building "watch_tower", 150 gold, built in 3 s); its last step makes the action
+    /// tutorial_0_watch_tower_placed that completes "09". Trigger "10" completes when the tower stands.
     /// data/tutorial_pvp_player.json is at trigger "11", the PvP preparation, with hero 0 hired and one hammer: the tavern's
     /// hero finds the tutorial opponent (tutorials_view "0"'s tutorial_player, Gorm's city, so the swaps of PvpJobTests win),
     /// the hammer's use gives the rating (action tutorial_0_pvp_battle) that completes "11", and the victory's button
@@ -121,7 +125,7 @@ namespace Game.Tests.Jobs
         }
 
         [Fact]
-        public void MapTalk_ItsBattleWon_ThenTheTownHallsUpgrade_CompletesTheTutorial()
+        public void FenceScene_AfterZone1sBattle_HomeOpensIt_TheWatchTowerIsPlacedAndBuilt_ThenThePvpPreparationIsAvailable()
         {
             using (var session = Session.Start("tutorial_map_player.json"))
             {
@@ -135,8 +139,33 @@ namespace Game.Tests.Jobs
                 session.Type("drag cell:51 -40 0");
                 var output = session.Type("wait 10") + session.Type("wait 5");
                 Assert.Contains("\"zone\":\"1\",\"battle\":\"0\"", output);
-                Assert.Contains("screen UIMainScreenView initialised", output);
+                Assert.Contains("dialog UIVictoryDialog", output);
 
+                // The victory's continue (after the rating) opens the map with its third talk.
+                session.Type("tap ContinueBigButtonPlacer/button_Large_TextPrice(Clone)");
+                session.Type("tap ContinueButtonPlacer/button_Medium_TextPrice(Clone)");
+                session.Type("wait 3");
+                Assert.Contains("UIConversations(Clone) \"Pirates are sailing for our island, chief! Home, quickly!\"", session.Type("look"));
+                session.Type("tap UIConversations(Clone)");
+
+                // Home opens the fence scene: the pirate ship with the tutorial's avatar, the camera slides down.
+                output = session.Type("tap home_button(Clone)") + session.Type("wait 5");
+                Assert.Contains("screen UIMainScreenView initialised", output);
+                Assert.Equal("tutorial_pirate_ship(Clone)", Object.FindObjectOfType<TutorialAvatarController>().transform.parent.parent.name);
+                Assert.Equal(Vector3.zero, session.StateManager.Display.GameCamera.transform.localPosition);
+                Assert.Contains("\"We need a watch tower. Tap the build button.\"", session.Type("look"));
+
+                session.Type("tap build_button(Clone)");
+                session.Type("tap defence_button");
+                session.Type("tap ShopItem_defence_0/IpadItem");
+                output = session.Type("tap accept_button") + session.Type("wait 1");
+                Assert.Contains("\"The builders will finish it in a moment.\"", session.Type("look"));
+
+                // Once the tapped tower stands, trigger "10" is completed.
+                output += session.Type("tap tower") + session.Type("wait 4");
+                Assert.Contains("command buy_building {\"building\":\"watch_tower\",\"cell\":35}", output);
+                Assert.Contains("command action {\"action\":\"tutorial_0_watch_tower_placed\"}", output);
+                Assert.True(Trigger(session, "10").IsCompleted());
                 Assert.True(Trigger(session, "11").IsAvailable());
             }
         }

@@ -1317,7 +1317,8 @@ namespace Assets.game.modelsView.tutorials
         }
 
         /// <summary>
-        /// Opens the map with markers locked and the third map talk.
+        /// Opens the map with markers locked and the third map talk. The step ends once the map
+        /// is up, so that the next step finds it.
         /// </summary>
         private void Tutorial0Step90()
         {
@@ -1328,9 +1329,7 @@ namespace Assets.game.modelsView.tutorials
                                                                     {
                                                                         { "lockMapMarkers", true },
                                                                         { "showTalkDialog", "tutorial_global_map_talk_3" }
-                                                                    }, null);
-
-            this.ActiveStep = false;
+                                                                    }, () => this.ActiveStep = false);
         }
 
         private void Tutorial0Step91()
