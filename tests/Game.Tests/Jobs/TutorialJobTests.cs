@@ -16,7 +16,7 @@ namespace Game.Tests.Jobs
     /// the bundle "comix1-3" (type "bundle", data/bundles/comix1-3) that the start-up loader downloads. The tutorial
     /// battles tut_0 and tut_1 of zone 0 are won by one swap next to their tower (cell 51 to 50); at the first move
     /// only cells 50 and 51 may move (tutorial_unlock_cells). data/tutorial_city_player.json is that player with both
-    /// battles won and a chicken coop (cell 29, its food due), at the city's trigger "02" (the first house); once the house
+    /// battles won, its chicken coop (cell 29) with its food due, at the city's trigger "02" (the first house); once the house
     /// stands "03" ends at once and "04" asks for the gold storage (builder_maps storage_gold, the shop's economics item 3),
     /// whose standing ends "04" and "05" and opens "06": the full-screen helper tutorial_fullscreen_helper_resources, then the
     /// talk tutorial_go_to_map, the coop's food tooltip (collect_tooltip) and the map button; after it the map's talks, each trigger finished by
