@@ -118,9 +118,8 @@ namespace Game.Tests.Jobs
                 session.Type("wait 1");
                 Assert.Contains("screen UIMapScreenView initialised", session.Type("tap map_button(Clone)") + session.Type("wait 3"));
                 Assert.Contains("UIConversations(Clone) \"This is the sea map. Beat the pirates on the first island!\"", session.Type("look"));
-                var chain = (ChainTrigger)((StartRequirementTrigger)session.StateManager.Player.Tutorials["1"].Trigger).Trigger;
-                Assert.True(chain.Triggers["05"].IsCompleted());
-                Assert.True(chain.Triggers["06"].IsAvailable() && !chain.Triggers["06"].IsCompleted());
+                Assert.True(Trigger(session, "05").IsCompleted());
+                Assert.True(Trigger(session, "06").IsAvailable() && !Trigger(session, "06").IsCompleted());
             }
         }
 
