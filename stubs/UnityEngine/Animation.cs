@@ -1,7 +1,7 @@
 // Stands in for the Unity engine: Animator (parameters, triggers and the state that Play sets), the animator
 // controllers, and the legacy Animation with its clips. Nothing is animated: a clip of a placeholder has no
 // length, so Play ends at once unless the clip was given a length; a clip's events are sent to the object
-// as play passes their times, and a legacy clip's "actives" show or hide objects under it as it starts. An
+// as play passes their times, and a clip's "actives" show or hide objects under it as it starts. An
 // Animator's states are its clips, by name: a state plays its clip when Play names it, a trigger of its name
 // is set or, for its defaultState, once it is enabled, and sends the clip's events the same way.
 using System;
@@ -145,6 +145,12 @@ namespace UnityEngine
 
         void Begin(AnimationClip c)
         {
+            foreach (AnimationActiveCurve curve in (object)c != null ? c.actives ?? new AnimationActiveCurve[0] : new AnimationActiveCurve[0])
+            {
+                Transform t = transform.Find(curve.path);
+                if (t != null)
+                    t.gameObject.SetActive(curve.active);
+            }
             playing = c;
             playStart = Time.time;
             nextEvent = 0;
@@ -183,7 +189,7 @@ namespace UnityEngine
         public float time;
     }
 
-    // An object under the animated one (path from it) that a legacy Animation's clip shows or hides as it starts:
+    // An object under the animated one (path from it) that an Animation's or Animator's clip shows or hides as it starts:
     // the curve of its active state.
     [Serializable]
     public sealed class AnimationActiveCurve

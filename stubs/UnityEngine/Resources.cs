@@ -32,7 +32,7 @@
 //   - the "clips" of an Animation or an Animator: [{"name": "Building_Drop", "length": 0.5, "events":
 //     [{"functionName": "OnSetCell", "time": 0.5}]}]. Animation.Play(name), Animator.Play(state) and
 //     Animator.SetTrigger(state) play the clip of that name, which sends each event's function to the object
-//     as play passes its time; a legacy Animation's clip may also show or hide objects under it as it starts:
+//     as play passes its time; a clip may also show or hide objects under it as it starts:
 //     "actives": [{"path": "Visit", "active": true}]. An Animator's "defaultState" names the clip that it plays
 //     once it is enabled.
 // - A ScriptableObject type: "<path>.asset.json", an object of field values as above.
