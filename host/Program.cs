@@ -253,7 +253,11 @@ namespace Host
                     return true;
                 }
 
-                if (command == "tap")
+                if (command != "type" && TapTarget(found, point) == null)
+                {
+                    output.WriteLine(words[1] + " is switched off (its colliders are off): the touch reaches nothing");
+                }
+                else if (command == "tap")
                 {
                     Tap(found, point);
                 }
@@ -360,7 +364,7 @@ namespace Host
         /// </summary>
         static void Tap(GameObject found, Vector3 point)
         {
-            var target = TapTarget(found);
+            var target = TapTarget(found, point);
             Press(target, point);
             RunFrames(() => false, 1);
             Release(target, point, true);
@@ -374,7 +378,7 @@ namespace Host
         static void Drag(GameObject found, Vector3 point, Vector3 delta)
         {
             const int Steps = 10;
-            var target = TapTarget(found);
+            var target = TapTarget(found, point);
             Press(target, point);
             RunFrames(() => false, 1);
             for (int step = 1; step <= Steps; step++)
@@ -518,9 +522,8 @@ namespace Host
             {
                 string name = Path(go);
                 var labels = Labels(go).Select(l => "\"" + l.text.Replace("\n", " ") + "\"");
-                var colliders = go.GetComponents<Collider>();
                 output.WriteLine("  " + string.Join(" ", new[] { name }.Concat(labels))
-                    + (colliders.Length > 0 && colliders.All(c => !c.enabled) ? " (off)" : string.Empty));
+                    + (SwitchedOff(go) ? " (off)" : string.Empty));
             }
         }
 
@@ -607,6 +610,13 @@ namespace Host
             return false;
         }
 
+        // Colliders are on the object and all of them are switched off.
+        static bool SwitchedOff(GameObject go)
+        {
+            var colliders = go.GetComponents<Collider>();
+            return colliders.Length > 0 && colliders.All(c => !c.enabled);
+        }
+
         // What a touch on the object reaches: the object when it takes taps, else the first object under
         // it that does, else the nearest one above it.
         static GameObject TapTarget(GameObject go)
@@ -631,6 +641,14 @@ namespace Host
             }
 
             return go;
+        }
+
+        // UICamera raycasts only enabled colliders: through a target whose colliders are all switched off
+        // the touch reaches the last shown object with an enabled collider at the point, else nothing (null).
+        static GameObject TapTarget(GameObject go, Vector3 point)
+        {
+            var target = TapTarget(go);
+            return SwitchedOff(target) ? Shown().Where(other => other != target && Hit(other, point)).LastOrDefault() : target;
         }
 
         // The labels of the object and of the objects under it that take no tap of their own.

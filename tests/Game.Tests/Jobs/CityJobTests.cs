@@ -56,6 +56,26 @@ namespace Game.Tests.Jobs
         }
 
         [Fact]
+        public void Buy_OverAnOccupiedCell_AcceptIsOff_TillTheBuildingIsOnAFreeOne()
+        {
+            using (var session = Session.Start("returning_player.json"))
+            {
+                session.Type("tap build_button(Clone)");
+                session.Type("tap economics_button");
+                session.Type("tap ShopItem_economics_3/IpadItem");
+                // Onto the food farm's cell 37: Accept's collider is off, so its tap reaches nothing of the builder.
+                session.Type("drag DragObjectPlace/building_storage_gold(Clone)/Tilt/storage_gold 140 0");
+                session.Type("tap accept_button");
+                session.Type("wait 2");
+                Assert.DoesNotContain(session.Server.Commands, c => c.Key == "buy_building");
+
+                session.Type("drag DragObjectPlace/building_storage_gold(Clone)/Tilt/storage_gold 140 0");
+                session.Type("tap accept_button");
+                Assert.Equal("{\"building\":\"storage_gold\",\"cell\":38}", Command(session, "buy_building"));
+            }
+        }
+
+        [Fact]
         public void Move_ATappedBuildingDraggedOneCellRight()
         {
             using (var session = Session.Start("returning_player.json"))

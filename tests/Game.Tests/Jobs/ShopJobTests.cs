@@ -140,7 +140,7 @@ namespace Game.Tests.Jobs
                 Assert.Contains("dialog UiStarterPackView", session.Type("tap buy_starterpack_button"));
                 var look = session.Type("look");
                 Assert.Contains("buy_starter_pack_button(Clone)", look);
-                Assert.Contains("UIConversations(Clone) \"conversation-show_starter_pack_0\"", look);
+                Assert.Contains("UIConversations(Clone) \"A starter pack for a new chief: crystals, gold and food at a bargain.\"", look);
                 // Crystals, gold and food; the pack's own marker is hidden.
                 Assert.Equal(3, Object.FindObjectsOfType<UiStarterPackItem>().Length);
 

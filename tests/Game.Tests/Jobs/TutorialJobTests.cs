@@ -184,6 +184,9 @@ namespace Game.Tests.Jobs
                 var screen = Assert.IsType<UiPvPScreenView>(session.StateManager.Display.CurrentScreen);
                 Assert.True(screen.TutorialBattle);
                 Assert.Equal("angry_neeson52", screen.GetCurrentBattle().OpponentId);
+                // The scenario (tutorial_pvp_screen_scenario's step 0) hides the next opponent and quit buttons.
+                Assert.Contains("next_opponent_button(Clone) is not on the screen", session.Type("tap next_opponent_button(Clone)"));
+                Assert.Contains("quit_button(Clone) is not on the screen", session.Type("tap quit_button(Clone)"));
 
                 // The start and the booster that the steps mark; then Gorm's city (pvp_maps_view 0) falls to the swaps.
                 session.Type("tap button_Medium_TextPrice(Clone)");
