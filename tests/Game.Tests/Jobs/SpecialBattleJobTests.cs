@@ -9,8 +9,8 @@ using Xunit;
 namespace Game.Tests.Jobs
 {
     /// <summary>
-    /// The special battle and the level helper of zone 2, driven by typed input on data/special_battle_player.json
-    /// (the returning player with zone 1 won, five hearts, 200 crystals). Battle 0 has the battle action damage_x2:
+    /// The special battle and the level helper of zone 3, driven by typed input on data/special_battle_player.json
+    /// (the returning player with zones 1 and 2 won, five hearts, 200 crystals). Battle 0 has the battle action damage_x2:
     /// its special start buys a damage_x2 for 10 crystals (buy_damage_x2) and spends it (use_damage_x2) for a
     /// damage modifier of 2. Its townhall at cell 67 has 7 hp in PvE; cell 51 one left lines three up beside it.
     /// Battle 1 has the helper window match3helper_tower and the talk level_helper_tower_talk.
@@ -31,7 +31,7 @@ namespace Game.Tests.Jobs
 
                 session.Type("tap LevelSpecial_Button(Clone)");
                 session.Type("wait 4");
-                Assert.Equal("{\"pve_map\":\"0\",\"zone\":\"2\",\"battle\":\"0\"}", session.Server.Commands.Last(c => c.Key == "begin_battle").Value);
+                Assert.Equal("{\"pve_map\":\"0\",\"zone\":\"3\",\"battle\":\"0\"}", session.Server.Commands.Last(c => c.Key == "begin_battle").Value);
                 Assert.Equal(3, SwapBesideTheTownhall(session));
 
                 session.Type("tap quit_button(Clone)");
