@@ -253,17 +253,18 @@ namespace Host
                     return true;
                 }
 
-                if (command != "type" && TapTarget(found, point) == null)
+                var target = command == "type" ? found : TapTarget(found, point);
+                if (target == null)
                 {
                     output.WriteLine(words[1] + " is switched off (its colliders are off): the touch reaches nothing");
                 }
                 else if (command == "tap")
                 {
-                    Tap(found, point);
+                    Tap(target, point);
                 }
                 else if (command == "drag")
                 {
-                    Drag(found, point, new Vector3(dx, dy, 0));
+                    Drag(target, point, new Vector3(dx, dy, 0));
                 }
                 else if (!Enter(found, words[2]))
                 {
@@ -359,12 +360,11 @@ namespace Host
         }
 
         /// <summary>
-        /// A touch and release of the object, as NGUI's UICamera sends them to what the touch hits:
+        /// A touch and release of what the touch reaches (TapTarget), as NGUI's UICamera sends them:
         /// OnPress(true), a frame, OnPress(false) and OnClick.
         /// </summary>
-        static void Tap(GameObject found, Vector3 point)
+        static void Tap(GameObject target, Vector3 point)
         {
-            var target = TapTarget(found, point);
             Press(target, point);
             RunFrames(() => false, 1);
             Release(target, point, true);
@@ -375,10 +375,9 @@ namespace Host
         /// then OnDrag with each step, the mouse following), and the release (OnDragEnd, OnPress(false),
         /// OnDrop on what is under the pointer).
         /// </summary>
-        static void Drag(GameObject found, Vector3 point, Vector3 delta)
+        static void Drag(GameObject target, Vector3 point, Vector3 delta)
         {
             const int Steps = 10;
-            var target = TapTarget(found, point);
             Press(target, point);
             RunFrames(() => false, 1);
             for (int step = 1; step <= Steps; step++)

@@ -1,6 +1,8 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
+using Assets.framework.models.buildings;
 using System.Reflection;
 using Assets.game.stateManager;
 using Assets.game.views;
@@ -162,6 +164,25 @@ namespace Game.Tests
 
             Assert.True(Exceptions.Count == before, "\"" + line + "\" threw: " + string.Join("\n", Exceptions.GetRange(before, Exceptions.Count - before)));
             return written.ToString();
+        }
+
+        /// <summary>
+        /// The parameters of the last command of that name that reached the server stand-in, once count of them
+        /// have (the game sends its commands in packages on a one-second tick, each after the answer to the one
+        /// before); frames run till then, ten seconds at most.
+        /// </summary>
+        public string Command(string name, int count = 1)
+        {
+            Program.RunFrames(() => Server.Commands.Count(c => c.Key == name) >= count, 600);
+            return Server.Commands.LastOrDefault(c => c.Key == name).Value;
+        }
+
+        /// <summary>
+        /// The player's buildings of that template on the city's map.
+        /// </summary>
+        public Building[] Buildings(string template)
+        {
+            return StateManager.Player.BuilderMaps["0"].Buildings[template].GetCollection().Select(b => (Building)b.Value).ToArray();
         }
 
         public void Dispose()

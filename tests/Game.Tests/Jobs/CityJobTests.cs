@@ -1,5 +1,4 @@
 using System.Linq;
-using Assets.framework.models.buildings;
 using Assets.game.views;
 using Assets.game.views.Builder;
 using Assets.NavCitizens.CityManager;
@@ -44,8 +43,8 @@ namespace Game.Tests.Jobs
                 session.Type("drag DragObjectPlace/building_house(Clone)/Tilt/house 0 -140");
                 session.Type("tap accept_button");
 
-                Assert.Equal("{\"building\":\"house\",\"cell\":44}", Command(session, "buy_building"));
-                var houses = Buildings(session, "house");
+                Assert.Equal("{\"building\":\"house\",\"cell\":44}", session.Command("buy_building"));
+                var houses = session.Buildings("house");
                 Assert.Equal(2, houses.Length);
                 Assert.Equal(new[] { 44 }, houses[1].Cells);
                 Assert.Equal(400, session.StateManager.Player.LimitedResources["gold"].Amount);
@@ -71,7 +70,7 @@ namespace Game.Tests.Jobs
 
                 session.Type("drag DragObjectPlace/building_storage_gold(Clone)/Tilt/storage_gold 140 0");
                 session.Type("tap accept_button");
-                Assert.Equal("{\"building\":\"storage_gold\",\"cell\":38}", Command(session, "buy_building"));
+                Assert.Equal("{\"building\":\"storage_gold\",\"cell\":38}", session.Command("buy_building"));
             }
         }
 
@@ -83,8 +82,8 @@ namespace Game.Tests.Jobs
                 session.Type("tap tower");
                 session.Type("drag tower 66 0");
 
-                Assert.Contains("\\u0022cell\\u0022:54", Command(session, "move_buildings"));
-                Assert.Equal(new[] { 54 }, Buildings(session, "watch_tower")[0].Cells);
+                Assert.Contains("\\u0022cell\\u0022:54", session.Command("move_buildings"));
+                Assert.Equal(new[] { 54 }, session.Buildings("watch_tower")[0].Cells);
                 Assert.True(session.StateManager.Player.BuilderMaps["0"].Cells["53"].Free());
             }
         }
@@ -99,8 +98,8 @@ namespace Game.Tests.Jobs
                 session.Type("tap building_menu_button_inventory(Clone)");
                 session.Type("tap InventorySaveButtonPlacer/button_Medium_TextPrice(Clone)");
 
-                Assert.Contains("\\u0022building\\u0022:\\u0022watch_tower\\u0022", Command(session, "remove_buildings"));
-                Assert.Empty(Buildings(session, "watch_tower")[0].Cells);
+                Assert.Contains("\\u0022building\\u0022:\\u0022watch_tower\\u0022", session.Command("remove_buildings"));
+                Assert.Empty(session.Buildings("watch_tower")[0].Cells);
                 Assert.True(session.StateManager.Player.BuilderMaps["0"].Cells["53"].Free());
                 // The tower's defence point comes back.
                 Assert.Equal(5, session.StateManager.Player.LimitedResources["buildings"].Amount);
@@ -115,11 +114,11 @@ namespace Game.Tests.Jobs
                 session.Type("tap cell:22");
                 Assert.Contains("dialog UIBuildingUpgradeView", session.Type("tap building_menu_button_upgrade(Clone)"));
                 session.Type(Upgrade);
-                Assert.Equal("{\"building\":\"house\",\"building_id\":\"3\"}", Command(session, "start_upgrade_building"));
+                Assert.Equal("{\"building\":\"house\",\"building_id\":\"3\"}", session.Command("start_upgrade_building"));
                 Assert.Equal(350, session.StateManager.Player.LimitedResources["gold"].Amount);
 
-                Assert.Equal("{\"construction\":\"0\"}", Command(session, "complete_upgrade_building"));
-                Assert.Equal("1", Buildings(session, "house")[0].Level.Id);
+                Assert.Equal("{\"construction\":\"0\"}", session.Command("complete_upgrade_building"));
+                Assert.Equal("1", session.Buildings("house")[0].Level.Id);
             }
         }
 
@@ -133,9 +132,9 @@ namespace Game.Tests.Jobs
                 Assert.Contains("dialog UiSkipRequirement", session.Type("tap building_menu_button_upgrade_speedup(Clone)"));
                 session.Type(Skip);
 
-                Assert.Equal("{\"construction\":\"0\"}", Command(session, "speedup_upgrade_building"));
-                Assert.Equal("{\"construction\":\"0\"}", Command(session, "complete_upgrade_building"));
-                Assert.Equal("1", Buildings(session, "watch_tower")[0].Level.Id);
+                Assert.Equal("{\"construction\":\"0\"}", session.Command("speedup_upgrade_building"));
+                Assert.Equal("{\"construction\":\"0\"}", session.Command("complete_upgrade_building"));
+                Assert.Equal("1", session.Buildings("watch_tower")[0].Level.Id);
                 Assert.InRange(session.StateManager.Player.StaticResources["crystals"].Amount, 185, 189);
             }
         }
@@ -151,8 +150,8 @@ namespace Game.Tests.Jobs
                 Assert.Contains("dialog UiSkipRequirement", session.Type(Upgrade));
                 session.Type(Skip);
 
-                Assert.Equal("{\"converter\":\"gold\",\"amount\":100}", Command(session, "converter"));
-                Assert.Equal("{\"building\":\"townhall\",\"building_id\":\"1\"}", Command(session, "start_upgrade_building"));
+                Assert.Equal("{\"converter\":\"gold\",\"amount\":100}", session.Command("converter"));
+                Assert.Equal("{\"building\":\"townhall\",\"building_id\":\"1\"}", session.Command("start_upgrade_building"));
                 Assert.Equal(190, session.StateManager.Player.StaticResources["crystals"].Amount);
                 Assert.Equal(0, session.StateManager.Player.LimitedResources["gold"].Amount);
             }
@@ -169,10 +168,10 @@ namespace Game.Tests.Jobs
                 Assert.Contains("dialog UiSkipRequirement", session.Type(Upgrade));
                 session.Type(Skip);
 
-                Assert.Equal("{\"construction\":\"0\"}", Command(session, "speedup_upgrade_building"));
-                Assert.Equal("1", Buildings(session, "watch_tower")[0].Level.Id);
-                Assert.Equal("{\"building\":\"house\",\"building_id\":\"3\"}", Command(session, "start_upgrade_building"));
-                Assert.True(Buildings(session, "house")[0].CheckIsUnderConstruction());
+                Assert.Equal("{\"construction\":\"0\"}", session.Command("speedup_upgrade_building"));
+                Assert.Equal("1", session.Buildings("watch_tower")[0].Level.Id);
+                Assert.Equal("{\"building\":\"house\",\"building_id\":\"3\"}", session.Command("start_upgrade_building"));
+                Assert.True(session.Buildings("house")[0].CheckIsUnderConstruction());
             }
         }
 
@@ -199,10 +198,10 @@ namespace Game.Tests.Jobs
             {
                 session.Type("tap cell:35");
 
-                Assert.Equal("{\"building\":\"gold_mine\",\"building_id\":\"4\"}", Command(session, "collect_building"));
+                Assert.Equal("{\"building\":\"gold_mine\",\"building_id\":\"4\"}", session.Command("collect_building"));
                 Assert.Equal(540, session.StateManager.Player.LimitedResources["gold"].Amount);
                 // Emptied, the mine fills again by 10 every 2 seconds.
-                Assert.InRange(Buildings(session, "gold_mine")[0].DynamicRenewableResource.Amount, 0, 10);
+                Assert.InRange(session.Buildings("gold_mine")[0].DynamicRenewableResource.Amount, 0, 10);
             }
         }
 
@@ -214,7 +213,7 @@ namespace Game.Tests.Jobs
                 Assert.Contains("dialog UIExtraBuildersView", session.Type("tap UiExtraBuilderResourceView(Clone)/BuyButtonPlacer/buy_button(Clone)"));
                 session.Type("tap ButtonPlacer/button_Large_TextPrice(Clone)");
 
-                Assert.Equal("{\"construction\":\"1\"}", Command(session, "construction_buy"));
+                Assert.Equal("{\"construction\":\"1\"}", session.Command("construction_buy"));
                 Assert.True(session.StateManager.Player.BuilderMaps["0"].CurrentConstructions["1"].Bought);
                 Assert.Equal(170, session.StateManager.Player.StaticResources["crystals"].Amount);
             }
@@ -239,7 +238,7 @@ namespace Game.Tests.Jobs
                 Assert.NotEqual(before, walker.NavAgentGo.transform.localPosition);
 
                 session.Type("tap Chicken_00");
-                Assert.Equal("{\"action\":\"collect_food\"}", Command(session, "action"));
+                Assert.Equal("{\"action\":\"collect_food\"}", session.Command("action"));
                 Assert.Equal(505, session.StateManager.Player.LimitedResources["food"].Amount);
                 Assert.Equal(1, session.StateManager.Player.ExpiringResources["collect_food"].Amount);
                 // The chicken dies and is gone.
@@ -252,20 +251,7 @@ namespace Game.Tests.Jobs
             session.Type("tap tower");
             session.Type("tap building_menu_button_upgrade(Clone)");
             session.Type(Upgrade);
-            Assert.True(Buildings(session, "watch_tower")[0].CheckIsUnderConstruction());
-        }
-
-        static Building[] Buildings(Session session, string template)
-        {
-            return session.StateManager.Player.BuilderMaps["0"].Buildings[template].GetCollection().Select(b => (Building)b.Value).ToArray();
-        }
-
-        // The parameters of the last command of that name that reached the server stand-in, once one has (the game
-        // sends its commands in packages on a one-second tick, each after the answer to the one before).
-        static string Command(Session session, string name)
-        {
-            Program.RunFrames(() => session.Server.Commands.Any(c => c.Key == name), 600);
-            return session.Server.Commands.LastOrDefault(c => c.Key == name).Value;
+            Assert.True(session.Buildings("watch_tower")[0].CheckIsUnderConstruction());
         }
     }
 }

@@ -1,9 +1,7 @@
 using System.Linq;
-using Assets.framework.models.buildings;
 using Assets.game.views;
 using Assets.game.views.Builder;
 using Assets.game.views.Field.ElementsViews;
-using Host;
 using UnityEngine;
 using Xunit;
 
@@ -36,7 +34,7 @@ namespace Game.Tests.Jobs
                 session.Type("tap accept_button");
                 session.Type("wait 3");
 
-                Command(session, "complete_upgrade_building", 4);
+                session.Command("complete_upgrade_building", 4);
                 Assert.Equal(new[]
                 {
                     "{\"building\":\"storage_gold\",\"cell\":36}",
@@ -44,8 +42,8 @@ namespace Game.Tests.Jobs
                     "{\"building\":\"storage_gold_illusion\",\"cell\":33}",
                     "{\"building\":\"storage_food_illusion\",\"cell\":38}"
                 }, session.Server.Commands.Where(c => c.Key == "buy_building").Select(c => c.Value));
-                Assert.Equal(new[] { 33 }, Buildings(session, "storage_gold_illusion")[0].Cells);
-                Assert.Equal(new[] { 38 }, Buildings(session, "storage_food_illusion")[0].Cells);
+                Assert.Equal(new[] { 33 }, session.Buildings("storage_gold_illusion")[0].Cells);
+                Assert.Equal(new[] { 38 }, session.Buildings("storage_food_illusion")[0].Cells);
                 Assert.Equal(150, session.StateManager.Player.LimitedResources["gold"].Amount);
                 Assert.Equal(450, session.StateManager.Player.LimitedResources["food"].Amount);
                 // Both placed, the builder's HUD offers neither again.
@@ -67,10 +65,10 @@ namespace Game.Tests.Jobs
                 Assert.Equal("illusion_builder", Assert.Single(Object.FindObjectsOfType<UiInventoryItemView>()).BuildingTemplate.Id);
                 session.Type("tap InventorySaveButtonPlacer/button_Medium_TextPrice(Clone)");
 
-                var removed = Command(session, "remove_buildings", 1);
+                var removed = session.Command("remove_buildings");
                 Assert.Contains("\\u0022building\\u0022:\\u0022storage_gold_illusion\\u0022", removed);
                 Assert.Contains("\\u0022building\\u0022:\\u0022storage_food_illusion\\u0022", removed);
-                Assert.Empty(Buildings(session, "storage_gold_illusion")[0].Cells);
+                Assert.Empty(session.Buildings("storage_gold_illusion")[0].Cells);
                 Assert.True(session.StateManager.Player.BuilderMaps["0"].Cells["38"].Free());
             }
         }
@@ -100,18 +98,6 @@ namespace Game.Tests.Jobs
             session.Type("tap ShopItem_" + category + "_" + item + "/IpadItem");
             session.Type("tap accept_button");
             session.Type("wait 3");
-        }
-
-        static Building[] Buildings(Session session, string template)
-        {
-            return session.StateManager.Player.BuilderMaps["0"].Buildings[template].GetCollection().Select(b => (Building)b.Value).ToArray();
-        }
-
-        // The parameters of the last command of that name that reached the server stand-in, once count of them have.
-        static string Command(Session session, string name, int count)
-        {
-            Program.RunFrames(() => session.Server.Commands.Count(c => c.Key == name) >= count, 600);
-            return session.Server.Commands.LastOrDefault(c => c.Key == name).Value;
         }
     }
 }

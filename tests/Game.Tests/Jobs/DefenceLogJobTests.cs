@@ -1,7 +1,6 @@
 using System.Linq;
 using Assets.game.views;
 using Assets.game.views.Dialogs;
-using Host;
 using UnityEngine;
 using Xunit;
 
@@ -26,7 +25,7 @@ namespace Game.Tests.Jobs
                 Assert.Contains("4_replays_button \"1\"", session.Type("look"));
                 Assert.Contains("dialog UIOfflineLogView", session.Type("tap 4_replays_button"));
 
-                Assert.Contains("offline_log_ts", Command(session, "save_client_data"));
+                Assert.Contains("offline_log_ts", session.Command("save_client_data"));
                 // The attacker's name comes with get_friends_social.
                 session.Type("wait 2");
                 Assert.Contains("Record_0 \"ui-log_defeat\" \"Gorm\" \"140\"", session.Type("look"));
@@ -70,16 +69,9 @@ namespace Game.Tests.Jobs
                 Assert.DoesNotContain("next_opponent_button", session.Type("look"));
 
                 session.Type("tap button_Medium_TextPrice(Clone)");
-                Assert.Equal("{\"hero\":\"0\"}", Command(session, "begin_pvp"));
+                Assert.Equal("{\"hero\":\"0\"}", session.Command("begin_pvp"));
                 Assert.Equal(1, session.StateManager.Player.IncomingPvp.Items["1001"].Revenged);
             }
-        }
-
-        // The parameters of the last command of that name that reached the server stand-in, once one has.
-        static string Command(Session session, string name)
-        {
-            Program.RunFrames(() => session.Server.Commands.Any(c => c.Key == name), 600);
-            return session.Server.Commands.LastOrDefault(c => c.Key == name).Value;
         }
     }
 }

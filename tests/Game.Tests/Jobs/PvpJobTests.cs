@@ -1,6 +1,5 @@
 using System.Linq;
 using Assets.game.views;
-using Host;
 using Xunit;
 
 namespace Game.Tests.Jobs
@@ -48,7 +47,7 @@ namespace Game.Tests.Jobs
                 session.Type(Attack);
                 session.Type("wait 3");
                 session.Type("tap button_Medium_TextPrice(Clone)");
-                Assert.Equal("{\"hero\":\"0\"}", Command(session, "begin_pvp"));
+                Assert.Equal("{\"hero\":\"0\"}", session.Command("begin_pvp"));
                 // The opening strike on every building plays out first.
                 session.Type("wait 3");
                 session.Type("drag cell:17 40 0");
@@ -61,8 +60,8 @@ namespace Game.Tests.Jobs
                 var look = session.Type("look");
                 Assert.Contains("dialog UIPVPVictoryDialog", look);
                 Assert.Contains("top_list_item(Clone)#1 \"Gorm\" \"140\"", look);
-                Assert.Contains("\"stars\":66", Command(session, "complete_pvp"));
-                Assert.Contains("\\u0022replay\\u0022:", Command(session, "complete_pvp"));
+                Assert.Contains("\"stars\":66", session.Command("complete_pvp"));
+                Assert.Contains("\\u0022replay\\u0022:", session.Command("complete_pvp"));
                 Assert.Equal(132, session.StateManager.Player.StaticResources["pvp"].Amount);
                 Assert.Equal(900, session.StateManager.Player.LimitedResources["gold"].Amount);
 
@@ -70,7 +69,7 @@ namespace Game.Tests.Jobs
                 session.Type("tap pvp_button(Clone)");
                 Assert.Contains("dialog UiSkipRequirement", session.Type(Attack));
                 session.Type("tap SkipButtonPlacer/button_Large_TextPrice(Clone)");
-                Assert.Equal("{\"hero\":\"0\"}", Command(session, "hero_skip_cooldown"));
+                Assert.Equal("{\"hero\":\"0\"}", session.Command("hero_skip_cooldown"));
                 // A fifth of a crystal for each of the cooldown's 60 seconds that are left.
                 Assert.InRange(session.StateManager.Player.StaticResources["crystals"].Amount, 188, 190);
             }
@@ -89,7 +88,7 @@ namespace Game.Tests.Jobs
                 // The confirmation's buttons change places: its yes, "ui-quit", stands on the left.
                 Assert.Contains("dialog UIPVPLooseDialog", session.Type("tap NoButtonPlacer/button_Medium_TextPrice(Clone)"));
 
-                Assert.Contains("\"stars\":0,", Command(session, "complete_pvp"));
+                Assert.Contains("\"stars\":0,", session.Command("complete_pvp"));
                 Assert.Equal(113, session.StateManager.Player.StaticResources["pvp"].Amount);
                 var look = session.Type("look");
                 Assert.Contains("top_list_item(Clone)#2 \"Oona\" \"113\"", look);
@@ -111,13 +110,6 @@ namespace Game.Tests.Jobs
         static UiPvPScreenView Screen(Session session)
         {
             return Assert.IsType<UiPvPScreenView>(session.StateManager.Display.CurrentScreen);
-        }
-
-        // The parameters of the last command of that name that reached the server stand-in, once one has.
-        static string Command(Session session, string name)
-        {
-            Program.RunFrames(() => session.Server.Commands.Any(c => c.Key == name), 600);
-            return session.Server.Commands.LastOrDefault(c => c.Key == name).Value;
         }
     }
 }

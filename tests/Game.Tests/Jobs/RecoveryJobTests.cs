@@ -4,7 +4,6 @@ using System.Text.Json.Nodes;
 using Assets.game.views;
 using Assets.game.views.Builder;
 using Assets.game.views.Map;
-using Host;
 using UnityEngine;
 using Xunit;
 
@@ -54,7 +53,7 @@ namespace Game.Tests.Jobs
         {
             using (var session = Session.Start("interrupted_battle_player.json"))
             {
-                Assert.Equal("{\"pve_map\":\"0\",\"zone\":\"1\",\"battle\":\"0\",\"fuuu_factor\":0,\"seed\":0}", Command(session, "fail_battle"));
+                Assert.Equal("{\"pve_map\":\"0\",\"zone\":\"1\",\"battle\":\"0\",\"fuuu_factor\":0,\"seed\":0}", session.Command("fail_battle"));
                 var pveMap = session.StateManager.Player.PveMaps["0"];
                 Assert.Equal(string.Empty, pveMap.CurrentBattles["0"].CurrentBattleZoneId);
                 // The fail price took the one heart.
@@ -74,14 +73,7 @@ namespace Game.Tests.Jobs
         // The settings that the last save_client_data carried, as the client wrote them.
         static string Saved(Session session)
         {
-            return (string)JsonNode.Parse(Command(session, "save_client_data"))["data"];
-        }
-
-        // The parameters of the last command of that name that reached the server stand-in, once one has.
-        static string Command(Session session, string name)
-        {
-            Program.RunFrames(() => session.Server.Commands.Any(c => c.Key == name), 600);
-            return session.Server.Commands.LastOrDefault(c => c.Key == name).Value;
+            return (string)JsonNode.Parse(session.Command("save_client_data"))["data"];
         }
     }
 }

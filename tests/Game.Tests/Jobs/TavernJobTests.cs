@@ -1,5 +1,4 @@
 using System.Linq;
-using Host;
 using Xunit;
 
 namespace Game.Tests.Jobs
@@ -22,7 +21,7 @@ namespace Game.Tests.Jobs
                 session.Type(string.Format(Card, 3002));
                 session.Type("tap BuyButtonPlace/button_Large_TextPrice(Clone)");
 
-                Assert.Equal("{\"hero\":\"2\"}", Command(session, "hero_buy"));
+                Assert.Equal("{\"hero\":\"2\"}", session.Command("hero_buy"));
                 Assert.True(session.StateManager.Player.Heroes["2"].Bought);
                 Assert.Equal(150, session.StateManager.Player.StaticResources["crystals"].Amount);
                 Assert.Contains("HeroView_3002/ButtonPlace/button_Medium_TextPrice(Clone) \"ui-attack\"", session.Type("look"));
@@ -37,7 +36,7 @@ namespace Game.Tests.Jobs
                 session.Type("tap pvp_button(Clone)");
                 session.Type(string.Format(Card, 1001));
 
-                Assert.Equal("{\"hero\":\"1\"}", Command(session, "hero_hire"));
+                Assert.Equal("{\"hero\":\"1\"}", session.Command("hero_hire"));
                 Assert.True(session.StateManager.Player.Heroes["1"].Hired);
                 Assert.Equal(440, session.StateManager.Player.LimitedResources["gold"].Amount);
                 Assert.Contains("\"get_friend\"", session.Type("wait 3"));
@@ -54,7 +53,7 @@ namespace Game.Tests.Jobs
                 session.Type("tap HeroView_1000/UpgradeButtonPlace/button_Medium_TextPrice(Clone)");
                 session.Type("tap UpgradeButtonPlace/button_Large_TextPrice(Clone)");
 
-                Assert.Equal("{\"hero\":\"0\"}", Command(session, "hero_upgrade"));
+                Assert.Equal("{\"hero\":\"0\"}", session.Command("hero_upgrade"));
                 var hero = session.StateManager.Player.Heroes["0"];
                 Assert.Equal("1", hero.CurrentLevel.Id);
                 Assert.True(hero.InUpgrade());
@@ -65,19 +64,12 @@ namespace Game.Tests.Jobs
                 Assert.Contains("dialog UiSkipRequirement", session.Type(string.Format(Card, 1000)));
                 session.Type("tap SkipButtonPlacer/button_Large_TextPrice(Clone)");
 
-                Assert.Equal("{\"hero\":\"0\"}", Command(session, "hero_skip_upgrade"));
+                Assert.Equal("{\"hero\":\"0\"}", session.Command("hero_skip_upgrade"));
                 Assert.False(hero.InUpgrade());
                 // A fifth of a crystal for each of the training's 60 seconds that are left.
                 Assert.InRange(session.StateManager.Player.StaticResources["crystals"].Amount, 188, 190);
                 Assert.Contains("HeroView_1001/UpgradeButtonPlace", session.Type("look"));
             }
-        }
-
-        // The parameters of the last command of that name that reached the server stand-in, once one has.
-        static string Command(Session session, string name)
-        {
-            Program.RunFrames(() => session.Server.Commands.Any(c => c.Key == name), 600);
-            return session.Server.Commands.LastOrDefault(c => c.Key == name).Value;
         }
     }
 }
