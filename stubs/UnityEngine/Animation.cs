@@ -145,12 +145,8 @@ namespace UnityEngine
 
         void Begin(AnimationClip c)
         {
-            foreach (AnimationActiveCurve curve in (object)c != null ? c.actives ?? new AnimationActiveCurve[0] : new AnimationActiveCurve[0])
-            {
-                Transform t = transform.Find(curve.path);
-                if (t != null)
-                    t.gameObject.SetActive(curve.active);
-            }
+            if ((object)c != null)
+                c.SetActives(transform);
             playing = c;
             playStart = Time.time;
             nextEvent = 0;
@@ -205,6 +201,17 @@ namespace UnityEngine
         public AnimationEvent[] events { get; set; } = new AnimationEvent[0];
 
         public AnimationActiveCurve[] actives { get; set; } = new AnimationActiveCurve[0];
+
+        // Shows or hides the objects under root that the clip's actives name, as the clip starts.
+        internal void SetActives(Transform root)
+        {
+            foreach (AnimationActiveCurve curve in actives ?? new AnimationActiveCurve[0])
+            {
+                Transform t = root.Find(curve.path);
+                if (t != null)
+                    t.gameObject.SetActive(curve.active);
+            }
+        }
     }
 
     public class Animation : Behaviour, IFrameUpdate
@@ -257,12 +264,7 @@ namespace UnityEngine
 
         bool Begin(AnimationClip c)
         {
-            foreach (AnimationActiveCurve curve in c.actives ?? new AnimationActiveCurve[0])
-            {
-                Transform t = transform.Find(curve.path);
-                if (t != null)
-                    t.gameObject.SetActive(curve.active);
-            }
+            c.SetActives(transform);
             current = c;
             playing = true;
             playStart = Time.time;
