@@ -43,15 +43,13 @@ namespace Assets.game.views.Builder.Buildings {
                 // Needs both buttons created first, since item views are attached under the
                 // buttons' icons.
                 InstantiateBuildings(buildingsCategories);
+                // Button state is refreshed each time the menu opens.
+                UiBuildingButtonsHudView.OnShowAction += UpdateData;
             }
 
             var activeCell = Building.Cells.Count <= 0 ? -1 : Building.Cells[0];
             var arguments = new object[] { BuildingTemplate, Building, this, IsFriend, activeCell };
             UiBuildingButtonsHudView.Init(StateManager, arguments);
-            // Button state is refreshed each time the menu opens, where the buttons exist.
-            if (!IsFriend) {
-                UiBuildingButtonsHudView.OnShowAction += UpdateData;
-            }
             CreateBuildingName();
         }
 
