@@ -426,8 +426,7 @@ namespace Host
             }
             else
             {
-                var under = Shown().Where(go => go != target && Hit(go, point)).LastOrDefault();
-                Send(under ?? target, "OnDrop", target);
+                Send(HitBeside(target, point) ?? target, "OnDrop", target);
             }
 
             UICamera.currentTouch.pressed = null;
@@ -647,7 +646,13 @@ namespace Host
         static GameObject TapTarget(GameObject go, Vector3 point)
         {
             var target = TapTarget(go);
-            return SwitchedOff(target) ? Shown().Where(other => other != target && Hit(other, point)).LastOrDefault() : target;
+            return SwitchedOff(target) ? HitBeside(target, point) : target;
+        }
+
+        // The last shown object other than the target whose enabled collider is at the point, else null.
+        static GameObject HitBeside(GameObject target, Vector3 point)
+        {
+            return Shown().Where(other => other != target && Hit(other, point)).LastOrDefault();
         }
 
         // The labels of the object and of the objects under it that take no tap of their own.
