@@ -2,8 +2,9 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using Assets.framework.models.buildings;
 using System.Reflection;
+using System.Text.Json.Nodes;
+using Assets.framework.models.buildings;
 using Assets.game.stateManager;
 using Assets.game.views;
 using GameServer;
@@ -175,6 +176,14 @@ namespace Game.Tests
         {
             Program.RunFrames(() => Server.Commands.Count(c => c.Key == name) >= count, 600);
             return Server.Commands.LastOrDefault(c => c.Key == name).Value;
+        }
+
+        /// <summary>
+        /// The settings that the last save_client_data carried, as the client wrote them.
+        /// </summary>
+        public string Saved()
+        {
+            return (string)JsonNode.Parse(Command("save_client_data"))["data"];
         }
 
         /// <summary>

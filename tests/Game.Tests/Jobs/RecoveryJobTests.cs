@@ -1,6 +1,5 @@
 using System.Linq;
 using System.Reflection;
-using System.Text.Json.Nodes;
 using Assets.game.views;
 using Assets.game.views.Builder;
 using Assets.game.views.Map;
@@ -35,7 +34,7 @@ namespace Game.Tests.Jobs
                 Assert.All(bars, bar => Assert.InRange(bar.FilledSprite.Progress, 0.01f, 0.5f));
                 var lastLogin = session.StateManager.Player.Settings.GetInt("lastLoginTime", 0);
                 Assert.True(lastLogin > 1797000000);
-                Assert.Contains("\"lastLoginTime\":" + lastLogin, Saved(session));
+                Assert.Contains("\"lastLoginTime\":" + lastLogin, session.Saved());
 
                 session.Type("wait 12");
                 Assert.Empty(builder.HpHUDPanel.GetComponentsInChildren<UiBuildingViewRecoveringBar>());
@@ -68,12 +67,6 @@ namespace Game.Tests.Jobs
                 Assert.Same(marker.ArraySprites[2], marker.PinSpriteRender.sprite);
                 Assert.All(marker.Stars, star => Assert.False(star.gameObject.activeSelf));
             }
-        }
-
-        // The settings that the last save_client_data carried, as the client wrote them.
-        static string Saved(Session session)
-        {
-            return (string)JsonNode.Parse(session.Command("save_client_data"))["data"];
         }
     }
 }

@@ -1,5 +1,3 @@
-using System.Linq;
-using System.Text.Json.Nodes;
 using Assets.game.Components;
 using Assets.game.views.Dialogs;
 using UnityEngine;
@@ -50,8 +48,8 @@ namespace Game.Tests.Jobs
                 Assert.Contains("SoundButtonPlacer/button_Medium_TextPrice(Clone) \"On\"", look);
 
                 session.Type("wait 5");
-                Assert.Contains("\"music\":false", Saved(session));
-                Assert.Contains("\"sounds\":true", Saved(session));
+                Assert.Contains("\"music\":false", session.Saved());
+                Assert.Contains("\"sounds\":true", session.Saved());
 
                 session.Restart();
                 Assert.True(session.StateManager.SoundManager.IsMuteSound);
@@ -77,18 +75,11 @@ namespace Game.Tests.Jobs
                 Assert.Contains("MusicButtonPlacer/button_Medium_TextPrice(Clone) \"Выкл.\"", look);
                 Assert.DoesNotContain("language_flag", look);
                 session.Type("wait 5");
-                Assert.Contains("\"language\":\"RUSSIAN\"", Saved(session));
+                Assert.Contains("\"language\":\"RUSSIAN\"", session.Saved());
 
                 session.Restart();
                 Assert.Equal("RUSSIAN", Localization.language);
             }
-        }
-
-        // The settings that the last save_client_data carried, as the client wrote them.
-        static string Saved(Session session)
-        {
-            var save = session.Server.Commands.Last(c => c.Key == "save_client_data");
-            return (string)JsonNode.Parse(save.Value)["data"];
         }
 
         [Fact]
