@@ -74,6 +74,24 @@ namespace Game.Tests.Jobs
         }
 
         [Fact]
+        public void FoodDecoy_WithNoFoodStorageOwned_ItsInfoShowsTheDecoysOwnHp()
+        {
+            using (var session = Session.Start("returning_player.json"))
+            {
+                Buy(session, "defence", 1);
+                session.Type("tap " + Builder);
+                session.Type("tap illusion_panel_item(Clone)#2");
+                session.Type("tap accept_button");
+                session.Type("wait 3");
+
+                session.Type("tap storage_food_illusion");
+                Assert.Contains("dialog UIBuildingInfoView", session.Type("tap building_menu_button_info(Clone)"));
+                var hp = Object.FindObjectOfType<UiBuildingInfoView>().StatsGrid.GetComponentInChildren<UiBuildingInfoProgressBarItemView>();
+                Assert.Equal("3", hp.AmountLabel.text);
+            }
+        }
+
+        [Fact]
         public void Pvp_AnOpponentsGoldDecoy_StandsOnTheFieldWithTheDecoysAnimation()
         {
             using (var session = Session.Start("returning_player.json"))

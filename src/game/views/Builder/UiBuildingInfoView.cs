@@ -98,7 +98,7 @@ namespace Assets.game.views.Builder
 			// building it imitates.
 			if (buildingTemplateView.Category == "illusion")
 			{
-				var illElement = GetElementForIllusion(StateManager.Player.BuilderMaps, buildingTemplateView);
+				var illElement = GetElementForIllusion(StateManager.Player.BuilderMaps, buildingTemplateView) ?? currentElement;
 
 				hpBuilding = StateManager.Views.Match3View.ElementsView[illElement].Hp;
 			}
@@ -262,8 +262,8 @@ namespace Assets.game.views.Builder
 		}
 		/// <summary>
 		/// Returns "&lt;illusionId&gt;_&lt;highest level&gt;" among placed buildings of the
-		/// template this illusion is for, or null if none exist. A null result makes the hp lookup
-		/// in Init fail.
+		/// template this illusion is for, or null if none exist; Init then takes the illusion's own
+		/// level element.
 		/// </summary>
 		private string GetElementForIllusion(BuilderMaps builderMaps, BuildingView buildingTemplateViewIllusion)
 		{
