@@ -70,8 +70,9 @@ namespace Game.Tests.Jobs
                 Assert.Contains("dialog UiSkipRequirement", session.Type(Attack));
                 session.Type("tap SkipButtonPlacer/button_Large_TextPrice(Clone)");
                 Assert.Equal("{\"hero\":\"0\"}", session.Command("hero_skip_cooldown"));
-                // A fifth of a crystal for each of the cooldown's 60 seconds that are left.
-                Assert.InRange(session.StateManager.Player.StaticResources["crystals"].Amount, 188, 190);
+                // A fifth of a crystal for each of the cooldown's 60 seconds that are left, at least one: the seconds
+                // left are real ones, so they depend on how fast the machine played the fight.
+                Assert.InRange(session.StateManager.Player.StaticResources["crystals"].Amount, 188, 199);
             }
         }
 
