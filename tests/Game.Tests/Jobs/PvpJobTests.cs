@@ -1,5 +1,6 @@
 using System.Linq;
 using Assets.game.views;
+using assets.framework.models.time;
 using Xunit;
 
 namespace Game.Tests.Jobs
@@ -68,11 +69,15 @@ namespace Game.Tests.Jobs
                 Assert.Contains("screen UIMainScreenView", session.Type("tap ContinueBigButtonPlacer/button_Large_TextPrice(Clone)"));
                 session.Type("tap pvp_button(Clone)");
                 Assert.Contains("dialog UiSkipRequirement", session.Type(Attack));
+                // The cooldown's seconds left are real ones, so they depend on how fast the machine played the fight.
+                var cooldownTs = session.StateManager.Player.Heroes["0"].CooldownTs;
+                var secondsLeftBefore = 60 - (TimeValue.GetUnixTimeDouble() - cooldownTs);
                 session.Type("tap SkipButtonPlacer/button_Large_TextPrice(Clone)");
+                var secondsLeftAfter = 60 - (TimeValue.GetUnixTimeDouble() - cooldownTs);
                 Assert.Equal("{\"hero\":\"0\"}", session.Command("hero_skip_cooldown"));
-                // A fifth of a crystal for each of the cooldown's 60 seconds that are left, at least one: the seconds
-                // left are real ones, so they depend on how fast the machine played the fight.
-                Assert.InRange(session.StateManager.Player.StaticResources["crystals"].Amount, 188, 199);
+                // A fifth of a crystal for each of the cooldown's 60 seconds that are left at the tap.
+                Assert.InRange(200 - session.StateManager.Player.StaticResources["crystals"].Amount,
+                    (int)(secondsLeftAfter / 5), (int)(secondsLeftBefore / 5));
             }
         }
 
