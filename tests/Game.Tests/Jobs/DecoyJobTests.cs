@@ -25,14 +25,8 @@ namespace Game.Tests.Jobs
                 // A gold storage first: a gold decoy's info takes its hp from the storage that it imitates.
                 Buy(session, "economics", 3);
                 Buy(session, "defence", 1);
-                session.Type("tap " + Builder);
-                session.Type("tap illusion_panel_item(Clone)#1");
-                session.Type("tap accept_button");
-                session.Type("wait 3");
-                session.Type("tap " + Builder);
-                session.Type("tap illusion_panel_item(Clone)");
-                session.Type("tap accept_button");
-                session.Type("wait 3");
+                Place(session, "illusion_panel_item(Clone)#1");
+                Place(session, "illusion_panel_item(Clone)");
 
                 session.Command("complete_upgrade_building", 4);
                 Assert.Equal(new[]
@@ -52,10 +46,7 @@ namespace Game.Tests.Jobs
                 Assert.Contains("building_menu_button_info(Clone)", look);
                 Assert.DoesNotContain("illusion_panel_item", look);
 
-                session.Type("tap storage_gold_illusion");
-                Assert.Contains("dialog UIBuildingInfoView", session.Type("tap building_menu_button_info(Clone)"));
-                var hp = Object.FindObjectOfType<UiBuildingInfoView>().StatsGrid.GetComponentInChildren<UiBuildingInfoProgressBarItemView>();
-                Assert.Equal("3", hp.AmountLabel.text);
+                Assert.Equal("3", InfoHp(session, "storage_gold_illusion"));
                 session.Type("tap OkButtonPlacer/button_Medium_TextPrice(Clone)");
 
                 // Stored, the builder takes its decoys along; they get no place of their own in the inventory.
@@ -79,15 +70,9 @@ namespace Game.Tests.Jobs
             using (var session = Session.Start("returning_player.json"))
             {
                 Buy(session, "defence", 1);
-                session.Type("tap " + Builder);
-                session.Type("tap illusion_panel_item(Clone)#2");
-                session.Type("tap accept_button");
-                session.Type("wait 3");
+                Place(session, "illusion_panel_item(Clone)#2");
 
-                session.Type("tap storage_food_illusion");
-                Assert.Contains("dialog UIBuildingInfoView", session.Type("tap building_menu_button_info(Clone)"));
-                var hp = Object.FindObjectOfType<UiBuildingInfoView>().StatsGrid.GetComponentInChildren<UiBuildingInfoProgressBarItemView>();
-                Assert.Equal("3", hp.AmountLabel.text);
+                Assert.Equal("3", InfoHp(session, "storage_food_illusion"));
             }
         }
 
@@ -107,6 +92,23 @@ namespace Game.Tests.Jobs
                 Assert.Equal("storage_gold_illusion_0", decoy.Model.Id);
                 Assert.Same(decoy.IllusionStorageController, decoy.GetComponent<Animator>().runtimeAnimatorController);
             }
+        }
+
+        /// <summary>Places the decoy of the builder's HUD item and waits for it to be built.</summary>
+        static void Place(Session session, string panelItem)
+        {
+            session.Type("tap " + Builder);
+            session.Type("tap " + panelItem);
+            session.Type("tap accept_button");
+            session.Type("wait 3");
+        }
+
+        /// <summary>Opens the decoy's info and reads its hp row.</summary>
+        static string InfoHp(Session session, string decoy)
+        {
+            session.Type("tap " + decoy);
+            Assert.Contains("dialog UIBuildingInfoView", session.Type("tap building_menu_button_info(Clone)"));
+            return Object.FindObjectOfType<UiBuildingInfoView>().StatsGrid.GetComponentInChildren<UiBuildingInfoProgressBarItemView>().AmountLabel.text;
         }
 
         static void Buy(Session session, string category, int item)
