@@ -145,8 +145,8 @@ namespace Assets.AssetLib
 			if (!string.IsNullOrEmpty(www.error))
 			{
 				GameLogger.Log(www.error);
-				// Throwing inside the coroutine stops it with _coroutine still set, so later loads
-				// never start another download.
+				// Clearing _coroutine before throwing lets the next load start another download.
+				_coroutine = null;
 				throw new Exception(www.error);
 			}  
 			if (_bundle == null)
