@@ -101,7 +101,9 @@ namespace Assets.AssetLib
 			if (!_enablePool || !addPool)
 			{
 				var prefab = _stateManager.Display.LoadPrefab(id);
-				return NGUITools.AddChild(parent, prefab);
+				var child = NGUITools.AddChild(parent, prefab);
+				if (setLayer) NGUITools.SetLayer(child, parent.layer);
+				return child;
 			}
 
 			GameObject go; 
@@ -146,6 +148,7 @@ namespace Assets.AssetLib
 
 				go = NGUITools.AddChild(parent, _instancePool[id]);
 			}
+			if (setLayer) NGUITools.SetLayer(go, parent.layer);
 			// Only copies recorded here may return to storage.
 			_activePool[go] = id; //Save in active instances
 			go.SetActive(true);
@@ -362,7 +365,7 @@ namespace Assets.AssetLib
 				RemoveItemPool(poolKey,true);
 			}
 			PoolDictionary = null;
-			Instance = null;
+			if (Instance == this) Instance = null;
 		}
 	}
 }
