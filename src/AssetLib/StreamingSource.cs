@@ -17,8 +17,8 @@ namespace Assets.AssetLib
         private AssetBundle _bundle;
         private Coroutine _coroutine;
         /// <summary>
-        /// Pending asset requests keyed by name and type; a second request for the same key
-        /// replaces the earlier callback, so only the last caller is answered.
+        /// Pending asset requests; each call adds its own AssetType key, so every caller keeps
+        /// its own callback.
         /// </summary>
         private readonly Dictionary<AssetType, Action<Object>> _pull = new Dictionary<AssetType, Action<Object>>();
         private readonly List<Action<string>> _callbackList = new List<Action<string>>();
@@ -47,8 +47,9 @@ namespace Assets.AssetLib
             if (!string.IsNullOrEmpty(www.error))
             {
                 GameLogger.Log(www.error);
-                // On error the coroutine ends here, so queued asset and bundle callbacks are never
-                // called and _coroutine stays set, which blocks any later load from starting.
+                // Clearing _coroutine before throwing lets a later request start a new load, which
+                // answers the queued callbacks.
+                _coroutine = null;
                 throw new Exception(www.error);
             }
 
