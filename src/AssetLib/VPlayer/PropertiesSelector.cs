@@ -61,8 +61,8 @@ namespace Assets.AssetLib.VPlayer
             List<ChainAvailable> list = GetVerticalChains(map, availables);
             foreach (ChainAvailable chain in list)
             {
-                // Adds exactly 1 whatever weight is passed.
-                chain.Weight++;
+                // Adds the given weight.
+                chain.Weight += weight;
             }
             return list.Any();
         }
