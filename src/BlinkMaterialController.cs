@@ -26,7 +26,7 @@ public class BlinkMaterialController : MonoBehaviour
         if (_renderer == null) return;
         if (EnableNewMaterial)
         {
-            if (_renderer.material != _blinkMaterial)
+            if (_renderer.sharedMaterial != _blinkMaterial)
             {
                 _renderer.material = _blinkMaterial;
             }
@@ -35,7 +35,7 @@ public class BlinkMaterialController : MonoBehaviour
             _blinkMaterial.SetFloat("_Amount", Amount);
             _blinkMaterial.SetColor("_Color", ColorValue);
         }
-        else if (_renderer.material != _oldMaterial)
+        else if (_renderer.sharedMaterial != _oldMaterial)
         {
             _renderer.material = _oldMaterial;
         }
