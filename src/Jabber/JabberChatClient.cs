@@ -150,8 +150,9 @@ namespace Assets.Jabber
 
         public bool IsRoomJoined(string roomId)
         {
-            // Throws KeyNotFoundException for a room that has never been joined or left.
-            return _roomsConnected[roomId];
+            // Accepts the short or full room name; a room that has never been joined or left reports false.
+            bool joined;
+            return _roomsConnected.TryGetValue(getFullRoomName(getSimpleRoomName(roomId)), out joined) && joined;
         }
 
         public void Disconnect()
