@@ -151,6 +151,9 @@ namespace Assets.NavCitizens.CityManager.Citizen
             string targetPlace = places[targetPlaceIndex];
             if (_citizenController.CityManager.JobPlaces.ContainsKey(targetPlace))
             {
+                Transform claimed;
+                if (_jobPlacesTransforms.TryGetValue(targetPlace, out claimed))
+                    return new Vector3(claimed.localPosition.x, 0, claimed.localPosition.y);
                 var possiblePlaces = new List<Transform>();
                 foreach (KeyValuePair<Transform, bool> entry in _citizenController.CityManager.JobPlaces[targetPlace])
                     if (!entry.Value)
@@ -191,6 +194,9 @@ namespace Assets.NavCitizens.CityManager.Citizen
                 }
             }
 
+            foreach (KeyValuePair<string, Transform> entry in _jobPlacesTransforms)
+                _citizenController.CityManager.JobPlaces[entry.Key][entry.Value] = false;
+            _jobPlacesTransforms.Clear();
             IsFinished = true;
             OnFinished();
         }
