@@ -313,6 +313,7 @@ namespace Assets.NavCitizens.CityManager
         public void Init(StateManager stateManager, Dictionary<string, object> param, List<SpawnCitizenParameter> citizensFallen = null)
         {
             _stateManager = stateManager;
+            _coroutinesCount = 0;
             if (param.ContainsKey("UiBuilderView"))
             {
                 _builderView = param["UiBuilderView"] as UiBuilderView;
@@ -1493,8 +1494,8 @@ namespace Assets.NavCitizens.CityManager
 
                 var vec = CellToVector3(freeCell);
 
-                return new Vector3(UnityEngine.Random.Range(-vec.x + 10f, vec.x - 10f), 0f,
-                    UnityEngine.Random.Range(-vec.z + 10f, vec.z - 10f));
+                return new Vector3(UnityEngine.Random.Range(vec.x - StateManager.FieldCellSize / 2 + 10f, vec.x + StateManager.FieldCellSize / 2 - 10f), 0f,
+                    UnityEngine.Random.Range(vec.z - StateManager.FieldCellSize / 2 + 10f, vec.z + StateManager.FieldCellSize / 2 - 10f));
             }
             // With no free cell, it returns a point on the x/y plane within ±4.5 cells across and
             // 4 to 5 cells up.
