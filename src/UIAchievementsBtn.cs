@@ -11,6 +11,7 @@ public class UIAchievementsBtn : MonoBehaviour
     public UILabel AchievementsCountLabel;
 
     private StateManager _stateManager;
+    private int _count;
 	
 	public void Init (StateManager stateManager) {
 		_stateManager = stateManager;
@@ -41,6 +42,7 @@ public class UIAchievementsBtn : MonoBehaviour
             }
         }
 
+        _count = count;
         AvailableAchievementsMarker.SetActive(count > 0);
         // Counts above 99 show as "99+".
         AchievementsCountLabel.text = count <= 99 ? count.ToString() : "99+";
@@ -60,8 +62,8 @@ public class UIAchievementsBtn : MonoBehaviour
         var claimRewardTrigger = cp.stack.GetSelf<Trigger>();
         claimRewardTrigger.Event.Detach(claimRewardTrigger.TriggerEvent.complete, OnClaimRewardTriggerComplete);
 
-        // The count is read back from the label, which fails to parse once the label shows "99+".
-        var count = int.Parse(AchievementsCountLabel.text) - 1;
+        // The count is kept in a field, since the label may show "99+".
+        var count = --_count;
         AchievementsCountLabel.text = count <= 99 ? count.ToString() : "99+";
         AvailableAchievementsMarker.SetActive(count > 0);
     }
@@ -72,7 +74,7 @@ public class UIAchievementsBtn : MonoBehaviour
         var trigger = cp.stack.GetSelf<Trigger>();
         trigger.Event.Detach(trigger.TriggerEvent.complete, OnClaimRewardInnerTriggerComplete);
         
-        var count = int.Parse(AchievementsCountLabel.text) + 1;
+        var count = ++_count;
         AchievementsCountLabel.text = count <= 99 ? count.ToString() : "99+";
         AvailableAchievementsMarker.SetActive(count > 0);
     }
