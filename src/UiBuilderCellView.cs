@@ -324,9 +324,9 @@ public class UiBuilderCellView : MonoBehaviour {
         EdgeLeftSprite.enabled = curCol == 0 || (curCol != 0 && !modelCellIndexes.Contains(CellIndex - 1));
         EdgeRightSprite.enabled = curCol == _builderMap.Size[0] - 1 || (curCol != _builderMap.Size[0] - 1 && !modelCellIndexes.Contains(CellIndex + 1));
         EdgeBottomSprite.enabled = true;
-        // hasLeft checks index + 1 and hasRight checks index - 1, and the bounds use Size[1];
+        // hasLeft checks index + 1 and hasRight checks index - 1, and the bounds use Size[0];
         // these feed the WithR and WithL sprites in that pairing.
-        bool hasLeft = (curCol < _builderMap.Size[1] - 1) && modelCellIndexes.Contains(CellIndex + 1);
+        bool hasLeft = (curCol < _builderMap.Size[0] - 1) && modelCellIndexes.Contains(CellIndex + 1);
         bool hasRight = (curCol > 0) && modelCellIndexes.Contains(CellIndex - 1);
 
         // Only the last row gets the grass bottom; every other row picks a variant from its side
