@@ -139,8 +139,8 @@ public class UiBuilderRoadView : MonoBehaviour {
 
         StopAllCoroutines();
 
-        // Renderers are only switched on here; switching off happens at the end of a fade-out in
-        // AnimateAlfa.
+        // Renderers are switched on before their fade-in; a fade-out in AnimateAlfa switches them
+        // off.
         if (isActive) {
             RenderTile.enabled = isActive;
         }
@@ -153,6 +153,12 @@ public class UiBuilderRoadView : MonoBehaviour {
             // The pvp path uses 4-second fades and also fades the decors; it also keeps the
             // current lantern and bushes.
             StartCoroutine(AnimateAlfa(isActive, new List<SpriteRenderer> { RenderTile }, 4));
+            if (isActive) {
+                foreach (var decor in Decors)
+                {
+                    decor.enabled = true;
+                }
+            }
             StartCoroutine(AnimateAlfa(isActive, Decors, 4));
 
             StartCoroutine(AnimateAlfa(IsBuilding && !IsBuildingEmptyBackground, new List<SpriteRenderer> { RenderDoor }, 4));
@@ -233,6 +239,7 @@ public class UiBuilderRoadView : MonoBehaviour {
 
             if (sprite != null) {
                 RenderTile.sprite = sprite;
+                RenderTile.enabled = true;
             } else
             {
                 RenderTile.enabled = false;
