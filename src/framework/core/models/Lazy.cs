@@ -38,6 +38,8 @@ namespace assets.framework.core.models
 			if (_value != null)
 				return _value;
 			_value = _initFunc.Invoke();
+			if (_value == null)
+				return _value;
 			_initFunc = null;
 			// The callback runs once, on the first successful creation only.
 			if (OnCreateValue != null)
