@@ -15,6 +15,21 @@ namespace assets.framework.core.utils
 		private readonly HashSet<T> _activeSet = new HashSet<T>();
 		private readonly Queue<T> _passiveQueue = new Queue<T>();
 
+		private void AcquireSync()
+		{
+			while (true)
+			{
+				lock (_passiveQueue)
+				{
+					if (!_syncRoot)
+					{
+						_syncRoot = true;
+						return;
+					}
+				}
+			}
+		}
+
 		System.Collections.IEnumerator System.Collections.IEnumerable.GetEnumerator()
 		{
 			return GetEnumerator();
@@ -45,8 +60,7 @@ namespace assets.framework.core.utils
 		{
 			// Every operation spins on this flag, sets it and clears it on every exit, including
 			// before each throw.
-			while (_syncRoot){}
-			_syncRoot = true;
+			AcquireSync();
 			// Each object enters the pool once; adding one that is already active or passive
 			// throws.
 			if(_passiveQueue.Contains(obj) || _activeSet.Contains(obj))
@@ -60,11 +74,11 @@ namespace assets.framework.core.utils
 
 		public void Release(object obj)
 		{
-			while(_syncRoot){}
-			_syncRoot = true;
+			T item = (T)obj;
+			AcquireSync();
 			// The cast throws if obj is not a T; releasing an object that is not active throws
 			// instead of queueing it twice.
-			if(!_activeSet.Remove((T)obj))
+			if(!_activeSet.Remove(item))
 			{
 				_syncRoot = false;
 				throw new Exception("ObjectPool::Release - activeQueue не содержит объект");
@@ -80,8 +94,7 @@ namespace assets.framework.core.utils
 		/// </summary>
 		public T Take(Func<T> createFunc = null)
 		{
-			while(_syncRoot){}
-			_syncRoot = true;
+			AcquireSync();
 
 			T t;
 			if(_passiveQueue.Count == 0)
@@ -91,7 +104,15 @@ namespace assets.framework.core.utils
 					_syncRoot = false;
 					throw new Exception("ObjectPool::Take - не задана фабрика");
 				}
-				t = createFunc();
+				try
+				{
+					t = createFunc();
+				}
+				catch
+				{
+					_syncRoot = false;
+					throw;
+				}
 			}
 			else
 			{
@@ -104,8 +125,7 @@ namespace assets.framework.core.utils
 
 		public void ClearPool()
 		{
-			while(_syncRoot){}
-			_syncRoot = true;
+			AcquireSync();
 			_passiveQueue.Clear();
 			_activeSet.Clear();
 			_syncRoot = false;
@@ -115,8 +135,7 @@ namespace assets.framework.core.utils
 
 		public List<T> SharedActiveQueue()
 		{
-			while(_syncRoot){}
-			_syncRoot = true;
+			AcquireSync();
 			List<T> l = new List<T>(_activeSet);
 			_syncRoot = false;
 			return l;
@@ -124,8 +143,7 @@ namespace assets.framework.core.utils
 
 		public List<T> SharedPassiveQueue()
 		{
-			while(_syncRoot){}
-			_syncRoot = true;
+			AcquireSync();
 			List<T> l = new List<T>(_passiveQueue);
 			_syncRoot = false;
 			return l;
