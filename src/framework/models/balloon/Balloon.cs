@@ -30,8 +30,6 @@ namespace Assets.framework.models.balloon {
 			// Islands are built lazily on first access and share the match-3 random stream.
 			AddChild("islands", () => new BalloonIslands("islands", descrNode.GetNode("islands", '/'), initNode.GetNode("islands", '/'), BalloonEvent.BalloonIslandEvent, user, match3Random));
 			AvailableIslands = new List<string>(initNode.GetStringArray("available_islands"));
-			// Kept sorted so the chest index below maps to the same island after reload.
-			AvailableIslands.Sort();
 			IslandsCleared = new List<string>(initNode.GetStringArray("islands_cleared"));
 		}
 
