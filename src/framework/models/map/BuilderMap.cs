@@ -76,7 +76,7 @@ namespace Assets.framework.models.map
 
             foreach (var buildingView in buildings)
             {
-                // A building with no valid spot is skipped silently, leaving its old cells free,
+                // A building with no valid spot is skipped silently, keeping its old cells busy,
                 // and it is left out of the event.
                 IList<int> newPlace = GetBuildingPlace(buildingView.Building, buildingView.CellId);
                 if (newPlace != null)
@@ -98,6 +98,13 @@ namespace Assets.framework.models.map
                                                                                 buildingView.Building.Level,
                                                                                 buildingView.Building.Level,
                                                                                 buildingView.Template);
+                }
+                else
+                {
+                    foreach (int oldCellId in buildingView.Building.Cells)
+                    {
+                        Cells[oldCellId.ToString()].SetFree(false);
+                    }
                 }
             }
 
@@ -325,7 +332,7 @@ namespace Assets.framework.models.map
 
         /// <summary>
         /// This returns the footprint cell ids with targetCell as the top-left corner, or null if
-        /// it would wrap past the row end.
+        /// it does not fit on the grid.
         /// </summary>
         public List<int> GetBuildingCells(IList<int> sizeBuilding, int targetCell)
         {
@@ -341,14 +348,14 @@ namespace Assets.framework.models.map
                     // This keeps footprint cells on the intended row. For example, with width 10,
                     // target 8 and a building 3 wide, cell 10 falls on row 1 rather than row 0, so
                     // it is dropped and the result is null.
-                    if (buildingLine + i == cellLine)
+                    if (buildingLine + i == cellLine && cellId < Size[0]*Size[1])
                     {
                         cells.Add(cellId);
                     }
                 }
             }
 
-            // Any dropped cell means the footprint does not fit horizontally.
+            // Any dropped cell means the footprint does not fit on the grid.
             if (cells.Count != sizeBuilding[0]*sizeBuilding[1])
             {
                 return null;
