@@ -30,7 +30,7 @@ namespace Assets.framework.models.pve_maps.zones.battles
 			}
 			else
 			{
-				// This handler completes on any completion event, whatever the score.
+				// This handler completes on a completion event once the battle has a score above zero.
 				_pveBattle.Event.Attach(_pveBattle.BattleEvent.Completed, OnBattleCompleted, "*BattleCompleteAssociation -> Attach");
 			}
 		}
@@ -42,7 +42,10 @@ namespace Assets.framework.models.pve_maps.zones.battles
 
 		private void OnBattleCompleted(CoreParams cp, IModelParams param)
 		{
-			Complete();
+			if (CurrentValue() > 0)
+			{
+				Complete();
+			}
 		}
 
 		/// <summary>
