@@ -60,7 +60,7 @@ namespace Assets.framework.models.quests.triggers
 
         public void Fail()
         {
-            Model.Deactivate();
+            Model.Fail();
 
             Event.Call(TriggerEvent.fail, this, modelParams: null, user: _user);
         }
