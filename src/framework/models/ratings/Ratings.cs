@@ -115,6 +115,8 @@ namespace Assets.framework.models.ratings
             {
                 stringRaw = "Waiting time left";
             }
+
+            Debug.LogError("Ratings load failed: " + stringRaw);
         }
 
         /// <summary>
