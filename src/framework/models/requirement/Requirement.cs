@@ -101,12 +101,15 @@ namespace assets.framework.models.requirement
                         {
                             return requirement;
                         }
-                        // Returns at the first composite child even when nothing of type T is
-                        // found inside it, so later siblings are never searched. A null result
-                        // here does not mean the tree has no T.
+                        // Searches each composite child in turn and moves on to later siblings
+                        // when nothing of type T is found inside it.
                         if (requirement is CompositeRequirement)
                         {
-                            return requirement.GetRequirement<T>();
+                            var found = requirement.GetRequirement<T>();
+                            if (found != null)
+                            {
+                                return found;
+                            }
                         }
                     }
                 }
