@@ -25,15 +25,16 @@ namespace assets.framework.models.resources.limitedResources
         }
 
         /// <summary>
-        /// Pay rolls again after Check, so the amount checked and the amount deducted are separate
-        /// rolls.
+        /// Pay rolls the amount once and deducts the same amount it checked.
         /// </summary>
         public override void Pay()
         {
-            if (Check())
+            var randoms = (Randoms) _user.GetChild("randoms");
+            var number = Amount.Number(randoms);
+            var resource = Path.PathResult.GetObject<LimitedResource>();
+            if (resource.Boost >= number)
             {
-                var randoms = (Randoms) _user.GetChild("randoms");
-                Path.PathResult.GetObject<LimitedResource>().IncrementBoost(-Amount.Number(randoms));
+                resource.IncrementBoost(-number);
             }
         }
     }
