@@ -22,9 +22,10 @@ namespace assets.framework.models.resources.limitedResources {
 
 		public override void Pay() {
 		    // A failed check makes Pay a silent no-op, with no exception and nothing deducted.
-		    if(Check()) {
-		        var randoms = (Randoms) _user.GetChild("randoms");
-		        Resource().Increment(-Amount.Number(randoms));
+		    var randoms = (Randoms) _user.GetChild("randoms");
+		    var cost = Amount.Number(randoms);
+		    if(Resource().Amount >= cost) {
+		        Resource().Increment(-cost);
 		    }
 		}
 
