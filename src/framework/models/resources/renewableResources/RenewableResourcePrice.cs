@@ -19,9 +19,10 @@ namespace assets.framework.models.resources.renewableResources {
         public override void Pay() {
             // The check guards the deduction, because Increment on the resource throws if the
             // result would go negative.
-            if(Check()) {
-                var randoms = (Randoms) _user.GetChild("randoms");
-                Resource().Increment(-Amount.Number(randoms));
+            var randoms = (Randoms) _user.GetChild("randoms");
+            var number = Amount.Number(randoms);
+            if(Resource().Amount >= number) {
+                Resource().Increment(-number);
             }
         }
 
