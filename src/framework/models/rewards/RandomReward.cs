@@ -54,7 +54,8 @@ namespace assets.framework.models.rewards
             Randoms _randoms = (Randoms) _user.GetChild("randoms");
             _check = _randoms[_randomId].GetDouble(true) <= Probability;
             // A failed draw pins to null. The inner reward then stays unpinned.
-            return _check ? base.PinReward() : null;
+            _rewardPath = _check ? base.PinReward() : null;
+            return _rewardPath;
         }
     }
 }
