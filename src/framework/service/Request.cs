@@ -83,8 +83,8 @@ namespace assets.framework.service
                 value = new Dictionary<string, object>();
                 foreach (var key in Value.Keys)
                 {
-                    value.Add("key", key);
-                    value.Add("value", Value[key]);
+                    value["key"] = key;
+                    value["value"] = Value[key];
                 }
             }
 
