@@ -214,8 +214,16 @@ namespace assets.framework.service
 			}
 
 			ServiceRequestInstance requestInst = _pendingRequests[requestId];
-			// The response must be base64, or this throws before the instance sees it.
-			byte[] bytes = Convert.FromBase64String(response);
+			// A response that is not base64 is passed on as its UTF-8 bytes.
+			byte[] bytes;
+			try
+			{
+				bytes = Convert.FromBase64String(response);
+			}
+			catch (FormatException)
+			{
+				bytes = System.Text.Encoding.UTF8.GetBytes(response);
+			}
 			requestInst.ReceiveResponse(response, error, bytes);
 		}
 
