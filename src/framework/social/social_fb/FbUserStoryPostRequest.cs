@@ -80,12 +80,13 @@ namespace Assets.framework.social.social_fb
 				return;
 			}
 
-			// An error reports "error" and then still reports "success" if a raw result is
-			// present, so both callbacks can run.
+			// An error reports "error" and stops; otherwise "success" is reported if a raw
+			// result is present.
 			if (!string.IsNullOrEmpty(result.Error))
 			{
 				GameLogger.Log("FB UserStory Error: " + result.Error);
 				Complete("error", result.Error);
+				return;
 			}
 
 		    GameLogger.Log("result.RawResult: " + result.RawResult);
