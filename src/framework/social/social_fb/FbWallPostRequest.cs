@@ -58,7 +58,7 @@ namespace Assets.framework.social.social_fb
 				return;
             }
 
-			// An error can be followed by "success" too when a raw result exists; the post id, not
+			// Success is reported only when there is neither an error nor a cancel; the post id, not
 			// the raw text, is passed on.
 			if (!string.IsNullOrEmpty(result.Error))
 			{
@@ -66,7 +66,7 @@ namespace Assets.framework.social.social_fb
 				Complete("error", result.Error);
 			}
 
-			if (!string.IsNullOrEmpty(result.RawResult))
+			else if (!result.Cancelled && !string.IsNullOrEmpty(result.RawResult))
 			{
 				Complete("success", result.PostId);
 			}
