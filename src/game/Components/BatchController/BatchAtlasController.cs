@@ -86,6 +86,7 @@ namespace Assets.game.Components.BatchController
                 }
             }
             // A zero-sized emptyRect means no free rect was large enough.
+            if (emptyRect.width == 0 || emptyRect.height == 0) return new Rect();
             if ( emptyRect.width != 0 && emptyRect.height != 0)
             {
                 _emptyRect.Remove(emptyRect);
@@ -156,6 +157,12 @@ namespace Assets.game.Components.BatchController
                 // Placing in descending width order lets the large sprites claim space before it
                 // fragments.
                 var rect = GetRect(view.Size);
+                if (rect.width == 0)
+                {
+                    DestroyImmediate(spriteRepo);
+                    names.Add(spriteName);
+                    continue;
+                }
 
                 spritesRect[spriteName] = rect;
                 pivots[spriteName] = view.Pivot;
@@ -167,7 +174,7 @@ namespace Assets.game.Components.BatchController
             }
 
             // With nothing to pack, no atlas is stored and any existing atlas under this id stays.
-            if (spriteNamesReadyToSort.Count == 0)
+            if (spritesRect.Count == 0)
             {
                 Destroy(batchNode);
                 return;
@@ -192,7 +199,7 @@ namespace Assets.game.Components.BatchController
             DestroyImmediate(rt);
                     
 
-            _atlases[id] = new BatchAtlas(t2D, spriteNamesReadyToSort, spritesRect, pivots);
+            _atlases[id] = new BatchAtlas(t2D, spritesRect.Keys.ToList(), spritesRect, pivots);
             // The spawned sprite objects were only needed for the render.
             Destroy(batchNode);
         }
