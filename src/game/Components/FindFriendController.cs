@@ -247,8 +247,9 @@ namespace Assets.game.Components
             // Decrement comes first, so with the starting value of 5 at most four get_friend
             // requests are sent over the controller's life.
             _count--;
-            if (_count == 0)
+            if (_count <= 0)
             {
+                OnInitCompleteError(new RawNode(new Dictionary<string, object> { { "result", "empty" } }));
                 return;
             }
 
@@ -340,7 +341,7 @@ namespace Assets.game.Components
                     }
 
                     var levelView = buildingView.LevelsView[b.Level.Id];
-                    var onshieldRes = levelView.Match3.Dictionary;
+                    var onshieldRes = new Dictionary<string, object>(levelView.Match3.Dictionary);
                     var cell = levelView.GetViewCell(b.Size, b.Cells);
                     var cellString = cell.ToString();
 
@@ -364,7 +365,7 @@ namespace Assets.game.Components
                     {
                         foreach (var index in b.Cells)
                         {
-                            mapp.Concatenate(new RawNode(new object[] { index.ToString(), onshieldRes }));
+                            mapp.Concatenate(new RawNode(new object[] { index.ToString(), new Dictionary<string, object>(onshieldRes) }));
                         }
                     }
                     else
