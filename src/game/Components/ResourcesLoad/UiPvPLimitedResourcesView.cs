@@ -120,7 +120,7 @@ namespace Assets.game.Components.ResourcesLoad
             }
         }
 
-        public void OnBuyClicked()
+        protected override void OnBuyClicked(GameObject go)
         {
             if (_stateManager.Display.CurrentDialog == null)
             {
