@@ -85,7 +85,7 @@ namespace Assets.game.Components.ResourcesLoad
 
 		public virtual void OnChangeOrientation(GameObject leftResourcesPlacer)
 		{
-		    leftResourcesPlacer.transform.SetParent(leftResourcesPlacer.transform, false);
+		    transform.SetParent(leftResourcesPlacer.transform, false);
 		}
 
 		private void OnDestroy()
