@@ -183,7 +183,11 @@ namespace Assets.game.Components.SocialAuth
                 {
                     {"friends", JSON.Instance.ToJSON(users)}
                 };
-                var r = new Request("get_friends_social", p, OnIosGetProfilesComplete, OnIosGetProfilesError);
+                var r = new Request("get_friends_social", p, OnIosGetProfilesComplete, obj =>
+                {
+                    OnIosGetProfilesError(obj);
+                    RequeueUsers(users);
+                });
                 _service.SingleRequest(r, true, 0d);
             }
         }
@@ -213,6 +217,17 @@ namespace Assets.game.Components.SocialAuth
         private void OnIosGetProfilesError(RawNode obj)
         {
 
+        }
+
+        private void RequeueUsers(string[] users)
+        {
+            foreach (var id in users)
+            {
+                if (!_requestedUsers.Contains(id))
+                {
+                    _requestedUsers.Add(id);
+                }
+            }
         }
     }
 }
