@@ -100,8 +100,8 @@ namespace Assets.game.Components.SocialAuth
                 i++;
             }
 
-            // Goes through SendRequest, so it is dropped with no callback if another request is
-            // already in flight.
+            // Goes through SendRequest, so it gets an error node if another request is already in
+            // flight.
             GetFriendsUid(friends, node =>
             {
                 if (successCallback != null)
@@ -304,6 +304,16 @@ namespace Assets.game.Components.SocialAuth
         {
             if (IsRequestSending)
             {
+                if (complete != null)
+                {
+                    complete(false);
+                }
+
+                if (response != null)
+                {
+                    response(new RawNode(new Dictionary<string, object> { { "error", "unknown" } }));
+                }
+
                 return;
             }
 
@@ -380,13 +390,17 @@ namespace Assets.game.Components.SocialAuth
             }
             else
             {
-                // If login fails the action is never called, so IsRequestSending stays true and
-                // later SendRequest calls return without effect.
+                // If login fails the action gets a "social" value of "error", so the request
+                // reports failure and IsRequestSending is cleared.
                 LoginSocial(complete =>
                 {
                     if (complete)
                     {
                         SetSocialParams(action);
+                    }
+                    else
+                    {
+                        action(new Dictionary<string, object> { { "social", "error" } });
                     }
                 });
             }
