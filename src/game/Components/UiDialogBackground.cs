@@ -66,8 +66,8 @@ namespace Assets.game.Components
         }
 
         /// <summary>
-        /// Changes size only on mobile. Portrait subtracts 80 from the current width on each call,
-        /// so repeated portrait calls keep shrinking it (for example 800 becomes 720, then 640).
+        /// Changes size only on mobile. Portrait sets the width to 80 less than the start width,
+        /// however often it is called (for example 800 becomes 720 and stays 720).
         /// Landscape restores StartSize.
         /// </summary>
         public void UpdateSize()
@@ -76,7 +76,7 @@ namespace Assets.game.Components
             {
                 if (!ScreenInfo.IsHorizontal)
                 {
-                    Widget.width -= AdditionalBackgroundWidthForMobile;
+                    Widget.width = (int)StartSize.x - AdditionalBackgroundWidthForMobile;
                 }
                 else
                 {
