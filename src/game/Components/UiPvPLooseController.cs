@@ -95,6 +95,7 @@ namespace Assets.game.Components
 			// Tutorial battles return before subscribing, so orientation and connection changes
 			// are not tracked; OnDestroyed still unsubscribes, which is harmless for handlers
 			// never added.
+			_tutorialBattle = pvpBattle.TutorialBattle;
 			if (pvpBattle.TutorialBattle)
 			{
 				return;
@@ -273,8 +274,7 @@ namespace Assets.game.Components
 
 			GridReward.Reposition();
 
-			// _tutorialBattle is set only once this coroutine finishes; clicking earlier skips the
-			// tutorial branch in OnOkClicked.
+			// _tutorialBattle is already set in Init; this confirms it from the current screen.
 			var pvpScreen = StateManager.Display.CurrentScreen as UiPvPScreenView;
 			if (pvpScreen != null && pvpScreen.TutorialBattle) {
 				_tutorialBattle = true;
