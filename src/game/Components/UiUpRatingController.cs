@@ -68,6 +68,10 @@ namespace Assets.game.Components
 
             // Battle views are looked up under map "0" only.
             _battleView = StateManager.Views.PveMapsView["0"].Match3Zones[_zone.Id].BattlesView[(string)Param["battleId"]];
+            if (Param.ContainsKey("oldScore"))
+            {
+                _oldScore = (int)Param["oldScore"];
+            }
 
             InitButtons();
             HeadLabel.text = string.Format("{0} {1}", Localization.Get("ui-level"), _battleView.Title);
