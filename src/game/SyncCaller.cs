@@ -94,7 +94,10 @@ namespace Assets.game
                 {
                     func.Call();
                 }
-                _loopCount--;
+                lock (_syncRoot)
+                {
+                    _loopCount--;
+                }
             }
         }
     }
