@@ -5,7 +5,7 @@ namespace Assets.game.bundles
 {
     /// <summary>
     /// A reference-counted resource. Each LoadWWW adds one to the count and each TryUnload takes
-    /// one away. Final unload runs only when IsComplete is false after the decrement.
+    /// one away. Final unload runs only when the count is zero after the decrement.
     /// </summary>
     public abstract class CompositeResource : GameResource
     {
@@ -28,8 +28,8 @@ namespace Assets.game.bundles
         }
 
         /// <summary>
-        /// The count never goes below zero. An extra TryUnload at zero clears IsComplete again,
-        /// which repeats the final unload.
+        /// The count never goes below zero. An extra TryUnload at zero leaves it at zero, so the
+        /// final unload repeats.
         /// </summary>
         void DecLoadCounter()
         {
@@ -39,8 +39,8 @@ namespace Assets.game.bundles
             }
             if (_loadCounter == 0)
             {
-                // IsComplete also serves as a "still loaded" flag. Clearing it sends TryUnload on
-                // to OnFinalUnload.
+                // IsComplete also serves as a "still loaded" flag. It is cleared once no holder
+                // remains.
                 IsComplete = false;
             }
         }
@@ -85,7 +85,7 @@ namespace Assets.game.bundles
             // For example, two LoadWWW calls then two TryUnload calls, with the load having set
             // IsComplete: the first unload leaves a count of 1 and runs only OnTryUnload, and the
             // second reaches 0 and finally unloads.
-            if (!IsComplete)
+            if (_loadCounter == 0)
             {
                 _progressChecker.Drop();
                 OnFinalUnload();
