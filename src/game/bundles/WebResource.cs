@@ -206,6 +206,7 @@ namespace Assets.game.bundles
                     // A resource that already holds this loader keeps it and does not re-register;
                     // each repeated call still adds one reference.
                     _loader = WWWLoader.GetWWWLoader(url);
+                    _loader.onFinalUnload += Unload;
                     AddToList();
                 }
 
