@@ -136,6 +136,8 @@ namespace Assets.game.config
                 return false;
             }
             
+            ServerUrl = StaticServerUrl;
+            BattleLoginUrl = StaticBattleLoginUrl;
             Service = new WebService(new []{ ServerUrl }, BattleLoginUrl);
 			Service.SetNetworkChecker(networkChecker);
 			AuthenticationManager = new AuthenticationManager(Service);
