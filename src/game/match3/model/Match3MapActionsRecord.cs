@@ -103,6 +103,7 @@ namespace Assets.game.match3.model
         public void RecordSorting(ElementBase moveElement, int keyTo, int keyFrom, LinkDirection direction, bool fromCreater = false)
         {
             ElementBase element = moveElement ?? _map[keyTo].Element;
+            moveElement = element;
             if (fromCreater)
             {
                 // Spawns from a creator never begin before the target cell is free; CreateTime
