@@ -7,7 +7,7 @@ namespace Assets.game.match3.model
 {
     /// <summary>
     /// Weighted random picker. Each key keeps a running total of the weights, and a roll in [0,
-    /// sum) picks the first key whose total is at least the roll. Weights {a:2, b:3} give totals
+    /// sum) picks the first key whose total is greater than the roll. Weights {a:2, b:3} give totals
     /// a=2, b=5.
     /// </summary>
     internal class WeghtProbability
@@ -32,7 +32,7 @@ namespace Assets.game.match3.model
 
             foreach (var pair in _contentRandoms)
             {
-                if (pair.Value >= r)
+                if (pair.Value > r)
                 {
                     return pair.Key;
                 }
