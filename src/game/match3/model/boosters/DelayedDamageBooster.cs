@@ -15,7 +15,7 @@ namespace Assets.game.match3.model.boosters
     /// </summary>
     class DelayedDamageBooster : StateOnCooldownBooster
     {
-        protected List<Match3Cell> TargetCells;
+        protected List<Match3Cell> TargetCells = new List<Match3Cell>();
 
         public DelayedDamageBooster(Match3Map map, string id, RawNode descrNode, IUser user) : base(map, id, descrNode, user)
         {
@@ -68,6 +68,7 @@ namespace Assets.game.match3.model.boosters
 
             Map.Event.Call(Map.Match3MapEvent.boosterUse, Map,
                 new BoosterParams(this, ActionType.BoosterDestroy, true));
+            TargetCells = new List<Match3Cell>();
         }
 
         protected override List<Match3Cell> GetCells(int cellId)
