@@ -161,7 +161,8 @@ namespace Assets.game.match3.model.boosters
         public override bool CheckActivate(List<int> cells)
         {
             // Needs exactly a source building and a target cell; spike traps can never be moved.
-            return cells.Count == 2 && Map.IsAnyBuilding(Map[cells[0]]) && (Map.CanBeATarget(Map[cells[1]]) || Map[cells[1]].IsEmpty) && !Map.IsSpikeTrap(Map[cells[0]]);
+            return cells.Count == 2 && Map.IsAnyBuilding(Map[cells[0]]) && (Map.CanBeATarget(Map[cells[1]]) || Map[cells[1]].IsEmpty) && !Map.IsSpikeTrap(Map[cells[0]])
+                && GetAvalablePlace(Map[cells[0]].Element).Contains(Map[cells[1]]);
         }
 
         public override bool CheckAvailable()
