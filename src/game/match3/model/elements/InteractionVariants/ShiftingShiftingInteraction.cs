@@ -71,12 +71,12 @@ namespace Assets.game.match3.model.elements.InteractionVariants
 			).ToList();
 
             // Ids ascending, so even-row targets go off in id order.
-            cells.Sort((cell1, cell2) => cell1.Id <= cell2.Id ? -1 : 1);
+            cells.Sort((cell1, cell2) => cell1.Id.CompareTo(cell2.Id));
 
             List<Match3Cell> restCells = new List<Match3Cell>();
-            // Scans each row right to left and stops one row short of Height, so the last row
-            // never joins the odd-row set.
-            for (int row = 0; row < Match3Map.Height - 1; ++row) {
+            // Scans each row right to left, covering every row up to Height, so each odd row
+            // joins the odd-row set.
+            for (int row = 0; row < Match3Map.Height; ++row) {
                 for (int col = Match3Map.Width - 1; col >= 0; --col) {
                     int id = Map.KeysMassive[row, col];
                     Match3Cell buf = Map[id];
