@@ -14,6 +14,7 @@ namespace Assets.game.match3.model.elements.behaviours.building
     public class Dome : CooldownBuildingBase
     {
         public DomeBooster Booster { get; private set; }
+        private readonly List<DomeBooster> _boosters = new List<DomeBooster>();
 
         public Dome(string id, RawNode rawNode, ElementEvent elementEvent, RawNode param, Match3Map map, Match3Cell cell)
             : base(id, rawNode, elementEvent, param, map, cell)
@@ -30,8 +31,9 @@ namespace Assets.game.match3.model.elements.behaviours.building
             // The repository node's dictionary gets the key written straight into it before it is
             // wrapped.
             boosterNode["dome_id"] = UniqueId;
-            // A later cooldown replaces Booster without removing the previous one.
+            // A later cooldown replaces Booster; _boosters keeps every earlier one.
             Booster = new DomeBooster(Map, "dome_booster", new RawNode(boosterNode), Map.User);
+            _boosters.Add(Booster);
         }
 
         protected override List<int> GetTargetCells()
@@ -65,9 +67,9 @@ namespace Assets.game.match3.model.elements.behaviours.building
                 return;
             }
             // The booster goes first, so it does not outlive the dome.
-            if (Booster != null)
+            foreach (var booster in _boosters.Where(b => b.IsActive))
             {
-                Booster.DestroySelf();
+                booster.DestroySelf();
             }
             Event.Call(CurrentCategory, this,
                 new ElementTargetParams(this, ActionType.Destroy));
