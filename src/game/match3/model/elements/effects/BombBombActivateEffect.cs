@@ -76,9 +76,9 @@ namespace Assets.game.match3.model.elements.effects
             {
                 var gm1 = GetCellsMagnitude(cell, map[id1]);
                 var gm2 = GetCellsMagnitude(cell, map[id2]);
-                // Sorts farthest first. Equal distances still return -1, so their order is not
+                // Sorts farthest first. Equal distances return 0, so their order is not
                 // defined.
-                return gm1 < gm2 ? 1 : -1;
+                return gm2.CompareTo(gm1);
             });
 
             // Several target cells can belong to one building, so each building is damaged only
