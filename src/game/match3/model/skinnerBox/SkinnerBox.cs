@@ -84,7 +84,7 @@ namespace Assets.game.match3.model.skinnerBox
         private readonly BattleComplexityView _rootComplexityView;
         private readonly AvailableChains _availableChains;
 
-        private List<Match3Cell> _newTargets;
+        private List<Match3Cell> _newTargets = new List<Match3Cell>();
 
         public SkinnerBox(Match3Map map, ElementSource generator, BattleComplexityView complexityView)
         {
@@ -499,7 +499,7 @@ namespace Assets.game.match3.model.skinnerBox
                 colorsCount += _hinderColorsCount;
             }
 
-            if (HelpEnabled && _helpColorsCount > 0 && colorsCount + _helpColorsCount > 3)
+            if (HelpEnabled && _helpColorsCount > 0 && colorsCount - _helpColorsCount >= 3)
             {
                 colorsCount -= _helpColorsCount;
             }
@@ -927,7 +927,7 @@ namespace Assets.game.match3.model.skinnerBox
                 _isPvPComplexity = false;
                 UpdateComplexity(_rootComplexityView);
             }
-            else
+            else if (_otherComplexityCounter < 0)
             {
                 UpdateComplexity(_rootComplexityView);
             }
