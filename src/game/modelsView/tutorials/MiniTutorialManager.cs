@@ -118,6 +118,7 @@ namespace Assets.game.modelsView.tutorials
 					// Null while waiting, so ActionMade cannot start this tutorial before any open
 					// dialog has closed.
 					_currentTutorialView = null;
+					_currentTutorialStarted = false;
 
 					//waiting for dialog exit
 					yield return new WaitForSeconds(0.5f);
@@ -176,9 +177,10 @@ namespace Assets.game.modelsView.tutorials
 				{
 					if (_currentTutorialView.UnmarkButton == actionName)
 					{
-						// Unlike CurrentTutorialStarted, this call does not check for a null
-						// button.
-						_mainScreenView.ScenarioPlayer.GetLinkedButton(_currentTutorialView.LinkedButton).GetComponentInChildren<UiButtonController>().UnmarkButton();
+						// As in CurrentTutorialStarted, a missing button is skipped.
+						GameObject linkedButton = _mainScreenView.ScenarioPlayer.GetLinkedButton(_currentTutorialView.LinkedButton);
+						if (linkedButton != null)
+							linkedButton.GetComponentInChildren<UiButtonController>().UnmarkButton();
 					}
 
 					if (_currentTutorialView.FinishedCondition == actionName && !IsFinished())
