@@ -515,10 +515,9 @@ namespace Assets.game.modelsView.tutorials
             if (_currentTutorial == null)
             {
                 SetCurrentTutorial();
-                RunTutorial();
             }
 
-            if (_currentTriggerStepsView.Count > 0)
+            if (_currentTriggerStepsView != null && _currentTriggerStepsView.Count > 0)
             {
                 var tutorialStep = _currentTriggerStepsView[0];
                 // Only the head step is compared, so conditions have to arrive in step order. Any
@@ -567,10 +566,9 @@ namespace Assets.game.modelsView.tutorials
             if (_currentTutorial == null)
             {
                 SetCurrentTutorial();
-                RunTutorial();
             }
 
-            if (_currentTriggerStepsView.Count > 0)
+            if (_currentTriggerStepsView != null && _currentTriggerStepsView.Count > 0)
             {
                 var tutorialStep = _currentTriggerStepsView[0];
                 if (tutorialStep.Condition == condition)
@@ -848,8 +846,8 @@ namespace Assets.game.modelsView.tutorials
             {
                 _stateManager.Display.CurrentConversationController.CheckPassCondition("house_placed");
                 mainScreen.ScenarioPlayer.PlayStep("2");
-                this.ActiveStep = false;
             }
+            this.ActiveStep = false;
         }
 
         /// <summary>
@@ -1758,7 +1756,7 @@ namespace Assets.game.modelsView.tutorials
         private IEnumerator Tutorial0Step116Delayed()
         {
             yield return new WaitForSeconds(1);
-            var pvpScreen = (UiPvPScreenView)_stateManager.Display.CurrentScreen;
+            var pvpScreen = _stateManager.Display.CurrentScreen as UiPvPScreenView;
             if (pvpScreen != null)
             {
                 if (pvpScreen.ScenarioPlayer != null)
@@ -2452,8 +2450,8 @@ namespace Assets.game.modelsView.tutorials
             if (mainScreen != null)
             {
                 _stateManager.Display.CurrentConversationController.CheckPassCondition("house_placed");
-                this.ActiveStep = false;
             }
+            this.ActiveStep = false;
         }
         
 
@@ -3646,8 +3644,8 @@ namespace Assets.game.modelsView.tutorials
             {
                 _stateManager.Display.CurrentConversationController.CheckPassCondition("house_placed");
                 mainScreen.ScenarioPlayer.PlayStep("2");
-                this.ActiveStep = false;
             }
+            this.ActiveStep = false;
         }
 
 
@@ -4214,7 +4212,7 @@ namespace Assets.game.modelsView.tutorials
         private IEnumerator Tutorial3Step76Delayed()
         {
             yield return new WaitForSeconds(1);
-            var pvpScreen = (UiPvPScreenView)_stateManager.Display.CurrentScreen;
+            var pvpScreen = _stateManager.Display.CurrentScreen as UiPvPScreenView;
             if (pvpScreen != null)
             {
                 if (pvpScreen.ScenarioPlayer != null)
