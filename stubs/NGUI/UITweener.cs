@@ -51,6 +51,12 @@ public abstract class UITweener : MonoBehaviour
         EventDelegate.Add(onFinished, del, oneShot);
     }
 
+    public void SetOnFinished(EventDelegate.Callback del)
+    {
+        onFinished.Clear();
+        EventDelegate.Add(onFinished, del);
+    }
+
     public void PlayForward()
     {
         Play(1);

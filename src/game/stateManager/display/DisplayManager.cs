@@ -487,6 +487,7 @@ namespace Assets.game.stateManager.display
 
             if (IsLoadingScreen)
                 return false;
+            IsLoadingScreen = true;
 
             // If the tavern is open, its dialog is not hidden. The screen switch then uses the
             // custom loader.
@@ -946,7 +947,7 @@ namespace Assets.game.stateManager.display
                 tweenAlpha.duration = 0.15f;
                 // The sprite is switched off after the fade-out. The fade-in branch checks it to
                 // decide whether to play again.
-                tweenAlpha.AddOnFinished(() => { fadeSprite.enabled = false; } );
+                tweenAlpha.SetOnFinished(() => { fadeSprite.enabled = false; } );
 
                 tweenAlpha.ResetToBeginning();
                 tweenAlpha.PlayForward();
@@ -958,6 +959,7 @@ namespace Assets.game.stateManager.display
                     fadeSprite.enabled = true;
                     var tweenAlpha = Fade.GetComponent<TweenAlpha>() ?? Fade.AddComponent<TweenAlpha>();
 
+                    tweenAlpha.onFinished.Clear();
                     tweenAlpha.from = 0;
                     tweenAlpha.to = 1;
                     tweenAlpha.duration = 0.15f;
