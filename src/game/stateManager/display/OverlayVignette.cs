@@ -114,6 +114,14 @@ namespace Assets.game.stateManager.display
 					currentTime += Time.deltaTime;
 					yield return new WaitForEndOfFrame();
 				}
+
+				primColor.a = 1f;
+				primShadowColor.a = 1f;
+				textRenderer.material.color = primColor;
+				shadowRenderer.material.color = primShadowColor;
+
+				if (onShow != null)
+					onShow();
 			}
 		}
 
