@@ -102,6 +102,7 @@ namespace Assets.game.views.Boosters {
 
                 OnStart();
             }
+            IsStarted = true;
 
             // With no effect configured, the booster is applied at once; otherwise it is applied
             // from the effect's OnFinished callback, so it happens only after the animation ends.
