@@ -440,7 +440,7 @@ namespace Assets.game.views.Boosters
                     if (!checkHero.Requirement.Check()) continue;
                     var boosters = checkHero.CurrentLevel.Boosters;
                     if (boosters.Contains("random_booster")) continue;
-                    _randomBoosterFuncBoosters.AddRange(boosters);
+                    _randomBoosterFuncBoosters.AddRange(boosters.Where(b => !string.IsNullOrEmpty(b)));
                 }
             }
 
@@ -575,8 +575,9 @@ namespace Assets.game.views.Boosters
             foreach (var booster in Boosters)
             {
                 // Cached targets are cleared every turn because the board has changed. Every
-                // cell's BoosterView must be a key in _boostersMatch3.
-                _boostersMatch3[booster.Key.BoosterView].ClearCachedCells();
+                // cell's non-null BoosterView must be a key in _boostersMatch3.
+                if (booster.Key.BoosterView != null)
+                    _boostersMatch3[booster.Key.BoosterView].ClearCachedCells();
                 booster.Key.SetActive(false);
             }
         }
