@@ -1152,11 +1152,10 @@ namespace Assets.game.views.Builder.Buildings
 			this.DragObject.enabled = false;
 			this.CurrentCellId = this.Building.Cells[0];
 		    // Cell-to-position math shared with OnCreateDraggableObject and SpringTo*Position. Row
-		    // and column come from dividing by SizeMap[1] - 1 rather than SizeMap[0], so it only
-		    // lines up with the cell index when the map is one cell wider than it is tall. Keep
+		    // and column come from dividing by SizeMap[0], matching the cell index. Keep
 		    // all copies of this math the same.
-		    var xVector = _sizeCell * (SizeMap[0] - 1) / 2f - (SizeMap[0] - 1 - CurrentCellId % (SizeMap[1] - 1)) * _sizeCell;
-		    var yVector = _sizeCell * (SizeMap[1] - 1) / 2f - CurrentCellId / (SizeMap[1] - 1) * _sizeCell;
+		    var xVector = _sizeCell * (SizeMap[0] - 1) / 2f - (SizeMap[0] - 1 - CurrentCellId % SizeMap[0]) * _sizeCell;
+		    var yVector = _sizeCell * (SizeMap[1] - 1) / 2f - CurrentCellId / SizeMap[0] * _sizeCell;
 		    var vector3 = new Vector3(xVector, yVector, 0f);
 
 		    if (this._colliderUpscaled)
@@ -1754,9 +1753,9 @@ namespace Assets.game.views.Builder.Buildings
 				}
 
 				var a = this._sizeCell * (this.SizeMap[0] - 1) / 2f -
-				        (this.SizeMap[0] - 1 - this.CurrentCellId % (this.SizeMap[1] - 1)) * this._sizeCell;
+				        (this.SizeMap[0] - 1 - this.CurrentCellId % this.SizeMap[0]) * this._sizeCell;
 				var y = this._sizeCell * (this.SizeMap[1] - 1) / 2f -
-				        this.CurrentCellId / (this.SizeMap[1] - 1) * this._sizeCell;
+				        this.CurrentCellId / this.SizeMap[0] * this._sizeCell;
 				var vector3 = new Vector3(a, y, 0f);
 			  // If the press is still held, the offset between the holder and the pointer is
 			  // remembered so the building does not snap its centre to the finger. The conversion
@@ -2360,9 +2359,9 @@ namespace Assets.game.views.Builder.Buildings
 		private void SpringToCurrentPosition()
 		{
 			var a = this._sizeCell * (this.SizeMap[0] - 1) / 2f -
-			        (this.SizeMap[0] - 1 - this.CurrentCellId % (this.SizeMap[1] - 1)) * this._sizeCell;
+			        (this.SizeMap[0] - 1 - this.CurrentCellId % this.SizeMap[0]) * this._sizeCell;
 			var y = this._sizeCell * (this.SizeMap[1] - 1) / 2f -
-			        this.CurrentCellId / (this.SizeMap[1] - 1) * this._sizeCell;
+			        this.CurrentCellId / this.SizeMap[0] * this._sizeCell;
 			var vector3 = new Vector3(a, y, 0f);
 			var component = this.DragObjectPlace.GetComponent<SpringPositionTotemRush>();
 			component.target = vector3;
@@ -2373,9 +2372,9 @@ namespace Assets.game.views.Builder.Buildings
 		private void SpringToValidPosition()
 		{
 			var a = this._sizeCell * (this.SizeMap[0] - 1) / 2f -
-			        (this.SizeMap[0] - 1 - this.ValidCellId % (this.SizeMap[1] - 1)) * this._sizeCell;
+			        (this.SizeMap[0] - 1 - this.ValidCellId % this.SizeMap[0]) * this._sizeCell;
 			var y = this._sizeCell * (this.SizeMap[1] - 1) / 2f -
-			        this.ValidCellId / (this.SizeMap[1] - 1) * this._sizeCell;
+			        this.ValidCellId / this.SizeMap[0] * this._sizeCell;
 			var vector3 = new Vector3(a, y, 0f);
 			var component = this.DragObjectPlace.GetComponent<SpringPositionTotemRush>();
 			component.target = vector3;
@@ -2525,8 +2524,8 @@ namespace Assets.game.views.Builder.Buildings
 			}
 			num = Math.Min(Math.Max(0, num), this.SizeMap[0] - this._sizeBuilding[0]);
 			num2 = Math.Min(Math.Max(0, num2), this.SizeMap[1] - this._sizeBuilding[1]);
-			// Rows use SizeMap[1] - 1 as the stride, matching the position math above.
-			return num + num2 * (this.SizeMap[1] - 1);
+			// Rows use SizeMap[0] as the stride, matching the position math above.
+			return num + num2 * this.SizeMap[0];
 		}
 
 		protected int GetCurrentCellId()
@@ -2535,7 +2534,7 @@ namespace Assets.game.views.Builder.Buildings
 			int num2 = (int)((this._sizeCell * (this.SizeMap[1] - 1) / 2f - this.DragObjectPlace.transform.localPosition.y + this._sizeCell / 2f) / this._sizeCell);
 			num = Math.Min(Math.Max(0, num), this.SizeMap[0] - this._sizeBuilding[0]);
 			num2 = Math.Min(Math.Max(0, num2), this.SizeMap[1] - this._sizeBuilding[1]);
-			return num + num2 * (this.SizeMap[1] - 1);
+			return num + num2 * this.SizeMap[0];
 		}
 
 		public void SetDrag(bool enable)
