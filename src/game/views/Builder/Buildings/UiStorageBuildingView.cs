@@ -35,9 +35,12 @@ namespace Assets.game.views.Builder.Buildings
 			_storageEffectAmount = boostReward.Amount.Number(stateManager.Player.Randoms);
 			_limitedResource = boostReward.PinReward().PathResult.GetResult<LimitedResource>();
 
-            // This runs before the null check on _limitedResource below, and SetSpriteByAmount
-            // reads _limitedResource without a null check.
-            SetSpriteByAmount();
+            // SetSpriteByAmount reads _limitedResource without a null check, so it runs only
+            // when the resource was found.
+            if (_limitedResource != null)
+            {
+                SetSpriteByAmount();
+            }
 
 			if (_limitedResource != null)
 			{
@@ -52,9 +55,12 @@ namespace Assets.game.views.Builder.Buildings
                 FullnessSpriteRenderer = SpriteBuilding;
             }
 
-            // Called without an index, so the effect starts from prefab 0 whatever the current
-            // fill is.
-            CreateFullnessEffectObject(); //создается когда здание появляется на поле или в меню 
+            // Unless the sprite update already created one, the effect starts from prefab 0
+            // whatever the current fill is.
+            if (_currentFullnessEffect == null)
+            {
+                CreateFullnessEffectObject(); //создается когда здание появляется на поле или в меню 
+            }
         }
 
         private void OnResourceChanged(CoreParams cp, assets.framework.core.events.IModelParams param)
