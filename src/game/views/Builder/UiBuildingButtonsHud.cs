@@ -366,12 +366,12 @@ namespace Assets.game.views.Builder
             var amountOfButtons = GetAmountButtons();
             // Rebuilds the mobile layout only when the number of buttons changed since the last
             // show.
-            if (_numOfButtons != amountOfButtons)
+            if (ScreenInfo.IsMobile && !_inventoryMode && _numOfButtons != amountOfButtons)
             {
                 SetupButtons();
                 if (_actionButtons.Count > 0)
                 {
-                    _actionButtons[0].transform.parent = UpgradeButtonPlacer2.transform;
+                    _actionButtons[0].transform.parent = (amountOfButtons == 3 ? ActionButtonPlacer3 : UpgradeButtonPlacer2).transform;
                     _actionButtons[0].transform.localPosition = Vector3.zero;
                     InfoButton.transform.parent = InfoButtonPlacer.transform;
                     InfoButton.transform.localPosition = Vector3.zero;
