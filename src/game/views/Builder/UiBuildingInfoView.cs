@@ -88,7 +88,7 @@ namespace Assets.game.views.Builder
 			var maxLevelIndex = buildingTemplateView.LevelsView.Count()-1;
 			var maxElement = buildingTemplateView.LevelsView[maxLevelIndex.ToString()].Match3Element;
 			if (string.IsNullOrEmpty(maxElement))
-				maxElement = buildingTemplateView.LevelsView[building.Level.Id].Match3ElementTrigger;
+				maxElement = buildingTemplateView.LevelsView[maxLevelIndex.ToString()].Match3ElementTrigger;
 
 			// Despite its name, this holds the top level's hp and serves as the bar's maximum.
 			var currentHp = StateManager.Views.Match3View.ElementsView[maxElement].Hp;
