@@ -362,10 +362,12 @@ namespace Assets.game.views.Builder
                 itemCreationView.AmountLabel.text = (int)itemCreationCount + " " + Localization.Get("info-per_hour");
 
                 // This variable holds the current level id. The next level's info is fetched with
-                // id + 1 on the following line. That info is used unconditionally below, even at
-                // the top level.
+                // id + 1 on the following line. At the top level, the current level's info is used
+                // instead.
                 int nextLevel = int.Parse(_building.Level.Id);
-                DynamicRenewableResourceLevelInfo nextLevelInfo = _building.DynamicRenewableResource.GetLevelInfo((nextLevel + 1).ToString());
+                DynamicRenewableResourceLevelInfo nextLevelInfo = _building.Levels.Exist((nextLevel + 1).ToString())
+                    ? _building.DynamicRenewableResource.GetLevelInfo((nextLevel + 1).ToString())
+                    : _building.DynamicRenewableResource.GetLevelInfo(_building.Level.Id);
 
                 // The top level for the bar's maximum is taken from the template view's level
                 // count minus one. For example, 5 levels gives id "4".
