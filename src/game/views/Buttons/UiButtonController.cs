@@ -82,7 +82,9 @@ namespace Assets.game.views.Buttons
             this._pressed = false;
             // Reuses a TweenScale already on RootObject or adds one; it drives only the idle pulse
             // and stays disabled until the idle wait elapses.
-            this.Scaler = this.RootObject.GetComponent<TweenScale>() ?? this.RootObject.gameObject.AddComponent<TweenScale>();
+            this.Scaler = this.RootObject.GetComponent<TweenScale>();
+            if (this.Scaler == null)
+                this.Scaler = this.RootObject.gameObject.AddComponent<TweenScale>();
             // Both keys have value 0, so each loop swells from 1 toward 1.1 and returns to 1
             // rather than jumping back at the seam.
             this.Scaler.animationCurve =
@@ -169,6 +171,9 @@ namespace Assets.game.views.Buttons
 
             // Scale is reset as well, so an inactive button does not keep a partly animated size.
             this.RescaleWhenNotHovered = false;
+            this._rescaling = false;
+            if (this.Scaler != null)
+                this.Scaler.enabled = false;
             this.RootObject.localScale = Vector3.one;
         }
 
