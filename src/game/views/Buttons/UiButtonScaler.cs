@@ -46,8 +46,9 @@ namespace Assets.game.views.Buttons
             UIEventListener.Get(gameObject).onHover += this.OnHovered;
             this._hovered = false;
             this._pressed = false;
-            this._scaler = this.RootObject.GetComponent<TweenScale>() ??
-                           this.RootObject.gameObject.AddComponent<TweenScale>();
+            this._scaler = this.RootObject.GetComponent<TweenScale>();
+            if (this._scaler == null)
+                this._scaler = this.RootObject.gameObject.AddComponent<TweenScale>();
             this._scaler.animationCurve =
                 new AnimationCurve(new Keyframe(0f, 0f, 10f, 10f), new Keyframe(1f, 0f, 5f, 5f));
             this._scaler.style = UITweener.Style.Loop;
