@@ -229,7 +229,7 @@ namespace Assets.game.views.Buttons
             if (GetFriend.Hero == null)
             {
                 // The tavern opens only when it is not already the current dialog. If it is,
-                // nothing is shown and _buttonLock stays set.
+                // nothing is shown and _buttonLock is released at once.
                 if ((_stateManager.Display.CurrentDialog != null &&
                     _stateManager.Display.CurrentDialog.Id != "UITavern") || _stateManager.Display.CurrentDialog == null)
                 {
@@ -248,6 +248,10 @@ namespace Assets.game.views.Buttons
                         if (OnShowTavern != null)
                             OnShowTavern();
                     };
+                }
+                else
+                {
+                    _buttonLock = false;
                 }
             }
             else
