@@ -117,7 +117,14 @@ namespace Assets.game.views.Dialogs
 		private void CheckIsVkGroupMember()
 		{
 			_groupVkButtonView.ChangeState(ButtonColor.Inactive);
-			StateManager.SocialServices.SocialService.CheckIsGameGroupMember(UpdateVkGroupButton);
+			// The answer is dropped once DestroyController has cleared _socialInfo, so no destroyed widget is touched.
+			StateManager.SocialServices.SocialService.CheckIsGameGroupMember(isGroupMember =>
+			{
+				if (_socialInfo != null)
+				{
+					UpdateVkGroupButton(isGroupMember);
+				}
+			});
 		}
 
 		private void UpdateVkGroupButton(bool isGroupMember)
