@@ -120,14 +120,28 @@ namespace Assets.game.views.Dialogs
             // On the first call there is no previous layout, so nothing is moved.
             if (prevOrientation != null)
             {
-                foreach (Transform child in prevOrientation.PvpButtonPlacer.transform)
+                Transform pvpPlacer = prevOrientation.PvpButtonPlacer.transform;
+                Transform[] pvpChildren = new Transform[pvpPlacer.childCount];
+                for (int i = 0; i < pvpChildren.Length; i++)
+                {
+                    pvpChildren[i] = pvpPlacer.GetChild(i);
+                }
+
+                foreach (Transform child in pvpChildren)
                 {
                     // Passing false keeps local positions, so the buttons take the new placer's
                     // frame.
                     child.SetParent(CurrentOrientation.PvpButtonPlacer.transform, false);
                 }
 
-                foreach (Transform child in prevOrientation.PveButtonPlacer.transform)
+                Transform pvePlacer = prevOrientation.PveButtonPlacer.transform;
+                Transform[] pveChildren = new Transform[pvePlacer.childCount];
+                for (int i = 0; i < pveChildren.Length; i++)
+                {
+                    pveChildren[i] = pvePlacer.GetChild(i);
+                }
+
+                foreach (Transform child in pveChildren)
                 {
                     child.SetParent(CurrentOrientation.PveButtonPlacer.transform, false);
                 }
