@@ -131,7 +131,7 @@ namespace Assets.game.views.Dialogs
 			GameAnalyticsManager.Instance.SendCrystalsAmountChangedDesignEvent("battle_for_crystals", "battle", false);
 
             // The shop may have added resources too, so the shortfall is recomputed; if stock now
-            // covers the requirement, confirm runs again.
+            // covers the requirement, the dialog reports it as confirmed without converting.
             if (_requiredАmount > _targetResource.Amount) {
                 // Rebuilds all params, including title, description and cost, from the current
                 // stock.
@@ -152,7 +152,9 @@ namespace Assets.game.views.Dialogs
             }
             else
             {
-                OnConfirm();
+                if (OnConfirmedAction != null) {
+                    OnConfirmedAction(true);
+                }
             }
 		}
 	}
