@@ -65,9 +65,10 @@ namespace Assets.game.views.Dialogs
             }
 
             _params["neededResourceColor"] = _neededResourceColor;
-            // The description above is built before this call, so it shows _currentNeededResource
-            // while it is still 0.
+            // The description is built again after this call, so it shows the computed
+            // _currentNeededResource.
             _params["neededResourceAmount"] = GetAmount();
+            _params["description"] = GetDescription();
 
             // Detached again in Destroy; if Destroy is skipped, this handler stays attached to the
             // building's event.
