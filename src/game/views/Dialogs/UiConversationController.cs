@@ -312,8 +312,8 @@ namespace Assets.game.views.Dialogs
 				_currentTextBox = LeftTextBox;
 
 				// Range(0, 100) > 50 gives 49 of 100 values, so the right side speaks slightly
-				// less often; with only one speaker the left box is used.
-				if (LeftSpeaker != null && RightSpeaker != null && UnityEngine.Random.Range(0, 100) > 50)
+				// less often; with only the right speaker present the right box is used.
+				if (RightSpeaker != null && (LeftSpeaker == null || UnityEngine.Random.Range(0, 100) > 50))
 				{
 					leftSpeaker = false;
 				}
