@@ -207,7 +207,7 @@ namespace Assets.game.views.Dialogs
                 }
                 else if(!string.IsNullOrEmpty(_battleActionView.BuyTransactionId))
                 {
-                    _buyTransaction = StateManager.Player.Transactions["pve_damage_x2"];
+                    _buyTransaction = StateManager.Player.Transactions[_battleActionView.BuyTransactionId];
                 }
             }
             else
