@@ -34,12 +34,16 @@ namespace Assets.game.views.Field.AnimationViews.BoostersAnimation
                 view.OnFinished += (AnimationView sender) => OnFinishedAnimation();
             }
 
+            if (_cells.Count == 0)
+            {
+                Stop();
+            }
         }
 
         private void OnFinishedAnimation()
         {
             _counter++;
-            // With no cells Stop is never reached from here.
+            // With no cells, Init calls Stop instead.
             if (_counter == _cells.Count)
             {
                 Stop();
