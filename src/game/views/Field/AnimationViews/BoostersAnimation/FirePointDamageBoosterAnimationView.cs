@@ -1,4 +1,5 @@
 using System.Collections;
+using System.Linq;
 using Assets.game.match3.model;
 using Assets.game.views.Field.AnimationViews.BoostersAnimation;
 using UnityEngine;
@@ -20,6 +21,11 @@ namespace Assets.game.views.Field.AnimationViews.BoostersAnimation
         public override void Init(stateManager.StateManager stateManager, System.Collections.Generic.Dictionary<string, object> parameters)
         {
             base.Init(stateManager, parameters);
+            if (!_targetCells.Any())
+            {
+                _needPass = true;
+                return;
+            }
             var cellsForView = _booster.GetCellsForView(_targetCells[0]);
             if (cellsForView.Count == 0)
             {
