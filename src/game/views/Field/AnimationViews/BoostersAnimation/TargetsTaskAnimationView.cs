@@ -71,8 +71,8 @@ namespace Assets.game.views.Field.AnimationViews.BoostersAnimation
 
         protected override void OnStopped()
         {
-            // Only the map event is detached; the OnFinishAnimation subscription from Init stays
-            // in place.
+            // Both the map event and the OnFinishAnimation subscription from Init are detached.
+            _fieldView.OnFinishAnimation -= OnTurn;
             _map.Event.Detach(_map.Match3MapEvent.startTurn, OnStartTurn);
             
             DoDestroy();
