@@ -37,7 +37,11 @@ namespace Assets.game.views.Field.AnimationViews.EffectsAnimation.Custom
             Element.parent = ElementPlace;
             Element.localPosition = Vector3.zero;
 
-            _stwin = ElementPlace.GetComponent<TweenScale>() ?? ElementPlace.gameObject.AddComponent<TweenScale>();
+            _stwin = ElementPlace.GetComponent<TweenScale>();
+            if (_stwin == null)
+            {
+                _stwin = ElementPlace.gameObject.AddComponent<TweenScale>();
+            }
             _stwin.enabled = false;
             _stwin.ignoreTimeScale = false;
             _stwin.animationCurve = new AnimationCurve(new Keyframe(0, 0, 0, 0), new Keyframe(1f, 1f, 3, 3));
