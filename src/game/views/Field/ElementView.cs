@@ -110,7 +110,7 @@ namespace Assets.game.views.Field
         protected TweenRotation _tweenRotation;
         protected TweenScale _tweenScale;
 
-        private int _prevOrder = 0;
+        private int _prevOrder = int.MinValue;
         private float _prevY = float.MinValue;
         private bool _inited = false;
         private bool _isTween = false;
