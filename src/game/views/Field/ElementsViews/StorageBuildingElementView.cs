@@ -154,8 +154,8 @@ namespace Assets.game.views.Field.ElementsViews {
             if (Model.Map.BattleType != GameTypes.ReplayBattle) {
                 PvpBattle battle = (!_stateManager.TutorialDirector.IsEnabled) ? _stateManager.Player.CurrentPvP : _stateManager.Player.FakePvP;
                 string text = string.Empty;
-                // Only gold and food storages produce the flying-resources effect; the battle is
-                // expected to hold resources for this building.
+                // Only gold and food storages produce the flying-resources effect, and only when
+                // the battle holds resources for this building.
                 if (Model.BaseElement == "storage_gold") {
                     text = "gold";
                 } else {
@@ -163,7 +163,7 @@ namespace Assets.game.views.Field.ElementsViews {
                         text = "food";
                     }
                 }
-                if (!string.IsNullOrEmpty(text)) {
+                if (!string.IsNullOrEmpty(text) && battle != null && battle.BuildingResources.ContainsKey(Model.BaseElement)) {
                     ResourceView resourceView = _stateManager.Views.LimitedResourcesView[text];
                     int num = 0;
                     // The amount shown is the sum of every resource value stored for this
