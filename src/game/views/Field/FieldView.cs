@@ -1264,7 +1264,7 @@ namespace Assets.game.views.Field
                 // on to matching.
                 if (@params.Type == 2)
                 {
-                    Exchange();
+                    GameMatch3Request();
                 }
                 return;
             }
