@@ -639,6 +639,7 @@ namespace Assets.game.views.Inventory
             yield return new WaitForEndOfFrame();
             _animation.Play(ShowAnimation);
             yield return new WaitForEndOfFrame();
+            SwitchState(_currentCategoryName, false);
             UpdateItemsScroll();
             yield return new WaitForEndOfFrame();
             // Turns off the game camera on mobile while the shop is open; Hide turns it back on.
