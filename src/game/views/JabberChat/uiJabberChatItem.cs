@@ -191,6 +191,7 @@ namespace Assets.game.views.JabberChat
                 // HideVisitButton moves it back.
                 VisitObjAnimation.transform.SetParent(_panel.transform);
                 NGUITools.MarkParentAsChanged(_panel.gameObject);
+                VisitRoot.SetActive(true);
                 VisitObjAnimation.Play("RatingView_Visit_Appear");
                 _visitIsOpened = true;
             }
@@ -203,7 +204,7 @@ namespace Assets.game.views.JabberChat
                 if (immediately)
                 {
                     // Immediate hide switches VisitRoot off with no animation. ShowVisitButton
-                    // does not switch it back on.
+                    // switches it back on.
                     VisitRoot.SetActive(false);
                 }
                 else
