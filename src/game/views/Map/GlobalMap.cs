@@ -224,6 +224,7 @@ namespace Assets.game.views.Map
             // out.
             if (_lastDirectionDown)
             {
+                _lastDirection = 0;
                 OnGlobePress(null, false);
             }
         }
