@@ -194,8 +194,8 @@ namespace Assets.game.views.Map
 			Vector2 pixelScreenSizes = ScreenInfo.GetPixelScreenSizes();
 			// Camera may move half of the surplus width each way. Example: bounds 2048 wide on a
 			// 1136 pixel screen gives a limit of 456. If the screen is wider than the bounds the
-			// limit goes negative.
-			_maxCameraOffset = (_boundsSize.x - pixelScreenSizes.x) / 2;
+			// limit is zero and the camera stays centered.
+			_maxCameraOffset = Mathf.Max(0f, (_boundsSize.x - pixelScreenSizes.x) / 2);
 		}
 
 		/// <summary>
