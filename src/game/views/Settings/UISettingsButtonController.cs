@@ -119,6 +119,7 @@ namespace Assets.game.views.Settings
 
         private void OnPlatformConnectClicked(GameObject go)
         {
+            _isShowLoadedDialog = false;
             _dialogLoader = StateManager.Display.ShowDialog("UILoadingBattleDialog");
 
             _dialogLoader.OnShow += LoadingProgressShow;
@@ -139,6 +140,7 @@ namespace Assets.game.views.Settings
             // opened.
             if (SocialService.IsCanLogin())
             {
+                _isShowLoadedDialog = false;
                 _dialogLoader = StateManager.Display.ShowDialog("UILoadingBattleDialog");
 
                 _dialogLoader.OnShow += LoadingProgressShow;
