@@ -210,8 +210,8 @@ namespace Assets.game.views.Transactions
           position = ((Component) (this._buyableResource as UiStaticResourceView).IconSprite).transform.position;
           this.SplineAnimation.Point = -((Component) this).GetComponent<SplineAnimation>().Point;
           break;
-        case "pve_energy":
-          // "pve_energy" flies to the GoldResources counter on this screen.
+        case "gold":
+          // "gold" flies to the GoldResources counter on this screen.
           this._buyableResource = ((Component) screen.GoldResources).GetComponent<UiResourceView>();
           position = ((Component) (this._buyableResource as UiPvPLimitedResourcesView).IconSprite).transform.position;
           break;
