@@ -240,8 +240,9 @@ namespace Assets.game.views.Transactions
 
                 var createdItemName = uiTransactionView.gameObject.name;
                 NGUITools.Destroy(uiTransactionView.gameObject);
-                // If the next transaction is inactive the card is only destroyed. Its selector
-                // then stays in Items and is still updated afterwards.
+                Items.Remove(uiTransactionView);
+                // If the next transaction is inactive the card is only destroyed and its selector
+                // is dropped from Items.
                 if (newView.Active)
                 {
                     //создаем новый итем
