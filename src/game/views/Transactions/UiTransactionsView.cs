@@ -537,6 +537,10 @@ namespace Assets.game.views.Transactions
                 return;
             }
             
+            if (!_tabsContent.ContainsKey(category))
+            {
+                category = "crystals";
+            }
             var umGrid = _tabsContent[category].GridItems;
             umGrid.arrangement = ScreenInfo.IsHorizontal ? UIGrid.Arrangement.Horizontal : UIGrid.Arrangement.Vertical;
             var drageWidget = Draggable.GetComponent<UIWidget>();
