@@ -48,7 +48,7 @@ namespace Assets.game.views
         public void ShowHUDText(string text, Color? color, Vector3 pos, string type = "", float timeWait = 0.0f, int size = 75, FontType fontType = FontType.Totemrush)
         {
             // Only the latest timer is kept, so Destroy disposes only the most recent pending
-            // text. Earlier delayed texts still show.
+            // text. Earlier delayed texts are skipped once the pool is gone.
             _timerWait = Timer.Create(timeWait, () => ShowScore(new Score
             {
                 Type = type,
@@ -75,6 +75,10 @@ namespace Assets.game.views
 
         private void ShowScore(Score score)
         {
+            if (_uiHUDTextItemsViews == null)
+            {
+                return;
+            }
             UiHUDTextItemView textItem;
             // If the pool is empty, a new item is created. It joins the pool when it finishes, so
             // the pool can grow past 15.
@@ -98,6 +102,11 @@ namespace Assets.game.views
         {
             UiHUDTextItemView uiHudTextItem = uiHUDTextItemViewGo.GetComponent<UiHUDTextItemView>();
             uiHudTextItem.OnFinished -= OnFinished;
+            if (_uiHUDTextItemsViews == null)
+            {
+                MonoBehaviour.Destroy(uiHUDTextItemViewGo);
+                return;
+            }
             _uiHUDTextItemsViews.Enqueue(uiHUDTextItemViewGo);
         }
 
