@@ -535,8 +535,8 @@ namespace Assets.game.views
         {
             if (!string.IsNullOrEmpty(ViewModel.Match3Helper) && _zone != null)
             {
-                // Attempts are read from the map with key "0", not from the map of this screen.
-                var showNextButton = _zone != null && StateManager.Player.PveMaps["0"].Zones[_zone.Id].Battles[ViewModel.Id].Attempts == 1;
+                // Attempts are read from the map of this screen.
+                var showNextButton = _zone != null && StateManager.Player.PveMaps[_pveMap.Id].Zones[_zone.Id].Battles[ViewModel.Id].Attempts == 1;
 
                 var tutorialHelp = StateManager.Display.AddChild(CurrentOrientation.Match3HelperPlacer, "tutorial_helper");
                 _tutorialHelper = tutorialHelp.GetComponent<UiTutorialHelper>();
@@ -658,13 +658,22 @@ namespace Assets.game.views
         {
             if (!string.IsNullOrEmpty(ViewModel.Match3Helper))
             {
-                var showNextButton = _zone != null && StateManager.Player.PveMaps["0"].Zones[_zone.Id].Battles[ViewModel.Id].Attempts == 1;
+                var showNextButton = _zone != null && StateManager.Player.PveMaps[_pveMap.Id].Zones[_zone.Id].Battles[ViewModel.Id].Attempts == 1;
                 if (showNextButton)
                 {
                     var tutorialHelp = StateManager.Display.AddChild(CurrentOrientation.Match3HelperPlacer, "tutorial_helper");
                     _tutorialHelper = tutorialHelp.GetComponent<UiTutorialHelper>();
                     _tutorialHelper.Show(StateManager, ViewModel.Match3Helper, ViewModel.Match3HelperDescription, showNextButton);
                     _tutorialHelper.OnCloseAction += OnTutorialWindowDestroyed;
+                }
+                else
+                {
+                    AfterInfoWindowsActions();
+
+                    if (!ViewModel.AutoStartMap)
+                    {
+                        Field.StartBattle();
+                    }
                 }
             }
             else
@@ -685,7 +694,7 @@ namespace Assets.game.views
             {
                 if (ViewModel.ShowBoosterHelper)
                 {
-                    if (StateManager.Player.PveMaps["0"].Zones[_zone.Id].Battles[ViewModel.Id].Attempts == 1)
+                    if (StateManager.Player.PveMaps[_pveMap.Id].Zones[_zone.Id].Battles[ViewModel.Id].Attempts == 1)
                     {
                         ShowUseBoosterHelper();
                     }
