@@ -270,8 +270,11 @@ namespace Assets.game.views
 
 		override protected void OnStartTurn (assets.framework.core.events.CoreParams cp, assets.framework.core.events.IModelParams modelParams)
 		{
-			// Throws if a turn starts before InitProgress has created the bar.
-			_replayProgressBar.UpdateStep(Field.Model.SpentSteps);
+			// Skipped if a turn starts before InitProgress has created the bar.
+			if (_replayProgressBar != null)
+			{
+				_replayProgressBar.UpdateStep(Field.Model.SpentSteps);
+			}
 		}
 
 		override protected void OnGameOver (assets.framework.core.events.CoreParams cp, assets.framework.core.events.IModelParams modelParams)
