@@ -94,6 +94,7 @@ namespace Assets.game.views.UiScenario
                         yield return new WaitForEndOfFrame();
                         grid.Reposition();
                     }
+                    _stepActionInProgress = false;
                 }
 
                 if (stepData.ContainsKey("animation") == true)
