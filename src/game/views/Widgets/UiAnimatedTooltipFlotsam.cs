@@ -155,15 +155,15 @@ namespace Assets.game.views.Widgets
             var data = new UiBuyForCrystalsDialog(this._stateManager, this._action.Price);
             var uiDialog = this._stateManager.Display.ShowDialog("UiSkipRequirement", new Dictionary<string, object> {{"dialogModel", data}});
 
-            // When the dialog closes, the click is tried again if the price can now be paid. If it
-            // still cannot, nothing more happens.
+            // When the dialog closes, the click is tried again if the requirement passes and the
+            // price can now be paid. Otherwise nothing more happens.
             uiDialog.OnDestroyedDialog += () =>
                                           {
-                                              if (this._action.Price.Check())
+                                              if (this._action.Requirement.Check() && this._action.Price.Check())
                                               {
                                                   GameAnalyticsManager.Instance.SendCrystalsAmountChangedDesignEvent("flotsam", "to_buy_resources", true);
-                                                  // Recursion stays bounded because the price check
-                                                  // passes, so the nested call clears the flotsam and
+                                                  // Recursion stays bounded because both checks
+                                                  // pass, so the nested call clears the flotsam and
                                                   // returns.
                                                   OnBuyClick(null);
                                               }
