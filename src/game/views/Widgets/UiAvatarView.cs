@@ -74,7 +74,7 @@ namespace Assets.game.views.Widgets
         private void OnComplete(Texture2D texture)
         {
             // Если после загрузки аватар уже не нужен
-            if (this.gameObject == null || this.ProgressSprite == null || this.ProgressSprite.gameObject == null || this.Avatar == null)
+            if (this == null || this.gameObject == null || this.ProgressSprite == null || this.ProgressSprite.gameObject == null || this.Avatar == null)
             {
                 // The widget is gone, so the downloaded texture is destroyed here to avoid leaking
                 // it.
@@ -187,6 +187,9 @@ namespace Assets.game.views.Widgets
 
         protected FieldView _field;
 
+        private Texture2D _cutAvatarTexture;
+        private Sprite _avatarSprite;
+
         private void Awake()
         {
             if (Avatar != null)
@@ -248,12 +251,32 @@ namespace Assets.game.views.Widgets
             // The sprite rect uses the longer side because CutByCircle returns a square of that
             // size.
             int maxSize = texture.width <= texture.height ? texture.height : texture.width;
-            textureAvatar = Sprite.Create(CutByCircle(texture), new Rect(0, 0, maxSize, maxSize), new Vector2(0.5f, 0.5f));
+            Texture2D cutTexture = CutByCircle(texture);
+            Destroy(texture);
+            www.Dispose();
+            textureAvatar = Sprite.Create(cutTexture, new Rect(0, 0, maxSize, maxSize), new Vector2(0.5f, 0.5f));
+            ReleaseAvatarAssets();
+            _cutAvatarTexture = cutTexture;
+            _avatarSprite = textureAvatar;
             Avatar.sprite2D = textureAvatar;
             Avatar.width = _width;
             Avatar.height = _height;
 
             Avatar.enabled = true;
+        }
+
+        private void ReleaseAvatarAssets()
+        {
+            if (_avatarSprite != null)
+            {
+                Destroy(_avatarSprite);
+            }
+            if (_cutAvatarTexture != null)
+            {
+                Destroy(_cutAvatarTexture);
+            }
+            _avatarSprite = null;
+            _cutAvatarTexture = null;
         }
 
         private Texture2D CutByCircle(Texture2D texture)
@@ -330,6 +353,7 @@ namespace Assets.game.views.Widgets
             // Coroutines are stopped so Load does not touch destroyed sprites once a download
             // finishes late.
             StopAllCoroutines();
+            ReleaseAvatarAssets();
             OnDestroyed();
         }
     }
