@@ -16,7 +16,8 @@ namespace Assets.game.views.rewards
 			{
 				var view = (RewardView) FactoryManager.Instance.Build<StateManager, Reward>(typeof (RewardView), childReward.Type, stateManager,
 					childReward);
-				RewardsView.Add(view);
+				foreach (RewardView childView in view.RewardsView)
+					RewardsView.Add(childView);
 			}
 
 			// The base constructor added this view; removing it leaves only the child views.
