@@ -11,11 +11,12 @@ namespace Assets.game.views.rewards.results {
 			// The inner result is built through the factory under its own Type, so nested wrappers
 			// resolve recursively.
 			var rewardResultView         = (RewardResultView)FactoryManager.Instance.Build<StateManager, IRewardResult>(typeof(RewardResultView), innerRewardResult.Type, stateManager, innerRewardResult);
-			// Hidden and RewardResults are not copied. A wrapped composite therefore shows as one
-			// entry holding only this wrapper.
+			// Hidden and RewardResults are copied as well, so a wrapped composite keeps its parts.
 			this.Icon                    = rewardResultView.Icon;
 			this.BoosterId               = rewardResultView.BoosterId;
 			this.Amount                  = rewardResultView.Amount;
+			this.Hidden                  = rewardResultView.Hidden;
+			this.RewardResults           = rewardResultView.RewardResults;
 		}
 	}
 }
