@@ -18,9 +18,10 @@ namespace assets.framework.models.resources.staticResources {
 
         public override void Pay() {
             // Pay deducts only when affordable and is otherwise a silent no-op.
-            if(Check()) {
-                var randoms = (Randoms) _user.GetChild("randoms");
-                Resource().Increment(-Amount.Number(randoms));
+            var randoms = (Randoms) _user.GetChild("randoms");
+            var number = Amount.Number(randoms);
+            if(Resource().Amount >= number) {
+                Resource().Increment(-number);
             }
         }
 
