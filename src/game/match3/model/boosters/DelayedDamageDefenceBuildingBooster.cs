@@ -39,6 +39,7 @@ namespace Assets.game.match3.model.boosters
 
             Map.Event.Call(Map.Match3MapEvent.boosterUse, Map,
                 new BoosterParams(this, ActionType.BoosterDestroy, true));
+            TargetCells = new List<Match3Cell>();
         }
 
         public override bool CheckAvailable()
