@@ -84,8 +84,8 @@ namespace Assets.game.match3.model.elements.InteractionVariants
                 targetIds.Add(target.Id);
                 shifting.BonusTargets.Add(target.Element);
             }
-            // Sorted farthest first from the shifting element. The comparer never returns 0, so
-            // elements at equal distance fall in no fixed order.
+            // Sorted farthest first from the shifting element. Equal distances return 0, so their
+            // order is not defined.
             shifting.BonusTargets.Sort((element1, element2) => {
                 Vector2 shiftingPos = new Vector2(shifting.Cell.Row,
                                                   shifting.Cell.Col);
@@ -94,7 +94,7 @@ namespace Assets.game.match3.model.elements.InteractionVariants
                 Vector2 position2 = new Vector2(element2.Cell.Row,
                                                 element2.Cell.Col);
                 var diff1 = position1 - shiftingPos;
-                return diff1.magnitude < (position2 - shiftingPos).magnitude ? 1 : -1;
+                return (position2 - shiftingPos).magnitude.CompareTo(diff1.magnitude);
             });
             shifting.Event.Call(
                 shifting.CurrentCategory,
@@ -158,7 +158,7 @@ namespace Assets.game.match3.model.elements.InteractionVariants
 
             // Conversion effects play top row first; TargetIteration and the 0.3s stagger below
             // follow this order, not the sorted target order.
-            processedElements.Sort((element1, element2) => element1.Cell.Row <= element2.Cell.Row ? -1 : 1);
+            processedElements.Sort((element1, element2) => element1.Cell.Row.CompareTo(element2.Cell.Row));
 
             foreach (var element in shifting.BonusTargets) {
                 // Bonus targets go off after all plain conversions, each one DamagePeriod apart,
