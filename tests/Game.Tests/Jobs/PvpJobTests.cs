@@ -1,3 +1,5 @@
+using System;
+using System.IO;
 using System.Linq;
 using Assets.game.views;
 using assets.framework.models.time;
@@ -18,7 +20,7 @@ namespace Game.Tests.Jobs
         const string Attack = "tap HeroView_1000/ButtonPlace/button_Medium_TextPrice(Clone)";
 
         [Fact]
-        public void PvpButton_TheTavernsAttack_ShowsAnOpponentsCity_AndNextShowsAnother()
+        public void PvpButton_TheTavernsAttack_ShowsAnOpponentsCity_AndNextShowsAnother_WhoseGoldBuyButtonOpensTheStore()
         {
             using (var session = Session.Start("returning_player.json"))
             {
@@ -36,6 +38,8 @@ namespace Game.Tests.Jobs
                 Assert.Equal("1002", Screen(session).GetCurrentBattle().OpponentId);
                 // Each opponent found costs 10 food (price_get for the townhall's level 1).
                 Assert.Equal(480, session.StateManager.Player.LimitedResources["food"].Amount);
+                // The screen's own gold bar (the first of the two) buys through the store.
+                Assert.Contains("dialog UITransactionsView", session.Type("tap UiPvPLimitedResourceView(Clone)/BuyButtonPlacer/buy_button(Clone)"));
             }
         }
 
@@ -104,6 +108,40 @@ namespace Game.Tests.Jobs
         }
 
         [Fact]
+        public void Attack_WithNoOneOnTheServerToFight_TheSearchGivesUpWithAnErrorBox()
+        {
+            // The game's data/ without data/players: the server stand-in answers every get_friend {"result":"empty"}.
+            string data = Path.Combine(Path.GetTempPath(), "data-" + Guid.NewGuid().ToString("N"));
+            string source = Path.Combine(Path.GetDirectoryName(UnityEngine.Application.dataPath), "data");
+            foreach (string file in Directory.GetFiles(source, "*", SearchOption.AllDirectories).Where(f => !f.StartsWith(Path.Combine(source, "players"))))
+            {
+                Directory.CreateDirectory(Path.GetDirectoryName(file.Replace(source, data)));
+                File.Copy(file, file.Replace(source, data));
+            }
+
+            try
+            {
+                using (var session = Session.Start("returning_player.json", data))
+                {
+                    session.Type("tap pvp_button(Clone)");
+                    var shown = session.Type(Attack);
+                    // Each "empty" is followed by init_pvp and a new get_friend, four in all, a request a second at most.
+                    for (int i = 0; i < 30 && Count(shown, "\"init_pvp\" of player 1 answered") < 4; i++)
+                    {
+                        shown += session.Type("wait 1");
+                    }
+
+                    Assert.Equal(4, Count(shown, "\"get_friend\" of player 1"));
+                    Assert.Contains("dialog UIMessageBoxDialog", shown + session.Type("look"));
+                }
+            }
+            finally
+            {
+                Directory.Delete(data, true);
+            }
+        }
+
+        [Fact]
         public void Locked_ForANewPlayerPastTheTutorials_ThePvpButtonShowsWhatUnlocksIt()
         {
             using (var session = Session.Start("tutorial_done_player.json"))
@@ -111,6 +149,11 @@ namespace Game.Tests.Jobs
                 Assert.Contains("dialog UIPvpLockedView", session.Type("tap pvp_button(Clone)"));
                 Assert.IsNotType<UiPvPScreenView>(session.StateManager.Display.CurrentScreen);
             }
+        }
+
+        static int Count(string printed, string line)
+        {
+            return printed.Split('\n').Count(l => l.Contains(line));
         }
 
         static UiPvPScreenView Screen(Session session)
