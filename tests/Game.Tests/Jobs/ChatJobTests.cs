@@ -82,6 +82,14 @@ namespace Game.Tests.Jobs
                 var after = session.Type("wait 10") + session.Type("look");
                 Assert.Equal(Rows(before, "Gorm"), Rows(after, "Gorm"));
                 Assert.True(Rows(after, "Aiyana") > Rows(before, "Aiyana"));
+
+                // Sending closes the open menu at once; the row's menu opens and mutes again after it.
+                session.Type("tap UiJabberChatItem(Clone)#2");
+                session.Type("type Input hi\\n");
+                session.Type("tap UiJabberChatItem(Clone)#2");
+                session.Type("tap ItemsPanel/Visit/VisitRoot/MuteButtonPlacer");
+                var later = session.Type("wait 10") + session.Type("look");
+                Assert.Equal(Rows(after, "Aiyana"), Rows(later, "Aiyana"));
             }
         }
 
