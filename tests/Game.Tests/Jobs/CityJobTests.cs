@@ -19,15 +19,27 @@ namespace Game.Tests.Jobs
         const string Skip = "tap SkipButtonPlacer/button_Large_TextPrice(Clone)";
 
         [Fact]
-        public void MapButton_OpensTheMap_AndTheMapsHomeButtonTheCity()
+        public void MapButton_OpensTheMap_AndTheMapsHomeButtonTheCity_WhereANewHouseStillGetsItsCitizens()
         {
             using (var session = Session.Start("returning_player.json"))
             {
+                // Tapped while the city's first citizens are still on their way.
                 Assert.Contains("screen UIMapScreenView initialised", session.Type("tap map_button(Clone)"));
                 Assert.IsType<UiMapScreenView>(Program.FirstScreen());
 
                 Assert.Contains("screen UIMainScreenView initialised", session.Type("tap home_button(Clone)"));
-                Assert.Equal(6, Assert.IsType<UiMainScreenView>(Program.FirstScreen()).UiBuilderView.Buildings.Count);
+                var builder = Assert.IsType<UiMainScreenView>(Program.FirstScreen()).UiBuilderView;
+                Assert.Equal(6, builder.Buildings.Count);
+
+                // The rebuilt city's spawns are its own: a second house, once built, brings its citizen and guard.
+                session.Type("tap build_button(Clone)");
+                session.Type("tap economics_button");
+                session.Type("tap ShopItem_economics_0/IpadItem");
+                session.Type("tap accept_button");
+                session.Command("complete_upgrade_building");
+                session.Type("wait 4");
+                Assert.Equal(6, builder.CityManager.CitizensListsDictionary[CitizenType.Civilian].Count);
+                Assert.Equal(3, builder.CityManager.CitizensListsDictionary[CitizenType.Guard].Count);
             }
         }
 
