@@ -25,6 +25,27 @@ namespace Game.Tests.Match3
             return battle.Map.KeysMassive[row, col];
         }
 
+        // --- the field's colours
+
+        /// <summary>
+        /// The shipped battle's four colours (one placed in its layout, three drawn) are all on the field when
+        /// the battle's complexity gives help colours: dropping two would leave two, below the floor of three,
+        /// so help keeps all four.
+        /// </summary>
+        [Fact]
+        public void HelpColours_WouldLeaveFewerThanThree_TheFieldKeepsAllFourColours()
+        {
+            // The shipped complexity "0" gives no help; it is configured as a level would.
+            var game = Match3Game.Boot();
+            game.Repositories.Get("complexity_view").Dictionary["0"] =
+                new Dictionary<string, object> { { "help_enabled", 1 }, { "help_colors_count", 2 } };
+            var battle = new Match3Battle(game);
+
+            var colours = battle.Map.GetAllCells(battle.Map.IsSimple).Select(c => c.Element.FriendId).Distinct();
+
+            Assert.Equal(4, colours.Count());
+        }
+
         // --- matching lines and crosses
 
         [Fact]
