@@ -93,6 +93,9 @@ namespace Game.Tests.Jobs
                 Assert.Contains("5_settings_button", session.Type("look"));
                 Assert.DoesNotContain("5_settings_button (off)", session.Type("look"));
                 Assert.Contains("dialog UISettingsView", session.Type("tap 5_settings_button"));
+                // Once the fade-in ends, the reopened dialog keeps its dim background.
+                session.Type("wait 1");
+                Assert.True(session.StateManager.Display.Fade.GetComponentInChildren<UISprite>().enabled);
             }
         }
     }
