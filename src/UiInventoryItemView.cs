@@ -91,14 +91,14 @@ public class UiInventoryItemView : MonoBehaviour
         var builderView = stateManager.Views.BuilderMapsView["0"].BuildingsView[BuildingTemplate.Id];
 
         var buildingLevelView = builderView.LevelsView[level];
-        // Despite the name, this is three quarters of the placer height. The preview is dropped by
-        // that much, so with a placer 200 high it moves down 150.
-        var halfHeight = (int)(ItemPlacer.GetComponent<UIWidget>().localSize.y * 0.75f);
+        // Three quarters of the placer height. The preview is dropped by that much, so with a
+        // placer 200 high it moves down 150.
+        var dropOffset = (int)(ItemPlacer.GetComponent<UIWidget>().localSize.y * 0.75f);
 
         var go = _stateManager.Display.AddChild(ItemPlacer, buildingLevelView.Content, true);
         var uiBuildingView = go.GetComponent<UiBuildingView>();
         uiBuildingView.ShopItemPrepare();
-        go.transform.localPosition = new Vector3(go.transform.localPosition.x, go.transform.localPosition.y - halfHeight);
+        go.transform.localPosition = new Vector3(go.transform.localPosition.x, go.transform.localPosition.y - dropOffset);
 
 
         // The preview sits inside a UI hierarchy that moves and scales, so particles are simulated

@@ -90,8 +90,8 @@ namespace Assets.game.views.Builder
 			if (string.IsNullOrEmpty(maxElement))
 				maxElement = buildingTemplateView.LevelsView[maxLevelIndex.ToString()].Match3ElementTrigger;
 
-			// Despite its name, this holds the top level's hp and serves as the bar's maximum.
-			var currentHp = StateManager.Views.Match3View.ElementsView[maxElement].Hp;
+			// The top level's hp serves as the bar's maximum.
+			var maxHp = StateManager.Views.Match3View.ElementsView[maxElement].Hp;
 
 			int hpBuilding;
 			// An illusion takes its hp from the element matching the highest built level of the
@@ -108,7 +108,7 @@ namespace Assets.game.views.Builder
 			hpInfoItemView.AmountLabel.text = hpBuilding.ToString();			
 			// First argument is the bar maximum and second the current value, as in the other
 			// rows.
-			hp.GetComponent<UiBuildingInfoProgressBarItemView>().SetBarAmount(currentHp, hpBuilding); 
+			hp.GetComponent<UiBuildingInfoProgressBarItemView>().SetBarAmount(maxHp, hpBuilding); 
 
 			_statsList.Add(hpInfoItemView);
 

@@ -102,11 +102,10 @@ namespace Assets.game.views.Builder
             // Level ids are zero-based strings, so id "2" shows as level 3.
             LevelLabel.text = (int.Parse(_building.Level.Id) + 1).ToString();
 
-            // Looks up the current level's view, keyed by _building.Level.Id, even though the name
-            // says next level.
-            var nextLevelView = view.LevelsView[_building.Level.Id];
+            // Looks up the current level's view, keyed by _building.Level.Id.
+            var currentLevelView = view.LevelsView[_building.Level.Id];
 
-            string elementId = nextLevelView.Match3Element;
+            string elementId = currentLevelView.Match3Element;
             HpLabel.text = _stateManager.Views.Match3View.ElementsView[elementId].Hp + " HP";
         }
 

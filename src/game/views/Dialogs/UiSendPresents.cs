@@ -247,7 +247,7 @@ namespace Assets.game.views.Dialogs
             }
 
             var active = false;
-            var allSelected = false;
+            var anyUnchecked = false;
 
             foreach (var friend in _friendsList)
             {
@@ -259,9 +259,7 @@ namespace Assets.game.views.Dialogs
                     }
                     else
                     {
-                        // This flag actually means "some visible row is unchecked", so it is
-                        // inverted below.
-                        allSelected = true;
+                        anyUnchecked = true;
                     }
                 }
                 else
@@ -271,7 +269,7 @@ namespace Assets.game.views.Dialogs
             }
 
             SendAllButtonPlacer.SetActive(active);
-            _isAllSelected = !allSelected;
+            _isAllSelected = !anyUnchecked;
 
             RefreshSelectAllButton();
         }

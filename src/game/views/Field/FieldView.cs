@@ -385,7 +385,7 @@ namespace Assets.game.views.Field
             var tile = _stateManager.Views.ContentsView[BackgroundView.Tile];
             var rs = AssetManager.LoadAsset(tile.Prefab, tile.Path, tile.Extension, tile.Source, typeof(GameObject), obj => { });
             GameObject cellPrefab = (GameObject)rs;
-            var cellsNoTile = new List<int>();
+            var cellsWithTile = new List<int>();
 
             // The board is always 72 cells and each cell's index is its model id. The indexer and
             // GenerateMask depend on that.
@@ -397,9 +397,8 @@ namespace Assets.game.views.Field
                 CellView cellView = cell.GetComponent<CellView>();
                 cellView.Init(_stateManager, this, Model, Model[i]);
                 Cells.Add(cellView);
-                // Empty, transparent or no-tile cells are hidden. Despite its name, cellsNoTile
-                // holds the cells that do show a tile, and only those are passed on as neighbours
-                // for the edge decals.
+                // Empty, transparent or no-tile cells are hidden. Only the cells that show a tile
+                // are passed on as neighbours for the edge decals.
                 if (Model.IsCategoryOf(Model[i], "empty") || BackgroundView.NoTiles || (Model.BattleView.MapCells.Exist(i.ToString()) && Model.BattleView.MapCells[i.ToString()].TilePaint == "transparent"))
                 {
                     cellView.SetActive(false);
@@ -407,16 +406,16 @@ namespace Assets.game.views.Field
                 }
                 else
                 {
-                    cellsNoTile.Add(i);
+                    cellsWithTile.Add(i);
                 }
             }
             if (!BackgroundView.NoTiles)
             {
                 for (int i = 0; i < 72; i++)
                 {
-                    if (cellsNoTile.Contains(i))
+                    if (cellsWithTile.Contains(i))
                     {
-                        Cells[i].InitNeighbors(cellsNoTile);
+                        Cells[i].InitNeighbors(cellsWithTile);
                     }
                     else
                     {
