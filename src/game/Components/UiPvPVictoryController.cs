@@ -204,15 +204,15 @@ namespace Assets.game.Components
             UIEventListener.Get(_inviteButton.gameObject).onClickCustom += SendAll;
 
             buttonPlacer = topListController.ConnectButtonPlacerPvp.GetComponent<ButtonPlacer>();
-            UiButtonIconTextController ucon = StateManager.Display.AddChild(topListController.ConnectButtonPlacerPvp,
+            UiButtonIconTextController connectButton = StateManager.Display.AddChild(topListController.ConnectButtonPlacerPvp,
                 "button_" + buttonPlacer.ButtonSize + "_" + buttonPlacer.ButtonType)
                 .GetComponent<UiButtonIconTextController>();
-            ucon.Init(StateManager, buttonPlacer);
-            ucon.MiddleTextLabel.text = string.Format(Localization.Get("ui-connect-title"),
+            connectButton.Init(StateManager, buttonPlacer);
+            connectButton.MiddleTextLabel.text = string.Format(Localization.Get("ui-connect-title"),
                 _socialService.DisplayName);
-            FillConnectToFbButton(ucon);
+            FillConnectToFbButton(connectButton);
 
-            UIEventListener.Get(ucon.gameObject).onClickCustom += ConnectToFacebook;
+            UIEventListener.Get(connectButton.gameObject).onClickCustom += ConnectToFacebook;
             topListController.InviteButtonPlacer.SetActive(_facebookConnected);
             topListController.ConnectButtonPlacerPvp.SetActive(!_facebookConnected);
         }

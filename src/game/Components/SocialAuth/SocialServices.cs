@@ -80,9 +80,9 @@ namespace Assets.game.Components.SocialAuth
                         {
                             service.GetFriends(response =>
                             {
-                                foreach (var socowData in response.Friends)
+                                foreach (var friendData in response.Friends)
                                 {
-                                    service.Friends[socowData.Uid] = socowData;
+                                    service.Friends[friendData.Uid] = friendData;
                                 }
                             });
                         }

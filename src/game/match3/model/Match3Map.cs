@@ -1000,7 +1000,7 @@ namespace Assets.game.match3.model
         /// </summary>
         private IEnumerator Match3Cycle(bool isSpecial = false)
         {
-            bool interactionProftocoled = true;
+            bool keepCycling = true;
             bool skiped = false;
 
             ResetElementsState();
@@ -1013,7 +1013,7 @@ namespace Assets.game.match3.model
             // Harvests once before the loop, so matches made by the swap itself resolve first.
             Harvesting();
 
-            while (interactionProftocoled)
+            while (keepCycling)
             {
                 _skinnerBox.IncIteration(_chainsCount);
                 ProcessBoostersIteration(isSpecial);
@@ -1033,9 +1033,9 @@ namespace Assets.game.match3.model
 
                 // ShiftDownMapIteration returns true when nothing moved, which is why the flag is
                 // inverted two lines below.
-                interactionProftocoled = ShiftDownMapIteration();
+                keepCycling = ShiftDownMapIteration();
 
-                _skinnerBox.Process(interactionProftocoled);
+                _skinnerBox.Process(keepCycling);
 
                 var harvested = Harvesting();
                 // Waits a frame between harvesting passes, unless behaviour is skipped for
@@ -1046,7 +1046,7 @@ namespace Assets.game.match3.model
                 }
 
                 UncheckHarvested();
-                interactionProftocoled = !interactionProftocoled || harvested;
+                keepCycling = !keepCycling || harvested;
 
                 if (!isSpecial)
                 {
@@ -1056,7 +1056,7 @@ namespace Assets.game.match3.model
                         cell.Element.IterationProcessCooldown();
                     }
 
-                    if (!interactionProftocoled && !skiped)
+                    if (!keepCycling && !skiped)
                     {
                         SetMaxTimeAllCells();
                         UncheckNew();
@@ -1109,16 +1109,16 @@ namespace Assets.game.match3.model
                         // From here the loop is marked as running another settling pass after the
                         // step effects.
                         skiped = true;
-                        interactionProftocoled = true;
+                        keepCycling = true;
                     }
 
                 }
 
-                if (!interactionProftocoled)
+                if (!keepCycling)
                 {
                     // When the board is still, boosters get a chance to act. If one acts, the loop
                     // continues.
-                    interactionProftocoled = ProcessBoostersAllSteps();
+                    keepCycling = ProcessBoostersAllSteps();
                 }
 
                 UncheckHarvested();

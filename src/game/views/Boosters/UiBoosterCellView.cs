@@ -116,8 +116,8 @@ namespace Assets.game.views.Boosters
             _boosterAnimator = _boosterViewObject.GetComponent<Animator>();
             _boosterViewObject.Icon.enabled = false;
 
-            UiButtonController uibtnc = Widget.GetComponent<UiButtonController>();
-            uibtnc.Init(_stateManager);
+            UiButtonController buttonController = Widget.GetComponent<UiButtonController>();
+            buttonController.Init(_stateManager);
             UIEventListener.Get(Widget).onPress += OnBoosterPress;
 
             _boosterViewObject.OverlayIcon.enabled = false;

@@ -1804,10 +1804,10 @@ namespace Assets.game.views.Field
             GameObject clone = NGUITools.AddChild(ElementsRoot, Elements[elementModel].gameObject);
             if (clone != null)
             {
-                Animator animatorfoTj = clone.GetComponent<Animator>();
-                if (animatorfoTj != null)
+                Animator cloneAnimator = clone.GetComponent<Animator>();
+                if (cloneAnimator != null)
                 {
-                    animatorfoTj.enabled = false;
+                    cloneAnimator.enabled = false;
                 }
                 clone.transform.localPosition = Elements[elementModel].transform.localPosition;
                 TweenPosition downTween = clone.GetComponent<TweenPosition>();

@@ -39,7 +39,7 @@ namespace Assets.game.match3.model.boosters
                 return;
             }
 
-            var invac = false;
+            var anyBoarded = false;
             var elements = Map.BoardingElements.ToList();
             foreach(var el in elements)
             {
@@ -47,7 +47,7 @@ namespace Assets.game.match3.model.boosters
                 {
                     continue;
                 }
-                invac = true;
+                anyBoarded = true;
                 el.IsNew = false;
                 el.Cell.Element.IsNew = false;
                 el.OldElement = el.Cell.Element;
@@ -61,7 +61,7 @@ namespace Assets.game.match3.model.boosters
 
                 Map.BoardingElements.Remove(el);
             }
-            if (invac)
+            if (anyBoarded)
             {
                 return;
             }

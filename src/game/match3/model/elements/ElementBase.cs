@@ -359,10 +359,9 @@ public class ElementBase : ModelBase {
     public virtual Boolean Compare(ElementBase otherElement) {
         // A match needs equal FriendId, Compare allowed on both pieces, and both cells under the
         // same dome id.
-        bool anw = otherElement.FriendId == FriendId && CanAction(ActionType.Compare) &&
+        return otherElement.FriendId == FriendId && CanAction(ActionType.Compare) &&
                 otherElement.CanAction(ActionType.Compare) &&
                 otherElement.Cell.UnderTheDomeId == Cell.UnderTheDomeId;
-        return anw;
     }
 
     /// <summary>

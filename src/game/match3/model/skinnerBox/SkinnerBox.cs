@@ -290,15 +290,15 @@ namespace Assets.game.match3.model.skinnerBox
             }
             else
             {
-                int tasket;
-                _newTargets = GetTaskCell(out tasket);
+                int taskCount;
+                _newTargets = GetTaskCell(out taskCount);
 
                 if (_percentTaskComplete > 0)
                 {
                     // Uses _taskCellsCount from SetCombinations as the task total. This is called
                     // here with _newTargets refreshed first so TargetChainHinder can use it.
                     var taskPercent = (100 - _percentTaskComplete) * _taskCellsCount / 100;
-                    _isStaticHinder = tasket <= taskPercent;
+                    _isStaticHinder = taskCount <= taskPercent;
                 }
                 else if (_percentLastSteps > 0)
                 {
@@ -432,9 +432,9 @@ namespace Assets.game.match3.model.skinnerBox
         private void TargetChainHinder()
         {
             var chains = _map.CheckingForChains();
-            var slCh = _map.ParsChains(chains);
+            var parsedChains = _map.ParsChains(chains);
             var listForRemove = new List<Chain>();
-            foreach (var chain in slCh)
+            foreach (var chain in parsedChains)
             {
                 foreach (var cellId in chain)
                 {
@@ -535,13 +535,13 @@ namespace Assets.game.match3.model.skinnerBox
             }
             else
             {
-                int tasket;
-                _newTargets = GetTaskCell(out tasket);
+                int taskCount;
+                _newTargets = GetTaskCell(out taskCount);
 
                 if (_percentTaskComplete > 0)
                 {
                     var taskPercent = (100 - _percentTaskComplete) * _taskCellsCount / 100;
-                    _isStaticHelp = tasket <= taskPercent && tasket > 0;
+                    _isStaticHelp = taskCount <= taskPercent && taskCount > 0;
                 }
                 else if (_percentLastSteps > 0)
                 {
@@ -590,9 +590,9 @@ namespace Assets.game.match3.model.skinnerBox
         private void RemoveAllChain(int countCellChain, int countCellAfter)
         {
             var chains = _map.CheckingForChains();
-            var slCh = _map.ParsChains(chains);
+            var parsedChains = _map.ParsChains(chains);
             var listForRemove = new List<Chain>();
-            foreach (var chain in slCh)
+            foreach (var chain in parsedChains)
             {
                 if (chain.Count <= countCellChain)
                 {
@@ -1404,29 +1404,29 @@ namespace Assets.game.match3.model.skinnerBox
                 }
             }
 
-            AvailableChain cha;
+            AvailableChain chosenChain;
             if (leftchains.Count > 0)
             {
-                cha = leftchains[_map.FrameworkRandom.FromRange(leftchains.Count)];
+                chosenChain = leftchains[_map.FrameworkRandom.FromRange(leftchains.Count)];
             }
             else if (hchains.Count > 0 && startCell.Row != 0)
             {
-                cha = hchains[_map.FrameworkRandom.FromRange(hchains.Count)];
+                chosenChain = hchains[_map.FrameworkRandom.FromRange(hchains.Count)];
             }
             else if (vchains.Count > 0)
             {
-                cha = vchains[_map.FrameworkRandom.FromRange(vchains.Count)];
+                chosenChain = vchains[_map.FrameworkRandom.FromRange(vchains.Count)];
             }
             else
             {
                 return null;
             }
 
-            var color = !string.IsNullOrEmpty(cha.ColorChain)
-                ? cha.ColorChain
+            var color = !string.IsNullOrEmpty(chosenChain.ColorChain)
+                ? chosenChain.ColorChain
                 : _map.ElementsGenerator.GetRandomSimple();
 
-            foreach (var cellInChain in cha.CellsChain)
+            foreach (var cellInChain in chosenChain.CellsChain)
             {
                 // The whole chain is rejected if a cell that would be recoloured has blocked this
                 // colour, so a chain is never partly painted.
@@ -1437,7 +1437,7 @@ namespace Assets.game.match3.model.skinnerBox
                 }
             }
 
-            foreach (var cellInChain in cha.CellsChain)
+            foreach (var cellInChain in chosenChain.CellsChain)
             {
                 if (cellInChain.Element.IsNew && !cellInChain.IsModified)
                 {
@@ -1447,7 +1447,7 @@ namespace Assets.game.match3.model.skinnerBox
                 cellInChain.IsModified = true;
             }
 
-            return cha;
+            return chosenChain;
         }
 
         /// <summary>

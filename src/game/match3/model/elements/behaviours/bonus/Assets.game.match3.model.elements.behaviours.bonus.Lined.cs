@@ -187,8 +187,8 @@ namespace Assets.game.match3.model.elements.behaviours.bonus
             // Each side keeps its own remaining damage, so buildings on one side do not weaken the
             // other.
             var restDamage = this.Damage;
-            var restRightDamage = this.Damage;
-            var daingeds = new List<ElementBase>();
+            var restLeftDamage = this.Damage;
+            var damagedBuildings = new List<ElementBase>();
             foreach (var targetPair in targets)
             {
                 foreach (var target in targetPair.Value)
@@ -204,10 +204,10 @@ namespace Assets.game.match3.model.elements.behaviours.bonus
                     if (this.Map.IsAnyBuilding(targetCell))
                     {
                         // Key false selects the left/bottom counter, true the right/top one.
-                        var damage = !target.Key ? restRightDamage : restDamage;
+                        var damage = !target.Key ? restLeftDamage : restDamage;
                         // A building spanning several cells in the line is damaged only once;
                         // damage stops once a side reaches zero.
-                        if (!daingeds.Contains(targetCell.Element) && damage > 0)
+                        if (!damagedBuildings.Contains(targetCell.Element) && damage > 0)
                         {
                             var result = BuildingElementBase.DamageBuilding(this.Map, targetCell.Id, damage * this.DamageModifier * this.Map.GlobalDamageModifer, startTime + 0.2f + delay);
                             // Damage is reduced only when DamageBuilding reports that the hit
@@ -220,10 +220,10 @@ namespace Assets.game.match3.model.elements.behaviours.bonus
                                 }
                                 else
                                 {
-                                    restRightDamage -= this.ReduceDamage;
+                                    restLeftDamage -= this.ReduceDamage;
                                 }
 
-                                daingeds.Add(targetCell.Element);
+                                damagedBuildings.Add(targetCell.Element);
                             }
                         }
                     }

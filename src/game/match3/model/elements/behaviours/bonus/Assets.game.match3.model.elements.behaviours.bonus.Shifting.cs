@@ -107,9 +107,9 @@ namespace Assets.game.match3.model.elements.behaviours.bonus
                     var vec = new Vector2(shifting.Cell.Row, shifting.Cell.Col);
                     var vec1 = new Vector2(cell1.Cell.Row, cell1.Cell.Col);
                     var vec2 = new Vector2(cell2.Cell.Row, cell2.Cell.Col);
-                    var sred1 = vec1 - vec;
-                    var sred2 = vec2 - vec;
-                    if (sred1.magnitude < sred2.magnitude)
+                    var offset1 = vec1 - vec;
+                    var offset2 = vec2 - vec;
+                    if (offset1.magnitude < offset2.magnitude)
                     {
                         return -1;
                     }
