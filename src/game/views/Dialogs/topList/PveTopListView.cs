@@ -180,8 +180,8 @@ namespace Assets.game.views.Dialogs.topList
         /// </summary>
         private bool CheckUpInTop(int oldPlayerRating, out int oldPosition, out int newPosition)
         {
-            var playerOldRating = 1;
-            var playerNewRating = 1;
+            var playerOldPlace = 1;
+            var playerNewPlace = 1;
 
             var playerCurrentRating = _pveBattle.Score;
 
@@ -205,20 +205,20 @@ namespace Assets.game.views.Dialogs.topList
             {
                 //выше того, что мы успели посмотреть - поднялся
                 if (ratingUser.UserId != StateManager.Player.Id && ratingUser.Rating >= oldPlayerRating)
-                    playerOldRating++;
+                    playerOldPlace++;
                 //сравниваем по серверному рейтингу
                 if (ratingUser.UserId != StateManager.Player.Id && ratingUser.Rating >= playerCurrentRating)
-                    playerNewRating++;
+                    playerNewPlace++;
             }
 
-            oldPosition = playerOldRating;
-            newPosition = playerNewRating;
+            oldPosition = playerOldPlace;
+            newPosition = playerNewPlace;
 
             TopListType type = ScreenInfo.IsHorizontal ? TopListType.Horizontal : TopListType.Vertical; 
 
             // The rise is animated only in the horizontal list, and only while the screen is
             // actually horizontal.
-            return (playerOldRating > playerNewRating) && OrientationType == TopListType.Horizontal && type == OrientationType;
+            return (playerOldPlace > playerNewPlace) && OrientationType == TopListType.Horizontal && type == OrientationType;
         }
 
         #endregion

@@ -120,8 +120,8 @@ namespace Assets.game.views.Dialogs.topList
         /// </summary>
         private bool CheckUpInTop(int oldPlayerRating, out int oldPosition, out int newPosition)
         {
-            var playerOldRating = 1;
-            var playerNewRating = 1;
+            var playerOldPlace = 1;
+            var playerNewPlace = 1;
 
             var playerCurrentRating = StateManager.Player.StaticResources["pvp"].Amount;
 
@@ -139,17 +139,17 @@ namespace Assets.game.views.Dialogs.topList
             {
                 //выше того, что мы успели посмотреть - поднялся
                 if (ratingUser.UserId != StateManager.Player.Id && ratingUser.Rating >= oldPlayerRating)
-                    playerOldRating++;
+                    playerOldPlace++;
                 //сравниваем по серверному рейтингу
                 if (ratingUser.UserId != StateManager.Player.Id && ratingUser.Rating >= playerCurrentRating)
-                    playerNewRating++;
+                    playerNewPlace++;
             }
 
-            oldPosition = playerOldRating;
-            newPosition = playerNewRating;
+            oldPosition = playerOldPlace;
+            newPosition = playerNewPlace;
 
             // Unlike the level list, the actual screen orientation is not checked.
-            return (playerOldRating > playerNewRating) && OrientationType == TopListType.Horizontal;
+            return (playerOldPlace > playerNewPlace) && OrientationType == TopListType.Horizontal;
         }
 
         #endregion
