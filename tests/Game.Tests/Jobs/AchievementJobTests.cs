@@ -5,7 +5,7 @@ using Xunit;
 namespace Game.Tests.Jobs
 {
     /// <summary>
-    /// Achievements (social.md "Achievements"), from the city's achievements button: the quests with
+    /// Achievements, from the city's achievements button: the quests with
     /// their progress, a done step's reward claimed and the next step shown; a step done in play.
     /// </summary>
     public class AchievementJobTests

@@ -10,7 +10,7 @@ using Xunit;
 namespace Game.Tests.Jobs
 {
     /// <summary>
-    /// The balloon islands (pve.md (c)), driven by typed input on the returning player (data/returning_player.json):
+    /// The balloon islands, driven by typed input on the returning player (data/returning_player.json):
     /// three balloons, past the first balloon. balloon_generate draws islands "1" then "0" from the fake_battle
     /// random (sin of seeds 1 and 2), and the chest index (sin of seed 3) picks island "1": the dialog's Island0
     /// is the chest island, Island1 the other. Both islands have the same field (balloons_view): ice under the

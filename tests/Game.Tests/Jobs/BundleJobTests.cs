@@ -7,7 +7,7 @@ using Xunit;
 namespace Game.Tests.Jobs
 {
     /// <summary>
-    /// Asset bundles downloaded from the server (tutorial.md (b)): the map's bundle "sector0" (both zones' sectors,
+    /// Asset bundles downloaded from the server: the map's bundle "sector0" (both zones' sectors,
     /// the markers and the zone buttons) is of type "bundle" in data/references/bundles.json, so BundleSource
     /// downloads it from the repository URL, which the server stand-in serves from data/bundles/sector0; a server that
     /// lacks it answers 404.

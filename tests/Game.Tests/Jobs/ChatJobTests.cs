@@ -7,7 +7,7 @@ using Xunit;
 namespace Game.Tests.Jobs
 {
     /// <summary>
-    /// The chat (social.md "Chat (Jabber)") on the returning player, whose first screen is the city:
+    /// The chat on the returning player, whose first screen is the city:
     /// the room's other writers are data/chat.json's, their names and cities data/players'.
     /// </summary>
     public class ChatJobTests

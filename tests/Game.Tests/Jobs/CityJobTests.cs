@@ -9,7 +9,7 @@ using Xunit;
 namespace Game.Tests.Jobs
 {
     /// <summary>
-    /// The city builder and its citizens (city.md), driven by typed input on the returning player
+    /// The city builder and its citizens, driven by typed input on the returning player
     /// (data/returning_player.json): the townhall on 19, the tavern on 49, a house on 22, a gold mine on 35, a food
     /// farm on 37, a watch tower on 53; 500 gold, 200 crystals, one builder bought and a second one for sale.
     /// </summary>

@@ -8,7 +8,7 @@ using Xunit;
 namespace Game.Tests.Jobs
 {
     /// <summary>
-    /// The decoy storages (issue 31, part 3), driven by typed input on the returning player (500 gold, 500 food):
+    /// The decoy storages, driven by typed input on the returning player (500 gold, 500 food):
     /// the decoy builder (illusion_builder, 200 gold, the shop's second defence item) offers in its HUD the gold
     /// and food decoys (category "illusion", 50 gold or food each, one of each). Aiyana (data/players/1002.json),
     /// the second opponent that PvP finds, holds a decoy builder and a gold decoy.

@@ -7,7 +7,7 @@ using Xunit;
 namespace Game.Tests.Jobs
 {
     /// <summary>
-    /// The defence log (pvp.md b), driven by typed input on the returning player, whose pvp_incoming holds one attack
+    /// The defence log, driven by typed input on the returning player, whose pvp_incoming holds one attack
     /// by Gorm (1001, rating 140, hero 0): two stars, 12 rating points and 100 gold taken, and its replay as the
     /// game's PvpCompleteCommand wrote it in a fight on this player's city (FindFriendController's test mode): one swap,
     /// cell 17 to 18, that crushed half the city for two stars; the revenge fights Gorm's city from the server

@@ -6,12 +6,12 @@ using Xunit;
 namespace Game.Tests.Jobs
 {
     /// <summary>
-    /// The flotsam and the chests of the PvE map (issue 32, parts 1 and 2), driven by typed input on the returning
+    /// The flotsam and the chests of the PvE map, driven by typed input on the returning
     /// player (data/returning_player.json: 500 gold, 200 crystals, zone 0 scored, the map opening on zone 1). Zone 1
     /// holds two flotsam (data/references/map_flotsam_view.json): the first clears for 50 gold once zone 0's battle 1
     /// is won, the second asks for zone 1's battle 0 first; the chest on the sector's Chests/0 marker opens for 30
     /// gold and gives 10 crystals (chests_view.json). Each goes once: its action's reward sets a static resource that
-    /// its requirement asks to be 0 (issue 36).
+    /// its requirement asks to be 0.
     /// </summary>
     public class MapJobTests
     {

@@ -6,7 +6,7 @@ using Object = UnityEngine.Object;
 namespace Game.Tests.Jobs
 {
     /// <summary>
-    /// Mini tutorials (tutorial.md a) on mini_tutorial_player.json: the returning player whose "presents" mini
+    /// Mini tutorials on mini_tutorial_player.json: the returning player whose "presents" mini
     /// tutorial is complete and not yet viewed (mini_tutorials_view: talk mini_tutorial_presents, scenario step
     /// "presents" fading in presents_button, which it marks; presents_clicked unmarks it, presents_closed finishes);
     /// its "rating" mini tutorial is available and waits for a PvP win.

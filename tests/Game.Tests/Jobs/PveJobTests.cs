@@ -13,7 +13,7 @@ using Xunit;
 namespace Game.Tests.Jobs
 {
     /// <summary>
-    /// The PvE map and the match-3 battle (pve.md (a) and (b)), driven by typed input on the returning player
+    /// The PvE map and the match-3 battle, driven by typed input on the returning player
     /// (data/returning_player.json): zone 0 scored (battle 0: 700, battle 1: 350), so the map opens on zone 1, whose
     /// battle 0 is open and battle 1 locked; one heart of energy, 200 crystals, one hammer booster. Battle 0 of zone 1
     /// is won by one swap next to its tower (cell 51 to 50); battle 1 of zone 0 has two moves, two prepared red lines

@@ -8,7 +8,7 @@ using Xunit;
 namespace Game.Tests.Jobs
 {
     /// <summary>
-    /// PvP fights (pvp.md a), driven by typed input on the returning player: hero 0 hired (card HeroView_1000), pvp 120,
+    /// PvP fights, driven by typed input on the returning player: hero 0 hired (card HeroView_1000), pvp 120,
     /// 500 gold, 500 food, 200 crystals. The server stand-in's opponents are Gorm (data/players/1001.json: 400 gold, a
     /// townhall on cell 19, a tower on cell 53) and then Aiyana (1002). pvp_maps_view 0 holds blue elements so that
     /// cell 17 moved right and cell 21 moved left make lines of four beside Gorm's townhall (10 hp, 2 taken by the

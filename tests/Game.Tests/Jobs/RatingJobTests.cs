@@ -5,7 +5,7 @@ using Xunit;
 namespace Game.Tests.Jobs
 {
     /// <summary>
-    /// The rating and the top lists (pvp.md "Ratings and top lists"): the world list from the ratings'
+    /// The rating and the top lists: the world list from the ratings'
     /// "init" with the player's own place, the friends tab, a visit to another player's city, the
     /// friends' scores in the level and victory dialogs and UIUpRating after a first win.
     /// </summary>

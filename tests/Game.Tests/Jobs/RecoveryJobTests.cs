@@ -9,7 +9,7 @@ using Xunit;
 namespace Game.Tests.Jobs
 {
     /// <summary>
-    /// What the start mends of the time away (city.md, pve.md): the returning player whose defence was lost after
+    /// What the start mends of the time away: the returning player whose defence was lost after
     /// the last login (data/recovering_player.json: Gorm's two-star attack, half the city crushed, is newer than the
     /// saved lastLoginTime) sees the city recover; the one whose last session ended in zone 1's battle 0
     /// (data/interrupted_battle_player.json: the pve map's current_battles holds it) has that battle failed.

@@ -6,7 +6,7 @@ using Xunit;
 namespace Game.Tests.Jobs
 {
     /// <summary>
-    /// The settings dialog (social.md "Settings"), from the city's settings button: music and sounds on
+    /// The settings dialog, from the city's settings button: music and sounds on
     /// and off, the language, saved to the server and given back on the next start of the same account.
     /// </summary>
     public class SettingsJobTests

@@ -9,7 +9,7 @@ using Xunit;
 namespace Game.Tests.Jobs
 {
     /// <summary>
-    /// The shop (shop.md part b, social.md "Daily bonus"), on the returning player: the resource
+    /// The shop, on the returning player: the resource
     /// counters' buy buttons, resources and the shield for crystals, the daily bonus.
     /// </summary>
     public class ShopJobTests

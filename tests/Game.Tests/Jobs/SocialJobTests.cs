@@ -10,7 +10,7 @@ using Xunit;
 namespace Game.Tests.Jobs
 {
     /// <summary>
-    /// The social jobs (social.md "Social"): signing in with Facebook, VK or Google Play Games from the
+    /// The social part: signing in with Facebook, VK or Google Play Games from the
     /// settings dialog and the server's bind, friends, presents, invites, wall posts and rate us.
     /// </summary>
     public class SocialJobTests

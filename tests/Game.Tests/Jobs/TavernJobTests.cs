@@ -4,7 +4,7 @@ using Xunit;
 namespace Game.Tests.Jobs
 {
     /// <summary>
-    /// Heroes and the tavern (shop.md a), driven by typed input on the returning player: hero 0 bought and hired
+    /// Heroes and the tavern, driven by typed input on the returning player: hero 0 bought and hired
     /// (card HeroView_1000), hero 1 bought (HeroView_1001), hero 2 for 50 crystals (HeroView_3002); 500 gold,
     /// 200 crystals.
     /// </summary>

@@ -11,7 +11,7 @@ using Xunit;
 namespace Game.Tests.Jobs
 {
     /// <summary>
-    /// The new player's tutorial (tutorial.md (a)): data/player.json has tutorial "1" available at its first trigger,
+    /// The new player's tutorial: data/player.json has tutorial "1" available at its first trigger,
     /// whose steps (data/references/tutorials_view.json) are TutorialDirector's tutorial_0 actions. The comics come in
     /// the bundle "comix1-3" (type "bundle", data/bundles/comix1-3) that the start-up loader downloads. The tutorial
     /// battles tut_0 and tut_1 of zone 0 are won by one swap next to their tower (cell 51 to 50); at the first move

@@ -9,7 +9,7 @@ using Xunit;
 namespace Game.Tests.Jobs
 {
     /// <summary>
-    /// What a first victory leads to besides the map (pve.md (b)), on the player of data/zone_end_player.json, the
+    /// What a first victory leads to besides the map, on the player of data/zone_end_player.json, the
     /// veteran with zone 1 all won: zone 2's two battles are open. Battle 0's view has an item, the food storage, whose
     /// building is locked in the city's shop until that battle is won; battle 1 is the zone's last, and the zone has
     /// the comic UIComix_4 (bundle "comix4"). Both battles are won by one swap next to their tower (cell 51 to 50).

@@ -8,7 +8,7 @@ using Xunit;
 namespace Game.Tests.Jobs
 {
     /// <summary>
-    /// The virtual player (tutorial.md (c)): the developer's dialog that the host holds with the argument
+    /// The virtual player: the developer's dialog that the host holds with the argument
     /// virtual-player, driven by typed input. It appends each run's details to vp_result.txt under the engine's
     /// persistentDataPath, outside the repository; the test puts that file back as it found it.
     /// </summary>
