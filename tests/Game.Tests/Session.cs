@@ -174,7 +174,7 @@ namespace Game.Tests
         /// </summary>
         public string Command(string name, int count = 1)
         {
-            Program.RunFrames(() => Server.Commands.Count(c => c.Key == name) >= count, 600);
+            Program.RunFrames(() => Server.Commands.Count(c => c.Key == name) >= count, Program.SettleLimit);
             return Server.Commands.LastOrDefault(c => c.Key == name).Value;
         }
 

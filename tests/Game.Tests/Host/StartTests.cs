@@ -48,7 +48,7 @@ namespace Game.Tests.Host
                 }
 
                 // The balloon that a player has never had is generated and sent in a command package.
-                Assert.True(Program.RunFrames(() => session.Server.Commands.Any(c => c.Key == "balloon_generate"), 600));
+                Assert.True(Program.RunFrames(() => session.Server.Commands.Any(c => c.Key == "balloon_generate"), Program.SettleLimit));
 
                 // Typed input: look lists the city's tappable objects; an unknown object is named and the session goes on.
                 Assert.Contains("\n  build_button", session.Type("look"));
