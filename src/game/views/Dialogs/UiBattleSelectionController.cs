@@ -1,3 +1,4 @@
+using System.Linq;
 using Assets.framework.models.balloon;
 using Assets.framework.models.pve_maps.zones;
 using Assets.framework.models.pve_maps.zones.battles;
@@ -120,28 +121,14 @@ namespace Assets.game.views.Dialogs
             // On the first call there is no previous layout, so nothing is moved.
             if (prevOrientation != null)
             {
-                Transform pvpPlacer = prevOrientation.PvpButtonPlacer.transform;
-                Transform[] pvpChildren = new Transform[pvpPlacer.childCount];
-                for (int i = 0; i < pvpChildren.Length; i++)
-                {
-                    pvpChildren[i] = pvpPlacer.GetChild(i);
-                }
-
-                foreach (Transform child in pvpChildren)
+                foreach (Transform child in prevOrientation.PvpButtonPlacer.transform.Cast<Transform>().ToList())
                 {
                     // Passing false keeps local positions, so the buttons take the new placer's
                     // frame.
                     child.SetParent(CurrentOrientation.PvpButtonPlacer.transform, false);
                 }
 
-                Transform pvePlacer = prevOrientation.PveButtonPlacer.transform;
-                Transform[] pveChildren = new Transform[pvePlacer.childCount];
-                for (int i = 0; i < pveChildren.Length; i++)
-                {
-                    pveChildren[i] = pvePlacer.GetChild(i);
-                }
-
-                foreach (Transform child in pveChildren)
+                foreach (Transform child in prevOrientation.PveButtonPlacer.transform.Cast<Transform>().ToList())
                 {
                     child.SetParent(CurrentOrientation.PveButtonPlacer.transform, false);
                 }
