@@ -66,6 +66,23 @@ namespace Game.Tests
         public List<string> Exceptions { get; private set; }
 
         /// <summary>
+        /// A copy of the game's data/ in a new temporary folder, without its sub-folder leftOut, for a
+        /// Start's dataFolder; the caller deletes it.
+        /// </summary>
+        public static string CopyOfDataWithout(string leftOut)
+        {
+            string data = Path.Combine(Path.GetTempPath(), "data-" + Guid.NewGuid().ToString("N"));
+            string source = Path.Combine(Path.GetDirectoryName(Application.dataPath), "data");
+            foreach (string file in Directory.GetFiles(source, "*", SearchOption.AllDirectories).Where(f => !f.StartsWith(Path.Combine(source, leftOut))))
+            {
+                Directory.CreateDirectory(Path.GetDirectoryName(file.Replace(source, data)));
+                File.Copy(file, file.Replace(source, data));
+            }
+
+            return data;
+        }
+
+        /// <summary>
         /// A new account on data/&lt;playerFile&gt; (null: the server's default, data/player.json), the
         /// game up to its first screen; fails the test if it does not come up or throws. dataFolder: the
         /// server stand-in's data in place of data/.

@@ -1,5 +1,4 @@
 using System.IO;
-using System.Linq;
 using Assets.game.views.Map;
 using UnityEngine;
 using Xunit;
@@ -36,13 +35,7 @@ namespace Game.Tests.Jobs
         public void MapButton_ABundleTheServerLacks_EndsInTheDownloadsError()
         {
             // The game's data/ without data/bundles: bundles.json still names sector0.
-            string data = Path.Combine(Path.GetTempPath(), "data-" + System.Guid.NewGuid().ToString("N"));
-            string source = Path.Combine(Path.GetDirectoryName(Application.dataPath), "data");
-            foreach (string file in Directory.GetFiles(source, "*", SearchOption.AllDirectories).Where(f => !f.StartsWith(Path.Combine(source, "bundles"))))
-            {
-                Directory.CreateDirectory(Path.GetDirectoryName(file.Replace(source, data)));
-                File.Copy(file, file.Replace(source, data));
-            }
+            string data = Session.CopyOfDataWithout("bundles");
 
             try
             {

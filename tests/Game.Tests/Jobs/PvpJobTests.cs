@@ -1,4 +1,3 @@
-using System;
 using System.IO;
 using System.Linq;
 using Assets.game.views;
@@ -111,13 +110,7 @@ namespace Game.Tests.Jobs
         public void Attack_WithNoOneOnTheServerToFight_TheSearchGivesUpWithAnErrorBox()
         {
             // The game's data/ without data/players: the server stand-in answers every get_friend {"result":"empty"}.
-            string data = Path.Combine(Path.GetTempPath(), "data-" + Guid.NewGuid().ToString("N"));
-            string source = Path.Combine(Path.GetDirectoryName(UnityEngine.Application.dataPath), "data");
-            foreach (string file in Directory.GetFiles(source, "*", SearchOption.AllDirectories).Where(f => !f.StartsWith(Path.Combine(source, "players"))))
-            {
-                Directory.CreateDirectory(Path.GetDirectoryName(file.Replace(source, data)));
-                File.Copy(file, file.Replace(source, data));
-            }
+            string data = Session.CopyOfDataWithout("players");
 
             try
             {
