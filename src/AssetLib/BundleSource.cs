@@ -158,7 +158,7 @@ namespace Assets.AssetLib
 			{
 				var assetType = new AssetType
 				{
-					Name = assetName,
+					Name = assetName + "." + extension,
 					Type = type
 				};
 				_pull[assetType] = onLoad;
@@ -170,7 +170,8 @@ namespace Assets.AssetLib
 			}
 			else
 			{
-				var asset = _bundle.LoadAssetAsync(assetName, type);
+				// Looked up by name plus extension, as LoadAsset does.
+				var asset = _bundle.LoadAssetAsync(assetName + "." + extension, type);
 				AssetManagerBehaviour.Instance.StartCoroutine(LoadAssetCoroutine(asset, onLoad));
 			}
 		}

@@ -299,9 +299,10 @@ namespace Assets.preloader
 		}
 
 		/// <summary>
-		/// Shows the server error payload as JSON in a message box. If serialization throws, for
-		/// example because the node or its dictionary is null, a fixed text is shown instead.
-		/// Start-up does not continue after this.
+		/// Shows the server error payload as JSON in a message box, or the connection-error dialog
+		/// while there is no state manager to show it. If serialization throws, for example because
+		/// the node or its dictionary is null, a fixed text is used instead. Start-up does not
+		/// continue after this.
 		/// </summary>
 		private void OnPlayerLoadCompleteError(assets.framework.core.repositories.RawNode rawNode)
 		{
@@ -319,8 +320,12 @@ namespace Assets.preloader
 			}
 
 			// _stateManager is created only in LoadCoroutine. On this path it is still null unless
-			// an earlier run set it.
-			_stateManager.Display.ShowDialog("UIMessageBoxDialog", new Dictionary<string, object>() {{"text", msg}});
+			// an earlier run set it; without its display the connection checker's error dialog is
+			// shown instead.
+			if (_stateManager != null)
+				_stateManager.Display.ShowDialog("UIMessageBoxDialog", new Dictionary<string, object>() {{"text", msg}});
+			else
+				_networkChecker.ShowErrorConnection();
 
 			GameLogger.LogError("Player data loading error");
 		}
@@ -1363,13 +1368,13 @@ namespace Assets.preloader
 
 		/// <summary>
 		/// Called when the placeholder in _mainChecker completes, meaning the repositories are
-		/// ready. It clears the checker so a later LoadPrimaryResource can start a new load, then
-		/// runs the next stage. callback fires right after Run returns, before Run's deferred work
-		/// has run.
+		/// ready. It clears the checker and puts a new placeholder in place so a later
+		/// LoadPrimaryResource can start a new load, then runs the next stage. callback fires right
+		/// after Run returns, before Run's deferred work has run.
 		/// </summary>
 		private void OnFinalInitialization(Action callback)
 		{
-			_fakeComplete = null;
+			_fakeComplete = new Fake();
 			_mainChecker = null;
 			Run();
 			callback();

@@ -238,8 +238,8 @@ namespace Assets.AssetLib.VPlayer
         }
 
         /// <summary>
-        /// Builds a new strategy from the preset rows in their current order. Convert.ToInt32
-        /// throws on a weight that is not numeric, for example "12a".
+        /// Builds a new strategy from the preset rows in their current order. A weight that is not
+        /// numeric, for example "12a", takes the property's default weight.
         /// </summary>
         public VpStrategy GetStrategy(out string id, out bool isNew)
         {
@@ -247,7 +247,8 @@ namespace Assets.AssetLib.VPlayer
             foreach (PropertyItem item in _presetItems)
             {
                 var property = new VpProperty(null) {Id = item.PropertyView.Id};
-                property.Weight = Convert.ToInt32(item.PropertyValue.value);
+                int weight;
+                property.Weight = int.TryParse(item.PropertyValue.value, out weight) ? weight : item.PropertyView.DefaultWeight;
 
                 // ParamLabel is disabled only by SetSimple, so this check marks rows that have an
                 // element list.

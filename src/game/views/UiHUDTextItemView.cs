@@ -53,9 +53,9 @@ namespace Assets.game.views
             }
             if (color != null)
             {
+                label.color = color.Value;
                 if (setEffectColor)
                 {
-                    label.color = color.Value;
                     // The outline colour is the text colour darkened by 130 per channel and
                     // clamped at 0. For example (200, 100, 255) becomes (70, 0, 125).
                     int r = color.Value.r - 130;

@@ -5,9 +5,12 @@ using assets.framework.models.randoms;
 using assets.framework.models.requirement;
 using assets.framework.models.resources.limitedResources;
 using assets.framework.models.resources.renewableResources;
+using assets.framework.models.resources.renewableResources.dynamicRenewableResource;
 using assets.framework.models.resources.staticResources;
 using assets.framework.models.rewards;
 using assets.framework.models.rewards.results;
+using assets.framework.models.time;
+using Assets.framework.models.quests.triggers;
 using Assets.game.users;
 using Xunit;
 
@@ -115,6 +118,40 @@ namespace Game.Tests.Framework
             // A direct gain may pass the refill limit, up to the hard maximum.
             recent.Increment(30);
             Assert.Equal(20, recent.Amount);
+
+            // A building's generator (10 every 2 s) keeps the unfinished interval when read: 3 s give
+            // one, and half a second past the next whole second a second one.
+            double now = Fw.Now();
+            var generator = new DynamicRenewableResourceModel(0, (int)now - 3);
+            Assert.Equal(10, generator.GetAmount(40, 2, 10));
+            TimeValue.SetServerTime(System.Math.Floor(now) + 1.5);
+            try
+            {
+                Assert.Equal(20, generator.GetAmount(40, 2, 10));
+            }
+            finally
+            {
+                TimeValue.SetServerTime(0);
+            }
+        }
+
+        [Fact]
+        public void ACounterTriggerWhoseSavedTotalMeetsItsAmount_CompletesOnActivation()
+        {
+            GameSetup.Reset();
+            GameSetup.RegisterFactories();
+            var user = Fw.Player(gold: 50);
+            var trigger = (Trigger)FactoryManager.Instance.Build(typeof(Trigger), "single_counter", "0",
+                Fw.Node("{'type':'single_counter','amount':2,'counter':{'type':'limited_resource','path':{'selector':'limited_resources.storage'}}," +
+                    "'reward':{'type':'static_resource','amount':{'type':'simple','amount':5}," + GoldPath + "}}"),
+                Fw.Node("{'available':true,'amount':2}"), new TriggerEvent(), (assets.framework.models.users.IUser)user);
+            trigger.Initialization();
+
+            trigger.TriggerActivate();
+
+            Assert.Equal(55, Fw.Gold(user).Amount);
+            Assert.True(trigger.IsCompleted());
+            Assert.False(trigger.IsAvailable());
         }
 
         [Fact]

@@ -138,7 +138,7 @@ namespace Game.Tests.Match3
         }
 
         [Fact]
-        public void Bomb_SelectsTheRingAroundIt()
+        public void Bomb_SelectsTheRingAroundIt_AndHitsEachOfItsTilesOnce()
         {
             var battle = NewBattle();
             var cell = Cell(battle, 3, 5);
@@ -151,6 +151,20 @@ namespace Game.Tests.Match3
                 for (var c = 4; c <= 6; c++)
                     if (r != 3 || c != 5) ring.Add(Cell(battle, r, c));
             Assert.Equal(ring.OrderBy(i => i), selected.OrderBy(i => i));
+
+            // Each simple tile of the ring is hit once: one held by a root (configured as a level
+            // would) loses the root and stays.
+            battle = NewBattle();
+            battle.Map.Match3Repository.Dictionary["effects"] = new Dictionary<string, object>
+            {
+                { "root", new Dictionary<string, object> { { "type", "root" } } }
+            };
+            var rooted = battle.Map[Cell(battle, 2, 4)].Element;
+            rooted.SetEffect("root", battle.Map.Match3Repository.GetNode("effects/root"));
+            SetBonus(battle, cell, "bomb", "h");
+            battle.Map[cell].ActivateElement();
+            Assert.Same(rooted, battle.Map[Cell(battle, 2, 4)].Element);
+            Assert.Null(rooted.CurrentEffect);
         }
 
         [Fact]

@@ -81,7 +81,7 @@ namespace Game.Tests.Ngui
         }
 
         [Fact]
-        public void Hud_text_rises_to_its_end_and_reports_finished_once()
+        public void Hud_text_rises_to_its_end_and_reports_finished_once_and_takes_the_colour_it_is_shown_in()
         {
             EngineLoop.Reset();
             GameObject go = new GameObject("HudText");
@@ -102,6 +102,10 @@ namespace Game.Tests.Ngui
 
             EngineLoop.RunFrames(60);
             Assert.Equal(1, finished);
+
+            // Shown again from the pool with a colour, the text takes that colour.
+            view.Show("-5", Color.red, 40, 0.5f, "", FontType.Totemrush, false);
+            Assert.Equal(Color.red, go.GetComponent<UILabel>().color);
         }
     }
 }

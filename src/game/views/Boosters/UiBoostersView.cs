@@ -59,6 +59,9 @@ namespace Assets.game.views.Boosters
         private List<BoosterMatch3View> _boostersPay = new List<BoosterMatch3View>();
         private RawNode _boostersNode;
         private UiBoosterAnimationView _boosterAnimationView;
+        // The view of the booster last confirmed; its finish, and the action that follows, may
+        // come after _boosterAnimationView is cleared.
+        private UiBoosterAnimationView _activatedBoosterAnimationView;
         private BoosterViewObject _boosterViewObject;
         private List<string> _randomBoosterFuncBoosters;
         private readonly Dictionary<string, Action<UiBoosterCellView>> _boosterActions = new Dictionary<string, Action<UiBoosterCellView>>();
@@ -381,6 +384,7 @@ namespace Assets.game.views.Boosters
 			if (_boosterAnimationView != null && _boosterAnimationView.CheckTargetCells())
 			{
 				go.GetComponent<BoxCollider>().enabled = false;
+				_activatedBoosterAnimationView = _boosterAnimationView;
 				_boosterAnimationView.OnActivateBooster();
                 _boosterAnimationView = null;
 
@@ -449,7 +453,7 @@ namespace Assets.game.views.Boosters
                 // Random.Range with int bounds excludes the upper bound, so any index from 0 to
                 // Count-1 can be picked.
                 var boosterId = _randomBoosterFuncBoosters[UnityEngine.Random.Range(0, _randomBoosterFuncBoosters.Count)];
-                _boosterAnimationView.SetInitAnimationParam(new Dictionary<string, object>
+                _activatedBoosterAnimationView.SetInitAnimationParam(new Dictionary<string, object>
                 {
                     {"booster_id", boosterId}
                 });

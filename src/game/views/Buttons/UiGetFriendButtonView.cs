@@ -27,7 +27,7 @@ namespace Assets.game.views.Buttons
         protected stateManager.StateManager StateManager;
         private bool _pvpAvailable;
         private bool _showPrice;
-        private bool _buttonLock = false;
+        protected bool _buttonLock = false;
 
         public bool IsTutorial
         {

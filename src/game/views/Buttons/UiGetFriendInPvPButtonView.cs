@@ -28,14 +28,20 @@ namespace Assets.game.views.Buttons
         protected override void OnFindMatchClicked()
         {
             // In the tutorial, the click only advances the tutorial step and never starts a match.
+            // Neither this nor a click before the screen is ready starts a search, so both release
+            // the click lock that OnButtonClick set.
             if (StateManager.TutorialDirector.IsEnabled)
             {
                 StateManager.TutorialDirector.SkipCondition("next_button_clicked");
+                _buttonLock = false;
                 return;
             }
 
             if (!_screenReady)
+            {
+                _buttonLock = false;
                 return;
+            }
             base.OnFindMatchClicked();
         }
 

@@ -25,10 +25,11 @@ namespace Assets.framework.models.quests.triggers
             var tModel = (SingleCounterTriggerModel)Model;
 
             // A saved total may already meet the target, so it completes at once without listening
-            // to the counter.
+            // to the counter. Only the counter is detached first: Complete still finds the model
+            // available and marks it completed.
             if (tModel.Amount >= Amount)
             {
-                Deactivate();
+                CounterDeactivate();
                 Complete();
             }
             else

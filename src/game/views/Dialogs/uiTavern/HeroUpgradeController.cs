@@ -158,6 +158,8 @@ namespace Assets.game.views.Dialogs.uiTavern
                 // on _upgradeLock.
                 if (CurrentHero.NextLevel.Requirement.Check())
                 {
+                    // Nothing blocks the upgrade now, so a click no longer offers a skip.
+                    _upgradeAvailable = false;
                     TimeObject.SetActive(!_upgradeLock);
                     UpgradeButtonPlace.SetActive(!_upgradeLock);
                     UpgradeLockedGo.SetActive(_upgradeLock);
@@ -187,8 +189,19 @@ namespace Assets.game.views.Dialogs.uiTavern
                     }
                     if (_upgradeAvailable)
                     {
-                        TimeObject.SetActive(true);
-                        SetPriceButtonParams();
+                        // As when the requirements hold: the button, or the caller's lock, in
+                        // place of an earlier refresh's requirement text.
+                        TimeObject.SetActive(!_upgradeLock);
+                        UpgradeButtonPlace.SetActive(!_upgradeLock);
+                        UpgradeLockedGo.SetActive(_upgradeLock);
+                        if (_upgradeLock)
+                        {
+                            UpgradeLockedLabel.text = !string.IsNullOrEmpty(_requirementString) ? _requirementString : Localization.Get("ui-tavern_busy");
+                        }
+                        else
+                        {
+                            SetPriceButtonParams();
+                        }
                     }
                     else
                     {
@@ -345,6 +358,14 @@ namespace Assets.game.views.Dialogs.uiTavern
                     // Refreshes the countdown every 0.3 s and closes the dialog once training
                     // ends.
                     _timer = Timer.Create(0.3f, UpgradeOnTime, false);
+                }
+                else
+                {
+                    // The other hero's training ended while no skip dialog was open, so
+                    // UpgradeOnTime never cleared the flag: the click takes the normal path.
+                    _upgradeAvailable = false;
+                    _buttonLock = false;
+                    OnUpgradeClick(go);
                 }
             }
             else

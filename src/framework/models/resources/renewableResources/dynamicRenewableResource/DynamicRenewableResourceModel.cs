@@ -22,6 +22,8 @@ namespace assets.framework.models.resources.renewableResources.dynamicRenewableR
             // Whole intervals only, using integer division, so recoveryTime must be nonzero or
             // this throws.
             int amount = _amount + (int)(time - _lastUpdateTime) / recoveryTime * recoveryStep;
+            // The time counted moves on by the whole intervals only, keeping the unfinished one.
+            long lastUpdateTime = _lastUpdateTime + (int)(time - _lastUpdateTime) / recoveryTime * recoveryTime;
             // Caps the refill at renewMax. The outer guard already ensures the old amount was
             // below it.
             if(amount >= renewMax && _amount <= renewMax) {
@@ -30,6 +32,7 @@ namespace assets.framework.models.resources.renewableResources.dynamicRenewableR
             // With less than one interval elapsed the value is unchanged and Set leaves the
             // timestamp alone, so partial time keeps building.
             Set(amount, recoveryTime);
+            _lastUpdateTime = lastUpdateTime;
         }
 
         /// <summary>

@@ -121,8 +121,8 @@ namespace Assets.game.match3.model.elements.behaviours.bonus
                     this.ActivateTarget(cell.Key);
                 }
 
-                // Remaining non-building cells go into the queue too; a simple cell can be queued
-                // twice, since _targets is a list.
+                // Remaining non-building cells go into the queue too; simple cells are already in
+                // it from the first pass.
                 foreach (var cell in cells)
                 {
                     if (cell == -1)
@@ -130,7 +130,7 @@ namespace Assets.game.match3.model.elements.behaviours.bonus
                         continue;
                     }
 
-                    if (this.Map.IsAnyBuilding(this.Map[cell]))
+                    if (this.Map.IsAnyBuilding(this.Map[cell]) || this.Map.IsSimple(this.Map[cell]))
                     {
                         continue;
                     }
