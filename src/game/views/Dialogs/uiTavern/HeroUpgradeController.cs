@@ -160,18 +160,7 @@ namespace Assets.game.views.Dialogs.uiTavern
                 {
                     // Nothing blocks the upgrade now, so a click no longer offers a skip.
                     _upgradeAvailable = false;
-                    TimeObject.SetActive(!_upgradeLock);
-                    UpgradeButtonPlace.SetActive(!_upgradeLock);
-                    UpgradeLockedGo.SetActive(_upgradeLock);
-                    if (_upgradeLock)
-                    {
-                        // A caller-supplied reason takes priority over the generic busy text.
-                        UpgradeLockedLabel.text = !string.IsNullOrEmpty(_requirementString) ? _requirementString : Localization.Get("ui-tavern_busy");
-                    }
-                    else
-                    {
-                        SetPriceButtonParams();
-                    }
+                    ShowUpgradeButton();
                 }
                 else
                 {
@@ -189,19 +178,9 @@ namespace Assets.game.views.Dialogs.uiTavern
                     }
                     if (_upgradeAvailable)
                     {
-                        // As when the requirements hold: the button, or the caller's lock, in
-                        // place of an earlier refresh's requirement text.
-                        TimeObject.SetActive(!_upgradeLock);
-                        UpgradeButtonPlace.SetActive(!_upgradeLock);
-                        UpgradeLockedGo.SetActive(_upgradeLock);
-                        if (_upgradeLock)
-                        {
-                            UpgradeLockedLabel.text = !string.IsNullOrEmpty(_requirementString) ? _requirementString : Localization.Get("ui-tavern_busy");
-                        }
-                        else
-                        {
-                            SetPriceButtonParams();
-                        }
+                        // As when the requirements hold, in place of an earlier refresh's
+                        // requirement text.
+                        ShowUpgradeButton();
                     }
                     else
                     {
@@ -222,6 +201,25 @@ namespace Assets.game.views.Dialogs.uiTavern
                 UpgradeLockedLabel.text = Localization.Get("ui-maximum");
                 UpgradeButtonPlace.SetActive(false);
                 UpgradeLockedGo.SetActive(true);
+            }
+        }
+
+        /// <summary>
+        /// The panel shows either the button or the lock text, depending on _upgradeLock.
+        /// </summary>
+        private void ShowUpgradeButton()
+        {
+            TimeObject.SetActive(!_upgradeLock);
+            UpgradeButtonPlace.SetActive(!_upgradeLock);
+            UpgradeLockedGo.SetActive(_upgradeLock);
+            if (_upgradeLock)
+            {
+                // A caller-supplied reason takes priority over the generic busy text.
+                UpgradeLockedLabel.text = !string.IsNullOrEmpty(_requirementString) ? _requirementString : Localization.Get("ui-tavern_busy");
+            }
+            else
+            {
+                SetPriceButtonParams();
             }
         }
 
